@@ -1,0 +1,37 @@
+using System;
+
+using CoreCode.Runtime.Model.Serializable;
+
+using CoreRuntime.Backend.HoloUpload;
+
+using UcHoloplayer.DataModel;
+
+using GalroLia;
+
+using UnityEngine;
+using UnityEngine.Events;
+
+using static CoreCode.Runtime.Model.Serializable.SerializableKeys;
+
+
+
+public class AdminToolScreen : UiScreen {
+    private static UnityAction<GameObject> cdd;
+
+
+
+    public void createUi(SimpleUiScreen ui, SimpleUiFactory f, GameObject target) {
+        var main = f.newDefaultVerticalContainer(target);
+
+        main.aEx_addChild(f.newButton("Merge Slide Containers", (GameObject a) => {
+            ui.show(new MergeProjectHistoryUI());
+        }));
+
+        main.aEx_addChild(f.newButton("Slide Container Diff", (GameObject a) => {
+            ui.show(new ProjectDiffUI());
+        }));
+
+        main.aEx_addChild(f.newButton("Fix Geister Build", (GameObject a) => {
+        }));
+    }
+}

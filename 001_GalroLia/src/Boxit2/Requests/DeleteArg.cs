@@ -1,0 +1,10 @@
+using UnityEngine;
+
+namespace Boxit2.Requests
+{
+    public class DeleteArg
+    {
+        public string path;
+
+    }
+}

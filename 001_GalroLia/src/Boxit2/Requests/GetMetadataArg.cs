@@ -1,0 +1,13 @@
+using UnityEngine;
+
+namespace Boxit2.Requests
+{
+    public class GetMetadataArg
+    {
+        public string path;
+        public bool include_media_info;
+        public bool include_deleted;
+        public bool include_has_explicit_shared_members;
+
+    }
+}

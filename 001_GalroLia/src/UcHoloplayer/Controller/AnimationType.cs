@@ -1,0 +1,11 @@
+using UcHoloplayer.Controller;
+using UcHoloplayer.DataModel;
+using UnityEngine;
+
+namespace UcHoloplayer.Controller
+{
+    internal enum AnimationType
+    {
+        Move, Rotate, Scale
+    }
+}

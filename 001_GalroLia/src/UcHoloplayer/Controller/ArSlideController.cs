@@ -1,0 +1,9 @@
+using UnityEngine;
+using UcHoloplayer.DataModel;
+
+namespace UcHoloplayer.Controller
+{
+    class ArSlideController
+    {
+    }
+}

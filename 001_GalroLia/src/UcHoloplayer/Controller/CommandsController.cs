@@ -1,0 +1,7 @@
+using SimpleJSON;
+
+namespace UcHoloplayer.Controller {
+    
+    class CommandsController {
+    }
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+using UcHoloplayer.DataModel;
+
+namespace UcHoloplayer.Controller
+{
+    class VrSlideController {
+    }
+}

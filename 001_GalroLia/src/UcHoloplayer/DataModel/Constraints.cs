@@ -1,0 +1,10 @@
+using UnityEngine;
+
+namespace UcHoloplayer.DataModel{
+    public class Constraints
+    {
+
+        public Constraints () {
+        }
+    }
+}

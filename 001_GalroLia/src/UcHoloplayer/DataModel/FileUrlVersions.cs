@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace UcHoloplayer.DataModel{
+    public class FileUrlVersions
+    {
+         public FileUrlVersions () {
+         }
+    }
+}

@@ -1,0 +1,7 @@
+namespace RenraVo.SimpleUi.android
+{
+	public class Context
+	{
+
+	}
+}

@@ -1,0 +1,6 @@
+namespace RenraVo.SimpleUi.android
+{
+	public class Intent
+	{
+	}
+}

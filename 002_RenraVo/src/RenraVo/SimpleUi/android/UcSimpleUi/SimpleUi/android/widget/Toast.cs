@@ -1,0 +1,6 @@
+namespace RenraVo.SimpleUi.android.UcSimpleUi.SimpleUi.android.widget
+{
+	internal class Toast
+	{
+	}
+}
