@@ -4,6 +4,7 @@ using JalmeRia;
 using RenraVo.SimpleUi;
 using RenraVo.SimpleUi.UI;
 using RenraVo.SimpleUi.UI.Helper;
+using RenraVo.SimpleUi.Util;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -70,7 +71,7 @@ public class LoginScreenUI : UiScreen
     InternetConnectionHelper.hasInternet((bool hasInet) => {
       uiMap.getTargetComp<GameObject>("NetworkTextWarning").aEx_SetActive(!hasInet);
     },
-    waitTimeoutSeconds: 1.5f);
+    timeoutInSec: 1.5f);
 
     email = loadEmailFromPlayerPrefs();
     if (email.isNullOrEmpty()) {

@@ -35,7 +35,7 @@ public class ToastOnEnable : MonoBehaviour
             var cc = f.newDefaultVerticalContainer(target);
             cc.aEx_addChild(f.newButton("start toast!", go =>
             {
-                UI.Toast.show("blub blub smldkgfmfkmv smdlkmsklm sdmsd opsdkfspdf, " +
+                RenraVo.SimpleUi.UI.Toast.show("blub blub smldkgfmfkmv smdlkmsklm sdmsd opsdkfspdf, " +
                     "sdfsp,ps,f sodfkdspkfoskpfok oskfopskdfpka " +
                     "afdkapdfkafpa akdfafpa,fapfd,pa");
             }));

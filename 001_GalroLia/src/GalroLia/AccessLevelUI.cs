@@ -4,10 +4,8 @@ using UcHoloplayer.DataModel;
 using UcHoloplayer.UI;
 
 using RenraVo.SimpleUi;
-using RenraVo.SimpleUi.Addons;
 using RenraVo.SimpleUi.Controls;
 using RenraVo.SimpleUi.UI;
-using RenraVo.SimpleUi.UI.Background;
 using RenraVo.SimpleUi.UI.Helper;
 using RenraVo.SimpleUi.Util;
 

@@ -51,7 +51,7 @@ namespace GalroLia
                         }
                         else
                         {
-                            ui.show(new SiteStreamHowToUI(), addToBackstack: false);
+                            ui.show(new SiteStreamHowToUI(), removeOldScreenFromHistory: false);
                         }
                     });
             }

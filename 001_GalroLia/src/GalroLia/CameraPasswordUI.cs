@@ -16,7 +16,7 @@ namespace GalroLia
 
         string cameraPassword;
 
-        public CameraPasswordUI(string oldPAssword, Action<string> onCameraPasswordSubmitted, Action onCancel)
+        public CameraPasswordUI(string oldPAssword, Action<string> onCameraPasswordSubmitted, Action onCancel = null)
         {
             this.onCameraPasswordSubmitted = onCameraPasswordSubmitted;
             this.onCancel = onCancel;

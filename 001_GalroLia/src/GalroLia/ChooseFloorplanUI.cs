@@ -12,8 +12,6 @@ using RenraVo.SimpleUi.Util;
 using UcGoogleAnalytics;
 using ZentaFen;
 using UcCamera.TakePhoto;
-using UcHoloplayer.Legacy.SimpleImport;
-using RenraVo.SimpleUi.Processes;
 using UnityEngine.UI;
 
 namespace GalroLia
@@ -22,7 +20,7 @@ namespace GalroLia
 public class ChooseFloorplanUI : UiScreen
 {
 	const bool ENABLE_GOOGLE_DRIVE = true;
-	SimpleUi.SimpleUiScreen ui;
+	RenraVo.SimpleUi.SimpleUiScreen ui;
 
 	Project project = null;
 	SlideContainer slideContainer = null;
@@ -57,7 +55,7 @@ public class ChooseFloorplanUI : UiScreen
 			allowMultiSheets = false;
 	}
 
-	public void createUi(SimpleUi.SimpleUiScreen ui, SimpleUi.SimpleUiFactory f, GameObject target)
+	public void createUi(RenraVo.SimpleUi.SimpleUiScreen ui, RenraVo.SimpleUi.SimpleUiFactory f, GameObject target)
 	{
 		this.ui = ui;
 
@@ -73,7 +71,7 @@ public class ChooseFloorplanUI : UiScreen
 		addGMapsOption(ui, f, vertical);
 		addGridLineOption(ui, f, vertical);
 
-		target.aEx_GetOrAddComponent<SimpleUi.Controls.LifecycleListener>().setup(() =>
+		target.aEx_GetOrAddComponent<RenraVo.SimpleUi.Controls.LifecycleListener>().setup(() =>
 		{
 			EventBus.RemoveAllEventListenersForEvent("OnChooseFloorplan");
 			EventBus.AddEventListener<string>(target, "OnChooseFloorplan",  OnChooseFloorplan);
@@ -83,7 +81,7 @@ public class ChooseFloorplanUI : UiScreen
         });
 	}
 
-	void addTakeAPhotoOption(SimpleUi.SimpleUiScreen ui, SimpleUi.SimpleUiFactory f, GameObject vertical)
+	void addTakeAPhotoOption(RenraVo.SimpleUi.SimpleUiScreen ui, RenraVo.SimpleUi.SimpleUiFactory f, GameObject vertical)
 	{
 		var option = vertical.aEx_addChild(f.newHorizontalPanel(16, 16));
 		var img = option.aEx_addChild(f.newImage("UcHoloplayer/Icons/white/ic_camera", 0.12f, null));
@@ -111,7 +109,7 @@ public class ChooseFloorplanUI : UiScreen
 		}, true);
 	}
 
-	void proceedWithCamConnectAndSheetPreviewUi(SimpleUi.SimpleUiScreen ui, FileX takenPhoto)
+	void proceedWithCamConnectAndSheetPreviewUi(RenraVo.SimpleUi.SimpleUiScreen ui, FileX takenPhoto)
 	{
 		if (!takenPhoto.isNotNullAndExists())
 		{
@@ -141,7 +139,7 @@ public class ChooseFloorplanUI : UiScreen
 		}
 	}
 
-	void addGridLineOption(SimpleUi.SimpleUiScreen ui, SimpleUi.SimpleUiFactory f, GameObject vertical)
+	void addGridLineOption(RenraVo.SimpleUi.SimpleUiScreen ui, RenraVo.SimpleUi.SimpleUiFactory f, GameObject vertical)
 	{
 		var option = vertical.aEx_addChild(f.newHorizontalPanel(16, 16));
 		var img = option.aEx_addChild(f.newImage("GalroLia/Icons/white/ic_grid", 0.12f, null));
@@ -174,13 +172,13 @@ public class ChooseFloorplanUI : UiScreen
 		}, true);
 	}
 
-	static void changeToAccentColor(SimpleUi.SimpleUiFactory f, GameObject icon)
+	static void changeToAccentColor(RenraVo.SimpleUi.SimpleUiFactory f, GameObject icon)
 	{
 		Image img = icon.aEx_GetOrAddComponent<Image>();
 		img.color = f.usedColors.colorAccent;
 	}
 
-	void addGMapsOption(SimpleUi.SimpleUiScreen ui, SimpleUi.SimpleUiFactory f, GameObject vertical)
+	void addGMapsOption(RenraVo.SimpleUi.SimpleUiScreen ui, RenraVo.SimpleUi.SimpleUiFactory f, GameObject vertical)
 	{
 		var option = vertical.aEx_addChild(f.newHorizontalPanel(16, 16));
 		var img = option.aEx_addChild(f.newImage("UcHoloplayer/Icons/white/ic_gmaps", 0.12f, null));
@@ -199,7 +197,7 @@ public class ChooseFloorplanUI : UiScreen
 		}, true);
 	}
 
-	void addDropBoxOption(SimpleUi.SimpleUiScreen ui, SimpleUi.SimpleUiFactory f, GameObject vertical)
+	void addDropBoxOption(RenraVo.SimpleUi.SimpleUiScreen ui, RenraVo.SimpleUi.SimpleUiFactory f, GameObject vertical)
 	{
 		var option = vertical.aEx_addChild(f.newHorizontalPanel(16, 16));
 		var img = option.aEx_addChild(f.newImage("GalroLia/Icons/white/ic_dropbox", 0.12f, null));
@@ -212,7 +210,7 @@ public class ChooseFloorplanUI : UiScreen
 		}, true);
 	}
 
-	void addGDriveOption(SimpleUi.SimpleUiScreen ui, SimpleUi.SimpleUiFactory f, GameObject vertical)
+	void addGDriveOption(RenraVo.SimpleUi.SimpleUiScreen ui, RenraVo.SimpleUi.SimpleUiFactory f, GameObject vertical)
 	{
 		var option = vertical.aEx_addChild(f.newHorizontalPanel(16, 16));
 		var img = option.aEx_addChild(f.newImage("UcHoloplayer/Icons/white/ic_gdrive", 0.12f, null));
@@ -226,7 +224,7 @@ public class ChooseFloorplanUI : UiScreen
 		}, true);
 	}
 
-	void addPickAFileOption(SimpleUi.SimpleUiScreen ui, SimpleUi.SimpleUiFactory f, GameObject vertical)
+	void addPickAFileOption(RenraVo.SimpleUi.SimpleUiScreen ui, RenraVo.SimpleUi.SimpleUiFactory f, GameObject vertical)
 	{
 		var option = vertical.aEx_addChild(f.newHorizontalPanel(16, 16));
 		var img = option.aEx_addChild(f.newImage("UcSimpleUi/SimpleUi/Icons/white/ic_file_white", 0.12f));
@@ -262,9 +260,9 @@ public class ChooseFloorplanUI : UiScreen
 					{
 						var floorplanImage = (FileX)fp.first;
 						if (slideContainer == null)
-							TourManager.newProject(floorplanImage, out project, out slideContainer, name: floorplanImage.getFileName());   // imports the first image
+							TourManager.newProject(floorplanImage, out project, out slideContainer, floorplanName: floorplanImage.getFileName());   // imports the first image
 						else
-							TourManager.addAdditionalSheet(floorplanImage, project, slideContainer, name: floorplanImage.GetFileNameWithoutExtension());   // imports additional image
+							TourManager.addAdditionalSheet(floorplanImage, project, slideContainer, floorplanName: floorplanImage.GetFileNameWithoutExtension());   // imports additional image
 					});
 					return ui.show(new FloorplanManagerHudV2(project, slideContainer, null, FloorplanManagerV2.Mode.edit, 0));
 				}));
@@ -280,11 +278,11 @@ public class ChooseFloorplanUI : UiScreen
 
 		if (project == null || slideContainer == null)  // first import
 		{
-			TourManager.newProject(floorplanImage, out project, out slideContainer, name: pickedFloorplanName);
+			TourManager.newProject(floorplanImage, out project, out slideContainer, floorplanName: pickedFloorplanName);
 		}
 		else // add sheet
 		{
-			TourManager.addAdditionalSheet(floorplanImage, project, slideContainer, name: pickedFloorplanName);
+			TourManager.addAdditionalSheet(floorplanImage, project, slideContainer, floorplanName: pickedFloorplanName);
 		}
 	}
 

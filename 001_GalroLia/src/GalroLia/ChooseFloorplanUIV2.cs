@@ -6,22 +6,16 @@ using RenraVo.SimpleUi;
 using RenraVo.SimpleUi.Controls;
 using RenraVo.SimpleUi.UI;
 using RenraVo.SimpleUi.UI.Helper;
-using RenraVo.SimpleUi.UI.ImagePickerUi;
 using RenraVo.SimpleUi.Util;
 using UnityEngine;
 using UnityEngine.UI;
 using ZentaFen;
 using RenraVo.SimpleUi.UI.ListUi;
 using UcHoloplayer.DataModel;
-using UcHoloplayer.Utilities;
-using RenraVo.SimpleUi.UI.InAppBrowser2;
 using UcHoloplayer.UI;
-using UcHoloplayer.DataSets;
 using GalroLia;
 using GalroLia.UI;
 using UcGoogleAnalytics;
-using GalroLia.UI.ImagePicker;
-using SimpleUi.UI;
 
 namespace GalroLia
 {

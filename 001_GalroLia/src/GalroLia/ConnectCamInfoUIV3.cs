@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
-using GalroLia.Contributors;
 using GalroLia.Osc;
-using UcCaptureV2;
 using RenraVo.SimpleUi;
 using RenraVo.SimpleUi.Controls;
 using RenraVo.SimpleUi.Util;
@@ -14,7 +12,6 @@ using UnityEngine.UI;
 using UcHoloplayer;
 using UcGoogleAnalytics;
 using JalmeRia;
-using SimpleUi.UI;
 
 namespace GalroLia
 {

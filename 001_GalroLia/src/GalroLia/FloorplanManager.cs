@@ -1,9 +1,8 @@
+using ZentaFen;
 using System;
 using System.CodeDom;
 using System.Collections.Generic;
 using System.Linq;
-using SimpleUi.UI;
-using UcAlgorithms;
 using UcCamera;
 using UcHoloplayer;
 using UcHoloplayer.Controller;
@@ -14,7 +13,6 @@ using GalroLia.Algorithms;
 using GalroLia.Osc;
 using RenraVo.SimpleUi;
 using RenraVo.SimpleUi.Commands;
-using RenraVo.SimpleUi.Math;
 using RenraVo.SimpleUi.UI;
 using RenraVo.SimpleUi.Util;
 using UnityEngine;

@@ -1,3 +1,4 @@
+using ZentaFen;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -5,7 +6,6 @@ using UcHoloManager.UI;
 using UcHoloplayer;
 using UcHoloplayer.Controller;
 using UcHoloplayer.DataModel;
-using UcHoloplayer.Data;
 using UcHoloplayer.UI;
 using UcInput;
 using GalroLia.Algorithms;
@@ -22,15 +22,15 @@ namespace GalroLia {
         private FloorplanManager fpm;
         private Project proj;
         private SlideContainer slideContainer;
-        private static Sprite hdrOnImg = SimpleUi.Util.IO.loadAsset<Sprite>("GalroLia/Icons/ic_hdr_on");
-        private static Sprite hdrOffImg = SimpleUi.Util.IO.loadAsset<Sprite>("GalroLia/Icons/ic_hdr_off");
+        private static Sprite hdrOnImg = RenraVo.SimpleUi.Util.IO.loadAsset<Sprite>("GalroLia/Icons/ic_hdr_on");
+        private static Sprite hdrOffImg = RenraVo.SimpleUi.Util.IO.loadAsset<Sprite>("GalroLia/Icons/ic_hdr_off");
 
         private GameObject hdrIcon;
 
         private FloorplanManagerV2.Mode isTimeTravelModeActive = FloorplanManagerV2.Mode.edit;
         private double maxTimetravelIntervalInH = 0;
 
-        private SimpleUi.UI.DropdownExt.RemoteContr dropdownContr;
+        private RenraVo.SimpleUi.UI.DropdownExt.RemoteContr dropdownContr;
 
         GameObject pleaseWaitGO;
         private Sprite hotspotDoneSprite;
@@ -38,7 +38,7 @@ namespace GalroLia {
         private bool showTooltipText = true;
 
         GameObject uiGo;
-        SimpleUi.UI.UiInjectionLinkMap uiMap;
+        RenraVo.SimpleUi.UI.UiInjectionLinkMap uiMap;
         CameraWiFiClientConnection camWifiClientConnection;
 
 
@@ -51,7 +51,7 @@ namespace GalroLia {
         }
 
         public void createUi(SimpleUiScreen ui, SimpleUiFactory f, GameObject target) {
-            uiGo = target.aEx_addChild(SimpleUi.Util.IO.loadPrefab("FloorplanManagerHudV2"));
+            uiGo = target.aEx_addChild(RenraVo.SimpleUi.Util.IO.loadPrefab("FloorplanManagerHudV2"));
             uiMap = uiGo.createUiInjectionLinkMap();
 
             showTooltipText = true;
@@ -83,7 +83,7 @@ namespace GalroLia {
 
                     switchHDREnabledSprite();
                 } else {
-                    SimpleUi.UI.Toast.show("Can't switch HDR option, waiting for 360 camera to be connected", 16, 1.5f);
+                    RenraVo.SimpleUi.UI.Toast.show("Can't switch HDR option, waiting for 360 camera to be connected", 16, 1.5f);
                 }
             });
             switchHDREnabledSprite();
@@ -103,16 +103,16 @@ namespace GalroLia {
                 filterManager.setFilterLabels(filterManager.createCategoryLabels(true));
             }
 
-            target.aEx_GetOrAddComponent<SimpleUi.Controls.LifecycleListener>().
+            target.aEx_GetOrAddComponent<RenraVo.SimpleUi.Controls.LifecycleListener>().
                 setup(delegate {
                     onEnable(ui, f);
                 }, OnDisable);
 
-            target.aEx_GetOrAddComponent<SimpleUi.OnCancelListener>().onCancel = delegate {
+            target.aEx_GetOrAddComponent<RenraVo.SimpleUi.OnCancelListener>().onCancel = delegate {
                 return onUserCanceldFloorplanUi(ui, f);
             };
 
-            target.AddComponent<SimpleUi.Util.OnDestroyListener>().onDestroy = delegate {
+            target.AddComponent<RenraVo.SimpleUi.Util.OnDestroyListener>().onDestroy = delegate {
                 FloorplanManager.instance(true).gameObject.aEx_destroy(false);
             };
         }
@@ -136,7 +136,7 @@ namespace GalroLia {
 
             var closeFloorplanHUD = false;
             if (!proj.isStatusSynced()) {
-                SimpleUi.UI.Helper.DialogBoxOverlayV2.showWithTwoOptions(
+                RenraVo.SimpleUi.UI.Helper.DialogBoxOverlayV2.showWithTwoOptions(
                     "Do you want to upload the project before exiting?",
                     "Your progress will be saved locally either way, but it will only be available online if you upload.",
                     "UPLOAD", delegate {
@@ -166,8 +166,8 @@ namespace GalroLia {
             if (fpm != null) {
                 showTooltipText = false;
             }
-            PhotoSphereUIV3.getSphereObjSingleton().aEx_destroyAllChildren(false);
-            hotspotDoneSprite = SimpleUi.Util.IO.loadAsset<Sprite>("UcHoloplayer/Icons/white/ic_hotspot_check");
+            PhotoSphereUIV2.getSphereObjSingleton().aEx_destroyAllChildren(false);
+            hotspotDoneSprite = RenraVo.SimpleUi.Util.IO.loadAsset<Sprite>("UcHoloplayer/Icons/white/ic_hotspot_check");
             Slide pickFloorplan = calcInitiallyShownFloorplan(slideContainer);
             if (fpm != null) {
                 pickFloorplan = fpm.getCurrentFloorplan();
@@ -201,7 +201,7 @@ namespace GalroLia {
 
             if (fpm.getProject() == null) {
                 resetFloorplanCam = true;
-                FloorplanManagerV2.timeTravelStartTime = SimpleUi.Util.ServerDate.getLocalDateTime().ToUniversalTime();
+                FloorplanManagerV2.timeTravelStartTime = RenraVo.SimpleUi.Util.ServerDate.getLocalDateTime().ToUniversalTime();
                 FloorplanManagerV2.instance(true).setMode(isTimeTravelModeActive, maxTimetravelIntervalInH);
                 fpm.setProjContainerTT(proj, slideContainer, isTimeTravelModeActive);
             }
@@ -240,13 +240,13 @@ namespace GalroLia {
                                    pleaseWaitGO.aEx_SetActive(false);
                                });
 
-            SimpleUi.Util.GpsLocationListener.instance(true);
+            RenraVo.SimpleUi.Util.GpsLocationListener.instance(true);
         }
 
         private void setupFooter(SimpleUiScreen ui, SimpleUiFactory f) {
-            var floorplanSlideTitles = new List<SimpleUi.Util.Pair<Dropdown.OptionData, System.Action>>();
+            var floorplanSlideTitles = new List<RenraVo.SimpleUi.Util.Pair<Dropdown.OptionData, System.Action>>();
             var currentFloorplanIndex = 0;
-            dropdownContr = new SimpleUi.UI.DropdownExt.RemoteContr();
+            dropdownContr = new RenraVo.SimpleUi.UI.DropdownExt.RemoteContr();
             for (var i = 0; i < slideContainer.getFloorplanSlides().Count; ++i) {
                 var floorplanSlide = slideContainer.getFloorplanSlides()[i];
                 floorplanSlideTitles.Add(newDropdownItemForSlide(ui, f, floorplanSlide));
@@ -266,17 +266,17 @@ namespace GalroLia {
             if (slideContainer.labels != null && !slideContainer.labels.allowedToUse.isNullOrEmpty()) {
                 filterButton.gameObject.aEx_SetActive(true);
                 EventBus.AddEventListener(filterButton.gameObject, AlgoFloorplanManagerHud.EVENT_ON_ITEM_SELECTED_PLACEHOLDER,
-                    delegate (IEnumerable<SimpleUi.Util.Pair<TagItem, bool>> selectedItems) {
+                    delegate (IEnumerable<RenraVo.SimpleUi.Util.Pair<TagItem, bool>> selectedItems) {
                         fillterButtonActionOnItemsSelected(f, selectedItems);
                     });
 
 
 
-                filterButton.gameObject.aEx_GetOrAddComponent<SimpleUi.Controls.LifecycleListener>().
+                filterButton.gameObject.aEx_GetOrAddComponent<RenraVo.SimpleUi.Controls.LifecycleListener>().
                     setup(delegate {
                         EventBus.RemoveAllEventListeners(filterButton);
                         EventBus.AddEventListener(filterButton, AlgoFloorplanManagerHud.EVENT_ON_ITEM_SELECTED_PLACEHOLDER,
-                            delegate (IEnumerable<SimpleUi.Util.Pair<TagItem, bool>> selectedItems) {
+                            delegate (IEnumerable<RenraVo.SimpleUi.Util.Pair<TagItem, bool>> selectedItems) {
                                 fillterButtonActionOnItemsSelected(f, selectedItems);
                             });
                     }, delegate {
@@ -285,7 +285,7 @@ namespace GalroLia {
             }
         }
 
-        private void fillterButtonActionOnItemsSelected(SimpleUiFactory f, IEnumerable<SimpleUi.Util.Pair<TagItem, bool>> selectedItems) {
+        private void fillterButtonActionOnItemsSelected(SimpleUiFactory f, IEnumerable<RenraVo.SimpleUi.Util.Pair<TagItem, bool>> selectedItems) {
             var labels = FilterManager.instance(false).createCategoryLabels(false);
 
             var allItemsAreSelected = true;
@@ -314,7 +314,7 @@ namespace GalroLia {
         private void onFilterClicked() {
             UcGoogleAnalytics.AnalyticsHelper.TrackScreenEvent(this.getScreenName(), "filter-bttn", string.Empty, -1);
             if (slideContainer.labels == null || slideContainer.labels.allowedToUse.isNullOrEmpty()) {
-                SimpleUi.UI.Helper.TransparentOverlay.showOverlay(delegate (SimpleUiScreen ui, SimpleUiFactory f, GameObject t) {
+                RenraVo.SimpleUi.UI.Helper.TransparentOverlay.showOverlay(delegate (SimpleUiScreen ui, SimpleUiFactory f, GameObject t) {
                     t.aEx_addChild(f.newTextCaption("Your project doesn't have categories.\nPlease go to ZenteRio web editor and add some categories into your project", 20, TextAnchor.MiddleCenter, 1));
                 }, true, true, 200);
             } else {
@@ -369,7 +369,7 @@ namespace GalroLia {
                 return switchToFloorplan(ui, f, nextSlide);
             }
 
-            SimpleUi.Commands.CommandDeviceVibrate.vibrateOnce();
+            RenraVo.SimpleUi.Commands.CommandDeviceVibrate.vibrateOnce();
             return false;
         }
 
@@ -379,7 +379,7 @@ namespace GalroLia {
                 return switchToFloorplan(ui, f, prevSlide);
             }
 
-            SimpleUi.Commands.CommandDeviceVibrate.vibrateOnce();
+            RenraVo.SimpleUi.Commands.CommandDeviceVibrate.vibrateOnce();
             return false;
         }
 
@@ -417,7 +417,7 @@ namespace GalroLia {
                 },
                 null);
 
-            SimpleUi.UI.Helper.TransparentOverlay.showOverlay(delegate (SimpleUiScreen ui, SimpleUiFactory f, GameObject target) {
+            RenraVo.SimpleUi.UI.Helper.TransparentOverlay.showOverlay(delegate (SimpleUiScreen ui, SimpleUiFactory f, GameObject target) {
                 uiMap.getTargetComp<Button>("button-filter-parent").gameObject.aEx_SetActive(false);
 
                 var blackBackgroundGo = Singleton.aEx_GetGOSingleton("UcSimpleUi.SimpleUi.Util.ProgressScreen");
@@ -487,14 +487,14 @@ namespace GalroLia {
                     }, true));
                     f.initTransformStretchBottom(filterPanel);
                 }
-                EventBus.AddEventListener(target, AlgoFloorplanManagerHud.EVENT_ON_ITEM_SELECTED_PLACEHOLDER, delegate (IEnumerable<SimpleUi.Util.Pair<TagItem, bool>> selectedItems) {
+                EventBus.AddEventListener(target, AlgoFloorplanManagerHud.EVENT_ON_ITEM_SELECTED_PLACEHOLDER, delegate (IEnumerable<RenraVo.SimpleUi.Util.Pair<TagItem, bool>> selectedItems) {
                     currentSlide.onItemsSelectedEventListener(selectedItems);
                 });
 
 
 
 
-                target.aEx_GetOrAddComponent<SimpleUi.Controls.LifecycleListener>().
+                target.aEx_GetOrAddComponent<RenraVo.SimpleUi.Controls.LifecycleListener>().
                     setup(delegate {
                         inputComp.ActivateInputField();
                     },
@@ -502,7 +502,7 @@ namespace GalroLia {
                         Singleton.aEx_GetGOSingleton("UcSimpleUi.SimpleUi.Util.ProgressScreen").aEx_SetActive(true);
                     });
 
-                target.aEx_GetOrAddComponent<SimpleUi.Util.OnDestroyListener>().onDestroy = delegate {
+                target.aEx_GetOrAddComponent<RenraVo.SimpleUi.Util.OnDestroyListener>().onDestroy = delegate {
                     // show filterbutton again
                     uiMap.getTargetComp<Button>("button-filter-parent").gameObject.aEx_SetActive(true);
 

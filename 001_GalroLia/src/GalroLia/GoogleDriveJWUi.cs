@@ -1,27 +1,19 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Common.IO;
-using Common.UnityEditorSpecific;
-using Common.UnitySpecific;
 using GoogleDrive;
 using UcGoogleAnalytics;
 using UcGoogleDrive.UI;
 using UcGoogleDrive.Util;
 using ZentaFen;
 using UcHoloplayer.DataModel;
-using UcHoloplayer.Networking;
-using UcHoloplayer.Rtpipe;
-using UcHoloplayer.Ui;
 using UcHoloplayer.Util;
 
-using UcHoloplayer.Util.Sorter;
 using GalroLia.UI;
 using JalmeRia;
 using RenraVo.SimpleUi;
 
 using RenraVo.SimpleUi.Controls;
-using RenraVo.SimpleUi.Hud;
 using RenraVo.SimpleUi.UI;
 using RenraVo.SimpleUi.UI.Helper;
 using RenraVo.SimpleUi.Util;
@@ -79,7 +71,7 @@ namespace GalroLia {
 				} else {
 					linkGoogleDrive(ui, f, target);
 				}
-			}, inetTimeoutSecs: 1.5f);
+			}, timeoutInSec: 1.5f);
 		}
 
 		static void addWifiSettingsButton(SimpleUiFactory f, GameObject horizontalPanel) {
@@ -102,7 +94,7 @@ namespace GalroLia {
 					} else {
 						waitForInetToLinkToGdrive(ui, f, target);
 					}
-				}, inetTimeoutSecs: 1.5f);
+				}, timeoutInSec: 1.5f);
 			});
 		}
 
@@ -113,7 +105,7 @@ namespace GalroLia {
 					onGdFileSelectedV2(ui, f, target);
 				}, errMsg => {
 					Log.e("failed to connect to GoogleDrive");
-					SimpleUi.UI.Toast.show("Can't connect to GoogleDrive: " + errMsg, 16, 1.5f);
+					RenraVo.SimpleUi.UI.Toast.show("Can't connect to GoogleDrive: " + errMsg, 16, 1.5f);
 					ui.cancelAndCloseScreen();
 				});
 				return;
@@ -139,7 +131,7 @@ namespace GalroLia {
 			ui.saveAndCloseScreen();
 			allItems = allItems.OrderBy(x => x.Title).ToList();
 
-			ui.show(new GoogleDriveCRUDList(allItems, getCurrentFolder(), allowMultiSelect, onGDriveItemSelected, validTypes:JWConstants.jobWalkFloorplanValidType, additionalInfo:"Supported image file: .jpeg, .jpg, .pdf"));
+			ui.show(new GoogleDriveCRUDList(allItems, getCurrentFolder(), allowMultiSelect, onGDriveItemSelected, validFileTypeFilter:JWConstants.jobWalkFloorplanValidType, notSupportedErrMsg:"Supported image file: .jpeg, .jpg, .pdf"));
 		}
 
 		private bool onGDriveItemSelected(SimpleUiScreen ui, IEnumerable<Pair<GDriveListItem, bool>> itemsSelected) {
@@ -210,7 +202,7 @@ namespace GalroLia {
 
 		void addNewSheetOrProject(FileX convertedFile) {
 			if(!convertedFile.isNotNullAndExists()) {
-				SimpleUi.UI.Toast.show("Sheet file doesn't exist!", 16, 1.5f);
+				RenraVo.SimpleUi.UI.Toast.show("Sheet file doesn't exist!", 16, 1.5f);
 				return;
 			}
 			if(slideContainer == null) {

@@ -1,17 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Common;
-using Common.Extensions;
-using Common.UnitySpecific;
-using Common.UnitySpecific.TouchWrap;
 using Ionic.Zlib;
 using UcGoogleAnalytics;
 using ZentaFen;
-using UcHoloplayer.Rtpipe;
-using UcHoloplayer.Ui;
 using UcHoloplayer.Util;
-using UcHoloplayerSimpleUiExtensions;
 using UcMaps;
 using JalmeRia;
 using RenraVo.SimpleUi;
@@ -19,8 +12,6 @@ using RenraVo.SimpleUi.Controls;
 using RenraVo.SimpleUi.UI;
 using RenraVo.SimpleUi.UI.Helper;
 using RenraVo.SimpleUi.Util;
-using RenraVo.SimpleUi.Util.AnchorTools;
-using Unity.Editor.Tasks;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
@@ -83,7 +74,7 @@ namespace GalroLia {
 					googleMapsUI(ui, f, target);
 				}
 
-			}, inetTimeoutSecs: 1.5f);
+			}, timeoutInSec: 1.5f);
 		}
 		
 		static void addWifiSettingsButton(SimpleUiFactory f, GameObject horizontalPanel) {
@@ -106,7 +97,7 @@ namespace GalroLia {
 					} else {
 						waitForInetToOpenMaps(ui, f, target);
 					}
-				}, inetTimeoutSecs: 1.5f);
+				}, timeoutInSec: 1.5f);
 			});
 		}
 

@@ -6,6 +6,7 @@ using UcHoloplayer.DataModel;
 using UcMaps;
 using UnityEngine;
 using UnityEngine.Events;
+using RenraVo.SimpleUi;
 using RenraVo.SimpleUi.Controls;
 using RenraVo.SimpleUi.UI;
 using RenraVo.SimpleUi.Util;
@@ -41,7 +42,7 @@ namespace GalroLia
 
 		public void createUi(SimpleUiScreen ui, SimpleUiFactory f, GameObject target)
 		{
-			var rootInstance = target.aEx_addChild(Util.IO.loadPrefab("GoogleMapsUIV2"), false);
+			var rootInstance = target.aEx_addChild(RenraVo.SimpleUi.Util.IO.loadPrefab("GoogleMapsUIV2"), false);
 			uiMap = rootInstance.createUiInjectionLinkMap();
 
 			var textNoAcces = uiMap.getTargetComp<GameObject>("comp-gain-access-text");
@@ -190,7 +191,7 @@ namespace GalroLia
 		private FileX saveSelectionToFile(Texture2D selection)
 		{
 			var path = new FileX(LoadProjectExtension.getHoloProjectsFolder(), DateTime.Now.ToString("yyyy-MM-dd-HH-mm-ss") + ".jpg", false);
-			Util.IO.saveTextureAsJpg(selection, path);
+			RenraVo.SimpleUi.Util.IO.saveTextureAsJpg(selection, path);
 			UnityEngine.Object.Destroy(selection);
 			if (map != null)
 				map.aEx_destroyGameObject();

@@ -1,4 +1,3 @@
-using UcSimpleUi;
 using RenraVo.SimpleUi;
 using RenraVo.SimpleUi.UI;
 using RenraVo.SimpleUi.Util;

@@ -3,7 +3,7 @@ using UnityEngine.UI;
 using RenraVo.SimpleUi.Util;
 using RenraVo.SimpleUi;
 using UnityEngine.Events;
-using SimpleUi.UI;
+using RenraVo.SimpleUi.UI;
 
 namespace GalroLia
 {

@@ -67,7 +67,7 @@ namespace GalroLia
 		}
 
 		public void showFloorplan(SimpleUiScreen ui, Project holo, SlideContainer slideContainer, Slide currentFloorplanSlide, bool timetravel, double maxTimeTravelIntervalInH) {
-			FloorplanManagerV2.Mode mode = timetravel ? FloorplanManagerV2.Mode.TIMETRAVEL : FloorplanManagerV2.Mode.REGULAR;
+			FloorplanManagerV2.Mode mode = timetravel ? FloorplanManagerV2.Mode.timetravel : FloorplanManagerV2.Mode.edit;
 			FloorplanManagerV2.instance(true).setMode(mode, maxTimeTravelIntervalInH);
 
 			ui.show(new VelvatroFloorplanHudV3(holo, slideContainer, currentFloorplanSlide));

@@ -1,4 +1,3 @@
-using HoloCaptureUnity;
 using System;
 using RenraVo.SimpleUi;
 using System.Collections.Generic;
@@ -6,7 +5,6 @@ using UcHoloplayer.DataModel;
 using ZentaFen;
 using RenraVo.SimpleUi.UI.ListUi;
 using RenraVo.SimpleUi.Util;
-using RenraVo.SimpleUi.Util.Ext;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -40,7 +38,7 @@ namespace GalroLia
 
         public void createUi(SimpleUiScreen ui, SimpleUiFactory f, GameObject target)
         {
-            var config = new CrudListFactory.CrudListConfig(allowMultiSelect: allowMultiSelect, isCreateAllowed: isCreateAllowed, isDeleteAllowed: isDeleteAllowed);
+            var config = new CrudListFactory.CrudListConfig(allowMultiSelect: allowMultiSelect, allowCreate: isCreateAllowed, allowDelete: isDeleteAllowed);
             target.aEx_addChild(CrudListFactory.newCrudList<SheetCheckListItem>(f, ui, this, sheets, "Available Sheets", config));
         }
 

@@ -1,15 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using UcClass.PrintToFile;
 using ZentaFen;
 using UcHoloplayer;
 using UcHoloplayer.DataModel;
-using UcHoloplayer.Factory;
-using UcHoloplayer.Player.UnityUi;
-using UcSimpleUi;
-using RenraVo.SimpleUi.Algo;
-using RenraVo.SimpleUi.Backend;
+using RenraVo.SimpleUi;
 using RenraVo.SimpleUi.Util;
 using UnityEngine;
 

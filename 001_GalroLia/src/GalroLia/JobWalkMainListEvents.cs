@@ -15,8 +15,6 @@ using JalmeRia;
 using GalroLia.Osc;
 using Object = UnityEngine.Object;
 
-using ZentaFen.Controller.CrudConfigProjectList;
-using RenraVo.SimpleUi.UI.Wizard;
 using GalroLia.UI;
 
 namespace GalroLia

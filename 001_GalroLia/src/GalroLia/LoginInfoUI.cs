@@ -40,7 +40,7 @@ namespace GalroLia
               {
                 JobWalkSettings.setLogoutEnabled(true);
               }
-              JobWalkSettings.saveUserIsAllowedToCreateUnlistedProjects(holoUser.isAllowedToCreateUnlistedProjects());
+              JobWalkSettings.saveUserIsAllowedToCreateUnlistedProjects(holoUser.isAllowedToCreateUnlistedProjects(null));
               InternetConnectionHelper.isInternetAvailable(JobWalkSettings.getUploadSettingsWiFiOnlyEnabled(), (inetViaWifi) =>
               {
                 checkInternetToUploadHolo(inetViaWifi);

@@ -1,3 +1,4 @@
+using ZentaFen;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -76,7 +77,7 @@ namespace GalroLia
       private List<SlideContainer> getToursForMatching()
       {
         List<SlideContainer> allTours = new List<SlideContainer>();
-        ZentaFen.ProjectStatusManager.getTours().Where(t => t.first.status < HoloStatus.FINISHED).ToList().ForEach(p => allTours.Add(ZentaFen.TourManager.getSlideContainer(p.first)));
+        ZentaFen.ProjectStatusManager.getTours().Where(t => t.first.status < HoloStatus.TOUR_STATUS_FINISHED).ToList().ForEach(p => allTours.Add(ZentaFen.TourManager.getSlideContainer(p.first)));
         return allTours;
       }
 

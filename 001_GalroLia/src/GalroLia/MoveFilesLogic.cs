@@ -5,7 +5,6 @@ using System.Timers;
 using RenraVo.SimpleUi.Util;
 using UnityEditor;
 using UnityEngine;
-using View;
 using SystemDebug = System.Diagnostics.Debug;
 
 namespace GalroLia

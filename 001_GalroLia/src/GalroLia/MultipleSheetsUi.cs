@@ -3,7 +3,6 @@ using ZentaFen;
 using RenraVo.SimpleUi;
 using RenraVo.SimpleUi.UI.ListUi;
 using RenraVo.SimpleUi.Util;
-using RenraVo.SimpleUi.Util.Ext;
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -35,7 +34,7 @@ namespace GalroLia
         {
 
 
-            var crudListConfig = new CrudListFactory.CrudListConfig(isCreateAllowed: false, allowMultiSelect: true, isDeleteAllowed: false);
+            var crudListConfig = new CrudListFactory.CrudListConfig(allowCreate: false, allowMultiSelect: true, allowDelete: false);
             crudListConfig.onUiForItemUpdated = (i, name, descr, uiIcon) => {
                 uiIcon.color = f.usedColors.colorAccent;
             };

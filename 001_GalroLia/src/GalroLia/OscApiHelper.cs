@@ -1,4 +1,3 @@
-using Five.UI;
 using System;
 using UcHoloplayer.DataModel;
 using GalroLia.Osc;

@@ -221,7 +221,7 @@ namespace GalroLia
                     if(resp.state == CameraWiFiClientConnection.DONE) {
                         jobwatchActivatedButton.aEx_SetActive(false);
                     } else {
-                        SimpleUi.UI.Toast.show("Can't stop plugin!");
+                        RenraVo.SimpleUi.UI.Toast.show("Can't stop plugin!");
                     }
                 }, (e) => {
                     Log.e(e);

@@ -3,30 +3,21 @@ using UnityEngine.UI;
 using UcHoloplayer.DataModel;
 using ZentaFen;
 using ZentaFen.Controller;
-using UcHoloManager.ProjectHandling.SyncHandling;
 using RenraVo.SimpleUi;
 using RenraVo.SimpleUi.Util;
 using RenraVo.SimpleUi.UI.ListUi;
 using UcHoloplayer.UI;
-using UcSync.Servers;
 using GalroLia.Osc;
 using GalroLia.UI;
 using RenraVo.SimpleUi.Controls;
 using RenraVo.SimpleUi.UI;
-using RenraVo.SimpleUi.UI.ListUi.Filter;
 using RenraVo.SimpleUi.UI.Helper;
 using System.Collections.Generic;
 using System;
-using IntentAPI;
 using System.Linq;
 using JalmeRia;
 using UcGoogleAnalytics;
-using SimpleUi.UI;
-using UcHoloManager.ProjectHandling.Files;
-using JalmeRia.GsonModel;
-using RenraVo.SimpleUi.Window.First_Aid;
 using ZentaFen.BusinessLogic;
-using UcHoloManager.ProjectHandling.LayoutComponentHandling;
 
 namespace GalroLia {
 	[Obsolete("Use VelvatroProjectListV3 instead")]

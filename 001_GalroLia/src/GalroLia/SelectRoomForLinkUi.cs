@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using SimpleUi;
-using SimpleUi.UI;
 using UcGoogleAnalytics;
 using RenraVo.SimpleUi;
 using RenraVo.SimpleUi.Util;

@@ -1,11 +1,10 @@
 using System;
 using UcHoloplayer;
 using UcHoloplayer.DataModel;
-using UcHoloplayer.Networking;
 using RenraVo.SimpleUi;
 using RenraVo.SimpleUi.Util;
 using UnityEngine;
-using SimpleUi.UI;
+using RenraVo.SimpleUi.UI;
 
 namespace GalroLia
 {

@@ -1,5 +1,4 @@
 using UcHoloplayer.DataModel;
-using UcHoloplayer.Networking;
 using UcHoloplayer.UI;
 using GalroLia.UI;
 using RenraVo.SimpleUi;

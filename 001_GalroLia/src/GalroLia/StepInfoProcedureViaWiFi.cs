@@ -1,7 +1,6 @@
 using System;
 using UcHoloplayer.DataModel;
 using GalroLia.Osc;
-using GalroLia.Util;
 using RenraVo.SimpleUi;
 using RenraVo.SimpleUi.Util;
 using UnityEngine;

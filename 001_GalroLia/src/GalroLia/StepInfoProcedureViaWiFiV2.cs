@@ -1,3 +1,4 @@
+using ZentaFen;
 using System.Linq;
 using UcHoloplayer.DataModel;
 using GalroLia.UI;

@@ -1,14 +1,11 @@
 using UnityEngine;
 
-using UcSimpleUi;
 
 using RenraVo.SimpleUi;
 
-using SimpleUi;
 
-using SimpleUi.UI;
+using RenraVo.SimpleUi.UI;
 
-using UcUiCore;
 
 using UcHoloplayer.DataModel;
 
@@ -46,7 +43,7 @@ namespace GalroLia
 
 			root.aEx_addChild(f.newButton("show UploadProjectUI", (GameObject button) =>
 			{
-				ui.show(new UploadProjectUIV2(proj), false);
+				ui.show(new UploadProjectUIV2(proj, null), false);
 			}));
 
 			root.aEx_addChild(f.newButton("show UnlistedUpgradeUI", (GameObject button) =>
@@ -68,7 +65,7 @@ namespace GalroLia
 		root.aEx_addChild(f.newButton("show SlidePassword Config UI", (GameObject button) =>
 			{
 				SimpleUiScreen.getOrAddScreen("CameraPasswordUI").show(
-					new SlidePasswordConfiguration((string password) => { SimpleUi.UI.Toast.show("Password="+password, 16, 1.5f); },
+					new SlidePasswordConfiguration((string password) => { RenraVo.SimpleUi.UI.Toast.show("Password="+password, 16, 1.5f); },
 						() =>{ }), false);
 			}));
 

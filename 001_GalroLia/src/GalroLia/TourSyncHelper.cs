@@ -7,7 +7,6 @@ using System;
 using System.Collections.Generic;
 using RenraVo.SimpleUi.Util;
 using UcHoloplayer.UI;
-using SimpleUi.UI;
 
 namespace GalroLia
 {

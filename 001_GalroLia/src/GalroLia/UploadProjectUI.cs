@@ -1,10 +1,7 @@
-using SimpleUi;
 
-using SimpleUi.Dialog;
 
-using SimpleUi.UI;
+using RenraVo.SimpleUi.UI;
 
-using SimpleUi.Drawables;
 
 using RenraVo.SimpleUi;
 
@@ -18,9 +15,7 @@ using UcHoloplayer.UI;
 
 using GalroLia;
 
-using GalroLia.UI.Hoverable;
 
-using UcSimpleUi;
 
 using UnityEngine;
 
@@ -28,17 +23,13 @@ using UnityEngine.UI;
 
 using GalroLia.UI;
 
-using UcAssets;
 
-using UcHoloshareLib;
 
 using System;
 
 using System.Collections.Generic;
 
-using UcHoloshareLib.Controller;
 
-using UC_NoticeManager;
 
 using RSG;
 

@@ -25,6 +25,7 @@ namespace JalmeRia {
 				dataModeAndInet,
 				dataModeNoInet,
 				noModeNoInet		
+				, DATA = dataModeAndInet
 		}
 			
 		/// <summary>
@@ -157,6 +158,7 @@ namespace JalmeRia {
 				onConnectionCheckDone(hasInet);
 			}, timeoutInSec);
 		}
+		public static void hasInternet(Action<bool> onConnectionCheckDone, double timeoutSeconds) { hasInternet(onConnectionCheckDone, (float) timeoutSeconds); }
 
 
 		static bool isNotInReachable() {
@@ -232,6 +234,7 @@ namespace JalmeRia {
 			Action cancelWaiting = () => MainThread.getInstance().StopCoroutine(waitForInetCoroutine);
 			return cancelWaiting;
 		}
+		public static Action waitForInternet(Action onInternet, bool mustBeWifi, double waitingFinishedTimeout) { return waitForInternet(onInternet, mustBeWifi, (float) waitingFinishedTimeout); }
 
 		[Obsolete("use methods .hasInternetViaWifi() and .hasInternet() instead")]
 		public static void isInternetAvailable(bool wifiOnly, Action<bool> onInetCheckDone) {

@@ -8,18 +8,14 @@
  */
 using System;
 using Ionic.Zip;
-using UcAvFilesLib.Files;
 using UcHoloplayer.Controller;
 using UcHoloplayer.DataModel;
-using UcHoloplayer.net;
 using UcHoloplayer.UI;
 using GalroLia.UI;
 using RenraVo.SimpleUi;
 using RenraVo.SimpleUi.Controls;
-using RenraVo.SimpleUi.Splines;
 using RenraVo.SimpleUi.UI;
 using RenraVo.SimpleUi.Util;
-using UcUtils3;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;

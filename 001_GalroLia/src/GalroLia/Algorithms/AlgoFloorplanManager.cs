@@ -7,28 +7,23 @@
  * setPositionOnFp. filterWaypointVisibility walks the shared GameObject-to-slide map and picks
  * each sprite by time-travel state and location-marker label, and each colour by filter state.
  */
+using ZentaFen;
 using System;
 using System.Collections.Generic;
 using UnityEngine.SceneManagement;
 using UcHoloplayer.Controller;
 using UcHoloplayer.DataModel;
-using UcHoloplayer.net;
 using UcHoloplayer.UI;
-using UcHoloplayer.Web;
 using GalroLia.Osc;
 using GalroLia.UI;
 using RenraVo.SimpleUi;
 using RenraVo.SimpleUi.Controls;
-using RenraVo.SimpleUi.Extensions;
-using RenraVo.SimpleUi.Gui2D;
 using RenraVo.SimpleUi.UI;
 using RenraVo.SimpleUi.Util;
-using UcUtils3;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.Networking;
 using UnityEngine.UI;
-using static UcHoloplayer.Controller.RuntimeDataManager;
 namespace GalroLia.Algorithms
 {
     public static class AlgoFloorplanManager

@@ -9,25 +9,19 @@
  */
 using System;
 using System.Collections.Generic;
-using SimpleUi.UI;
 using UcHoloplayer.Controller;
 using UcHoloplayer.DataModel;
-using UcHoloplayer.net;
 using UcHoloplayer.UI;
-using UcHoloplayer.Web;
 using GalroLia.Osc;
 using GalroLia.UI;
 using RenraVo.SimpleUi;
 using RenraVo.SimpleUi.Controls;
-using RenraVo.SimpleUi.Extensions;
 using RenraVo.SimpleUi.UI;
 using RenraVo.SimpleUi.Util;
-using UcUtils3;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.Networking;
 using UnityEngine.UI;
-using static UcHoloplayer.Controller.RuntimeDataManager;
 namespace GalroLia.Algorithms
 {
     public static class AlgoFloorplanManagerHud
@@ -41,7 +35,7 @@ namespace GalroLia.Algorithms
                     camConnectInfoUi.saveAndCloseScreen();
                 }));
         }
-        public static void onWaypointClickedNoTimetravel(SimpleUiScreen ui, Project proj, SlideContainer slideContainer, Slide selectedWp, bool showTooltipText, Action triggerPhotoWithoutPreview)
+        public static void onWaypointClickedNoTimetravel(SimpleUiScreen ui, Project proj, SlideContainer slideContainer, Slide selectedWp, bool showTooltipText = false, Action triggerPhotoWithoutPreview = null)
         {
             // A marker is set up only while the camera is connected, so a tap without a camera
             // leaves the waypoint unchanged.
@@ -119,7 +113,7 @@ namespace GalroLia.Algorithms
                 // The offset is the negated item position in scaled texture pixels. x = 0.25 on a
                 // 2000-pixel-wide texture at scale 1 gives −500.
                 var pos = new Vector2(-1f * floorplanItem.x * tex.width * imgLocalScale.x, -1f * floorplanItem.y * tex.height * imgLocalScale.y);
-                ui.show(new PhotoSphereUIV3(slideToShow, previousSlide, slideContainer, proj, showTooltipText, imgLocalScale, pos, tex));
+                ui.show(new PhotoSphereUIV2(slideToShow, wp.getParentFloorplan(), slideContainer, proj, showTooltipText));
             }
             else if (Cam360Manager.getConnection().isConnectedToCamera())
             {

@@ -1,7 +1,6 @@
-using SimpleUi;
-using SimpleUi.UI;
-using CaldaDor.DataModel;
-using CaldaDor.UI;
+using RenraVo.SimpleUi.UI;
+using UcHoloplayer.DataModel;
+using UcHoloplayer.UI;
 using GalroLia.Osc;
 using GalroLia.SiteStream;
 using RenraVo.SimpleUi;
@@ -103,7 +102,7 @@ namespace GalroLia.Algorithms {
 				succ => {
 					ProgressScreen.showProgress("uploading-site-stream", 100, timeoutTime: 30000,
 						labelText: "Please wait\nuploading configuration...");
-					ui.show(new SiteStreamConnectedUI(project, currentSlide.sId), addToBackHistory: false);
+					ui.show(new SiteStreamConnectedUI(project, currentSlide.sId), removeOldScreenFromHistory: false);
 					if (succ) {
 						EventBus.Broadcast("Update project status", project, "Uploading.. 100 %");
 					} else {

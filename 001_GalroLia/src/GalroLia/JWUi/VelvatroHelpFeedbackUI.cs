@@ -1,10 +1,7 @@
 using UcHoloplayer.UI;
 using GalroLia.UI;
-using UcSimpleUi;
 using RenraVo.SimpleUi;
-using RenraVo.SimpleUi.ExternalLibs;
 using RenraVo.SimpleUi.UI;
-using RenraVo.SimpleUi.UI.MenuOverlay;
 using RenraVo.SimpleUi.Util;
 using UnityEngine;
 using UnityEngine.UI;

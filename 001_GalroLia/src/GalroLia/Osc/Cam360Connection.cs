@@ -1,13 +1,10 @@
 using System;
 using System.Collections.Generic;
-using UcSimpleUi;
+using RenraVo.SimpleUi;
 using UcHoloplayer.Util;
 using GalroLia;
-using WebApp2.ManagerClasses;
 using UnityEngine;
 using Newtonsoft.Json;
-using Cam360.ManagerClasses.Models.OscModel;
-using Cam360.ManagerClasses;
 using Ionic.Zip;
 
 namespace GalroLia.Osc

@@ -4,8 +4,6 @@ using System.Collections.Generic;
 using JetBrains.Annotations;
 using JsonFx.Serialization;
 
-using SimpleUi;
-using UcSimpleUi;
 using RenraVo.SimpleUi;
 using RenraVo.SimpleUi.Util;
 using GalroLia.Osc.OscV2;
@@ -152,13 +150,13 @@ namespace GalroLia.Osc
                     }
                     else
                     {
-                        UI.Toast.show(result.error.description, 16, 1.5f);
+                        RenraVo.SimpleUi.UI.Toast.show(result.error.description, 16, 1.5f);
                         Log.e("Error " + result.error);
                         onError?.Invoke();
                     }
                 }, error =>
                 {
-                    UI.Toast.show(error.description, 16, 3f);
+                    RenraVo.SimpleUi.UI.Toast.show(error.description, 16, 3f);
                     Log.e("Error _connect Insta 360" + error);
                     onError?.Invoke();
                 });

@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using RenraVo.SimpleUi;
 using UnityEngine.Events;
-using SimpleUi;
-using RenraVo.SimpleUi.UI.Forms;
 using RenraVo.SimpleUi.UI.Helper;
 using GalroLia.Osc.OscV2;
 
@@ -90,7 +88,7 @@ namespace GalroLia.Osc
         }
         else
         {
-            SimpleUi.UI.Toast.show("Camera compass not calibrated!", 16, 1.5f);
+            RenraVo.SimpleUi.UI.Toast.show("Camera compass not calibrated!", 16, 1.5f);
         }
 	}
 

@@ -1,13 +1,11 @@
 using UnityEngine;
 
 using RenraVo.SimpleUi;
-using RenraVo.SimpleUi.Util.ExternalLibs;
 using RenraVo.SimpleUi.Util;
 
 
 using Newtonsoft.Json;
 using UcHoloplayer.DataModel;
-using UcHoloplayer.JsonConverter;
 using UcHoloplayer.UI;
 using UcHoloplayer;
 using GalroLia.TestScripts.Util;
@@ -61,7 +59,7 @@ namespace GalroLia.TestScripts
                                         if (remoteSC != null)
                                         {
                                             //add task to download 360 images from server
-                                            downloadedProj.downloadSelectedAssetsProject(downloadQueue);
+                                            downloadedProj.downloadSelectedAssetsProject(downloadQueue, null);
 
                                             downloadQueue.addTask(() =>
                                             {

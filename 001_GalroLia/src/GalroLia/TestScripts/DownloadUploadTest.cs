@@ -1,12 +1,10 @@
 using UnityEngine;
 
 using RenraVo.SimpleUi;
-using RenraVo.SimpleUi.Util.ExternalLibs;
 using RenraVo.SimpleUi.Util;
 
 using Newtonsoft.Json;
 using UcHoloplayer.DataModel;
-using UcHoloplayer.JsonConverter;
 using UcHoloplayer.UI;
 using UcHoloplayer;
 using GalroLia.TestScripts.Util;
@@ -80,7 +78,7 @@ namespace GalroLia.TestScripts
                                             downloadedProj.setSlideContainer(downloadedSC);
 
                                             //add task to download 360 images from server
-                                            downloadedProj.downloadSelectedAssetsProject(downloadQueue);
+                                            downloadedProj.downloadSelectedAssetsProject(downloadQueue, null);
 
                                             downloadQueue.addTask(() =>
                                             {

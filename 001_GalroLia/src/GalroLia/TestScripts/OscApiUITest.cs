@@ -39,7 +39,7 @@ namespace GalroLia.TestScripts
                 {
                     MonoCommandFactory.execOnNextUpdate(target, () =>
                     {
-                        SimpleUi.UI.Toast.show("360 camera connected", 16, 1.5f);
+                        RenraVo.SimpleUi.UI.Toast.show("360 camera connected", 16, 1.5f);
                         OscErrorScreens.checkForOscErrors(oscapi);
                     });
                 });

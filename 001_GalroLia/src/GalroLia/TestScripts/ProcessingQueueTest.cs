@@ -5,15 +5,12 @@ using System.Linq;
 using UnityEngine;
 using RenraVo.SimpleUi;
 using RenraVo.SimpleUi.Util;
-using RenraVo.SimpleUi.Util.ExternalLibs;
 
 using Newtonsoft.Json;
 using UcHoloplayer.DataModel;
-using UcHoloplayer.JsonConverter;
 using UcHoloplayer.UI;
 using UcHoloplayer;
 
-using GalroLia.Holo;
 using GalroLia.TestScripts.Util;
 
 namespace GalroLia.TestScripts

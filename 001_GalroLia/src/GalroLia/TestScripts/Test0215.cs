@@ -6,11 +6,8 @@ using UcHoloplayer.UI;
 using UcHoloplayer.DataModel;
 
 using RenraVo.SimpleUi;
-using RenraVo.SimpleUi.Util.ExternalLibs;
 using RenraVo.SimpleUi.Util;
 
-using GalroLia.Holo;
-using UcHoloplayer.JsonConverter;
 
 using Newtonsoft.Json;
 

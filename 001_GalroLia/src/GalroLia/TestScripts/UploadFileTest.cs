@@ -2,16 +2,13 @@ using UnityEngine;
 
 using RenraVo.SimpleUi;
 using RenraVo.SimpleUi.Util;
-using RenraVo.SimpleUi.Util.ExternalLibs;
 
 using Newtonsoft.Json;
 using UcHoloplayer.DataModel;
-using UcHoloplayer.JsonConverter;
 using UcHoloplayer.UI;
 using UcHoloplayer;
 
 
-using GalroLia.Holo;
 using GalroLia.TestScripts.Util;
 using ZentaFen;
 using UnityEngine.Events;

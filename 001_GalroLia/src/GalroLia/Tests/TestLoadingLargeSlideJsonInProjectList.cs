@@ -1,16 +1,11 @@
 using UnityEngine;
-using UC_aEx;
 using RenraVo.SimpleUi;
 using RenraVo.SimpleUi.Util;
-using UC_aEx.UnitTests;
 
 using ZentaFen.Controller;
-using ZentaFen.Controller.HoloDownload;
 
-using UcHoloplayer.HoloManager.TourManager;
 using UcHoloplayer.UI;
 using UcHoloplayer.DataModel;
-using UcHoloplayer.DataModel.V2;
 
 using GalroLia.UI;
 

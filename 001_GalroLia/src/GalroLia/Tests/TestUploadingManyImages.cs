@@ -1,17 +1,12 @@
 using UnityEngine;
 using UnityEngine.UI;
-using UC_aEx;
 using RenraVo.SimpleUi;
 using RenraVo.SimpleUi.Util;
-using UC_aEx.UnitTests;
 
 using ZentaFen.Controller;
-using ZentaFen.Controller.HoloDownload;
 
-using UcHoloplayer.HoloManager.TourManager;
 using UcHoloplayer.UI;
 using UcHoloplayer.DataModel;
-using UcHoloplayer.DataModel.V2;
 
 using GalroLia.UI;
 using GalroLia.TestScripts.Util;
@@ -87,7 +82,7 @@ namespace GalroLia.Tests {
                     project.status = HoloStatus.TOUR_STATUS_INIT;
                     project.saveToJson();
                 }else{
-                    SimpleUi.UI.Toast.show("Can't load a tetst project", 16);
+                    RenraVo.SimpleUi.UI.Toast.show("Can't load a tetst project", 16);
                 }
             }
         }

@@ -1,3 +1,4 @@
+using ZentaFen;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -255,7 +256,7 @@ namespace GalroLia.UI
             {
                 ProgressScreen.showProgress(downloadTaskName, 100, true, downloadingText, 30000);
                 FloorplanManagerV2.instance().setMode(FloorplanManagerV2.Mode.edit, 0);
-                ui.show(new VelvatroFloorplanHudV3(project, slideContainer, slideContainer.getFloorplanSlides().First()), addToBackstack: false);
+                ui.show(new VelvatroFloorplanHudV3(project, slideContainer, slideContainer.getFloorplanSlides().First()), removeOldScreenFromHistory: false);
             };
             return true;
         }
@@ -272,11 +273,11 @@ namespace GalroLia.UI
         {
             if (slideContainer == null)
             {
-                ZentaFen.TourManager.newProject(convertedFile, out project, out slideContainer, fileName: convertedFile.getFileName());
+                ZentaFen.TourManager.newProject(convertedFile, out project, out slideContainer, floorplanName: convertedFile.getFileName());
             }
             else
             {
-                ZentaFen.TourManager.addAdditionalSheet(convertedFile, project, slideContainer, fileName: convertedFile.getFileName());
+                ZentaFen.TourManager.addAdditionalSheet(convertedFile, project, slideContainer, floorplanName: convertedFile.getFileName());
             }
         }
 

@@ -9,7 +9,6 @@ using RenraVo.SimpleUi.UI;
 using GalroLia.UI;
 using UcGoogleAnalytics;
 using UcDropbox;
-using RenraVo.SimpleUi.Util.Ext;
 using UcGoogleDrive;
 using GalroLia;
 

@@ -4,7 +4,7 @@ using RenraVo.SimpleUi.UI;
 using RenraVo.SimpleUi;
 using RenraVo.SimpleUi.Util;
 using UnityEngine.UI;
-using CaldaDor.DataModel;
+using UcHoloplayer.DataModel;
 using ZentaFen;
 
 namespace GalroLia.UI
@@ -20,7 +20,7 @@ namespace GalroLia.UI
 		{
 			TourManager.getSlideContainerAsync (model.first, (sc) => {
 				MainThread.Invoke (() => {
-					ui.show (new VelvatroProjDetailScreenV3 (model.first), doInBackground: false);
+					ui.show (new VelvatroProjDetailScreenV3 (model.first), removeOldScreenFromHistory: false);
 				});
 			});
 		}

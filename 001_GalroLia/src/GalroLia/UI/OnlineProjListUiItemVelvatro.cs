@@ -7,8 +7,7 @@ using RenraVo.SimpleUi.UI;
 using RenraVo.SimpleUi;
 using RenraVo.SimpleUi.Util;
 using UnityEngine.UI;
-using EvveNor;
-using CaldaDor.DataModel;
+using UcHoloplayer.DataModel;
 using ZentaFen;
 
 namespace GalroLia.UI

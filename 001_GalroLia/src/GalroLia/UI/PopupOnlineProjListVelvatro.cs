@@ -1,6 +1,6 @@
 using System;
 using UnityEngine;
-using CaldaDor.DataModel;
+using UcHoloplayer.DataModel;
 using RenraVo.SimpleUi.UI;
 using RenraVo.SimpleUi.UI.Helper;
 using RenraVo.SimpleUi.Util;

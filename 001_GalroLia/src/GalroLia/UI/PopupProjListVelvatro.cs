@@ -1,7 +1,7 @@
 using System;
 using System.Linq;
 using UnityEngine;
-using CaldaDor.DataModel;
+using UcHoloplayer.DataModel;
 using RenraVo.SimpleUi.UI;
 using RenraVo.SimpleUi.UI.Helper;
 using RenraVo.SimpleUi.Util;
@@ -10,7 +10,6 @@ using UnityEngine.UI;
 using GalroLia.Algorithms;
 using ZentaFen;
 using ZentaFen.BusinessLogic;
-using SimpleUi.UI;
 
 namespace GalroLia.UI
 {

@@ -5,7 +5,6 @@ using UcHoloplayer.UI;
 using RenraVo.SimpleUi;
 using RenraVo.SimpleUi.Controls;
 using RenraVo.SimpleUi.UI;
-using RenraVo.SimpleUi.UI.Overlays;
 using RenraVo.SimpleUi.Util;
 using UnityEngine;
 using UnityEngine.UI;

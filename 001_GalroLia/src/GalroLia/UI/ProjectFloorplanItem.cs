@@ -66,7 +66,7 @@ namespace GalroLia.UI
 			if (!holo.isStatusEditable())
 			{
 				Log.e("OnTimeTravelButtonClicked for project: " + holo + ", status: " + holo.status, null);
-				global::SimpleUi.UI.Toast.show(ProjectDetails.NOT_ALLOWED_TO_EDIT, 16, 4f);
+				RenraVo.SimpleUi.UI.Toast.show(ProjectDetails.NOT_ALLOWED_TO_EDIT, 16, 4f);
 			}
 			else
 			{

@@ -8,6 +8,7 @@
  * becomes a real waypoint only after Capture or a double tap. After most changes,
  * filterWaypointVisibility runs again so icons and visibility match the current filter and mode.
  */
+using ZentaFen;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -18,7 +19,6 @@ using UcInput;
 using GalroLia.Algorithms;
 using GalroLia.Osc;
 using GalroLia.UI.FloorplanHud;
-using UcMenuOverlays.JWUi;
 using RenraVo.SimpleUi;
 using RenraVo.SimpleUi.Commands;
 using RenraVo.SimpleUi.Controls;
@@ -26,7 +26,6 @@ using RenraVo.SimpleUi.EventSystems;
 using RenraVo.SimpleUi.UI;
 using RenraVo.SimpleUi.UI.Tooltips;
 using RenraVo.SimpleUi.Util;
-using RenraVo.SimpleUi.Util.constants;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
@@ -291,7 +290,7 @@ namespace GalroLia.UI
             target.aEx_GetOrAddComponent<LifecycleListener>().setup(
                  () =>
                  {
-                     PhotoSphereUIV3.getSphereObjSingleton().aEx_destroyAllChildren();
+                     PhotoSphereUIV2.getSphereObjSingleton().aEx_destroyAllChildren();
 
                      // An existing connection is reused, and a new one is created only when none
                      // exists. connect is called only when no camera is attached, and a successful
@@ -299,7 +298,7 @@ namespace GalroLia.UI
                      var osc = Cam360Manager.getConnection();
                      if (osc == null)
                      {
-                         osc = Cam360Manager.createNewConnection(enableResponseProcessing: false, description: "osc connection");
+                         osc = Cam360Manager.createNewConnection(unregisterOldProviders: false, camConnectionTypeToUse: "osc connection");
                      }
                      if (!osc.isConnectedToCamera())
                      {
@@ -827,7 +826,7 @@ namespace GalroLia.UI
             activateSiteStreamButtonIfNeeded();
 
             map.getTargetComp<GameObject>("button-move").GetComponent<Button>().setOnClickAction((a) => {
-                SimpleUi.UI.Toast.show("Please press & hold the waypoint to move it", 16);
+                RenraVo.SimpleUi.UI.Toast.show("Please press & hold the waypoint to move it", 16);
                 map.getTargetComp<GameObject>("WaypointOptions").aEx_SetActive(false);
 
             });

@@ -1,13 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using SimpleUi.UI;
 using ZentaFen;
 using ZentaFen.Controller;
 using UcHoloplayer;
 using UcHoloplayer.DataModel;
 using UcHoloplayer.UI;
-using UcHoloplayer.UI.Views;
 using GalroLia.Algorithms;
 using JalmeRia;
 using RenraVo.SimpleUi;
@@ -17,7 +15,7 @@ using RenraVo.SimpleUi.UI.ListUi;
 using RenraVo.SimpleUi.Util;
 using UnityEngine;
 using UnityEngine.UI;
-using static UcHoloplayer.HoloModelExtensions;
+using static HoloModelExtensions;
 using static UcHoloplayer.RestV2ProjectsRoute;
 
 namespace GalroLia.UI

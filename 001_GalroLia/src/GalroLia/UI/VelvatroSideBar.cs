@@ -1,10 +1,8 @@
 using UcHoloplayer.DataModel;
 using UcHoloplayer.UI;
 using GalroLia.JWUi;
-using UcSimpleUi;
 using RenraVo.SimpleUi;
 using RenraVo.SimpleUi.Helper;
-using RenraVo.SimpleUi.Service;
 using RenraVo.SimpleUi.UI;
 using UnityEngine;
 using UnityEngine.UI;

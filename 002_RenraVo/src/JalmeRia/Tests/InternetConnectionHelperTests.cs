@@ -5,7 +5,7 @@
 using RenraVo.SimpleUi.Util;
 using UnityEngine;
 using RenraVo.SimpleUi.UI;
-using SimpleUi.UI;
+using RenraVo.SimpleUi.UI;
 
 namespace JalmeRia.Tests {
 	public class InternetConnectionHelperTests : MonoBehaviour {

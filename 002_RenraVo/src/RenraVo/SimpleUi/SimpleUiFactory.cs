@@ -123,7 +123,7 @@ namespace RenraVo.SimpleUi {
         //--------- predefined complex ui elements ---------
         //--------------------------------------------------
 
-        public GameObject newPlaceholder(float relativeWidth) {
+        public GameObject newPlaceholder(float relativeWidth = 1) {
             return newPlaceholder(relativeWidth, defaultElementHeight);
         }
 
@@ -277,7 +277,7 @@ namespace RenraVo.SimpleUi {
             return rawImage;
         }
 
-        public Image setupAsImage(GameObject image, Sprite sprite, float relativeWidth, float maxHeight = -1, int preferredWidth = 0) {
+        public Image setupAsImage(GameObject image, Sprite sprite = null, float relativeWidth = 1, float maxHeight = -1, int preferredWidth = 0) {
             Image iImage = image.aEx_GetOrAddComponent<Image>();
             if (sprite != null) {
                 iImage.type = Image.Type.Simple; //use simple as default type
@@ -381,7 +381,7 @@ namespace RenraVo.SimpleUi {
             return true;
         }
 
-        public GameObject newDropdown(List<Pair<Dropdown.OptionData, Action>> dropDownItems, int entryNrToSelect, DropdownExt.RemoteContr dropdownContr = null, float relativeWidth = 1, int prefHeight = -1) {
+        public GameObject newDropdown(List<Pair<Dropdown.OptionData, Action>> dropDownItems, int entryNrToSelect = 0, DropdownExt.RemoteContr dropdownContr = null, float relativeWidth = 1, int prefHeight = -1) {
             return newDropdown(dropDownItems, entryNrToSelect, usedColors.colorContrastToBackground, usedColors.colorContrastToBackground, dropdownContr, relativeWidth, prefHeight);
         }
 
@@ -1171,7 +1171,7 @@ namespace RenraVo.SimpleUi {
             trans.aEx_setLeftRightTopBottom(0, 0, 0, -1).SetHeight(3);
         }
         
-        public GameObject newImage(string imagePath, float relativeWidth, UnityAction<GameObject> command = null, float maxHeight = -1) {
+        public GameObject newImage(string imagePath, float relativeWidth = 1, UnityAction<GameObject> command = null, float maxHeight = -1) {
             GameObject image = new GameObject("Image");
             setupAsImage(image, imagePath, relativeWidth, maxHeight);
 
@@ -1215,7 +1215,7 @@ namespace RenraVo.SimpleUi {
             return image;
         }
 
-        public GameObject newRawImage(Texture texture, float relativeWidth, UnityAction<GameObject> command = null, float maxHeight = -1) {
+        public GameObject newRawImage(Texture texture, float relativeWidth = 1, UnityAction<GameObject> command = null, float maxHeight = -1) {
             GameObject image = new GameObject("RAWImage");
             setupAsRAWImage(image, texture, relativeWidth, maxHeight);
 

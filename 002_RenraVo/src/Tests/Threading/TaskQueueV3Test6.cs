@@ -157,7 +157,7 @@ namespace Tests.Threading
 
             queue.OnFinishedLastTask = () =>
             {
-                UI.Toast.show("OnFinishedLastTask with finishedTasksCounter=" + finishedTasksCounter);
+                RenraVo.SimpleUi.UI.Toast.show("OnFinishedLastTask with finishedTasksCounter=" + finishedTasksCounter);
                 finishedTasksCounter++;
 
             };

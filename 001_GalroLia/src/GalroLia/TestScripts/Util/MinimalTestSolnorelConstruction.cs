@@ -4,7 +4,6 @@ using UcHoloplayer;
 using GalroLia.TestScripts.Util;
 using RenraVo.SimpleUi.Util;
 using UnityEngine;
-using CoreUnityExtensionV2.CoreUnityExtensions;
 using UcHoloplayer.UI;
 
 namespace GalroLia.TestScripts.Util

@@ -121,7 +121,7 @@ namespace GalroLia.TestScripts.Util
                 }
         }
 
-        private static void replaceLocalFilePathes(LocalMarkerV3Photo p, FileX localImgPath) {
+        private static void replaceLocalFilePathes(this LocalMarkerV3Photo p, FileX localImgPath) {
             if(p.localPhotoFile.isNotNullAndExists()) {
                 return;
             }
@@ -145,7 +145,7 @@ namespace GalroLia.TestScripts.Util
 
 
         [Obsolete("use newCloneV2")]
-        public static FileX newClone(string path, FileX fileThatWillBeReplaced, bool showErrorIfExists = true) {
+        public static FileX newClone(string path, FileX fileThatWillBeReplaced = null, bool showErrorIfExists = true) {
             var targetFolder = new FileX(path).parentDir;
             return newCloneV2(path, targetFolder, fileThatWillBeReplaced, showErrorIfExists);
         }
@@ -164,7 +164,7 @@ namespace GalroLia.TestScripts.Util
                 newFileName = fileThatWillBeReplaced.name;
             }
 
-            var targetImg = new FileX(targetFolder, newFileName, folder: false);
+            var targetImg = new FileX(targetFolder, newFileName, warnIfNotExists: false);
 
             existingFile.copyTo(targetImg);
 

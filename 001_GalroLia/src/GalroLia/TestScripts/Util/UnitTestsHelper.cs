@@ -10,7 +10,6 @@ using System.Linq;
 using System.Xml.Serialization;
 using sh.sample;
 using ZentaFen;
-using UcHoloManager_ExternalLibs_Shared;
 using UcHoloplayer.DataModel;
 using UcHoloplayer.UI;
 using RenraVo.SimpleUi.Util;

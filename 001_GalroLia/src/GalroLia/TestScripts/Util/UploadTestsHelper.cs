@@ -45,7 +45,7 @@ namespace GalroLia.TestScripts.Util
             var slidesJsonFile = folderSlidesJson.getChild(slidesJsonFileName);
             var sc = slidesJsonFile.loadJsonFile<SlideContainer>();
 
-            var projectDescrFile = folderSlidesJson.getChild("projectDescr.json", createFileIfMissing: false);
+            var projectDescrFile = folderSlidesJson.getChild("projectDescr.json", warnIfNotExists: false);
 
             Project p = null;
             if(projectDescrFile.exists) {
@@ -98,7 +98,7 @@ namespace GalroLia.TestScripts.Util
         }
         
         internal static void downloadAndValidateUrls(List<long> fileSizes, List<string> listUrl, int executedRun, int maxExecution, Action OnValidationDone) {
-            var queue = new TaskQueueV3<bool>(maxThreads: 1);
+            var queue = new TaskQueueV3<bool>(maxParallelTasks: 1);
             var dl = new Downloader();
             var downloadedFileSize = new List<long>();
 

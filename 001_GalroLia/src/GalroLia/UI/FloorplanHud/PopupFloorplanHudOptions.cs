@@ -8,7 +8,6 @@ using RenraVo.SimpleUi.Util;
 using RenraVo.SimpleUi.UI.ListUi;
 using ZentaFen;
 using UcHoloplayer.DataModel;
-using UcHoloplayer.DataModelExtensions;
 using UnityEngine.UI;
 using RenraVo.SimpleUi.UI.Helper;
 using Canvas = UnityEngine.Canvas;
@@ -53,9 +52,9 @@ namespace GalroLia.UI.FloorplanHud
 				mainUiScreen.show(new ChooseFloorplanUIV2(holo, TourManager.getSlideContainer(holo)));
 			});
 
-			map.setupToggleCheckbox("HDRCheckMode", SyroMexSettings.getHDREnabled(), delegate(bool isChecked)
+			map.setupToggleCheckbox("HDRCheckMode", JobWalkSettings.getHDREnabled(), delegate(bool isChecked)
 			{
-				var ok = SyroMexSettings.setHDREnabled(isChecked);
+				var ok = JobWalkSettings.setHDREnabled(isChecked);
 				if (!ok)
 				{
 					DialogBoxOverlayV2.showInfo("Can't switch HDR mode", "Please connect to a 360 camera before switching HDR mode.", "OK", delegate ()
@@ -117,7 +116,7 @@ namespace GalroLia.UI.FloorplanHud
 
 			if (reusableObj == null)
 			{
-				reusableObj = Util.IO.loadPrefab(prefabName);
+				reusableObj = RenraVo.SimpleUi.Util.IO.loadPrefab(prefabName);
 				var map = reusableObj.createUiInjectionLinkMap();
 
 				title = map.setupText("FilterName", model.getLabel().name);
@@ -208,7 +207,7 @@ namespace GalroLia.UI.FloorplanHud
 
 				if (reusableObj == null)
 				{
-					reusableObj = Util.IO.loadPrefab(prefabName);
+					reusableObj = RenraVo.SimpleUi.Util.IO.loadPrefab(prefabName);
 					var map = reusableObj.createUiInjectionLinkMap();
 
 					title = map.setupText("SheetName", model.slideName);

@@ -1,5 +1,4 @@
 using UcHoloplayer.DataModel;
-using UcHoloplayer.DataModelExtensions;
 using RenraVo.SimpleUi;
 using RenraVo.SimpleUi.UI;
 using RenraVo.SimpleUi.UI.Helper;

@@ -1,4 +1,3 @@
-using UcHoloplayer.DataModelExtensions;
 using RenraVo.SimpleUi;
 using RenraVo.SimpleUi.Util;
 using RenraVo.SimpleUi.UI.Helper;
@@ -41,7 +40,7 @@ namespace GalroLia.UI.FloorplanHud
 			if (UnityEngine.Input.location.status != LocationServiceStatus.Running &&
 				UnityEngine.Input.location.isEnabledByUser)
 			{
-				AlgoFloorplanManager.startLocation(async: false);
+				AlgoFloorplanManager.startLocation(false, 1, 1);
 			}
 
 			if (!RenraVo.SimpleUi.Util.GpsLocationListener.isGpsActive())

@@ -6,7 +6,6 @@ using System.Linq;
 using System.Collections.Generic;
 using GalroLia.UI;
 using RenraVo.SimpleUi.UI.ListUi;
-using SimpleUi.UI;
 
 namespace GalroLia.UI.tests
 {

@@ -2,15 +2,11 @@ using System;
 using System.Collections.Generic;
 using UcHoloplayer;
 using UcHoloplayer.DataModel;
-using UcHoloplayer.LoadSource.Local;
-using UcHoloplayer.Service;
-using UcHoloplayer.Service.BackendInterface;
 using GalroLia.UI;
 using RenraVo.SimpleUi;
 using RenraVo.SimpleUi.UI;
 using RenraVo.SimpleUi.UI.ListUi;
 using RenraVo.SimpleUi.Util;
-using UcUnityUtilities.UcLog;
 using UnityEngine;
 using UnityEngine.UI;
 

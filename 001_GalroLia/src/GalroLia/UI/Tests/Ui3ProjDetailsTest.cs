@@ -1,8 +1,6 @@
 using System;
 using RenraVo.SimpleUi;
 using UnityEngine;
-using aEx;
-using UcImpl;
 using UcHoloplayer;
 using ZentaFen;
 using ZentaFen.Controller;

@@ -6,7 +6,6 @@ using ZentaFen;
 using ZentaFen.Controller;
 using UcHoloplayer.Controller;
 using UcHoloplayer.DataModel;
-using UcHoloplayer.DataModelExtensions;
 using UcHoloplayer.UI;
 using RenraVo.SimpleUi;
 using RenraVo.SimpleUi.UI;
@@ -19,14 +18,10 @@ using GalroLia.UI.FloorplanHud;
 using UnityEngine.SceneManagement;
 using static GalroLia.Algorithms.AlgoFloorplanManager;
 using GalroLia.UI;
-using static GalroLia.UI.FloorplanHud_MiddleFsm;
-using static UcHoloplayer.Controller.LocationManager;
 using static ZentaFen.FloorplanManagerV2;
 using static ZentaFen.TourManager;
 using UnityEngine.TestTools;
-using RenraVo.SimpleUi.BodyScripts;
 using UnityEngine.EventSystems;
-using UcHoloManager.UI;
 
 namespace GalroLia.UI.Tests
 {

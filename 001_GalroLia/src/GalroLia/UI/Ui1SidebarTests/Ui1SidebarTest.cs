@@ -1,15 +1,9 @@
 namespace GalroLia.UI.Ui1SidebarTests {
-    using JWCommon;
     using JWUi;
 
-    using GalroLia.FUract;
     using GalroLia.JWUi;
     using RenraVo.SimpleUi;
-    using RenraVo.SimpleUi.SimpleScreenStateManager;
-    using UcZennemexScratchpad.SensorData;
 
-    using UcSimpleUi.zxing;
-    using vJobWalkCommonLib;
 
 
 
@@ -19,22 +13,13 @@ namespace GalroLia.UI.Ui1SidebarTests {
     using UnityEngine.Events;
     using UnityEngine.EventSystems;
 
-    using UcSimpleUi;
-    using UcSimpleUi.util;
-    using UcSimpleUi.Assets.SimpleUi.lib;
-    using GalroLia.JWUi.Popups.jwMenuOverlayV2;
+    using RenraVo.SimpleUi.Util;
     using RenraVo.SimpleUi.UI;
-    using GalroLia.JobWalk;
-    using UcSimpleUi.modularLib.jsonFx;
     using Newtonsoft.Json;
     using System.Net.Http;
 
 
     using Ionic.Zip;
-    using RenraVo.SimpleUi.LongTask;
-    using RenraVo.SimpleUi.Panels.thpHelpBubble2;
-    using RenraVo.SimpleUi.Database;
-    using vJobWalkCommon;
 
     #region --- create object tree   ------------------------------------------------------
     public class Ui1SidebarTest : MonoBehaviour, UiScreen {

@@ -2,7 +2,7 @@
  * A click command whose action calls vibrateOnce. In the Unity editor vibrateOnce shows a short
  * "*Vibration*" toast.
  */
-using SimpleUi.UI;
+using RenraVo.SimpleUi.UI;
 using UnityEngine.EventSystems;
 using UnityEngine.Events;
 

@@ -23,7 +23,7 @@ namespace RenraVo.SimpleUi.Util {
 		public float desiredAccuracyInMeters = 10;
 		public float updateDistanceInMeters = 5;
 	
-		public static GpsLocationListener instance(bool createIfNull) {
+		public static GpsLocationListener instance(bool createIfNull = true) {
 			return Singleton.instance<GpsLocationListener>(createIfNull);
 		}
 

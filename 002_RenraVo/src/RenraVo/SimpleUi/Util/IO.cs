@@ -71,7 +71,7 @@ namespace RenraVo.SimpleUi.Util
             return new FileX(persistentDataPath, true);
         }
 
-        public static FileX getFolderForUserFriendlyInteraction(string folderName, bool warnIfNotExists = false,
+        public static FileX getFolderForUserFriendlyInteraction(string folderName = null, bool warnIfNotExists = false,
             bool createIfNotExists = true)
         {
             var s = new StopwatchV2("getFolderForUserFriendlyInteraction");

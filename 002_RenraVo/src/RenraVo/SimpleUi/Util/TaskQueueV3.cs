@@ -40,6 +40,7 @@ namespace RenraVo.SimpleUi.Util
 
         [Obsolete("Use the other constructor in combination with TaskQueue.newDefaultScheduler()" )]
         public TaskQueueV3(int maxParallelTasks) : this(newDefaultScheduler(maxParallelTasks)) {}
+        public TaskQueueV3() : this(newDefaultScheduler(Environment.ProcessorCount)) {}
 
         public Action OnFinishedLastTask
         {

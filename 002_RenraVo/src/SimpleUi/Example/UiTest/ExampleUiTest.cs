@@ -13,7 +13,7 @@ using UnityEngine.EventSystems;
 using System.Collections;
 using RenraVo.SimpleUi.Util;
 using SimpleUi.Testing;
-using SimpleUi.UI;
+using RenraVo.SimpleUi.UI;
 
 namespace SimpleUi.Example.UiTest {
 class ExampleUiTest : MonoBehaviour {

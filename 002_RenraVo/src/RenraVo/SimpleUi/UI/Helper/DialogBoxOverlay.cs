@@ -10,7 +10,7 @@ namespace RenraVo.SimpleUi.UI.Helper {
   [Obsolete("Use DialogBoxOverlayV2 instead!")]
   public class DialogBoxOverlay {
     public static Action showOverlay (Action<SimpleUiScreen, SimpleUiFactory, GameObject> fillOverlay, 
-                                              string primaryActionText, Action onPrimaryActionCallback,
+                                              string primaryActionText = null, Action onPrimaryActionCallback = null,
                                               string cancelText = "Cancel", Action onCancelCallback = null,
                                               int sortOrder = 2, GameObject goToAttachUiTo = null) {
       if (MainThread.isMainThread) {

@@ -53,6 +53,23 @@ namespace RenraVo.SimpleUi.UI.ListUi {
                 this.allowDelete = allowDelete;
             }
 
+            //for file lists (FileBrowserUiV2): open folders, create new folders/files
+            public bool mayBrowse = true;
+            public bool mayCreateNewFolder = true;
+            public bool mayCreateNewFile = true;
+            public bool shouldShowCreateButton { get { return allowCreate; } set { allowCreate = value; } }
+            public bool shouldShowDeleteButton { get { return allowDelete; } set { allowDelete = value; } }
+            public bool shouldShowRenameButton;
+
+            //all named/optional variant (older callers); this list UI has no context menu, reordering or swipe, so those flags are ignored
+            public CrudListConfig(bool? allowMultiSelect = null, bool isCreateAllowed = true, bool isDeleteAllowed = true, bool mayBrowse = true, bool mayCreateNewFolder = true,
+                                  bool mayCreateNewFile = true, bool allowContextMenu = false, bool allowReordering = false, bool allowSwipe = false)
+                : this(allowMultiSelect ?? true, isCreateAllowed, isDeleteAllowed) {
+                this.mayBrowse = mayBrowse;
+                this.mayCreateNewFolder = mayCreateNewFolder;
+                this.mayCreateNewFile = mayCreateNewFile;
+            }
+
             public GameObject setupFooterUi(GameObject footer, SimpleUiFactory f) {
                 if (footer != null && footer.aEx_GetChildCount() > 0) {
                     footer.aEx_GetOrAddComponent<Image>().color = f.usedColors.colorTransparent;

@@ -1,0 +1,77 @@
+// Stand-in for UnityEngine.Input and Touch: state the console player and tests set with the simulate* methods;
+// button/key "Down"/"Up" and axis values set between frames are seen during the next frame.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace UnityEngine
+{
+    public enum TouchPhase { Began = 0, Moved = 1, Stationary = 2, Ended = 3, Canceled = 4 }
+
+    public enum KeyCode
+    {
+        None = 0, Backspace = 8, Tab = 9, Return = 13, Escape = 27, Space = 32, Alpha0 = 48, Alpha1 = 49, Alpha2 = 50,
+        A = 97, D = 100, E = 101, Q = 113, S = 115, W = 119, UpArrow = 273, DownArrow = 274, RightArrow = 275, LeftArrow = 276, Home = 278, RightShift = 303, LeftShift = 304
+    }
+
+    public struct Touch
+    {
+        public int fingerId { get; set; }
+        public Vector2 position { get; set; }
+        public Vector2 deltaPosition { get; set; }
+        public int tapCount { get; set; }
+        public TouchPhase phase { get; set; }
+    }
+
+    public static class Input
+    {
+        static readonly Dictionary<int, int> downFrame = new Dictionary<int, int>(), upFrame = new Dictionary<int, int>();
+        static readonly HashSet<int> held = new HashSet<int>();
+        static readonly Dictionary<string, KeyValuePair<float, int>> axes = new Dictionary<string, KeyValuePair<float, int>>();
+        static Touch[] touchList = new Touch[0];
+        static Gyroscope gyroscope;
+        static Compass compassInst;
+        static LocationService locationInst;
+        const int Mouse = 100000;
+
+        public static Vector3 mousePosition { get; set; }
+        public static Vector3 acceleration { get; set; }
+        public static int touchCount { get { return touchList.Length; } }
+        public static Touch[] touches { get { return touchList.ToArray(); } }
+        public static Touch GetTouch(int index) { return touchList[index]; }
+        public static Gyroscope gyro { get { return gyroscope ?? (gyroscope = (Gyroscope)Activator.CreateInstance(typeof(Gyroscope), true)); } }
+        public static Compass compass { get { return compassInst ?? (compassInst = (Compass)Activator.CreateInstance(typeof(Compass), true)); } }
+        public static LocationService location { get { return locationInst ?? (locationInst = (LocationService)Activator.CreateInstance(typeof(LocationService), true)); } }
+
+        static bool isDown(int code) { return downFrame.TryGetValue(code, out var f) && f == Time.frameCount; }
+        static bool isUp(int code) { return upFrame.TryGetValue(code, out var f) && f == Time.frameCount; }
+
+        public static bool GetKey(KeyCode key) { return held.Contains((int)key); }
+        public static bool GetKeyDown(KeyCode key) { return isDown((int)key); }
+        public static bool GetKeyUp(KeyCode key) { return isUp((int)key); }
+        public static bool GetMouseButton(int button) { return held.Contains(Mouse + button); }
+        public static bool GetMouseButtonDown(int button) { return isDown(Mouse + button); }
+        public static bool GetMouseButtonUp(int button) { return isUp(Mouse + button); }
+        public static string[] GetJoystickNames() { return new string[0]; }
+
+        public static float GetAxis(string axisName) {
+            return axes.TryGetValue(axisName, out var v) && v.Value == Time.frameCount ? v.Key : 0f;
+        }
+
+        static void press(int code, bool down) {
+            if (down) { held.Add(code); downFrame[code] = Time.frameCount + 1; }
+            else { held.Remove(code); upFrame[code] = Time.frameCount + 1; }
+        }
+
+        public static void simulateKey(KeyCode key, bool down) { press((int)key, down); }
+        public static void simulateMouseButton(int button, bool down) { press(Mouse + button, down); }
+        public static void simulateAxis(string axisName, float value) { axes[axisName] = new KeyValuePair<float, int>(value, Time.frameCount + 1); }
+        public static void simulateTouches(params Touch[] list) { touchList = list ?? new Touch[0]; }
+
+        internal static void reset() {
+            downFrame.Clear(); upFrame.Clear(); held.Clear(); axes.Clear();
+            touchList = new Touch[0];
+            mousePosition = acceleration = Vector3.zero;
+        }
+    }
+}

@@ -1,0 +1,42 @@
+// Stand-in for UnityEngine.Screen, Resolution and SystemInfo: a fixed desktop "phone-sized" screen; no gyroscope.
+using System;
+
+namespace UnityEngine
+{
+    public enum ScreenOrientation { Unknown = 0, Portrait = 1, PortraitUpsideDown = 2, LandscapeLeft = 3, LandscapeRight = 4, AutoRotation = 5 }
+
+    public static class SleepTimeout { public const int NeverSleep = -1; public const int SystemSetting = -2; }
+
+    public struct Resolution
+    {
+        public int width { get; set; }
+        public int height { get; set; }
+        public int refreshRate { get; set; }
+        public override string ToString() { return width + " x " + height + " @ " + refreshRate + "Hz"; }
+    }
+
+    public static class Screen
+    {
+        public static int width { get; private set; } = 1080;
+        public static int height { get; private set; } = 1920;
+        public static float dpi { get { return 420f; } }
+        public static bool fullScreen { get; set; } = true;
+        public static ScreenOrientation orientation { get; set; } = ScreenOrientation.Portrait;
+        public static int sleepTimeout { get; set; } = -2;
+        public static Resolution currentResolution { get { return new Resolution { width = width, height = height, refreshRate = 60 }; } }
+
+        public static void SetResolution(int width, int height, bool fullscreen) {
+            Screen.width = width; Screen.height = height; fullScreen = fullscreen;
+        }
+    }
+
+    public static class SystemInfo
+    {
+        public static bool supportsGyroscope { get { return false; } }
+        public static string graphicsDeviceVersion { get { return "Null Device"; } }
+        public static int maxTextureSize { get { return 16384; } }
+        public static string deviceModel { get { return "Desktop"; } }
+        public static string operatingSystem { get { return Environment.OSVersion.ToString(); } }
+        public static string deviceUniqueIdentifier { get { return "00000000000000000000000000000001"; } }
+    }
+}
