@@ -19,14 +19,14 @@ static class Program
     static volatile bool eof;
 
     static int Main(string[] args) {
-        if (args.Length < 1) { Console.Error.WriteLine("usage: Player <entry class name>"); return 2; }
+        if (args.Length < 1) { Console.Error.WriteLine("usage: Player <entry class name> [more classes of the scene]"); return 2; }
         foreach (var name in new[] { "RenraVo", "GalroLia" })
             try { Assembly.Load(name); } catch (Exception e) { Console.Error.WriteLine("cannot load " + name + ": " + e.Message); }
         var types = AppDomain.CurrentDomain.GetAssemblies().SelectMany(a => {
             try { return a.GetTypes(); } catch (ReflectionTypeLoadException e) { return e.Types.Where(t => t != null).ToArray(); }
         }).Where(t => typeof(MonoBehaviour).IsAssignableFrom(t) && !t.IsAbstract).ToList();
-        var type = types.FirstOrDefault(t => t.FullName == args[0]) ?? types.FirstOrDefault(t => t.Name == args[0]);
-        if (type == null) { Console.Error.WriteLine("no MonoBehaviour named " + args[0]); return 2; }
+        var scene = args.Select(n => types.FirstOrDefault(t => t.FullName == n) ?? types.FirstOrDefault(t => t.Name == n)).ToList();
+        if (scene.Contains(null)) { Console.Error.WriteLine("no MonoBehaviour named " + args[scene.IndexOf(null)]); return 2; }
         Directory.CreateDirectory(Application.rootFolder);
         Console.Error.WriteLine("data folder: " + Application.rootFolder);
 
@@ -38,7 +38,7 @@ static class Program
         }) { IsBackground = true }.Start();
 
         Engine.realTime = true;
-        new GameObject(type.Name).AddComponent(type);
+        foreach (var type in scene) new GameObject(type.Name).AddComponent(type);
         while (!Engine.quitRequested) {
             Engine.Frame();
             if (waitFrames > 0) { waitFrames--; continue; }
@@ -80,6 +80,15 @@ static class Program
                 if (index < 0 || index >= dropdown.options.Count) { Console.WriteLine("no option: " + rest); break; }
                 dropdown.value = index;
                 Console.WriteLine("picked " + dropdown.options[index].text);
+                break;
+            }
+            case "fields": { // the inspector's view: public and [SerializeField] fields of each project component
+                var go = find(arg);
+                if (go == null) { Console.WriteLine("not found: " + arg); break; }
+                foreach (var c in go.GetComponents<MonoBehaviour>())
+                    foreach (var f in c.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
+                        if (f.IsPublic || f.IsDefined(typeof(SerializeField), true))
+                            Console.WriteLine(c.GetType().Name + "." + f.Name + " = " + f.GetValue(c));
                 break;
             }
             case "wait":
