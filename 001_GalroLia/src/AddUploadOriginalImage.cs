@@ -2,10 +2,8 @@ using SimpleUi.Util;
 using UcHoloplayer.DataModel;
 using System.Collections.Generic;
 using System.Threading;
-using UcHoloplayer.DataModel.Controller;
 using RenraVo.SimpleUi;
 using RenraVo.SimpleUi.Util;
-using UcOnlineApi;
 using UnityEngine;
 using UcHoloplayer.Controller;
 

@@ -1,17 +1,15 @@
 using System;
 
-using CoreCode.Runtime.Model.Serializable;
 
-using CoreRuntime.Backend.HoloUpload;
 
 using UcHoloplayer.DataModel;
 
 using GalroLia;
 
+using RenraVo.SimpleUi;
 using UnityEngine;
 using UnityEngine.Events;
 
-using static CoreCode.Runtime.Model.Serializable.SerializableKeys;
 
 
 

@@ -1,3 +1,4 @@
+using RenraVo.SimpleUi;
 using UnityEngine;
 
 

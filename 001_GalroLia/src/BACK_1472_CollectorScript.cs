@@ -3,16 +3,11 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using UcHoloplayer.DataModel;
-using UcHoloplayer.Model.API.v4;
 using GalroLia.TestScripts.Util;
 using RenraVo.SimpleUi;
 using RenraVo.SimpleUi.Util;
 using RenraVo.SimpleUi.Widgets.UnityUi.Settings;
 using RenraVo.SimpleUi.Widgets.UnityUi.Settings.Base;
-using UcZenterioPortable.Helpers;
-using UcZenterioPortable.Model;
-using UcZenterioPortable.Rif;
-using UcZenterioPortable.UI;
 using Debug = UnityEngine.Debug;
 using Random = UnityEngine.Random;
 

@@ -35,7 +35,7 @@
         const int FIRMWARE_MIN = 2200;
         public Action onCancel;
 
-        public static CameraWiFiClientConnection instance(bool createIfNull)
+        public static CameraWiFiClientConnection instance(bool createIfNull = true)
         {
             return Singleton.instance<CameraWiFiClientConnection>(createIfNull);
         }
@@ -158,7 +158,7 @@
             sendRequest(onPluginStarted, onErr, uri, jsonBody, "POST");
         }
 
-        public void disableSleepMode(Action<OscPluginResponse> onPluginStarted, Action<Exception> onErr)
+        public void disableSleepMode(Action<OscPluginResponse> onPluginStarted = null, Action<Exception> onErr = null)
         {
             var uri = protocol + ipAddr + executeCommand;
             var options = new Dictionary<string, int>

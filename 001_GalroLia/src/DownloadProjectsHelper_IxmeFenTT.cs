@@ -4,7 +4,6 @@
  * unzipped contents.
  */
 using System;
-using UcHoloManager_ExternalLibs_Shared;
 using UcHoloplayer.DataModel;
 using UcHoloplayer.UI;
 using GalroLia.TestScripts.Util;

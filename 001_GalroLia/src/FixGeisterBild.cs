@@ -8,6 +8,7 @@ using RenraVo.SimpleUi.UI.ListUi;
 
 using RenraVo.SimpleUi.Util;
 
+using RenraVo.SimpleUi;
 using UnityEngine;
 
 

@@ -37,7 +37,7 @@ using UcHoloplayer;
                 if (aKfs.position.Count > 1) {
                     GoTweenChain chain = new GoTweenChain (new GoTweenCollectionConfig ().setIterations (1));
                     for (int i = 0; i < aKfs.position.Count; ++i) {
-                        UcHoloplayer.DataModel.Float4 pos = aKfs.position [i];
+                        Float4 pos = aKfs.position [i];
                         float pTime;
                         if (i != 0) {
                             pTime = pos.t - aKfs.position [i - 1].t;
@@ -61,7 +61,7 @@ using UcHoloplayer;
                 if (aKfs.rotation.Count > 1) {
                     GoTweenChain chain = new GoTweenChain (new GoTweenCollectionConfig ().setIterations (1));
                     for (int i = 0; i < aKfs.rotation.Count; ++i) {
-                        UcHoloplayer.DataModel.Float4 rot = aKfs.rotation [i];
+                        Float4 rot = aKfs.rotation [i];
                         var rotQuat = CoordSysConvMath.fromWebToUnityAnimQuat (rot);
                         float rotTime;
                         if (i != 0) {
@@ -83,8 +83,8 @@ using UcHoloplayer;
                 if (aKfs.scale.Count > 1) {
                     GoTweenChain chain = new GoTweenChain (new GoTweenCollectionConfig ().setIterations (1));
                     for (int i = 0; i < aKfs.scale.Count; ++i) {
-                        UcHoloplayer.DataModel.Float4 scl = aKfs.scale [i];
-                        UcHoloplayer.DataModel.Float4 sclVec = scl;
+                        Float4 scl = aKfs.scale [i];
+                        Float4 sclVec = scl;
                         float sclTime;
                         if (i != 0) {
                             sclTime = scl.t - aKfs.scale [i - 1].t;

@@ -1,6 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
-using HoloUpload;
+using static HoloUpload;
 using UcHoloplayer;
 using RenraVo.SimpleUi.Util;
 using UnityEngine;
@@ -34,7 +34,7 @@ public class HoloFileUploadQueue : MonoBehaviour
 	}
 
 	public static void addFileToUploadQueue(FileX file, 
-		UnityAction<ServerAsset, int> onFinished, UnityAction<string> callbackErr)
+		UnityAction<ServerAsset, int> onFinished, UnityAction<string> callbackErr = null)
 	{
 		MainThread.Invoke(() =>
 		{

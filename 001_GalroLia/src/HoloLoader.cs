@@ -1,10 +1,7 @@
 using System.Collections.Generic;
-using CynoRix.UcStorageServices.Helper;
-using CynoRix.UcStorageServices.StorageService;
 using UcHoloplayer.DataModel;
 using RenraVo.SimpleUi.Util;
 using UnityEngine.Events;
-using static CynoRix.UcStorageServices.Helper.StorageServices;
 using static ZentaFen.TourManager;
 
 public class HoloLoader

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using UcHoloplayer.DataModel;
 using UnityEngine;
 using CaldaDor.DataModel;
 using ZentaFen;
@@ -114,7 +115,7 @@ public static class HoloManagerExtensions
 		p.rootFolderId = newProjValues.rootFolderId;
 		p.parentId = newProjValues.parentId;
 		if (p.status != newProjValues.status) {
-			if (newProjValues.status != HoloStatus.TOUR_STATUS_IN_SYNC) {
+			if (newProjValues.status != HoloStatus.Synced) {
 				Log.e("The passed newProjValues.status = " + newProjValues.status + " differs from the current p.status=" + p.status);
 			}
 			newProjValues.status = p.status;
@@ -183,7 +184,7 @@ public static class HoloManagerExtensions
 	/// <summary>
 	/// We should only save the raw or minified version of the slide container into the slides.json
 	/// </summary>
-	internal static void saveToJson(SlideContainer self, Project proj) 
+	internal static void saveToJson(this SlideContainer self, Project proj) 
 	{
         DelayedTaskExecutor.instance(true).addDelayedTask("slideContainer.saveToJson_" + proj.createdAt, 500, ()=>{
             var sw = new StopwatchV2("SlideCointainer saveToJson");

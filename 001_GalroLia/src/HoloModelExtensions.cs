@@ -7,7 +7,6 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using ExifLib;
 using Ionic.Zlib;
-using UC_AggregatedTasks;
 using UC_aEx;
 using UcHoloplayer;
 using UcHoloplayer.Controller;
@@ -236,6 +235,11 @@ public static class HoloModelExtensions
             return true;
         }, true);
         return sum;
+    }
+
+    public static int getHotspotSum(this Project p, SlideContainer sc)
+    {
+        return sc.getHotspotSum();
     }
 
     public static void removeNullElementsRecursive(this Slide s)
@@ -916,7 +920,7 @@ public static class HoloModelExtensions
         return !branding.useWhiteLabel;
     }
 
-    public static bool setPositionOnFp(this Slide self, Float4 posOfSlideOnFloorplan, Slide currentFloorplanSlide)
+    public static bool setPositionOnFp(this Slide self, Float4 posOfSlideOnFloorplan, Slide currentFloorplanSlide = null)
     {
         if (self.parent == null)
         {
@@ -2025,7 +2029,7 @@ public static class HoloModelExtensions
         return value;
     }
 
-    public static Vector3 getHeadPitchRollFromXMP(FileX imageFile, bool useRad = true)
+    public static Vector3 getHeadPitchRollFromXMP(this FileX imageFile, bool useRad = true)
     {
         if (!imageFile.isNotNullAndExists())
         {

@@ -5,7 +5,7 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using JalmeRia;
 using RenraVo.SimpleUi.Util;
-using HoloUpload;
+using static HoloUpload;
 using UnityEngine;
 using UcHoloplayer;
 using System.Linq;
@@ -23,7 +23,7 @@ public class HoloUploadHelper : MonoBehaviour
     IDictionary<Project, TaskQueueV3<bool>> parentProcessingQueuePool = new ConcurrentDictionary<Project, TaskQueueV3<bool>>();
     IDictionary<Project, TaskQueueV3<bool>> uploadQueuePool = new ConcurrentDictionary<Project, TaskQueueV3<bool>>();
 
-    public static HoloUploadHelper instance(bool createIfNull)
+    public static HoloUploadHelper instance(bool createIfNull = true)
     {
         return Singleton.instance<HoloUploadHelper>(createIfNull);
     }

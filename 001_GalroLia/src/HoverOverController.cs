@@ -3,6 +3,7 @@ using UnityEngine.EventSystems;
 using System;
 using UcHoloplayer;
 using RenraVo.SimpleUi;
+using RenraVo.SimpleUi.Controls;
 using RenraVo.SimpleUi.Util;
 
 public class HoverOverController : MonoBehaviour, IPointerEnterHandler, IPointerExitHandler

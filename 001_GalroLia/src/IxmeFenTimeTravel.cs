@@ -1,14 +1,10 @@
 using System.Collections.Generic;
 using System.Linq;
-using UcCollectionHoloTools.Importers;
-using UcCollectionHoloTools.Model;
-using Core.Unity_Extension;
 using GalroLia;
 using GalroLia.Algorithms;
 using GalroLia.TestScripts.Util;
 using SimpleUi.Util;
 using UcHoloplayer.DataModel;
-using UC_SimpleUi.AUi;
 using RenraVo.SimpleUi.Model;
 using RenraVo.SimpleUi.UI.Core;
 using RenraVo.SimpleUi.UI.ListUi;

@@ -3,15 +3,9 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using UcHoloplayer.DataModel;
-using UcHoloplayer.Model.API.v4;
 using GalroLia.TestScripts.Util;
 using RenraVo.SimpleUi;
 using RenraVo.SimpleUi.Util;
-using UcZenterioPortable.CoreOverrides;
-using UcZenterioPortable.Helpers;
-using UcZenterioPortable.Model;
-using UcZenterioPortable.Model.DynamoDB;
-using UcZenterioPortable.UI;
 using Debug = UnityEngine.Debug;
 using Random = UnityEngine.Random;
 

@@ -41,7 +41,7 @@ public class MainScreenToFix : MonoBehaviour {
 
             GameObject mainView = container.aEx_addChild(f.newVerticalPanel());
 
-            mainView.aEx_addChild(f.newTextCaption("Root folder: " + rootFolder, textAlignment: TextAnchor.MiddleCenter), false);
+            mainView.aEx_addChild(f.newTextCaption("Root folder: " + rootFolder, alignment: TextAnchor.MiddleCenter), false);
             mainView.aEx_addChild(f.newButton("MERGE", delegate (GameObject a) {
                 ui.show(
                     new ManualMerge(rootFolder));

@@ -7,7 +7,7 @@ using UcHoloplayer.UI;
 using UcHttp;
 using GalroLia.TestScripts.Util;
 using RenraVo.SimpleUi;
-using RenraVo.SimpleUi.UI.ListUi.CrudListFactory;
+using static RenraVo.SimpleUi.UI.ListUi.CrudListFactory;
 using RenraVo.SimpleUi.Util;
 using RenraVo.SimpleUi.UI.ListUi;
 using UnityEngine;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-using CoreCode.Runtime.Model.Serializable;
 
 using Newtonsoft.Json;
 
@@ -14,10 +13,10 @@ using UcHoloplayer.TestScenes.ManualFixesForOurUsers;
 
 using RenraVo.SimpleUi.Util;
 
+using RenraVo.SimpleUi;
 using UnityEngine;
 using UnityEngine.Events;
 
-using static CoreCode.Runtime.Model.Serializable.SerializableKeys;
 
 
 

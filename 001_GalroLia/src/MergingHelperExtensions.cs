@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using JalmezaUtils;
 using UcHoloplayer.DataModel;
-using GalroLia.DataModel;
 using GalroLia.TestScripts.Util;
 using RenraVo.SimpleUi.Util;
 using UnityEngine;
@@ -110,7 +108,7 @@ public static class MergingHelperExtensions
         mergeEachWPFoundV2(mainSlideContainer, slideContainerToMerge, fpSlideToMerge, mainSlide, minDistOnTheMainPlan);
     }
 
-    public static void addLeftOverWPsV2(Slide fpSlideToMerge, Slide mainSlide)
+    public static void addLeftOverWPsV2(this Slide fpSlideToMerge, Slide mainSlide)
     {
         fpSlideToMerge.slideNodesV2.ForEach(notImported =>
         {

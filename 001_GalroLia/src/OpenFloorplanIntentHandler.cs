@@ -12,7 +12,6 @@ using SimpleUi.Drawables;
 
 using RenraVo.SimpleUi.Util;
 
-using UC_NoticeManager;
 
 using UcGoogleAnalytics;
 
@@ -26,7 +25,6 @@ using GalroLia;
 
 using GalroLia.UI;
 
-using GalroLia.UI.Hoverable;
 
 using UcSimpleUi;
 
@@ -38,7 +36,6 @@ using UnityEngine.UI;
 
 
 
-using ColorPicker;
 
 
 
@@ -46,7 +43,6 @@ using SimpleUi2.UI.DropdownExt;
 
 
 
-using Rm.Unity.Dialog;
 
 
 

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using CoreCode.Runtime.Model.Serializable;
 
 using Newtonsoft.Json;
 
@@ -11,10 +10,10 @@ using UcHoloplayer.Controller;
 
 using RenraVo.SimpleUi.Util;
 
+using RenraVo.SimpleUi;
 using UnityEngine;
 using UnityEngine.Events;
 
-using static CoreCode.Runtime.Model.Serializable.SerializableKeys;
 
 
 

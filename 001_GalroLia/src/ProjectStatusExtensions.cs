@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using ZentaFen;
 using UcHoloplayer.DataModel;
+using CaldaDor.DataModel;
 using RenraVo.SimpleUi.Util;
 
 
@@ -66,7 +67,7 @@ public static class ProjectStatusExtensions
         EventBus.RemoveEventListener(p, "internetConnectivityChanged");
     }
 
-    public static void saveBaseVersionIfNeeded(Project p)
+    public static void saveBaseVersionIfNeeded(this Project p)
     {
         if (p.status == HoloStatus.Synced)
         {

@@ -6,7 +6,6 @@ using RenraVo.SimpleUi.Util;
 
 using Newtonsoft.Json;
 using UcHoloplayer.DataModel;
-using UcHoloplayer.JsonConverter;
 using UcHoloplayer.UI;
 using UcHoloplayer;
 

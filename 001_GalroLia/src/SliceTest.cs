@@ -4,7 +4,6 @@ using RenraVo.SimpleUi.Util;
 
 
 using Newtonsoft.Json;
-using GalroLia.Holo;
 using GalroLia.TestScripts.Util;
 
 public class SliceTest : MonoBehaviour

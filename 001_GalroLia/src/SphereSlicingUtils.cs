@@ -196,7 +196,7 @@ public class SphereSlicingUtils
     }
 
     [Obsolete("use getSlicingTasksIfNeeded instead", true)]
-    internal static void sliceImageWithoutUpload(OriginalImage originalImgSettings, FileX imagePath, FileX outputDir, UnityAction<List<SlicePack>> onSliceImgDone, Action<Exception> callbackErr)
+    internal static void sliceImageWithoutUpload(OriginalImage originalImgSettings, FileX imagePath, FileX outputDir, UnityAction<List<SlicePack>> onSliceImgDone, Action<Exception> callbackErr = null)
     {
         if (!outputDir.exists)
         {

@@ -1,8 +1,8 @@
 using UcHoloplayer.TestScripts;
-using UcHoloplayer.TestScripts.Unity.Utils;
 
 using RenraVo.SimpleUi.TestScripts;
 using UcInput;
+using RenraVo.SimpleUi;
 using UnityEngine;
 
 public class SplitScreenTests : MonoBehaviour, UiScreen {

@@ -1,11 +1,11 @@
 using System.Linq;
-using DefaultNamespace;
 using SimpleUi.ImageCaptureUpload;
 using UcHoloplayer.DataModel;
 using GalroLia;
 using RenraVo.SimpleUi;
 using RenraVo.SimpleUi.Util;
 using UnityEngine;
+using ZentaFen;
 
 public class TestFloorplanCRUDList : MonoBehaviour
 {

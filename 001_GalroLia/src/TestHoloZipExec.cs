@@ -1,13 +1,10 @@
 using SimpleUi.Util;
 using UcHoloplayer.DataModel;
-using UcHoloplayer.DataModel.Controller;
-using UcHoloplayer.Model.Controller;
 using UcSimpleUi;
 using RenraVo.SimpleUi;
 using RenraVo.SimpleUi.Util;
 using UnityEngine;
 using UnityEditor;
-using UcHoloplayer.Manager;
 using UcHoloplayer.UI;
 using SimpleUi;
 

@@ -1,25 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using Core.Unity_Extension;
-using UcCollectionHoloTools.Importers;
-using UcFloorplanUi.DataModel.BackwardsCompatible.v1.HelpersV1;
-using UcFloorplanUi.DataModel.BackwardsCompatible.v1.IO;
-using UcFloorplanUi.DataModel.BackwardsCompatible.v1.Models;
-using UcFloorplanUi.DataModel.BackwardsCompatible.v2.Models;
-using UcHoloManager.Core.Unity_Extensions;
 using UcHoloplayer.DataModel;
 using ZentaFen;
-using UcHoloplayer.DataModel.Models;
-using UcHoloplayer.DataModel.Models.Extended;
-using UcHoloplayer.DataModel.UploadJobManager;
-using UcHoloplayer.Helpers;
-using UcHoloplayer.IO;
-using UcHoloplayer.Model;
 using GalroLia;
-using GalroLia.TaskApproach.Upload;
-using GalroLia.TaskApproach.WorkQueue;
-using GalroLia.TaskApproach.WorkQueue.UnityTasks;
 using GalroLia.TestScripts.Util;
 using SimpleUi.Model;
 using SimpleUi.Ui;
@@ -31,7 +15,6 @@ using RenraVo.SimpleUi.Util;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.Events;
-using Auto_Generated.DataModel;
 using Task = System.Threading.Tasks.Task;
 
 [Obsolete("Use UnusedFilesTestV2 instead", true)]

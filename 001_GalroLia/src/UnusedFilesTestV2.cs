@@ -1,17 +1,11 @@
-using UcHoloplayer.Helpers;
 using GalroLia;
 using GalroLia.Algorithms;
-using GalroLia.TaskApproach.Upload;
-using GalroLia.TestScripts.AlgoTests;
-using Tuple = SimpleUi.Model.Tuple;
 using RenraVo.SimpleUi;
+using UcHoloplayer.DataModel;
 using RenraVo.SimpleUi.UI.ListUi;
 using RenraVo.SimpleUi.Util;
 using UnityEngine;
 using UnityEngine.Events;
-using Auto_Generated.DataModel;
-using UcHoloplayer.DataModel.Models;
-using UcHoloplayer.DataModel.Models.Extended;
 
 public class UnusedFilesTestV2 : MonoBehaviour
 {

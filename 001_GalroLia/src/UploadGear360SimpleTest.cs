@@ -6,12 +6,10 @@ using RenraVo.SimpleUi.Util.ExternalLibs;
 
 using Newtonsoft.Json;
 using UcHoloplayer.DataModel;
-using UcHoloplayer.JsonConverter;
 using UcHoloplayer.UI;
 using UcHoloplayer;
 
 
-using GalroLia.Holo;
 using GalroLia.TestScripts.Util;
 using ZentaFen;
 

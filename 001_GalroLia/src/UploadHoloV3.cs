@@ -7,6 +7,7 @@ using UcHoloplayer.DataModel;
 using UcHoloplayer.UI;
 using GalroLia;
 using RenraVo.SimpleUi;
+using RenraVo.SimpleUi.UI;
 using RenraVo.SimpleUi.UI.Helper;
 using RenraVo.SimpleUi.Util;
 using UnityEngine;
@@ -15,7 +16,7 @@ using UnityEngine.UI;
 
 public static class UploadHoloV3
 {
-    public static void startUploadingJWProject(this Project proj, Action<bool> onHoloUploadedSucc)
+    public static void startUploadingJWProject(this Project proj, Action<bool> onHoloUploadedSucc = null)
     {
         if (!proj.isStatusUploading())
         {

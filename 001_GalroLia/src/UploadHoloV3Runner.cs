@@ -1,8 +1,6 @@
 using System;
-using UcCollectionHoloTools.Importers;
 using SimpleUi.Util;
 using UcHoloplayer.DataModel;
-using UcHoloAppCli.DataModelExtensions;
 using RenraVo.SimpleUi.Util;
 using UnityEngine;
 

@@ -331,7 +331,7 @@ public class UploadProjectUIV2 : UiScreen
                     this.updateValues(oldProject);
                     oldProject.updateJson();
 
-                    OnProjectUpdated.InvokeIfNotNull(oldProject, getSlideContainer(oldProject));
+                    OnProjectUpdated.InvokeIfNotNull(oldProject, oldProject.getSlideContainer());
                 }
             }
         };

@@ -10,14 +10,12 @@ using RenraVo.SimpleUi.Util.ExternalLibs;
 
 using Newtonsoft.Json;
 using UcHoloplayer.DataModel;
-using UcHoloplayer.JsonConverter;
 using UcHoloplayer.UI;
 using UcHoloplayer;
 
 using ZentaFen;
 
 
-using GalroLia.Holo;
 using GalroLia.TestScripts.Util;
 
 public class UplodSlicePackHighResTest : MonoBehaviour

@@ -6,6 +6,8 @@ namespace RenraVo.SimpleUi.Controls.Tooltips { internal static class __Namespace
 namespace RenraVo.SimpleUi.Crossplatform { internal static class __NamespacePlaceholder { } }
 namespace RenraVo.SimpleUi.FM { internal static class __NamespacePlaceholder { } }
 namespace RenraVo.Platform { internal static class __NamespacePlaceholder { } }
+// stand-in for the org.json plug-in's namespace (unused import in IO.cs)
+namespace org.json { internal static class __NamespacePlaceholder { } }
 // imported by 001 files
 namespace RenraVo.SimpleUi.Addons { internal static class __NamespacePlaceholder { } }
 namespace RenraVo.SimpleUi.Algo { internal static class __NamespacePlaceholder { } }

@@ -1,4 +1,3 @@
-using BrisaLio.PointCloudListeners;
 using BrisaLio.MarkerListeners;
 using UnityEngine;
 using BrisaLio.Util;
@@ -8,7 +7,6 @@ using BrisaLio.Androids;
 #elif UNITY_IOS && !UNITY_EDITOR
 using BrisaLio.IOS;
 #else
-using BrisaLio.Editor;
 #endif
 
 namespace BrisaLio

@@ -180,6 +180,31 @@ namespace BrisaLio
 			return true;
 		}
 
+		/// <summary>
+		/// Pose of the marker tracker with y flipped and the camera rotation fixed like the odometry pose; the scale is the median of the last ones
+		/// </summary>
+		internal static void getFixedMarkerTrackerPose(out Quaternion camRot, out Vector3 camTranslation, out Quaternion inMapRot, out Vector3 inMapTranslation, out float scale) {
+			float[] r = new float[4], t = new float[3], mr = new float[4], mt = new float[3], s = new float[1];
+			native_getMarkerTrackerPose(r, t, mr, mt, s);
+			camRot = Util.MathCvHelper.fixOdometryCamRot(new Quaternion(r[0], r[1], r[2], r[3]));
+			camTranslation = new Vector3(t[0], yFlip * t[1], t[2]);
+			inMapRot = new Quaternion(mr[0], mr[1], mr[2], mr[3]);
+			inMapTranslation = new Vector3(mt[0], yFlip * mt[1], mt[2]);
+			listOfLastMarkerWorldScales.Enqueue(s[0]);
+			scale = listOfLastMarkerWorldScales.ToArray().getMedian();
+		}
+
+		internal static void getMarkerInMarkerSpaceAndCamInOdoemtrySpace(out Vector3 markerCenterOdometrySpace, out Vector3 firstPlaneLocationInOdometrySpace,
+			out Vector3 camPositionOdometrySpace, out Quaternion markerWorldRot) {
+			float[] camPos = new float[3], dirRay = new float[3], markerPos = new float[3], camRot = new float[4], markerRot = new float[4];
+			native_MarkerInmarkerSpaceAndCamInOdoemtrySpace(camPos, dirRay, markerPos, camRot, markerRot);
+			camPositionOdometrySpace = new Vector3(camPos[0], yFlip * camPos[1], camPos[2]);
+			firstPlaneLocationInOdometrySpace = new Vector3(dirRay[0], yFlip * dirRay[1], dirRay[2]);
+			markerCenterOdometrySpace = new Vector3(markerPos[0], yFlip * markerPos[1], markerPos[2]);
+			Quaternion markerRotInMarkerSpace = new Quaternion(markerRot[0], markerRot[1], markerRot[2], markerRot[3]);
+			markerWorldRot = Util.MathCvHelper.calcMarkerWorldRot(Util.MathCvHelper.fixOdometryCamRot(new Quaternion(camRot[0], camRot[1], camRot[2], camRot[3])), ref markerRotInMarkerSpace);
+		}
+
 		internal static int add2dMarker(byte[] markerData, int height, int width, int channels, bool encoded = false, bool flip = false) {
 			native_addMarker(markerData, height, width, channels, encoded, flip, false);
 			return 0;

@@ -8,15 +8,11 @@ using System.Linq;
 
 using UcInput;
 
-using UcTracker;
 
 using UcModelLoader;
 using BrisaLio.MarkerListeners;
 using RenraVo.SimpleUi.Util;
 using BrisaLio.Util;
-using CoreUnityExtensions = UcSimpleUi.UnityCore.aExUnityExtensions;
-using SimpleUiExtensions = UcSimpleUi.UnityUi.aExUnityUiExtensions;
-using GameObjectExtensions = UcSimpleUi.UnityCore.aExUnityExtensions.aExGameObject;
 
 namespace BrisaLio
 {
@@ -531,7 +527,7 @@ namespace BrisaLio
         {
             for (var i = 0; i < this.outListOfEvents.Length; i++)
             {
-                if (this.outListOfEvents[i] == (int)BitTrackerEvents.MARKER_FOUND)
+                if (this.outListOfEvents[i] == (int)BitTrackerEvents.MARKERFOUND)
                 {
                     return true;
                 }
@@ -543,7 +539,7 @@ namespace BrisaLio
         {
             for (var i = 0; i < this.outListOfEvents.Length; i++)
             {
-                if (this.outListOfEvents[i] == (int)BitTrackerEvents.IS_TRIANGULATED)
+                if (this.outListOfEvents[i] == (int)BitTrackerEvents.TRIANGULATED)
                 {
                     return true;
                 }

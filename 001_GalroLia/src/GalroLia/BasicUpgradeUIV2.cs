@@ -20,7 +20,7 @@ namespace GalroLia
         {
             var uiGo = target.aEx_addChild(
                 IO.loadPrefab("UpgradeBasicUI"),
-                setLocalPos: false, setLocalRot: false);
+                worldPositionStays: false, insertAsFirstChild: false);
 
             // create ui injection map
             var map = uiGo.createUiInjectionLinkMap();

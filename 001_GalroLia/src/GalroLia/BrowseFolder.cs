@@ -27,16 +27,16 @@ namespace GalroLia
 			/* End Actionbar*/
 
 
-			var contentArea = dialogBox.aEx_addChild(f.newVerticalPanel (margin: 10, padding: 10f));
+			var contentArea = dialogBox.aEx_addChild(f.newVerticalPanel (spacing: 10, padding: 10));
 
-			contentArea.aEx_addChild(f.newTextCaption ("If you already copied all photos to your device or you used a different camera than the Theta you can pick the folder manually:", fontsize: 20, textAnchor: TextAnchor.MiddleCenter,
-				flexibleWidth: 1));
+			contentArea.aEx_addChild(f.newTextCaption ("If you already copied all photos to your device or you used a different camera than the Theta you can pick the folder manually:", fontSize: 20, alignment: TextAnchor.MiddleCenter,
+				relativeWidth: 1));
 
-			var hpButton = contentArea.aEx_addChild(f.newHorizontalPanel(childAlignment: TextAnchor.MiddleCenter));
+			var hpButton = contentArea.aEx_addChild(f.newHorizontalPanel(alignment: TextAnchor.MiddleCenter));
 
-			hpButton.aEx_addChild (f.newButton ("Pick a folder", 1, onClick: ((a) =>
+			hpButton.aEx_addChild (f.newButton ("Pick a folder", 1, command: ((a) =>
 			{
-				var initialFolder = IO.getFolderForUserFriendlyInteraction ("temp", ignoreMeDir : false).parentDir;
+				var initialFolder = IO.getFolderForUserFriendlyInteraction ("temp", warnIfNotExists : false).parentDir;
 				ui.show (new FileBrowserUi (initialFolder, onFolderPicked));
 
 			})));

@@ -63,7 +63,7 @@ public class ChooseFloorplanUI : UiScreen
 		v0.aEx_addChild(f.newActionbar(ui, "Choose A Sheet", TextAnchor.MiddleLeft));
 
 		var vertical = v0.aEx_addChild(f.newVerticalPanel(16, 24));
-		vertical.aEx_addChild(f.newTextCaption("First select an image to be used as the sheet", style: 1));
+		vertical.aEx_addChild(f.newTextCaption("First select an image to be used as the sheet"));
 		addTakeAPhotoOption(ui, f, vertical);
 		addPickAFileOption(ui, f, vertical);
 		addGDriveOption(ui, f, vertical);

@@ -122,7 +122,7 @@ namespace GalroLia
                             tf.initTransformStretchMiddle(
                                 ttarget.aEx_addChild(
                                     tf.newText("The app doesn't have an access permission to the camera.\n" +
-                                    "Please enable the camera access in the phone privacy settings.")), horCoverage: 1f);
+                                    "Please enable the camera access in the phone privacy settings.")));
                         });
                     }
                 }));

@@ -276,7 +276,7 @@ namespace GalroLia {
 				e.aEx_addChild(f.newPlaceholder(1));
 				var layout = e.aEx_GetOrAddComponent<HorizontalLayoutGroup>();
 				layout.childAlignment = TextAnchor.MiddleRight;
-				var img = e.aEx_addChild(f.newImage("UcMaps/ic_crop_black_bg", minSizePr:0.1f));
+				var img = e.aEx_addChild(f.newImage("UcMaps/ic_crop_black_bg", relativeWidth:0.1f));
 				img.aEx_RemoveComponent<LayoutElement>();
 				f.initTransformStretchTop(e);
 

@@ -191,15 +191,15 @@ namespace GalroLia
 			DialogBoxOverlay.showOverlay (
 				(dbUi, f, verticalPanel) => {
 
-					var dialogBox = verticalPanel.aEx_addChild(f.newVerticalPanel(padding: 16, margin:8));
+					var dialogBox = verticalPanel.aEx_addChild(f.newVerticalPanel(padding: 16, spacing: 8));
 
 					dialogBox.aEx_addChild(f.newTextCaption(
-						warningText, textAnchor: TextAnchor.MiddleCenter
+						warningText, alignment: TextAnchor.MiddleCenter
 					));
 
 					// Row 1: Button "Download full project" + Button "More Info"
-					var horizontalPanel1 = f.newHorizontalPanel(padding: 16, margin: 16, childAlignment: TextAnchor.MiddleCenter);
-					var downloadFullSizeButton = f.newButton("Download full project", 1f, f.usedColors.colorAccent, onClick: a =>
+					var horizontalPanel1 = f.newHorizontalPanel(padding: 16, spacing: 16, alignment: TextAnchor.MiddleCenter);
+					var downloadFullSizeButton = f.newButton("Download full project", 1f, f.usedColors.colorAccent, command: a =>
 					{
 						dbUi.saveAndCloseScreen();
 						onDownloadClicked.InvokeIfNotNull(false);
@@ -212,8 +212,8 @@ namespace GalroLia
 					// End Row 1
 					
 					// Row 2: Button "Download layout only" + Button "More Info"
-					var horizontalPanel2 = f.newHorizontalPanel(padding: 16, margin: 16, childAlignment: TextAnchor.MiddleCenter);
-					var downloadLayoutOnlyButton = f.newButton("Download project layout", 1f, f.usedColors.colorAccent, onClick: a =>
+					var horizontalPanel2 = f.newHorizontalPanel(padding: 16, spacing: 16, alignment: TextAnchor.MiddleCenter);
+					var downloadLayoutOnlyButton = f.newButton("Download project layout", 1f, f.usedColors.colorAccent, command: a =>
 					{
 						dbUi.saveAndCloseScreen();
 						onDownloadClicked.InvokeIfNotNull(true);
@@ -227,7 +227,7 @@ namespace GalroLia
 					dialogBox.aEx_addChild(horizontalPanel1);
 					dialogBox.aEx_addChild(horizontalPanel2);
 
-					var hp1 = f.newHorizontalPanel(padding: 16, margin: 16, childAlignment: TextAnchor.MiddleCenter);
+					var hp1 = f.newHorizontalPanel(padding: 16, spacing: 16, alignment: TextAnchor.MiddleCenter);
 					hp1.aEx_addChild(f.newCheckbox(
 						"Save this setting.\nYou can change it later in the settings screen.",
 						false, newValue => {
@@ -238,14 +238,14 @@ namespace GalroLia
 					var closeButton = f.newBorderlessButton
 					(
 						"CANCEL",
-						flexibleWidth : 0.3f,
-						onClick: a => { dbUi.cancelAndCloseScreen(); }
+						relativeWidth : 0.3f,
+						command: a => { dbUi.cancelAndCloseScreen(); }
 					);
 
 					var closeButtonText = closeButton.GetComponentInChildren<Text> ();
 					closeButtonText.alignment = TextAnchor.MiddleRight;
 
-					var rowViewCloseButton = f.newHorizontalPanel(childAlignment: TextAnchor.MiddleCenter);
+					var rowViewCloseButton = f.newHorizontalPanel(alignment: TextAnchor.MiddleCenter);
 
 					rowViewCloseButton.aEx_addChild(f.newPlaceholder(0.7f));
 					rowViewCloseButton.aEx_addChild(closeButton);
@@ -256,7 +256,7 @@ namespace GalroLia
 
 		private static GameObject getMoreInfoGO(SimpleUiFactory f, string infoText)
 		{
-			return f.newImage(imagePath: "UcSimpleUi/SimpleUi/Icons/white/ic_help_white", flexibleWidth : 0.12f, onClick:
+			return f.newImage(imagePath: "UcSimpleUi/SimpleUi/Icons/white/ic_help_white", relativeWidth : 0.12f, command:
 				a => {  TransparentOverlay.showOverlay(
 					(o_ui, o_f, o_target) => {
 						o_target.aEx_addChild(f.newTextCaption(infoText,

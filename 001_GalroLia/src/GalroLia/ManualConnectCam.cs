@@ -61,7 +61,7 @@ namespace GalroLia
 
         DetectTheta.instance(true).thetaDetected = (photoFolderPathString) =>
         {
-          DetectTheta.instance(false).RemoveFromParent();
+          DetectTheta.instance(false).aEx_RemoveFromParent();
           // maybe the selected thetafolder has not been selected fully copied yet, so we have to check for all folder and not only for the new ones
           matchAndCopyPhotos(getToursForMatching(), new FileX(photoFolderPathString, true));
         };

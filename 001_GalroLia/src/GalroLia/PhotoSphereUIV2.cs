@@ -64,7 +64,7 @@ namespace GalroLia
             this.slideContainer = tour;
             this.currentFloorplanSlide = currentFloroplanSlide;
             this.showTooltipText = showTooltipText;
-            this.camWifiClientConnection = CameraWiFiClientConnection.instance();
+            this.camWifiClientConnection = CameraWiFiClientConnection.instance(true);
         }
 
         private void trackEvent(string eventName) {
@@ -266,7 +266,7 @@ namespace GalroLia
 
             if (!this.currentSlide.hasOneOrMorePhotos()) {
                 this.newPictureTakenMode = true; // only needed for a new picture.
-                if(UcHoloplayer.Controller.FilterManager.instance() != null && this.slideContainer.labels != null && this.slideContainer.labels.allowedToUse != null) {
+                if(UcHoloplayer.Controller.FilterManager.instance(true) != null && this.slideContainer.labels != null && this.slideContainer.labels.allowedToUse != null) {
                     if (this.currentSlide.labels == null)
                     {
                         this.currentSlide.labels = new Labels();
@@ -282,9 +282,9 @@ namespace GalroLia
                         this.currentSlide.labels.allowedToUse = new List<Label>();
                     }
 
-                    if(!FilterManager.instance().listOfDefaultLabels.isNullOrEmpty())
+                    if(!FilterManager.instance(true).listOfDefaultLabels.isNullOrEmpty())
                     {
-                        UcHoloplayer.Controller.FilteringExtensions.deepCopyLabels(this.currentSlide.labels.used, FilterManager.instance().listOfDefaultLabels);
+                        UcHoloplayer.Controller.FilteringExtensions.deepCopyLabels(this.currentSlide.labels.used, FilterManager.instance(true).listOfDefaultLabels);
                     }
                 }
 
@@ -327,14 +327,14 @@ namespace GalroLia
 
                     if (UcHoloplayer.UI.UserManager.Instance.loggedInUser != null)
                     {
-                        FilterManager.instance().updateUserSettingsForProject(this.project, UcHoloplayer.UI.UserManager.Instance.loggedInUser.userId);
+                        FilterManager.instance(true).updateUserSettingsForProject(this.project, UcHoloplayer.UI.UserManager.Instance.loggedInUser.userId);
                     }
                 }
                 this.slideContainer.updateStatus(this.project);
             });
 
             // if there is a connection we should upload slice images automatically
-            if (CameraWiFiClientConnection.instance() != null ) {
+            if (CameraWiFiClientConnection.instance(true) != null ) {
                 AlgoSiteStream.setupSiteStream(ui, this.project, this.currentSlide);
             }
         }
@@ -349,7 +349,7 @@ namespace GalroLia
 
             Action onCaptureFinishedCmd = () =>
             {
-                Pair<SimpleUiScreen, IUiModifier> screenAndUi = ui.getCurrentScreenAndUi();
+                Pair<UiScreen, GameObject> screenAndUi = ui.getCurrentScreenAndUi();
                 UiScreen scr = (UiScreen)screenAndUi.first;
 
                 if (scr == this) {
@@ -686,8 +686,8 @@ namespace GalroLia
                 categoriesSumTextComp.text = this.currentSlide.labels.used.isNullOrEmpty() ? "0" : this.currentSlide.labels.used.Count.ToString();
             }
 
-            RotationByTouchV2.instance().aEx_setEnabled(!listUI.activeInHierarchy);
-            RotationFuser.instance().aEx_setEnabled(!listUI.activeInHierarchy);
+            RotationByTouchV2.instance(true).aEx_setEnabled(!listUI.activeInHierarchy);
+            RotationFuser.instance(true).aEx_setEnabled(!listUI.activeInHierarchy);
 
             if (textTooltips != null)
             {
@@ -809,7 +809,7 @@ namespace GalroLia
 
             ZoomableV2.instance(true).aEx_setEnabled(true);
             ZoomableV2.instance(true).resetZoom();
-            mainCam.GetComponent<Camera>().fieldOfView = ZoomableV2.instance().maxFov;
+            mainCam.GetComponent<Camera>().fieldOfView = ZoomableV2.instance(true).maxFov;
 
             GyroControllerV3.instance(true).aEx_setEnabled(JobWalkSettings.getGyroModeEnabled());
 

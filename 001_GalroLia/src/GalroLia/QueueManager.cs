@@ -18,7 +18,7 @@ namespace GalroLia {
             slideQueue.addTask(() => {
                 var resQueue = false;
 
-                slide.markerV3.sliceMarkerV3();
+                slide.markerV3.sliceMarkerV3(null);
 
                 while(slide.markerV3.slices.isNullOrEmpty()) {
                     Thread.Sleep(200);

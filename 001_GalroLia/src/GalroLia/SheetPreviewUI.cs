@@ -145,8 +145,8 @@ namespace GalroLia
 
 		private static void setupCamera()
 		{
-			ZoomableV2.instance().aEx_setEnabled(true);
-			ZoomableV2.instance().resetZoom();
+			ZoomableV2.instance(true).aEx_setEnabled(true);
+			ZoomableV2.instance(true).resetZoom();
 			UserHead.mainCamera.transform.rotation = Quaternion.Euler(90f, 0f, 0f);
 			UserHead.mainCamera.transform.position = new Vector3(0f, 1f, 0f);
 		}

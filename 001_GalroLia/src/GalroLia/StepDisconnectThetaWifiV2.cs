@@ -23,7 +23,7 @@ namespace GalroLia
         {
             uiGo = target.aEx_addChild(
                     IO.loadPrefab("StepDisconnectThetaWifiV2"),
-                    setLocalPos: false, setLocalRot: false);
+                    worldPositionStays: false, insertAsFirstChild: false);
 
             // create ui injection map
             uiMap = uiGo.createUiInjectionLinkMap();

@@ -25,7 +25,7 @@ namespace GalroLia
         {
             var uiGo = target.aEx_addChild(
                     IO.loadPrefab("StepInfoProcedureViaWiFiV2"),
-                    setLocalPos: false, setLocalRot: false);
+                    worldPositionStays: false, insertAsFirstChild: false);
 
             // create ui injection map
             var map = uiGo.createUiInjectionLinkMap();

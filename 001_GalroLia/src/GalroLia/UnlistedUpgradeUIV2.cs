@@ -23,7 +23,7 @@ namespace GalroLia
         {
             var uiGo = target.aEx_addChild(
                 IO.loadPrefab("UpgradeUnlistedUI"),
-                setLocalPos: false, setLocalRot: false);
+                worldPositionStays: false, insertAsFirstChild: false);
 
             // create ui injection map
             var map = uiGo.createUiInjectionLinkMap();

@@ -108,7 +108,7 @@ namespace Obsolete
 				Debug.LogError("Passed slide was null, cant show slide");
 				return false;
 			}
-			slide.loadSlide(config, targetProjectFolder);
+			slide.loadSlide(config, targetProjectFolder, e => Log.e(e));
 			return true;
 		}
 	}

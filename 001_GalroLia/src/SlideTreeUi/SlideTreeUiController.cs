@@ -2,7 +2,6 @@ using System;
 using Battlehub.UIControls;
 using JetBrains.Annotations;
 using UcHoloplayer.DataModel;
-using UcHoloSettings;
 using RenraVo.SimpleUi;
 using RenraVo.SimpleUi.UI;
 using RenraVo.SimpleUi.Util;
@@ -87,13 +86,13 @@ namespace SlideTreeUi
 
 				if (slide.isFloorplanSlide())
 				{
-					icon.aEx_SetActive(false);
+					icon.gameObject.aEx_SetActive(false);
 				}
 				else
 				{
 					var iconPath = "";
 
-					icon.aEx_SetActive(true);
+					icon.gameObject.aEx_SetActive(true);
 
 					if (slide.isTimetravelChild() || slide.isTimetravelParent())
 					{

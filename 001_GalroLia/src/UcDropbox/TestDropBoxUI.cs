@@ -3,14 +3,11 @@
  * the client to take the token and fetch the account, and then removes the listener and destroys
  * its object. Finally it lists the top-level folder and ignores the result.
  */
-using UIFramework.UI;
 using UnityEngine;
 
 using UC;
-using UIFramework;
 using Boxit2.Responses;
 using RenraVo.SimpleUi;
-using BelteTra_TuringComplete_quarotoSim.Data;
 using UcHoloplayer;
 
 namespace UcDropbox {

@@ -171,6 +171,8 @@ namespace UcHoloplayer {
         /// </summary>
         public const bool enableAnalytics = true;
         public const string secureURL = protocol + appSubdomain + domainName;
+        public const string holoplayerApiBasepath = secureURL;
+        public const int REST_TIMEOUT_DEFAULT = 61000; // in ms
         public const string projectDetailsUrl = protocol + appSubdomain + domainName + "/v2/projects/";
         /// <summary>
         /// error: true turns any use of explorePageRestUrl into a compile error, while use of
@@ -211,6 +213,7 @@ namespace UcHoloplayer {
         /// company ID.
         /// </summary>
         public const string userCompanies = protocol + appSubdomain + domainName + "/v3/dashboard/company";
+        public const string userDashboardCompany = userCompanies;
         /// <summary>
         /// Inserts companyID at {0}, unescaped. For example, "42" gives a path ending in
         /// /v3/dashboard/company/42/subscription/usage.

@@ -1,4 +1,4 @@
-using HoloUpload;
+using static HoloUpload;
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -1,16 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using CynoRix.ExtraUtils.Threading;
-using CynoRix.UcAppUpdate;
-using CynoRix.UcAppUpdate.Helper;
-using CynoRix.UcStorageServices.DataModel;
-using CynoRix.UcStorageServices.Helper;
-using CynoRix.UcStorageServices.StorageService;
 using SimpleUi.UI;
 using UcHoloplayer.DataModel;
 using UcHoloplayer.UI;
-using UcHoloplayer.Widget;
 using UcInput;
 using UcModelLoader;
 using RenraVo.SimpleUi.Controls;
@@ -20,7 +13,6 @@ using UnityEngine;
 using UnityEngine.Events;
 using Zenject;
 using zxing.unity;
-using static CynoRix.UcSimpleSecurity.ObfuscationStringHelper;
 using static ZentaFen.TourManager;
 using UcHoloplayer.Controller;
 

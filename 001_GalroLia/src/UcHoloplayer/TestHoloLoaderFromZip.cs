@@ -2,8 +2,6 @@ using UnityEngine;
 using RenraVo.SimpleUi.Util;
 using UnityEditor;
 using RenraVo.SimpleUi;
-using UcHoloplayer.Model;
-using UcHoloplayer.Model.Controller;
 using UcHoloplayer.DataModel;
 
 namespace UcHoloplayer

@@ -1,6 +1,7 @@
 using System;
 using UnityEngine;
 using ZentaFen;
+using UcHoloplayer.DataModel;
 
 namespace CaldaDor.DataModel
 {

@@ -2,12 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using GoHappy;
+using UcHoloplayer.DataModel;
 using CaldaDor.DataModel;
 using RenraVo.SimpleUi.Commands;
 using RenraVo.SimpleUi.Util;
 using UnityEngine;
-using CoreUnityExtensions = UcUnity.CoreUnityExtensions;
+using UcHoloplayer.Photosphere;
 using Debug = UnityEngine.Debug;
 
 namespace CaldaDor.Photosphere

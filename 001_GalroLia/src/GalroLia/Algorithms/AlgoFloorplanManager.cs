@@ -186,15 +186,15 @@ namespace GalroLia.Algorithms
         }
         public static void startLocation(bool shouldRestart, float desiredAccuracyInMeters, float updateDistanceInMeters)
         {
-            GpsLocationListener.instance().desiredAccuracyInMeters = desiredAccuracyInMeters;
-            GpsLocationListener.instance().updateDistanceInMeters = updateDistanceInMeters;
+            GpsLocationListener.instance(true).desiredAccuracyInMeters = desiredAccuracyInMeters;
+            GpsLocationListener.instance(true).updateDistanceInMeters = updateDistanceInMeters;
             if (shouldRestart)
             {
                 // With shouldRestart, the running listener is stopped before starting again with
                 // the accuracy and distance values set above.
                 GpsLocationListener.stopGpsListener();
             }
-            GpsLocationListener.instance().startGpsListener(() =>
+            GpsLocationListener.instance(true).startGpsListener(() =>
             {
                 // The compass is enabled only from the listener's start callback.
                 Input.compass.enabled = true;

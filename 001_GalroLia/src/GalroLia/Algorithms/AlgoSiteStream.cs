@@ -16,7 +16,7 @@ namespace GalroLia.Algorithms {
 
 			//ensure camera connection is disconneceted for Site Stream
 			Cam360Manager.destroyInstance(Cam360Manager.getConnection());
-			var camWifiClientConnection = CameraWiFiClientConnection.instance(noCreateDialog: false);
+			var camWifiClientConnection = CameraWiFiClientConnection.instance(createIfNull: false);
 
 			ProgressScreen.showProgress("setupSiteStream", 0,timeoutTime: 30000);
 
@@ -66,7 +66,7 @@ namespace GalroLia.Algorithms {
 							},
 							e => {
 								Log.e(e);
-								Toast.show(e.Message, seconds: 5);
+								Toast.show(e.Message, durationInSec: 5);
 
 								ProgressScreen.showProgress("setupSiteStream", 100,timeoutTime: 30000);
 							});
@@ -83,8 +83,8 @@ namespace GalroLia.Algorithms {
 			bool connected) {
 
 			if (!connected) {
-				Toast.show("Configuration failed!", seconds: 3);
-				Log.e("Configuration failed, jsessionForSiteStream=" + jsessionForSiteStream, null);
+				Toast.show("Configuration failed!", durationInSec: 3);
+				Log.e("Configuration failed, jsessionForSiteStream=" + jsessionForSiteStream);
 				return;
 			}
 

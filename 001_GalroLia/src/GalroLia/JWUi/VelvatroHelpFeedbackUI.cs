@@ -17,9 +17,9 @@ namespace GalroLia.JWUi
 
       map.setupButton("SidebarButton", (a) => { MenuOverlayV2.show<VelvatroSideBar>(new VelvatroSideBar(ui, true)); });
 
-      map.setupButton("SendFeedbackButton", (a) => { ShareHelper.sendMail(Constants.supportEmail, "Feedback via JobWalk App"); });
+      map.setupButton("SendFeedbackButton", (a) => { ShareHelper.sendMail(UcHoloplayer.Constants.supportEmail, "Feedback via JobWalk App"); });
 
-      map.setupButton("ReportAProblemButton", (a) => { ShareHelper.sendMail(Constants.supportEmail, "Bug Report via JobWalk App"); });
+      map.setupButton("ReportAProblemButton", (a) => { ShareHelper.sendMail(UcHoloplayer.Constants.supportEmail, "Bug Report via JobWalk App"); });
     }
   }
 }

@@ -29,7 +29,7 @@ namespace GalroLia.TestScripts
             var vLayoutContainer = f.newDefaultVerticalContainer(target);
             vLayoutContainer.aEx_addChild(f.newActionbar(ui, "WARNING"));
             var panelInVLayoutContainer =
-                vLayoutContainer.aEx_addChild(f.newVerticalPanel(panelPadding: 3, elevation: 64));
+                vLayoutContainer.aEx_addChild(f.newVerticalPanel(padding: 3));
             panelInVLayoutContainer.aEx_addChild(f.newText("Waiting...."));
             target.AddComponent<RenraVo.SimpleUi.Controls.LifecycleListener>().setup(()=>
             {

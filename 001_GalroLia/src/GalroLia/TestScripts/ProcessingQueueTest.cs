@@ -49,7 +49,7 @@ namespace GalroLia.TestScripts
                     sc.updateStatus(proj);
                 };
 
-                TaskQueueV3<bool> parentProcessingQueue = new TaskQueueV3<bool>(HoloUploadHelper.instance().getSlicingTaskScheduler());
+                TaskQueueV3<bool> parentProcessingQueue = new TaskQueueV3<bool>(HoloUploadHelper.instance(true).getSlicingTaskScheduler());
                 HoloUploadLogicV2.createAllProcessingTasks(sc, slidesToSlice, parentProcessingQueue);
                 parentProcessingQueue.newTaskStarted = processingQueueOnSlideProcessed;
                 parentProcessingQueue.OnFinishedLastTask = () => {

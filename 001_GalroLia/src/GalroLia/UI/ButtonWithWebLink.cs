@@ -1,4 +1,4 @@
-using RenraVo.SimpleUi.Helper;
+using RenraVo.SimpleUi.Util;
 using UnityEngine;
 using UnityEngine.UI;
 namespace GalroLia.UI

@@ -5,6 +5,7 @@ using System.Linq;
 
 using RenraVo.SimpleUi;
 using RenraVo.SimpleUi.Util;
+using JalmeRia;
 
 using UcHoloplayer;
 using UcHoloplayer.DataModel;
@@ -14,7 +15,6 @@ using UcDropbox;
 using UcGoogleAnalytics;
 using UnityEngine;
 using UnityEngine.Events;
-using Log = RenraVo.SimpleUi.Util.Log;
 
 namespace GalroLia.UI
 {
@@ -118,14 +118,14 @@ namespace GalroLia.UI
             if (!DropBoxClientV2.getInstance().IsAuthorized || DropBoxClientV2.getEmailAddr() == null)
             {
                 IntentFilter.instance();
-                EventBus.AddEventListener<string>(LoginCallbackIntentHandler.instance(), "OnIntentFilter", (intent) =>
+                EventBus.AddEventListener<string>(LoginCallbackIntentHandler.instance(true), "OnIntentFilter", (intent) =>
                 {
                     // Resolve the intent
                     DropBoxClientV2.handleBrowserCallbackResponseIntent(intent, ()=> 
                     {
                         //success callback
-                        EventBus.RemoveAllEventListeners(LoginCallbackIntentHandler.instance());
-                        LoginCallbackIntentHandler.instance().aEx_destroyGameObject(true);
+                        EventBus.RemoveAllEventListeners(LoginCallbackIntentHandler.instance(true));
+                        LoginCallbackIntentHandler.instance(true).aEx_destroyGameObject(true);
 
                         DropBoxClientV2.GetFolderList(null, contents =>
                         {
@@ -136,7 +136,7 @@ namespace GalroLia.UI
 
                     }, err =>
                     {
-                        Log.e("error handling intent for dropbox is caused by " + err, null);
+                        Log.e("error handling intent for dropbox is caused by " + err);
                     });
                 });
 
@@ -298,7 +298,7 @@ namespace GalroLia.UI
             }, (requestID, path) =>
             {
                 ProgressScreen.showProgress(downloadTaskName, 100, true, downloadingText, 30000);
-                Log.e("Error downloading data " + path, null);
+                Log.e("Error downloading data " + path);
             });
         }
     }

@@ -1,6 +1,7 @@
 using System;
 using UnityEngine;
 using UcHoloplayer.DataModel;
+using ZentaFen;
 using RenraVo.SimpleUi.UI;
 using RenraVo.SimpleUi.UI.Helper;
 using RenraVo.SimpleUi.Util;

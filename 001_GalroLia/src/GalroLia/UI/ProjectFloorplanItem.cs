@@ -65,7 +65,7 @@ namespace GalroLia.UI
 			UcHoloplayer.DataModel.Project holo = self.getProject();			
 			if (!holo.isStatusEditable())
 			{
-				Log.e("OnTimeTravelButtonClicked for project: " + holo + ", status: " + holo.status, null);
+				Log.e("OnTimeTravelButtonClicked for project: " + holo + ", status: " + holo.status);
 				RenraVo.SimpleUi.UI.Toast.show(ProjectDetails.NOT_ALLOWED_TO_EDIT, 16, 4f);
 			}
 			else

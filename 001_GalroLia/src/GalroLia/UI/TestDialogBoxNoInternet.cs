@@ -1,4 +1,3 @@
-using Assets.Scripts.GalroLia.JWUi.Tracking;
 using UcHoloplayer;
 using UcHoloplayer.UI;
 using GalroLia.UI;

@@ -78,7 +78,7 @@ namespace GalroLia.UI {
                 } else {
                     ProjectStatusManager.moveProjectOnTopOfList(holo);
                     GameObject uiButton = uiLinks.getTargetComp<Button>("button-upload").gameObject;
-                    ProjectDetails.OnUploadClicked(holo, JobWalkSettings.getUploadSettingsWiFiOnlyEnabled(), controller.OnUploadClicked);
+                    ProjectDetails.OnUploadClicked(holo, JobWalkSettings.getUploadSettingsWiFiOnlyEnabled(), controller.OnUploadClicked, null);
                 }
             });
 

@@ -147,7 +147,7 @@ namespace GalroLia.UI
                      {
 
                          TourSyncHelper.startUploadWhenInternetAvailableV2();
-                     });
+                     }, null);
             });
 
             map.setupButton("MoreButton", (a) =>

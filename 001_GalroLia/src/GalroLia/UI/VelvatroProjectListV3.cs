@@ -83,7 +83,7 @@ namespace GalroLia.UI
 
             uiLinks.setupButton("DownloadButton", a =>
             {
-                if (appShouldBeUpdatedDetails == null) Log.e("AppUpdateDownloadButton visible but update details not available!", null);
+                if (appShouldBeUpdatedDetails == null) Log.e("AppUpdateDownloadButton visible but update details not available!");
                 ShareHelper.openUrl(appShouldBeUpdatedDetails.updateUrl, false);
             });
             refreshAppUpdateUiVisibility();

@@ -49,7 +49,7 @@ namespace UcCamera.TakeImagesIn360
             //react on touch gesture
             if (Input.touchCount == 2)
             {
-                float zAdd = TouchGestures.TouchHelper.getCurrentPinchDelta() * zMoveSpeed;
+                float zAdd = UcInput.TouchGestures.TouchHelper.getCurrentPinchDelta() * zMoveSpeed;
                 this.changeBgDistance(zAdd);
             }
         }

@@ -11,13 +11,13 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using GoogleDriveIOS;
-using UcGoogleDrive.UserAuth;
 using RenraVo.SimpleUi;
 using RenraVo.SimpleUi.UI;
 using RenraVo.SimpleUi.Util;
 using UnityEngine;
 using UnityEngine.UI;
 using Path = System.IO.Path;
+using ListUi = RenraVo.SimpleUi.UI.ListUi;
 namespace UcGoogleDrive.UI
 {
     

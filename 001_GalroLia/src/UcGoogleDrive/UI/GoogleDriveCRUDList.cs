@@ -11,7 +11,6 @@ using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
 using RenraVo.SimpleUi.UI;
-using Extension_UI_Net_4_0.Desktop;
 using System.IO;
 using UDB = RenraVo.SimpleUi.UI.Helper.DialogBoxOverlayV2;
 

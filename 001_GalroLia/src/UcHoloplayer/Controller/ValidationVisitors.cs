@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using HoloModel;
 using RenraVo.SimpleUi.Util;
 using UcHoloplayer.DataModel;
 using UnityEngine;

@@ -2,11 +2,8 @@ using System.Collections.Generic;
 using System.Linq;
 using UcHoloplayer.DataModel;
 using RenraVo.SimpleUi;
-using RenraVo.SimpleUi.UI.Button;
 using UnityEngine;
 using UnityEngine.Events;
-using CollectionExtensions = UcSimpleUi.CollectionExtensions;
-using ListExtensions = UcSimpleUi.ListExtensions;
 
 namespace UcHoloplayer.Controller {
     public static class VersionDiffCalculator {

@@ -1,5 +1,4 @@
 using System;
-using HoloModel;
 using UcHoloplayer.DataModel;
 using UnityEngine;
 

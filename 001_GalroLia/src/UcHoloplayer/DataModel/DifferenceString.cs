@@ -1,7 +1,6 @@
 using UnityEngine;
 using UC.UcDebug;
 using UC;
-using UI = UC.UI;
 using UcHoloplayer.DataModel;
 using UnityEngine.UI;
 

@@ -1,8 +1,5 @@
 using Newtonsoft.Json;
 using System;
-using UcHoloplayer.DataModel.Database.Models;
-using UcHoloplayer.DataModel.MergeAbleStructures.Containers;
-using UcHoloplayer.DataModel.MergeAbleStructures.Elements;
 using UnityEngine;
 
 namespace UcHoloplayer.DataModel

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using UcHoloplayer.DataModel.MergeAbleStructures.Containers;
 
 namespace UcHoloplayer.DataModel
 {

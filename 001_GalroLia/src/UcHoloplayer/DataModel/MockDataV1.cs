@@ -2,15 +2,11 @@ using System.Collections.Generic;
 using UcHoloplayer;
 using UcHoloplayer.Controller;
 using UcHoloplayer.DataModel;
-using UcHoloplayer.SceneDomain;
 using GalroLia.TestScripts.Util;
-using GalroLia.Algorithms.Projecting;
-using GalroLia.Upload;
 using RenraVo.SimpleUi.Util;
 
 using UnityEngine;
 using FileX = RenraVo.SimpleUi.Util.FileX;
-using MarkerV3 = UcHoloplayer.DataModel.MarkerV3;
 
 namespace UcHoloplayer.DataModel {
     public static class MockDataV1 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using UcHoloplayer.Controller;
-using UcHoloplayer.SceneDomain;
 using GalroLia.Algorithms;
 using RenraVo.SimpleUi.Util;
 using GalroLia.TestScripts.Util;

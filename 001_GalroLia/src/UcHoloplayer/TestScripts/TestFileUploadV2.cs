@@ -5,7 +5,6 @@ using SimpleUi.Util;
 using UcSimpleUi;
 using RenraVo.SimpleUi;
 using RenraVo.SimpleUi.Util;
-using UcOnlineApi;
 using UnityEngine;
 using UnityEngine.UI;
 using UcHoloplayer.UI;

@@ -2,7 +2,6 @@ using System;
 using UnityEngine;
 
 using ZentaFen;
-using ZentaFen.Controller.V2;
 using ZentaFen.Controller;
 using RenraVo.SimpleUi;
 using UC_aEx;

@@ -3,14 +3,12 @@ using System;
 using UnityEngine;
 using AsImpL;
 using RenraVo.SimpleUi;
-using UcClouds;
 using RenraVo.SimpleUi.UI.ListUi;
 using RenraVo.SimpleUi.Controls;
 using UcHoloplayer.Controller;
 using ZentaFen.Controller;
 using JalmeRia;
 
-using UcClouds.Models;
 using RenraVo.SimpleUi.Util;
 using Console = System.Console;
 using UcGoogleAnalytics;

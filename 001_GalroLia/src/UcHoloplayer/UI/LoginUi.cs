@@ -1,14 +1,9 @@
 using System;
 using SimpleUi.UI;
 using UcCamera;
-using UcFileSystem.Util;
 using UcHoloplayer;
 using UcHoloplayer.DataModel;
-using UcHoloplayer.Extensions;
 using UcHoloplayer.UI;
-using UcHoloplayer.ZxingWrapper;
-using UcHoloplayer.ZxingWrapper.Callbacks;
-using UcLogging.Logging;
 using JalmeRia;
 using RenraVo.SimpleUi;
 using RenraVo.SimpleUi.Controls;

@@ -17,7 +17,6 @@ using UnityEngine.Events;
 using UC_aEx;
 using UcModelLoader;
 using SimpleUi.UI;
-using UcModeller;
 
 namespace UcHoloplayer.UI {
     [Obsolete("Not used anymore, see new AfterLife app", true)]

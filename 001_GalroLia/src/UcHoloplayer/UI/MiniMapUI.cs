@@ -13,7 +13,7 @@ using RenraVo.SimpleUi.Commands;
 using RenraVo.SimpleUi.EventSystems;
 using RenraVo.SimpleUi.UI.DropdownExt;
 using RenraVo.SimpleUi.Util;
-using static UC.MonoCommandFactory;
+using static MonoCommandFactory;
 
 namespace UcHoloplayer.UI {
     [Obsolete("see VelvatroFloorplanHudV3 for new version")]

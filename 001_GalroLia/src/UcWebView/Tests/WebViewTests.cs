@@ -18,9 +18,7 @@ using RenraVo.SimpleUi.Extensions;
 using UcSimpleUi.Extensions;
 using HTTP;
 using Assimp;
-using BrisaLio.MapDataType;
 using BrisaLio;
-using BrisaLio.Json;
 using UcWebView;
 
 namespace UcWebView.Tests

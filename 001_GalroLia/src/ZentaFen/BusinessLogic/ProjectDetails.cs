@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using SimpleUi.UI;
 using ZentaFen.Controller;
-using UcHoloManager.UI.DialogBoxes;
 using UcHoloplayer;
 using UcHoloplayer.DataModel;
 using UcHoloplayer.UI;

@@ -1,6 +1,5 @@
 using System;
 using UcHoloplayer.DataModel;
-using UcHoloplayer.DataModel.Interfaces;
 using RenraVo.SimpleUi;
 using RenraVo.SimpleUi.Enums;
 using RenraVo.SimpleUi.UI.Helper;

@@ -24,7 +24,11 @@ namespace UnityEngine.Networking
         public UnityWebResponse(UnityWebRequest request, int timeoutInMs)
         {
             this.request = request;
-            MainThread.InvokeAsync(() => MainThread.startCoroutine(send(timeoutInMs)));
+            if (MainThread.isReady && !MainThread.isMainThread) {
+                MainThread.InvokeAsync(() => MainThread.startCoroutine(send(timeoutInMs)));
+            } else {
+                MainThread.startCoroutine(send(timeoutInMs));
+            }
         }
 
         public UnityWebResponse onSuccess(Action<UnityWebRequest> onSuccess)
@@ -63,6 +67,7 @@ namespace UnityEngine.Networking
 
         private IEnumerator send(int timeoutInMs)
         {
+            yield return null; // callers set their callbacks right after SendV2
             if (timeoutInMs > 0) {
                 request.timeout = (timeoutInMs + 999) / 1000;
             }

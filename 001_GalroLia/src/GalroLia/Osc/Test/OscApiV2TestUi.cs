@@ -22,8 +22,8 @@ namespace GalroLia.Osc.Test {
       v.aEx_addChild(f.newInputFieldV2("Camera IP",
                                      1,
               cameraIp,
-                 setContent: (string newIp) => { cameraIp = newIp; return true; },
-                                  onChange: null,
+                 onSaveCallback: (string newIp) => { cameraIp = newIp; return true; },
+                                  onValueChanged: null,
                                   contentType: InputField.ContentType.Autocorrected
       ));
       v.aEx_addChild(

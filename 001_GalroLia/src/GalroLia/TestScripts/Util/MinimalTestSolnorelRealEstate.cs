@@ -5,6 +5,7 @@ using GalroLia.TestScripts.Util;
 using RenraVo.SimpleUi.Util;
 using UnityEngine;
 using UcHoloplayer.UI;
+using UcHoloplayer.DataModel;
 
 namespace GalroLia.TestScripts.Util
 {

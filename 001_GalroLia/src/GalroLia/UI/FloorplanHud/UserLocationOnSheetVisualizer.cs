@@ -61,7 +61,7 @@ namespace GalroLia.UI.FloorplanHud
 			float trueHeading = UnityEngine.Input.compass.trueHeading;
 
 			// Check the reliability of gps location
-			if (timerCheckGpsAccuracy() && lastData.horizontalAccuracy > GpsLocationListener.instance().desiredAccuracyInMeters)
+			if (timerCheckGpsAccuracy() && lastData.horizontalAccuracy > GpsLocationListener.instance(true).desiredAccuracyInMeters)
 				RenraVo.SimpleUi.UI.Toast.show("Unreliable GPS signal!", 16, 1.5f);
 
 			// Check the coordinates in the view

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-using CoreCode.Runtime.Model.Serializable;
 
 using RenraVo.SimpleUi.Util;
 
@@ -12,7 +11,6 @@ using UcHoloplayer.TestScripts;
 
 using UnityEngine;
 
-using static CoreCode.Runtime.Model.Serializable.SerializableKeys;
 
 
 

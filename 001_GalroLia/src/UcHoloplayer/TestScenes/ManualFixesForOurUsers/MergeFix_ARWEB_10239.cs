@@ -1,7 +1,6 @@
 using UnityEngine;
 using UcHoloplayer;
 using UcHoloplayer.DataModel;
-using UcHoloplayer.DataModel.V2;
 using UcHoloplayer.UI;
 using RenraVo.SimpleUi.Util;
 using UC_aEx;

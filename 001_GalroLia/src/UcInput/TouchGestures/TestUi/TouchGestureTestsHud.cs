@@ -3,6 +3,7 @@ using UnityEngine.UI;
 using UcSimpleUi;
 
 namespace UcInput.TouchGestures.TestUi {
+    using SimpleUi = RenraVo.SimpleUi;
     public class TouchGestureTestsHud : UiScreen {
         public void createUi(SimpleUi.SimpleUiScreen ui, SimpleUi.SimpleUiFactory f, GameObject target) {
             var c = ModelController.instance(true);

@@ -4,6 +4,7 @@ using System.Linq;
 using System;
 
 namespace UcInput.TouchGestures.TestUi {
+    using SimpleUi = RenraVo.SimpleUi;
     public class TouchGestureTestsStartUi : MonoBehaviour, UiScreen {
 
         private string orderText = "1,2,3,4,5,6";

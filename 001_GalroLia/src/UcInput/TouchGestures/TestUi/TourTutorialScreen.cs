@@ -2,6 +2,7 @@ using UcSimpleUi;
 using UnityEngine;
 
 namespace UcInput.TouchGestures.TestUi {
+    using SimpleUi = RenraVo.SimpleUi;
     public class TourTutorialScreen : UiScreen {
 
         private const float imgHeight = 400;

@@ -90,9 +90,6 @@ namespace RenraVo.SimpleUi.Util
                 this.callbacksOnMainThread = callbacksOnMainThread;
                 state = FutureState.Processing;
             }
-            if (callbacksOnMainThread) {
-                MainThread.getInstance();
-            }
             Task.Factory.StartNew(() => run(timeoutInMs), TaskCreationOptions.LongRunning);
         }
 

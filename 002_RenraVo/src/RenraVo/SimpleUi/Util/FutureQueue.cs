@@ -40,9 +40,6 @@ namespace RenraVo.SimpleUi.Util
             this.timeoutInMS = timeoutInMS;
             this.throwTimeoutError = throwTimeoutError;
             this.abortOnCancellationException = abortOnCancellationException;
-            if (forceMainThreadCallback || call_finishTaskCallback_onMainThread) {
-                MainThread.getInstance();
-            }
         }
 
         public void addTask(Func<T> task, Action<T> onResult = null, Action<Exception> onError = null)

@@ -223,7 +223,7 @@ namespace RenraVo.SimpleUi.Util
         public static Sprite loadSpriteFromFile(FileX file, bool useMinimalMemoryAndNoAlpha = false)
         {
             var tex = loadTextureFromFile(file, useMinimalMemoryAndNoAlpha);
-            return tex.toSprite();
+            return tex == null ? null : tex.toSprite();
         }
 
         // ReSharper disable once MethodOverloadWithOptionalParameter

@@ -8,6 +8,7 @@ namespace RenraVo.SimpleUi.Util
     {
         private readonly LinkedList<Action> openTasks = new LinkedList<Action>();
         private readonly LinkedList<Thread> workerThreads;
+        private readonly Thread[] allThreads; // workerThreads holds only the idle ones
         private bool blockAddingNewTasks;
 
         private bool isPoolDisposed;
@@ -21,6 +22,7 @@ namespace RenraVo.SimpleUi.Util
                 thread.Start();
                 workerThreads.AddLast(thread);
             }
+            allThreads = new Thread[nrOfParallelTasks]; workerThreads.CopyTo(allThreads, 0);
         }
 
         public static void runTasks(List<Action> tasks, int maxParallelTasks, Action onAllTasksFinished)
@@ -113,7 +115,7 @@ namespace RenraVo.SimpleUi.Util
 
             if (wasFirstDispose)
             {
-                foreach (var thread in workerThreads)
+                foreach (var thread in allThreads)
                 {
                     thread.Join();
                 }

@@ -19,7 +19,6 @@ namespace RenraVo.SimpleUi.Util
 
         public ThreadQueue(int nrOfParallelTasks)
         {
-            MainThread.getInstance();
             for (int i = 0; i < Math.Max(1, nrOfParallelTasks); i++) {
                 new Thread(work) { Name = "ThreadQueue worker " + i, IsBackground = true }.Start();
             }

@@ -19,7 +19,6 @@ namespace RenraVo.SimpleUi.Util
 
         public static Future<FileX> unzipAsync(FileX zip, FileX targetFolder, FutureCallback<FileX> onDone)
         {
-            MainThread.getInstance();
             var future = new Future<FileX>().setTask(() => {
                 unzip(zip, targetFolder);
                 return targetFolder;

@@ -22,6 +22,9 @@ namespace RenraVo.SimpleUi.UI.Helper {
         return null;
       }
     }
+    public static Action showOverlay (Action<SimpleUiScreen, SimpleUiFactory, GameObject> fillOverlay, string primaryActionText, Action onPrimaryActionCallback, string cancelText, Action onCancelCallback, GameObject goToAttachTo) {
+      return showOverlay(fillOverlay, primaryActionText, onPrimaryActionCallback, cancelText, onCancelCallback, 2, goToAttachTo);
+    }
 
     static Action showOverlayOnMainThread (Action<SimpleUiScreen, SimpleUiFactory, GameObject> fillOverlay, 
                                               string primaryActionText, Action onPrimaryActionCallback,

@@ -55,6 +55,10 @@ namespace RenraVo.SimpleUi.UI.Helper {
       return ui;
     }
 
+    //older parameter names
+    public static DialogBoxOverlayV2 show(string titleText, string bodyText, string buttonText, Action submitCallback) { return show(titleText, bodyText, buttonText, submitCallback, null); }
+    public static DialogBoxOverlayV2 showWithTwoOptions(string message1, string message2, string posBtn1, Action pos1Callback, string posBtn2, Action pos2Callback) { return showWithTwoOptions(message1, message2, posBtn1, pos1Callback, posBtn2, pos2Callback, null); }
+
     public static DialogBoxOverlayV2 showError(string title, string text, string callToActionBtnText, Action onConfirm) {
       return show(title, text, callToActionBtnText, onConfirm, STYLE_ERROR_DIALOG2);
     }

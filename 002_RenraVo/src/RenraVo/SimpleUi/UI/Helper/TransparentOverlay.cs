@@ -28,9 +28,9 @@ namespace RenraVo.SimpleUi.UI.Helper {
                 f.initTransformStretchMiddle(panel);
                 fillOverlay(ui, f, panel);
                 if (longClickCloses) {
-                    float shownAt = Time.realtimeSinceStartup;
+                    float shownAt = Time.unscaledTime;
                     f.setOnClick(target, _ => {
-                        if ((Time.realtimeSinceStartup - shownAt) * 1000 >= artificialLongClickTimeMs) ui.cancelAndCloseScreen();
+                        if ((Time.unscaledTime - shownAt) * 1000 >= artificialLongClickTimeMs) ui.cancelAndCloseScreen();
                     }, false);
                 }
             }, true);

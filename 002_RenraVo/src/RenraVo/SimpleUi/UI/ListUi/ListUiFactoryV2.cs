@@ -1,8 +1,9 @@
 /*
  * Fills a PooledScrollRectV2 with one item view (a V, i.e. a ListUiItem<T>) per visible item of a
- * FilterableList. Each V stays paired with the GameObject it created; when the list is refreshed the
- * pairs are reused (setupUi gets the old object) and surplus ones are hidden. While the user scrolls,
- * items.onNowScrollingUp/Down are raised when the scroll direction changes.
+ * FilterableList, built on the next frame or on the first refresh of the list. Each V stays paired
+ * with the GameObject it created; when the list is refreshed the pairs are reused (setupUi gets the
+ * old object) and surplus ones are hidden. While the user scrolls, items.onNowScrollingUp/Down are
+ * raised when the scroll direction changes.
  */
 using System;
 using System.Collections.Generic;
@@ -15,8 +16,10 @@ namespace RenraVo.SimpleUi.UI.ListUi {
         public static void createPooledListUi<T, V>(FilterableList<T> items, SimpleUiScreen ui, SimpleUiFactory f, PooledScrollRectV2 scrollRect) where V : ListUiItem<T> {
             GameObject content = scrollRect.content != null ? scrollRect.content.gameObject : scrollRect.gameObject;
             var pool = new List<Pair<V, GameObject>>();
+            bool built = false;
 
             Action<int> rebuild = indexToScrollTo => {
+                built = true;
                 int i = 0;
                 foreach (T item in items) {
                     if (i >= pool.Count) pool.Add(new Pair<V, GameObject>((V) Activator.CreateInstance(typeof(V), true), null));
@@ -39,7 +42,8 @@ namespace RenraVo.SimpleUi.UI.ListUi {
             items.addRefreshRequestListener((list, indexToScrollTo, filterChanged) => {
                 if (scrollRect != null) rebuild(indexToScrollTo);
             });
-            rebuild(-1);
+            //first build after the caller finished its setup (unless a refresh of the list came first)
+            scrollRect.gameObject.execOnNextFrame(() => { if (!built) rebuild(-1); });
 
             float lastY = scrollRect.verticalNormalizedPosition;
             int lastDirection = 0;

@@ -1,0 +1,7 @@
+namespace Boxit2.Requests
+{
+    public enum ThumbnailFormatEnum
+    {
+        jpeg, png
+    }
+}

@@ -1,0 +1,7 @@
+namespace Boxit2
+{
+    public enum SyncResultEnum
+    {
+        None, BackedUp, Restored
+    }
+}
