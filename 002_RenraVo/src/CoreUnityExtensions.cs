@@ -64,6 +64,10 @@ public static class CoreUnityExtensions {
         foreach (Transform child in t) action(child.gameObject);
     }
 
+    public static void ForEachChild(this GameObject go, Action<GameObject> action) {
+        go.transform.ForEachChild(action);
+    }
+
     /// <returns>"Root/Child/..." </returns>
     public static string aEx_getPathInScene(this GameObject go) {
         if (go == null) return "null";

@@ -1204,7 +1204,7 @@ namespace RenraVo.SimpleUi {
             return image;
         }
 
-        public GameObject newImage(Sprite sprite, float relativeWidth, UnityAction<GameObject> command = null, float maxHeight = -1) {
+        public GameObject newImage(Sprite sprite, float relativeWidth = 1, UnityAction<GameObject> command = null, float maxHeight = -1) {
             GameObject image = new GameObject("Image");
             setupAsImage(image, sprite, relativeWidth, maxHeight);
 

@@ -62,7 +62,7 @@ namespace UnityEngine.Networking {
 			/// </summary>
 			internal R getResponse<R>(string key, JSONReader jsonReader) {
 				if (cachedResponses.ContainsKey(key)) {
-					return jsonReader.Read<R>(cachedResponses[key]);
+					return typeof(R) == typeof(string) ? (R)(object)cachedResponses[key] : jsonReader.Read<R>(cachedResponses[key]);
 				}
 				var cacheFile = getCacheFileForKey(key);
 				string responseString = cacheFile.readAllText();

@@ -1,0 +1,23 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+
+/// <summary>
+/// Passes the intents (custom URLs) the app was opened with on to the listeners of "OnIntentFilter".
+/// On desktop the intents are the URLs on the command line.
+/// </summary>
+public class IntentFilter : MonoBehaviour {
+
+    public static IntentFilter instance(bool createIfNull = true) {
+        return Singleton.instance<IntentFilter>(createIfNull);
+    }
+
+    public List<string> getCurrentIntents() {
+        return Environment.GetCommandLineArgs().Skip(1).Where(a => a.Contains("://")).ToList();
+    }
+
+    void Start() {
+        foreach (var intent in getCurrentIntents()) EventBus.Broadcast("OnIntentFilter", intent);
+    }
+}
