@@ -244,7 +244,7 @@ public static class HoloManagerExtensions
 		MemoryWarningUI.showMemoryWarningIfNeeded();
 
 		// just save to a temp name now, so the original isn't changed if an Exception gets thrown
-		FileX tempSlidesJsonFile = new FileX(slidesJson.parentDir, addTimestampToFile(slidesJson), addDeviceIdToRelPath:false);
+		FileX tempSlidesJsonFile = new FileX(slidesJson.parentDir, addTimestampToFile(slidesJson));
 		try
 		{
 	        self.saveRawSlideContainerIntoJsonFile(tempSlidesJsonFile);

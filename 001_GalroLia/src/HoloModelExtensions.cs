@@ -170,7 +170,7 @@ public static class HoloModelExtensions
         }
     }
 
-    public static void uploadDebugZip(this Project proj, Action<string> onDebugZipUploaded)
+    public static void uploadDebugZip(this Project proj, Action<string> onDebugZipUploaded = null)
     {
         FileX debugInfoZipFile = proj.getProjectFolder(true).getChild("debugInfo.zip", true);
         using (var zip = new ZipFile())
@@ -2171,7 +2171,7 @@ public static class HoloModelExtensions
         return dateTime;
     }
 
-    public static string toReadableDateTimeString(long unixTimeStamp)
+    public static string toReadableDateTimeString(this long unixTimeStamp)
     {
         var dateTime = toDateTime(unixTimeStamp);
         var dateTimeLocal = dateTime.ToLocalTime();
@@ -3328,7 +3328,7 @@ public static class HoloModelExtensions
         return nodesFound;
     }
 
-    public static string getProjectDefaultName(DateTime dateTimeNow)
+    public static string getProjectDefaultName(this DateTime dateTimeNow)
     {
         return "Project-" + dateTimeNow.ToString("yy-MM-dd-HH-mm-ss");
     }

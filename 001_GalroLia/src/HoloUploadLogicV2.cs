@@ -30,6 +30,7 @@ public static class HoloUploadLogicV2
             uploadQueue.OnFinishedLastTask = () =>
             {
                 helper.removeQueueFromUploadQueuePool(p);
+                ProgressScreen.showProgress(p.getProjectTaskName(), 100);
                 sc.saveToJson(p);
                 if (!allAssetsUploaded(sc, true))
                 {

@@ -7,6 +7,7 @@ using UcHoloplayer;
 using UcHoloplayer.Controller;
 using UcHoloplayer.DataModel;
 using UcHoloplayer.Photosphere;
+using CaldaDor.Photosphere;
 using UcHttp;
 using JalmeRia;
 using RenraVo.SimpleUi.Commands;
@@ -177,7 +178,7 @@ public static class LoadProjectExtension
 
         if (!self.thumbnailUrl.isNullOrEmpty())
         {
-            HoloRestHelper.downloadThumnailForProject(new Downloader(), self, projectCacheFolder);
+            HoloRestHelper.downloadThumnailForProject(new Downloader(), self, projectCacheFolder, null);
         }
         string partialUrl = self.fileUrl;
 
@@ -283,7 +284,7 @@ public static class LoadProjectExtension
         floorplan.localPathToFloorplanImg.copyTo(targetExtractPath, false);
     }
 
-    internal static void downloadFloorplan(this Floorplan floorplan, FileX targetProjectFolder, Action<FileX> onDone, int timeout)
+    internal static void downloadFloorplan(this Floorplan floorplan, FileX targetProjectFolder, Action<FileX> onDone, int timeout = 60)
     {
         FileX targetFloorplanFolder = floorplan.getFloorplanFolder(targetProjectFolder);
         FileX uploadedFloorplan = floorplan.getUploadedFloorplanFilename(targetFloorplanFolder);
@@ -1326,7 +1327,7 @@ public static class LoadProjectExtension
         return self != null && "not_found_error".Equals(self.error);
     }
 
-    public static string getCompleteUrl(string url)
+    public static string getCompleteUrl(this string url)
     {
         Uri uri;
         bool urlIsCompleteAlready = Uri.TryCreate(url, UriKind.Absolute, out uri) && (uri.Scheme == Uri.UriSchemeHttp || uri.Scheme == Uri.UriSchemeHttps);

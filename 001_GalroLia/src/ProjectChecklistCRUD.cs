@@ -15,10 +15,10 @@ public class ProjectCheckListCRUD
 
     public ProjectCheckListCRUD(List<Pair<Project, bool>> projectList,
         Action<SimpleUiScreen, IEnumerable<Pair<CheckListItem, bool>>> onSelectionDone,
-        String ic_item_left,
-        String ic_foot_right,
-        String ic_foot_mid,
-        String ic_foot_left
+        String ic_item_left = "UcHoloplayer/Icons/yellow/ic_cloud_download",
+        String ic_foot_right = "UcSimpleUi/SimpleUi/Icons/white/toolbar/download11",
+        String ic_foot_mid = "UcSimpleUi/SimpleUi/Icons/white/toolbar/social24",
+        String ic_foot_left = "UcSimpleUi/SimpleUi/Icons/white/toolbar/eye50"
         ) {
 
         this.ic_foot_right = ic_foot_right;

@@ -383,7 +383,7 @@ public static class SyncExtensions
         }, (e, errorCode) => { onDownloadErrorResponse(holo, errorCode); });
     }
 
-    public static void showDownloadFullProjectWarningIfNeeded(Project holo, bool downloadLayoutOnly,
+    public static void showDownloadFullProjectWarningIfNeeded(this Project holo, bool downloadLayoutOnly,
         Action<bool> onContinueClicked)
     {
         if (!downloadLayoutOnly && holo.getHotspotSum(TourManager.getSlideContainer(holo)) > LIMIT_TO_DOWNLOAD_FULL_PROJECT)
@@ -818,5 +818,42 @@ public static class SyncExtensions
 
             return true;
         }, onDownloadErr);
+    }
+    /** downloads the slide nodes files of the sheets (format 2.5) into the project folder, where the SlideNodesLoader reads them */
+    private static void downloadExternalSlideNodes(this Project p, TaskQueueV3<bool> downloadQueue,
+        Action<Exception> onDownloadError, Action onDone)
+    {
+        FileX projectFolder = LoadProjectExtension.getProjectFolder(p);
+        var tasks = new List<System.Threading.Tasks.Task<bool>>();
+        foreach (var s in TourManager.getSlideContainer(p).slides)
+        {
+            if (s == null || s.slideNodesUrl.isNullOrEmpty()) { continue; }
+            tasks.Add(downloadQueue.addTask(() =>
+            {
+                FileX downloaded = null;
+                var downloadDone = false;
+                s.getExtractedSlideNodesFile(projectFolder).downloadFileAsync(s.slideNodesUrl, false,
+                    file => { downloaded = file; downloadDone = true; });
+                while (!downloadDone)
+                {
+                    Thread.Sleep(100);
+                }
+                if (!downloaded.isNotNullAndExists())
+                {
+                    throw new Exception("slide nodes of " + s + " not downloaded from " + s.slideNodesUrl);
+                }
+                return true;
+            }, onDownloadError));
+        }
+        if (tasks.Count == 0)
+        {
+            onDone.InvokeIfNotNull();
+            return;
+        }
+        downloadQueue.addTaskWhenAllTasksDone(tasks, () =>
+        {
+            onDone.InvokeIfNotNull();
+            return true;
+        }, onDownloadError);
     }
 }

@@ -14,7 +14,7 @@ public static class CameraExtensions {
         else cam.cullingMask &= ~(1 << layer);
     }
 
-    public static void setCullingLayerIsRendered(this Camera cam, string layerName, bool isRendered) {
+    public static void setCullingLayerIsRendered(this Camera cam, string layerName, bool isRendered = true) {
         cam.setCullingLayerIsRendered(LayerMask.NameToLayer(layerName), isRendered);
     }
 

@@ -15,6 +15,12 @@ public static class CoreStringExtensions {
         return i < 0 ? s : s.Substring(i + marker.Length);
     }
 
+    /// <returns>the part before the first occurrence of marker, or s itself if it does not contain it</returns>
+    public static string Substring(this string s, string marker) {
+        int i = s.IndexOf(marker, StringComparison.Ordinal);
+        return i < 0 ? s : s.Substring(0, i);
+    }
+
     /// <returns>how often part occurs in s (not overlapping)</returns>
     public static int CountContains(this string s, string part) {
         if (s.isNullOrEmpty() || part.isNullOrEmpty()) return 0;

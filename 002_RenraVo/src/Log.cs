@@ -17,8 +17,14 @@ public class Log {
         return new Exception(msg);
     }
 
-    public static Exception e(string msg, Object context) {
-        Debug.LogError(msg, context);
+    /// <param name="contextOrCause">the Unity object the message is about, or the Exception that caused it (callers pass null too)</param>
+    public static Exception e(string msg, object contextOrCause) {
+        if (contextOrCause is Exception ex) {
+            var wrapped = new Exception(msg, ex);
+            Debug.LogException(wrapped);
+            return wrapped;
+        }
+        Debug.LogError(msg, contextOrCause as Object);
         return new Exception(msg);
     }
 
@@ -32,11 +38,6 @@ public class Log {
         return ex;
     }
 
-    public static Exception e(string msg, Exception ex) {
-        var wrapped = new Exception(msg, ex);
-        Debug.LogException(wrapped);
-        return wrapped;
-    }
 
     public static void d(string msg) {
         Debug.Log(msg);

@@ -12,7 +12,7 @@ using RenraVo.SimpleUi.Util;
 
 public static class UnityWebRequestExtensions
 {
-    public static UnityWebResponse SendV2(this UnityWebRequest r, int timeout)
+    public static UnityWebResponse SendV2(this UnityWebRequest r, int timeout = -1)
     {
         return new UnityWebResponse(r, timeout);
     }

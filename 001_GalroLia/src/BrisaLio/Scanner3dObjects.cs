@@ -375,13 +375,13 @@ namespace BrisaLio
                 }
 
                 d.aEx_addChild(f.newActionbar(ui, title, TextAnchor.MiddleLeft), false);
-                d.aEx_addChild(f.newTextWithImage(iconPath, msg, originalWidth: -1,
-                   margin: 8), false);
+                d.aEx_addChild(f.newTextWithImage(iconPath, msg, iconWeight: -1,
+                   padding: 8), false);
                 d.aEx_addChild(
                             f.newButtonWithImage(
                                     "UcSimpleUi" +
                                     "/SimpleUi/Icons/white" + "/toolbar/social24",
-                                    "Send Scan..", _ => ShareHelper.shareFile(targetZip), buttonZoomInFactor: 1f), false);
+                                    "Send Scan..", _ => ShareHelper.shareFile(targetZip), relativeWidth: 1f), false);
 
                 d.aEx_addChild(f.newCloseButton(ui, "Close"), false);
 

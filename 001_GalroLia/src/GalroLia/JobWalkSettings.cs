@@ -49,7 +49,7 @@ namespace GalroLia
         public static bool setProcessingOnBgEnabled(bool enabled) { return set("bgProcessing", enabled); }
         public static bool getSave2dEnabled() { return get("save2d", false); }
         public static bool setSave2dEnabled(bool enabled) { return set("save2d", enabled); }
-        public static bool getAnalyticsEnabled() { return get("analytics", true); }
+        public static bool getAnalyticsEnabled() { return get("analytics", false); }
         public static bool setEnableAnalytics(bool enabled) { return set("analytics", enabled); }
 
         public static bool getLogoutEnabled() { return get("logout", false); }

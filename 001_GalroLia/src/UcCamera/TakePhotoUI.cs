@@ -72,7 +72,7 @@ namespace UcCamera
 
             lowerHorizontalPanel.aEx_addChild(
                 f.newImage("UcSimpleUi/SimpleUi/Icons/white/camera", 0.1f,
-                    a => { onPhotoTaken(takePhoto()); }, solidSize: -1f), false);
+                    a => { onPhotoTaken(takePhoto()); }, maxHeight: -1f), false);
         }
 
         private void AddCamTextureUi(SimpleUiFactory f, GameObject target)

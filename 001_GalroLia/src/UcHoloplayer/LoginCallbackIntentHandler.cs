@@ -9,7 +9,7 @@ namespace UcHoloplayer
     [Obsolete("Remove this class, its only purpose is to provide a gameobject to listen to callbacks from the IntentFilter.cs")]
     public class LoginCallbackIntentHandler : MonoBehaviour
     {
-        public static LoginCallbackIntentHandler instance(bool createIfNull)
+        public static LoginCallbackIntentHandler instance(bool createIfNull = true)
         {
             return Singleton.instance<LoginCallbackIntentHandler>(createIfNull);
         }

@@ -107,7 +107,7 @@ namespace UcHoloplayer
 		public void initHoloplayer(Project proj)
 		{
 			project = proj;
-			getSlideContainerAsync(proj, (SlideContainer sc) =>
+			proj.getSlideContainerAsync((SlideContainer sc) =>
 			{
 				slideContainer = sc;
 			});

@@ -127,7 +127,7 @@ namespace CaldaDor.Photosphere
             }
             else if (scene.marker != null)
             {
-                sphereFileReady(extractTo.getChild(scene.marker, copyResourceIfMissing: true));
+                sphereFileReady(extractTo.getChild(scene.marker, warnIfNotExists: true));
             }
             else
             {

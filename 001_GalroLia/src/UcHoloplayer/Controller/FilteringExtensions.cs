@@ -87,7 +87,7 @@ namespace UcHoloplayer.Controller {
             return copied;
         }
 
-        public static void deepCopyLabels(List<Label> targetLabels, List<Label> srcLabels) {
+        public static void deepCopyLabels(this List<Label> targetLabels, List<Label> srcLabels) {
             targetLabels.Clear();
             if (srcLabels.isNullOrEmpty()) {
                 return;
@@ -99,7 +99,7 @@ namespace UcHoloplayer.Controller {
             });
         }
         
-        public static void copyDefaultLabelIfNeeded(SlideContainer slideContainer, Slide currentSlide) {
+        public static void copyDefaultLabelIfNeeded(this SlideContainer slideContainer, Slide currentSlide) {
             if (slideContainer.labels != null 
                 && slideContainer.labels.allowedToUse != null
                 && FilterManager.instance(false) != null
@@ -110,7 +110,7 @@ namespace UcHoloplayer.Controller {
             }
         }
 
-        internal static void initializeLabelFields(Slide currentSlide) {
+        internal static void initializeLabelFields(this Slide currentSlide) {
             if (currentSlide.labels == null) {
                 currentSlide.labels = new Labels();
             }
@@ -124,7 +124,7 @@ namespace UcHoloplayer.Controller {
             }
         }
 
-        internal static void onItemsSelectedEventListener(Slide currentSlide, IEnumerable<Pair<TagItem, bool>> selectedItems) {
+        internal static void onItemsSelectedEventListener(this Slide currentSlide, IEnumerable<Pair<TagItem, bool>> selectedItems) {
             foreach (var tagItem in selectedItems) {
                 if (!currentSlide.labels.used.Contains(tagItem.first.tag) && tagItem.second) {
                     currentSlide.labels.used.Add(tagItem.first.tag);

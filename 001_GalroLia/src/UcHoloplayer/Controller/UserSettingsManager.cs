@@ -8,7 +8,7 @@ namespace UcHoloplayer.Controller
 {
 	public class UserSettingsManager : MonoBehaviour
 	{
-		public static UserSettingsManager instance(bool createIfNull) { return Singleton.instance<UserSettingsManager>(createIfNull); }
+		public static UserSettingsManager instance(bool createIfNull = true) { return Singleton.instance<UserSettingsManager>(createIfNull); }
 
 		public void saveUserSettings(UserSettings userSettings)
 		{

@@ -74,7 +74,7 @@ namespace UcHoloplayer.DataModel
             return IO.newDefaultJsonReader().Read<SlideContainer>(IO.newDefaultJsonWriter().Write(sc));
         }
 
-        private static void loadAllSlideNodes(List<Slide> slides)
+        internal static void loadAllSlideNodes(List<Slide> slides)
         {
             if (slides == null)
             {

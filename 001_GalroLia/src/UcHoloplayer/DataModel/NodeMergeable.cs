@@ -40,6 +40,7 @@ namespace UcHoloplayer.DataModel {
         public string ressource;
         public string mtlFileName;
         public int texSide;
+        public string md5hash;
 
         public NodeMergeable(Node nodeObject, SlideMergeable parentSlide, NodeMergeable group = null) {
 			this.parentSlide = parentSlide;
@@ -72,6 +73,7 @@ namespace UcHoloplayer.DataModel {
             this.ressource = nodeObject.ressource;
             this.mtlFileName = nodeObject.mtlFileName;
             this.texSide = nodeObject.texSide;
+            this.md5hash = nodeObject.md5hash;
 
             //Merge the children
             this.nodes = new List<NodeMergeable>();

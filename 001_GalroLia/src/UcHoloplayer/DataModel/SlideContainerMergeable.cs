@@ -15,6 +15,7 @@ namespace UcHoloplayer.DataModel
         public long containerCreationDate;
         public string containerFileName;
         public bool hasLocalChanges;
+        public LocationMarker locationMarker;
 
         private Dictionary<long, MergeableTreeNode<long, SlideMergeable, SlideContainerMergeable>> nodeDict;
         private List<long> slideOrder;
@@ -31,6 +32,7 @@ namespace UcHoloplayer.DataModel
             this.containerCreationDate = slideContainerObject.containerCreationDate;
             this.containerFileName = slideContainerObject.containerFileName;
             this.hasLocalChanges = slideContainerObject.hasLocalChanges;
+            this.locationMarker = slideContainerObject.locationMarker;
 
             this.slides = new List<SlideMergeable>();
             if (slideContainerObject.slides != null)

@@ -50,6 +50,8 @@ namespace UcHoloplayer.DataModel
         public LiveStream livestream;
         public string slideNodesUrl;
         public SlideNodesSummary slideNodesSummary;
+        public string createdBy;
+        public SlideMetadata metadata;
 
         #endregion
 
@@ -95,6 +97,8 @@ namespace UcHoloplayer.DataModel
             this.livestream = slideObject.livestream;
             this.slideNodesUrl = slideObject.slideNodesUrl;
             this.slideNodesSummary = slideObject.slideNodesSummary;
+            this.createdBy = slideObject.createdBy;
+            this.metadata = slideObject.metadata;
 
             // Initialize nodes recursively
             this.nodes = new List<NodeMergeable>();

@@ -1,4 +1,5 @@
 using UcHoloplayer.DataModel;
+using CaldaDor.Photosphere;
 using RenraVo.SimpleUi;
 using RenraVo.SimpleUi.Util;
 using UnityEngine;
@@ -55,8 +56,8 @@ namespace UcHoloplayer.Photosphere
             }
             else
             {
-                highResBox.addDownloadSliceTasksIfNeeded(downloadFolder, config.downloadQueue);
-                lowResBox.addDownloadSliceTasksIfNeeded(downloadFolder, config.downloadQueue);
+                highResBox.addDownloadSliceTasksIfNeeded(downloadFolder, config.downloadQueue, onError);
+                lowResBox.addDownloadSliceTasksIfNeeded(downloadFolder, config.downloadQueue, onError);
                 return null;
             }
 

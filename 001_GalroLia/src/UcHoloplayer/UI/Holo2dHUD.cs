@@ -7,6 +7,7 @@ namespace UcHoloplayer.UI
     using RenraVo.SimpleUi.Util;
     using UcGoogleAnalytics;
     using UnityEngine.UI;
+    using Log = global::Log;
 
     [System.ObsoleteAttribute("use PlayerMode2dHUD instead", true)]
     public class Holo2dHUD : UiScreen

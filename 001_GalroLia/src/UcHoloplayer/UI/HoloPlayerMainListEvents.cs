@@ -144,8 +144,8 @@ namespace UcHoloplayer.UI
         
 		public bool fillFooterUi(SimpleUiScreen ui, SimpleUiFactory f, GameObject footer, CrudListFactory.CrudListConfig config) {
 			footer.aEx_addChild(config.newIconButtonWithText(f,
-				iconPath: "UcSimpleUi/SimpleUi/Icons/white/toolbar/user168",
-				buttonText: "User Information",
+				icon: "UcSimpleUi/SimpleUi/Icons/white/toolbar/user168",
+				text: "User Information",
 				onClick: _ => ui.show("UserInfoScreen", newUserInfoScreen)));
 			return true;
 		}

@@ -69,7 +69,7 @@ namespace UcHoloplayer.UI
             //HMD -> userstory
             if (VRHelper.IsHmd())
             {
-                ARBackground.instance().aEx_setEnabled(true);
+                ARBackground.instance(true).aEx_setEnabled(true);
                 GameObject containerGo = f.newVerticalCard(holder);
 
                 //Step1 Card

@@ -54,7 +54,7 @@ namespace UcHoloplayer.UI
                 {
                     UserManager.addJsessionCookie(localPossibleLoginCode);
                     HoloRestHelper.getLoggedInUser(
-                        resultLogin: (loginWorked, u) => {
+                        onUserResult: (loginWorked, u) => {
                             target.execOnNextUpdate(delegate {
                                 if (loginWorked)
                                 {

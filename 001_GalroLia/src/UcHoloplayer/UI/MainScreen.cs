@@ -234,7 +234,7 @@ namespace UcHoloplayer.UI {
                                 }));
                         }
                     ));
-            }, pSize:-1);
+            }, maxHeight:-1);
         }
 
 
@@ -266,7 +266,7 @@ namespace UcHoloplayer.UI {
             UserManager.Instance.getUserProjects(ui,
                 (projects) => {
                     GameObject actionbar = f.newActionbar(ui, "My Holos");
-                    actionbar.aEx_addChild(f.newImage("UcSimpleUi/SimpleUi/Icons/white/toolbar/download11", pOnClickAction: a => {
+                    actionbar.aEx_addChild(f.newImage("UcSimpleUi/SimpleUi/Icons/white/toolbar/download11", command: a => {
                         DialogHelper.showQuestion("Confirmation", "Do you really want to download all your projects? This could take up to 2 min for each project, and drain your data plan.", () => {
                             var vqLimit = new TaskQueueV3<bool>(5);
                             foreach (var p in projects) {
@@ -276,14 +276,14 @@ namespace UcHoloplayer.UI {
                             }
                         });
 
-                    }, pSize: -1));
-                    actionbar.aEx_addChild(f.newImage("UcSimpleUi/SimpleUi/Icons/white/exit22", pOnClickAction: a => {
+                    }, maxHeight: -1));
+                    actionbar.aEx_addChild(f.newImage("UcSimpleUi/SimpleUi/Icons/white/exit22", command: a => {
                             UserManager.Instance.logoutV2(onLoggedOut => {
                                 if (onLoggedOut) {
                                     ui.cancelAndCloseScreen();
                                 }
                             });
-                        }, pSize: -1));
+                        }, maxHeight: -1));
 
                     showProjectList(ui, f, projects, actionbar);
                     ProgressScreen.showProgress("userLogin", 100, lifetimeMS: 30000);
@@ -304,7 +304,7 @@ namespace UcHoloplayer.UI {
                 verticalPanel.AddComponent<OnCancelListener>().onCancel = () => { enableQrScanning(false); return true; };
 
                 verticalPanel.aEx_addChild(qrUiF.newActionbar(ui, "QR Scanner"));
-                verticalPanel.aEx_addChild(qrUiF.newTextWithImage("UcSimpleUi/SimpleUi/Icons/white/qrCode", "Point the camera on a QR Code of any holo project to open it. The QR code is shown in the share window of a holo.", pPadding: 8));
+                verticalPanel.aEx_addChild(qrUiF.newTextWithImage("UcSimpleUi/SimpleUi/Icons/white/qrCode", "Point the camera on a QR Code of any holo project to open it. The QR code is shown in the share window of a holo.", padding: 8));
 
                 enableQrScanning(true);
                 generateUrlBarForHoloLinks(qrUiF, verticalPanel);
@@ -316,7 +316,7 @@ namespace UcHoloplayer.UI {
                 var holoLinkPanel = f.newVerticalCard(target, "E4E4E442".HexToColor());
                 holoLinkPanel.aEx_addChild(f.newTextWithImage("UcSimpleUi/SimpleUi/Icons/white/toolbar/social24", "You can Copy & Paste a projects.example link here as well:"));
                 var urlPanel = holoLinkPanel.aEx_addChild(f.newHorizontalPanel(TextAnchor.MiddleCenter));
-                var url = urlPanel.aEx_addChild(f.newInputField("ZenteRio URL", .8f, onSave: (urlText) => {
+                var url = urlPanel.aEx_addChild(f.newInputField("ZenteRio URL", .8f, "", onSaveCallback: (urlText) => {
                     loadHoloFromUrl(urlText);
                     return true;
                 }));
@@ -506,7 +506,7 @@ namespace UcHoloplayer.UI {
             });
             GameObject wrapper = new GameObject("CloseButton");
             var bttn = f.createIconIn3dSpace(
-                "UcSimpleUi/SimpleUi/Icons/white/25364", close3dUi, pElementSize: elemSize);
+                "UcSimpleUi/SimpleUi/Icons/white/25364", close3dUi, worldSize: elemSize);
             wrapper.aEx_addChild(SpherePlacingLogic.wrapWithAnimation(bttn, free: true, pPositionOffset: 4));
             return wrapper;
         }
@@ -520,7 +520,7 @@ namespace UcHoloplayer.UI {
             GameObject wrapper = new GameObject(p.name);
             HoloRestHelper.downloadThumnailForProject(d, p, cachedHolosFolder, (thumbFile) => {
                 if (wrapper == null) return; //can happen if openHoloProject(p) was called in previous lambda
-                var bttn = f.createIconIn3dSpace(thumbFile.path, onProjectClicked, pElementSize: elemSize);
+                var bttn = f.createIconIn3dSpace(thumbFile.path, onProjectClicked, worldSize: elemSize);
                 GameObject wrapped = SpherePlacingLogic.wrapWithAnimation(bttn, free:true, pPositionOffset: 4);
                 wrapper.aEx_addChild(wrapped);
             });
@@ -539,7 +539,7 @@ namespace UcHoloplayer.UI {
             HoloRestHelper.downloadThumnailForProject(d, p, cachedHolosFolder, (thumbFile) =>
             {
                 if (wrapper == null) return; //can happen if openHoloProject(p) was called in previous lambda
-                var bttn = f.createIconIn3dSpace(thumbFile.path, onProjectClicked, pElementSize: elemSize);
+                var bttn = f.createIconIn3dSpace(thumbFile.path, onProjectClicked, worldSize: elemSize);
                 GameObject wrapped = SpherePlacingLogic.wrapWithAnimation(bttn, free: true, pPositionOffset: 4);
                 wrapper.aEx_addChild(wrapped);
                 if (OnWrapped != null)

@@ -13,6 +13,7 @@ using RenraVo.SimpleUi.Commands;
 using RenraVo.SimpleUi.EventSystems;
 using RenraVo.SimpleUi.UI.DropdownExt;
 using RenraVo.SimpleUi.Util;
+using RenraVo.SimpleUi.Controls;
 using static MonoCommandFactory;
 
 namespace UcHoloplayer.UI {
@@ -107,7 +108,7 @@ namespace UcHoloplayer.UI {
                 var floorplanParentLayoutlayoutEl = floorplanParentLayout.AddComponent<LayoutElement>();
                 floorplanParentLayoutlayoutEl.preferredWidth = preferredWidthHorizontalLayoutEl;
 
-                execOnNextUpdate(floorplanSpriteGO, () => {
+                MonoCommandFactory.execOnNextUpdate(floorplanSpriteGO, () => {
                     calculateFloorplanSpriteSize(floorplanParentLayout);
 
                 });
@@ -146,7 +147,7 @@ namespace UcHoloplayer.UI {
                     floorplanSpriteGO.transform.localPosition = new Vector3(0, -floorplanHorizontalPanel.aEx_GetOrAddComponent<RectTransform>().GetHeight() / 2);
 
 
-                    execOnNextUpdate(floorplanSpriteGO, () => {
+                    MonoCommandFactory.execOnNextUpdate(floorplanSpriteGO, () => {
                         calculateFloorplanSpriteSize(floorplanParentLayout);
 
                         floorplanSpriteGO.transform.ForEachChild(delegate (GameObject waypointGO) {
@@ -169,7 +170,7 @@ namespace UcHoloplayer.UI {
                     if (compressIcon.activeInHierarchy) {
                         onCompressIconClicked(parentVerticalPanel, verticalPanelChild, expandIcon, compressIcon, floorplanSpriteGO, floorplanParentLayout);
                     }
-                    execOnNextUpdate(zenterioManager, () => updateWaypointSpritesV2(floorplanSpriteGO, newSlide));
+                    MonoCommandFactory.execOnNextUpdate(zenterioManager, () => updateWaypointSpritesV2(floorplanSpriteGO, newSlide));
 
                 });
 
@@ -223,7 +224,7 @@ namespace UcHoloplayer.UI {
                             dropdownContrForFloorplan.selectEntry(idx);
                             resetFloorplanSpriteGO(zenterio.slideContainer.getFloorplanSlides()[idx], floorplanParentLayout);
                             zenterio.setActiveFloorplanSlide(zenterio.slideContainer.getFloorplanSlides()[idx]);
-                            execOnNextUpdate(zenterioManager, () => {
+                            MonoCommandFactory.execOnNextUpdate(zenterioManager, () => {
                                 updateWaypointSpritesV2(floorplanSpriteGO, zenterio.activeSlide);
 
                             });
@@ -261,7 +262,7 @@ namespace UcHoloplayer.UI {
                 -floorplanParentLayout.GetComponent<RectTransform>().GetHeight() / 2);
 
 
-            execOnNextUpdate(floorplanSpriteGO, () => {
+            MonoCommandFactory.execOnNextUpdate(floorplanSpriteGO, () => {
                 calculateFloorplanSpriteSize(floorplanParentLayout);
                 floorplanSpriteGO.transform.ForEachChild(delegate (GameObject waypointGO) {
                     var lS = waypointGO.aEx_GetOrAddComponent<LockToScreenSizeV2>();

@@ -13,6 +13,8 @@ using UcInput;
 
 namespace UcHoloplayer.UI
 {
+    using Util = RenraVo.SimpleUi.Util;
+    using Helper = RenraVo.SimpleUi.UI.Helper;
     public class PlayerMode2dHUD : UiScreen
     {
         private string PREFAB_TIMETRAVEL_DROPDOWN = "TimeTravelDropDown";

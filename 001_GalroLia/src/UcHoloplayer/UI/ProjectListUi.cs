@@ -117,7 +117,7 @@ namespace UcHoloplayer.UI
 
 		target.aEx_addChild (listView);
 
-		listView.aEx_GetOrAddComponent<Image>().color = RenraVo.SimpleUi.Constants.darkBlue;
+		listView.aEx_GetOrAddComponent<Image>().color = Constants.darkBlue;
         }
     }
 }

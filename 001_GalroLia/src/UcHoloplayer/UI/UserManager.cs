@@ -123,7 +123,7 @@ namespace UcHoloplayer.UI
                 OnLoggedOut.InvokeIfNotNull(true);
                 if (SystemHelper.isRunningInUnityEditor())
                 {
-                    HoloRestHelper.getLoggedInUser(resultLogin: (isStillLoggedIn, u) => {
+                    HoloRestHelper.getLoggedInUser(onUserResult: (isStillLoggedIn, u) => {
                         if (u != null)
                             Log.e("User still logged in: " + u);
                     });
@@ -391,7 +391,7 @@ namespace UcHoloplayer.UI
 
                 addJsessionCookie(jsession);
 
-                HoloRestHelper.getLoggedInUser(resultLogin: (resultLogin, newUser) =>
+                HoloRestHelper.getLoggedInUser(onUserResult: (resultLogin, newUser) =>
                 {
                     onUserLoggedIn(newUser);
                 });

@@ -237,7 +237,7 @@ namespace UcHoloplayer.UcProjectServerMigration {
                     callback.Invoke(null, null);
                 }
             });
-            MainThread.startCoroutine(HoloRestHelper.FileUpload(fileToUpload, cbAssets, callbackErr, url: url));
+            MainThread.startCoroutine(HoloRestHelper.FileUpload(fileToUpload, cbAssets, callbackErr, secureUrl: url));
         }
     }
 }

@@ -22,7 +22,7 @@ namespace UcHoloplayer.UcProjectServerMigration {
             var container = f.newDefaultVerticalContainer(target, -1);
             container.aEx_addChild(f.newActionbar(ui, "Project Importer US => EU"), false);
             var input = container.aEx_addChild(f.newVerticalPanel(3), false);
-            input.aEx_addChild(f.newInputFieldV2("Project id: ", listener: value => {
+            input.aEx_addChild(f.newInputFieldV2("Project id: ", 1, "", onSaveCallback: value => {
                 try {
                     long.TryParse(value, out projectId);
                 } catch {
@@ -30,10 +30,10 @@ namespace UcHoloplayer.UcProjectServerMigration {
                     projectId = -1;
                 }
                 return true;
-            }, type: UnityEngine.UI.InputField.ContentType.IntegerNumber), false);
+            }, contentType: UnityEngine.UI.InputField.ContentType.IntegerNumber), false);
 
             string loginUrl = "https://app.eu-projects.example/user-module/#login";
-            var startExportingButton = input.aEx_addChild(f.newButton("Start Exporting Project", onClickListener: go => {
+            var startExportingButton = input.aEx_addChild(f.newButton("Start Exporting Project", command: go => {
                 UserManager.Instance.generateLoginUi(ui, user => {
                     if (user != null) {
                         var project = new Project();
@@ -53,7 +53,7 @@ namespace UcHoloplayer.UcProjectServerMigration {
                 }, loginUrl);
             }), false);
             startExportingButton.aEx_SetActive(false);
-            input.aEx_addChild(f.newCancelOkButtonsV2(ui, "IMPORT PROJECT", okListener: () => {
+            input.aEx_addChild(f.newCancelOkButtonsV2(ui, "IMPORT PROJECT", onPrimaryActionCallback: () => {
                 targetFolder = LoadProjectExtension.getHoloProjectsFolder().getChild(projectId.ToString(), true);
                 targetFolder.createDir();
                 ZenteRioAdminRestApi.getProjectIncludingVersionHistory(projectId, resp => {
@@ -82,7 +82,7 @@ namespace UcHoloplayer.UcProjectServerMigration {
                 rootFolder = new FileX(UnityEngine.Application.dataPath, true);
             }
 
-            input.aEx_addChild(f.newButton("Load json", onClickListener: go => {
+            input.aEx_addChild(f.newButton("Load json", command: go => {
                 if (!targetFolder.isNotNullAndExists()) {
                     targetFolder = LoadProjectExtension.getHoloProjectsFolder();
                     targetFolder.createDir();

@@ -109,10 +109,10 @@ namespace ZentaFen.BusinessLogic
                 });
         }
 
-        public static void updateHoloPermission(Project holo, Action onUpdated, Action<string> onError)
+        public static void updateHoloPermission(Project holo, Action onUpdated, Action<string> onError = null)
         {
             holo.downloadRemoteHoloProject(
-                onLoadSuccess: (response) =>
+                remoteHolo: (response) =>
                 {
                     var updatedHolo = response.data;
                     holo.currentUserRights = updatedHolo.currentUserRights;
@@ -124,7 +124,7 @@ namespace ZentaFen.BusinessLogic
             );
         }
 
-        public static bool isNotEditableForCurrentUser(Project holo)
+        public static bool isNotEditableForCurrentUser(this Project holo)
         {
             var nonEditableRole = UcHoloplayer.UI.UserManager.Instance.loggedInUser != null &&
                                UcHoloplayer.UI.UserManager.Instance.loggedInUser.isInactiveUser() &&
@@ -174,7 +174,7 @@ namespace ZentaFen.BusinessLogic
             {
                 ProgressScreen.showProgress(checkLatestOnlineVersion, 100);
                 Log.e("OnUpload is clicked even though proj. is uploading. Will not trigger another upload");
-                Toast.show("Project is currently uploading", length: 1.5f);
+                Toast.show("Project is currently uploading", durationInSec: 1.5f);
                 return;
             }
 

@@ -15,6 +15,7 @@ using UnityEngine;
 using UnityEngine.UI;
 
 namespace ZentaFen.Controller {
+    using Util = RenraVo.SimpleUi.Util;
     [Obsolete ("Use VELVATROProjectDetailScreen instead", true)]
     public class HoloDetailsScreenV2 : UiScreen {
 	private Project holo;
@@ -47,7 +48,7 @@ namespace ZentaFen.Controller {
 	public void createUi (SimpleUiScreen ui, SimpleUiFactory f, GameObject target) {
 	    var slideContainerToCheck = TourManager.getSlideContainer(holo);
 		if(slideContainerToCheck == null){
-			Log.e("holo.getSlideContainer() returned null", null);
+			Log.e("holo.getSlideContainer() returned null");
 		} else {
 			if(!slideContainerToCheck.settings.isParsableProjectVersion()){
 		}
@@ -333,7 +334,7 @@ namespace ZentaFen.Controller {
 			    }
 			    else
 			    {
-				Log.e("Project status is synced, but it has no valid id", null);
+				Log.e("Project status is synced, but it has no valid id");
 			    }
 
 				if(controller.allowEditProject())
@@ -444,7 +445,7 @@ namespace ZentaFen.Controller {
 		{
 			if(!holo.isStatusEditable())
 			{
-			    Log.e("OnAddSheetButtonClicked for project: " + holo + ", status: " + holo.status, null);
+			    Log.e("OnAddSheetButtonClicked for project: " + holo + ", status: " + holo.status);
 			    Toast.show(ProjectDetails.NOT_ALLOWED_TO_EDIT, 16, 4f);
 			    return;
 			}
@@ -473,7 +474,7 @@ namespace ZentaFen.Controller {
 		{
 			if(!holo.isStatusEditable())
 			{
-			    Log.e("OnTimeTravelButtonClicked for project: " + holo + ", status: " + holo.status, null);
+			    Log.e("OnTimeTravelButtonClicked for project: " + holo + ", status: " + holo.status);
 			    Toast.show(ProjectDetails.NOT_ALLOWED_TO_EDIT, 16, 4f);
 			    return;
 			}
@@ -512,7 +513,7 @@ namespace ZentaFen.Controller {
 		void OnEditProjClicked(SimpleUiScreen ui)
 		{
 			if(!holo.isStatusEditable()){
-			    Log.e("OnEditClicked for project: " + holo + ", status: " + holo.status, null);
+			    Log.e("OnEditClicked for project: " + holo + ", status: " + holo.status);
 			    Toast.show(ProjectDetails.NOT_ALLOWED_TO_EDIT, 16, 4f);
 			    return;
 			}

@@ -15,7 +15,7 @@ namespace ZentaFen.Controller
         bool OnProjectListEmpty(SimpleUiScreen ui);
         bool NextScreenToShowOnItemClicked(SimpleUiScreen ui, Project project);
         bool OnEnableMainList(SimpleUiScreen ui, GameObject mainListGO, Action OnSyncToursWithWeb);
-        bool OnDisableMainList(GameObject mainListGO, Action OnSyncToursWithWeb);
+        bool OnDisableMainList(GameObject mainListGO, Action OnSyncToursWithWeb = null);
         bool ConfigureHeader(SimpleUiScreen ui, SimpleUiFactory f, GameObject headerActionBar, bool listIsEmpty);
         bool fillFooterUi(SimpleUiScreen ui, SimpleUiFactory f, GameObject footer, CrudListFactory.CrudListConfig config);
         bool forceDownloadAllAssets();
