@@ -91,6 +91,11 @@ public static class CollectionExtensions {
         return a.SequenceEqual(b);
     }
 
+    /// <returns>true if a and b have at least one item in common</returns>
+    public static bool containsAtLeastOneEqualItem<T>(this IEnumerable<T> a, IEnumerable<T> b) {
+        return a != null && b != null && a.Intersect(b).Any();
+    }
+
     /// <returns>a followed by b</returns>
     public static byte[] combineWith(this byte[] a, byte[] b) {
         return a.Concat(b).ToArray();

@@ -21,6 +21,12 @@ public static class CoreStringExtensions {
         return i < 0 ? s : s.Substring(0, i);
     }
 
+    /// <returns>s from startIndex up to the first (or, if not useFirstOccurrence, the last) endMarker, or the rest of s without it</returns>
+    public static string Substring(this string s, int startIndex, string endMarker, bool useFirstOccurrence) {
+        int i = useFirstOccurrence ? s.IndexOf(endMarker, startIndex, StringComparison.Ordinal) : s.LastIndexOf(endMarker, StringComparison.Ordinal);
+        return i < startIndex ? s.Substring(startIndex) : s.Substring(startIndex, i - startIndex);
+    }
+
     /// <returns>how often part occurs in s (not overlapping)</returns>
     public static int CountContains(this string s, string part) {
         if (s.isNullOrEmpty() || part.isNullOrEmpty()) return 0;

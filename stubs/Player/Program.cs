@@ -1,6 +1,8 @@
 // Stand-in for the Unity player: hosts an entry MonoBehaviour on a new GameObject and runs frames (~60/s) until
-// Application.Quit or `quit`. Commands from standard input run on the frame thread between frames:
+// Application.Quit or `quit`. Commands from standard input run on the frame thread between frames (names may hold spaces
+// except in type and pick):
 // tree | click <name or path> | type <name or path> <text> | pick <name or path> <index or text> | wait <N>[s] | quit
+// | destroy <name or path> (deleting an object in the editor). A scene name that is no MonoBehaviour becomes an empty GameObject.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -26,7 +28,8 @@ static class Program
             try { return a.GetTypes(); } catch (ReflectionTypeLoadException e) { return e.Types.Where(t => t != null).ToArray(); }
         }).Where(t => typeof(MonoBehaviour).IsAssignableFrom(t) && !t.IsAbstract).ToList();
         var scene = args.Select(n => types.FirstOrDefault(t => t.FullName == n) ?? types.FirstOrDefault(t => t.Name == n)).ToList();
-        if (scene.Contains(null)) { Console.Error.WriteLine("no MonoBehaviour named " + args[scene.IndexOf(null)]); return 2; }
+        for (int i = 0; i < args.Length; i++)
+            if (scene[i] == null) Console.Error.WriteLine("no MonoBehaviour named " + args[i] + ": the scene holds an empty GameObject of that name");
         Directory.CreateDirectory(Application.rootFolder);
         Console.Error.WriteLine("data folder: " + Application.rootFolder);
 
@@ -38,7 +41,8 @@ static class Program
         }) { IsBackground = true }.Start();
 
         Engine.realTime = true;
-        foreach (var type in scene) new GameObject(type.Name).AddComponent(type);
+        for (int i = 0; i < args.Length; i++)
+            if (scene[i] == null) new GameObject(args[i]); else new GameObject(scene[i].Name).AddComponent(scene[i]);
         while (!Engine.quitRequested) {
             Engine.Frame();
             if (waitFrames > 0) { waitFrames--; continue; }
@@ -59,8 +63,8 @@ static class Program
                 foreach (var t in roots()) print(t, 0);
                 break;
             case "click": {
-                var go = find(arg);
-                if (go == null) { Console.WriteLine("not found: " + arg); break; }
+                var go = find((arg + " " + rest).Trim());
+                if (go == null) { Console.WriteLine("not found: " + (arg + " " + rest).Trim()); break; }
                 ExecuteEvents.Execute<IPointerClickHandler>(go, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
                 Console.WriteLine("clicked " + path(go.transform));
                 break;
@@ -83,8 +87,8 @@ static class Program
                 break;
             }
             case "fields": { // the inspector's view: public and [SerializeField] fields of each project component
-                var go = find(arg);
-                if (go == null) { Console.WriteLine("not found: " + arg); break; }
+                var go = find((arg + " " + rest).Trim());
+                if (go == null) { Console.WriteLine("not found: " + (arg + " " + rest).Trim()); break; }
                 foreach (var c in go.GetComponents<MonoBehaviour>())
                     foreach (var f in c.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
                         if (f.IsPublic || f.IsDefined(typeof(SerializeField), true))
@@ -95,6 +99,13 @@ static class Program
                 if (arg.EndsWith("s")) waitUntil = Time.time + float.Parse(arg.TrimEnd('s'), System.Globalization.CultureInfo.InvariantCulture);
                 else waitFrames = int.Parse(arg);
                 break;
+            case "destroy": {
+                var go = find((arg + " " + rest).Trim());
+                if (go == null) { Console.WriteLine("not found: " + (arg + " " + rest).Trim()); break; }
+                Console.WriteLine("destroyed " + path(go.transform));
+                UnityEngine.Object.Destroy(go);
+                break;
+            }
             case "quit":
                 Application.Quit();
                 break;

@@ -13,6 +13,7 @@ public abstract class AbstractGoTween
     internal int iteration;
     public int id;
     public float timeScale = 1f;
+    public bool autoRemoveOnComplete = true;
 
     internal abstract float duration { get; }
     internal float totalDuration { get { return duration * Math.Max(1, iterations); } }
@@ -125,6 +126,14 @@ public class GoTweenConfig
         return this;
     }
 
+    public GoTweenConfig rotation(Quaternion endValue) {
+        properties.Add(o => {
+            var tr = (Transform)o; var from = tr.rotation;
+            return p => tr.rotation = Quaternion.Slerp(from, endValue, p);
+        });
+        return this;
+    }
+
     public GoTweenConfig scale(Vector3 endValue, bool isRelative = false) {
         properties.Add(o => {
             var tr = (Transform)o; var from = tr.localScale; var to = isRelative ? from + endValue : endValue;
@@ -192,4 +201,13 @@ internal class GoDriver : MonoBehaviour
 {
     void Update() { Go.update(Time.deltaTime); }
     void OnDestroy() { Go.clear(); }
+}
+
+public static class GoKitTransformExtensions
+{
+    public static GoTween rotationTo(this Transform self, float duration, Quaternion endValue) {
+        var tween = new GoTween(self, duration, new GoTweenConfig().rotation(endValue));
+        tween.play();
+        return tween;
+    }
 }

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Font, text layout enums, AnimationCurve / Keyframe and LensFlare / Flare.
+// Stand-in for UnityEngine.Font, text layout enums, AnimationCurve / Keyframe, Light and LensFlare / Flare.
 using System;
 using System.Collections.Generic;
 
@@ -64,6 +64,15 @@ namespace UnityEngine
         public static AnimationCurve EaseInOut(float timeStart, float valueStart, float timeEnd, float valueEnd) {
             return new AnimationCurve(new Keyframe(timeStart, valueStart, 0f, 0f), new Keyframe(timeEnd, valueEnd, 0f, 0f));
         }
+    }
+
+    public enum LightType { Spot = 0, Directional = 1, Point = 2, Area = 3 }
+
+    public sealed class Light : Behaviour
+    {
+        public LightType type { get; set; } = LightType.Point;
+        public Color color { get; set; } = Color.white;
+        public float intensity { get; set; } = 1f;
     }
 
     public sealed class Flare : Object { }

@@ -67,6 +67,7 @@ namespace SimpleUi.Testing {
 
 		public IEnumerator waitForAndThenClick(string injectionName, float waitTimeout = -1) {
 			yield return waitForInjection(injectionName, waitTimeout);
+			clickOn(injectionName);
 			yield return null;
 		}
 
