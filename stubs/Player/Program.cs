@@ -1,8 +1,9 @@
 // Stand-in for the Unity player: hosts an entry MonoBehaviour on a new GameObject and runs frames (~60/s) until
 // Application.Quit or `quit`. Commands from standard input run on the frame thread between frames (names may hold spaces
-// except in type and pick):
+// except in type and pick; a name may also be a text shown; a click goes up to the nearest clickable parent, as a tap does):
 // tree | click <name or path> | type <name or path> <text> | pick <name or path> <index or text> | wait <N>[s] | quit
 // | destroy <name or path> (deleting an object in the editor). A scene name that is no MonoBehaviour becomes an empty GameObject.
+// Arguments holding "://" are the URLs the app was opened with (Environment.GetCommandLineArgs), not scene names.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -21,6 +22,7 @@ static class Program
     static volatile bool eof;
 
     static int Main(string[] args) {
+        args = args.Where(a => !a.Contains("://")).ToArray();
         if (args.Length < 1) { Console.Error.WriteLine("usage: Player <entry class name> [more classes of the scene]"); return 2; }
         foreach (var name in new[] { "RenraVo", "GalroLia" })
             try { Assembly.Load(name); } catch (Exception e) { Console.Error.WriteLine("cannot load " + name + ": " + e.Message); }
@@ -65,7 +67,7 @@ static class Program
             case "click": {
                 var go = find((arg + " " + rest).Trim());
                 if (go == null) { Console.WriteLine("not found: " + (arg + " " + rest).Trim()); break; }
-                ExecuteEvents.Execute<IPointerClickHandler>(go, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
+                go = ExecuteEvents.ExecuteHierarchy<IPointerClickHandler>(go, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler) ?? go;
                 Console.WriteLine("clicked " + path(go.transform));
                 break;
             }
@@ -121,9 +123,10 @@ static class Program
 
     static string path(Transform t) { return t.parent == null ? t.name : path(t.parent) + "/" + t.name; }
 
-    // Active objects whose name or path (or path suffix) is q; the most recently created wins.
+    // Active objects whose name or path (or path suffix) is q, else one showing the text q; the most recently created wins.
     static GameObject find(string q) {
-        return UnityEngine.Object.FindObjectsOfType<Transform>().LastOrDefault(t => t.name == q || path(t) == q || path(t).EndsWith("/" + q))?.gameObject;
+        return UnityEngine.Object.FindObjectsOfType<Transform>().LastOrDefault(t => t.name == q || path(t) == q || path(t).EndsWith("/" + q))?.gameObject
+            ?? UnityEngine.Object.FindObjectsOfType<Text>().LastOrDefault(t => t.text == q)?.gameObject;
     }
 
     static void print(Transform t, int depth) {

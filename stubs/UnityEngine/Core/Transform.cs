@@ -24,7 +24,8 @@ namespace UnityEngine
             if (old.parentT != null) old.parentT.children[old.parentT.children.IndexOf(old)] = rt;
             foreach (var c in rt.children) c.parentT = rt;
             old.destroyed = true;
-            rt.localPosition = old.localPos;
+            if (old.parentT != null) rt.localPosition = old.localPos;
+            else rt.anchoredPosition = old.localPos; // no parent rect yet (a prefab's object): the position is the anchored one
             return rt;
         }
 

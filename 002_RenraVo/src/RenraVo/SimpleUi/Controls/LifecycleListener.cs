@@ -14,6 +14,7 @@ namespace RenraVo.SimpleUi.Controls {
             taskOnEnable = onEnable;
             taskOnDisable = onDisable;
             taskOnDestroy = onDestroy;
+            if (isActiveAndEnabled) onEnable.InvokeIfNotNull(); // OnEnable already ran when the component was added
         }
 
         void OnEnable() { taskOnEnable.InvokeIfNotNull(); }

@@ -1,0 +1,74 @@
+// One test per job of the app's start (JobWalkStart): project list, project details, settings.
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using GalroLia;
+using RenraVo.SimpleUi.Util;
+using UcHoloplayer.DataModel;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+using ZentaFen;
+
+public class AppTests : EngineTest
+{
+    // A new project on the device, as the app makes one from a picked sheet image (one per second: folders are named by time).
+    static Project newProject(string sheetName) {
+        Thread.Sleep(1000 - DateTime.Now.Millisecond + 20);
+        var jpg = Path.Combine(Directory.CreateDirectory(dataDir).FullName, Guid.NewGuid().ToString("N") + ".jpg");
+        File.WriteAllBytes(jpg, new Texture2D(64, 48).EncodeToJPG());
+        TourManager.newProject(new FileX(jpg), out var project, out var sc, sheetName);
+        Engine.RunFrames(2); // the project file is written on the main thread
+        return project;
+    }
+
+    static void startApp() {
+        new GameObject("App").AddComponent<JobWalkStart>();
+        Engine.RunFrames(5);
+    }
+
+    static bool shows(string text) { return UnityEngine.Object.FindObjectsOfType<Text>().Any(t => t.text == text); }
+
+    [Fact]
+    public void projectList_showsBothProjectsOnTheDevice() {
+        var a = newProject("Ground floor");
+        var b = newProject("First floor");
+        startApp();
+        Assert.NotEqual(a.name, b.name);
+        Assert.True(shows(a.name) && shows(b.name));
+    }
+
+    [Fact]
+    public void clickingAProject_showsItsDetailsWithItsSheet() {
+        var p = newProject("Basement");
+        startApp();
+        click(p.name);
+        Assert.True(Engine.RunUntil(() => find("text-project-name") != null, 10));
+        Engine.RunFrames(3);
+        Assert.Equal(p.name, textOf("text-project-name"));
+        Assert.Equal("Basement", textOf("Title"));
+    }
+
+    [Fact]
+    public void settingsCheckbox_isKeptAfterARestart() {
+        startApp();
+        click("SidebarButton");
+        Engine.RunFrames(3);
+        click("BtnSettings");
+        Engine.RunFrames(3);
+        bool before = find("checkbox-wifionly").GetComponent<Toggle>().isOn;
+        click("checkbox-wifionly");
+        click("SidebarButton"); // leaving the settings saves them
+        Engine.RunFrames(3);
+
+        Engine.Reset();
+        MainThread.getInstance();
+        startApp();
+        click("SidebarButton");
+        Engine.RunFrames(3);
+        click("BtnSettings");
+        Engine.RunFrames(3);
+        Assert.Equal(!before, find("checkbox-wifionly").GetComponent<Toggle>().isOn);
+    }
+}
