@@ -27,6 +27,20 @@ public class RuleTests : EngineTest
     }
 
     [Fact]
+    public void delayedTasks_underOneKey_runOnceAfterTheDelay() {
+        int runs = 0, other = 0;
+        for (int i = 0; i < 5; i++) DelayedTaskExecutor.instance().addDelayedTask("t-key", 100, () => Interlocked.Increment(ref runs));
+        DelayedTaskExecutor.instance().addDelayedTask("t-other", 100, () => Interlocked.Increment(ref other));
+        Assert.Equal(0, runs);
+        Thread.Sleep(600);
+        Assert.Equal(1, runs);
+        Assert.Equal(1, other);
+        DelayedTaskExecutor.instance().addDelayedTask("t-key", 10, () => Interlocked.Increment(ref runs));
+        Thread.Sleep(400);
+        Assert.Equal(2, runs);
+    }
+
+    [Fact]
     public void filterableList_filterHidesItems_pairsMatchOnFirst() {
         var l = new FilterableList<Pair<string, bool>>(new List<Pair<string, bool>> { new Pair<string, bool>("a", true), new Pair<string, bool>("b", false), new Pair<string, bool>("c", true) });
         Assert.False(l.refreshList());

@@ -39,7 +39,7 @@ public class TimeoutTest : MonoBehaviour {
     IEnumerator downloadV2(UnityWebRequest www)
     {
         www.SendV2(1000);
-        yield return www.isDone;
+        yield return new WaitUntil(() => www.isDone);
 
         if (www.isNetworkError || www.isHttpError)
         {

@@ -1,7 +1,6 @@
 /*
- * Debounces tasks per key: a task added under a key waits delayInMs and then runs on a background
- * thread, unless a newer task came in under the same key in the meantime, which replaces it and
- * starts the wait again.
+ * Coalesces tasks per key: a task added under a key waits delayInMs and then runs on a background
+ * thread; tasks added under the same key while it is still waiting are dropped, since it does their work.
  */
 using System;
 using System.Collections.Generic;
@@ -13,8 +12,7 @@ namespace RenraVo.SimpleUi.Util
     {
         private static DelayedTaskExecutor _instance;
         private static readonly object instanceLock = new object();
-        private readonly Dictionary<string, long> latestRequestPerKey = new Dictionary<string, long>();
-        private long requestCounter;
+        private readonly HashSet<string> pendingKeys = new HashSet<string>();
 
         public static DelayedTaskExecutor instance(bool createIfNull = true)
         {
@@ -28,17 +26,14 @@ namespace RenraVo.SimpleUi.Util
 
         public void addDelayedTask(string key, int delayInMs, Action task)
         {
-            long requestNr;
-            lock (latestRequestPerKey) {
-                requestNr = ++requestCounter;
-                latestRequestPerKey[key] = requestNr;
+            lock (pendingKeys) {
+                if (!pendingKeys.Add(key)) {
+                    return; // the waiting task for this key does the work
+                }
             }
             Task.Delay(Math.Max(0, delayInMs)).ContinueWith(_ => {
-                lock (latestRequestPerKey) {
-                    if (latestRequestPerKey[key] != requestNr) {
-                        return; // a newer task for this key replaced this one
-                    }
-                    latestRequestPerKey.Remove(key);
+                lock (pendingKeys) {
+                    pendingKeys.Remove(key);
                 }
                 try {
                     task();
