@@ -246,17 +246,13 @@ public class JobTests : EngineTest
         InternetConnectionHelper.hasInternet(b => online = b);
         Assert.False(online);
 
-        // the helper pings the host of domainUsedForInetTests on port 80 (the URL's port is dropped)
+        // the helper pings the host of domainUsedForInetTests
         Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
-        var pingTarget = new TcpListener(IPAddress.Loopback, 80);
-        pingTarget.Start();
-        try {
-            InternetConnectionHelper.instance(true).domainUsedForInetTests = "http://127.0.0.1/";
-            online = null;
-            InternetConnectionHelper.hasInternet(b => online = b, 2f);
-            Assert.True(Engine.RunUntil(() => online != null, 30));
-            Assert.True(online);
-        } finally { pingTarget.Stop(); }
+        InternetConnectionHelper.instance(true).domainUsedForInetTests = "http://127.0.0.1/";
+        online = null;
+        InternetConnectionHelper.hasInternet(b => online = b, 2f);
+        Assert.True(Engine.RunUntil(() => online != null, 30));
+        Assert.True(online);
 
         string url;
         Doc viaRest = null;
