@@ -60,6 +60,8 @@ public class RuleTests : EngineTest
 
     [Fact]
     public void taskQueue_neverRunsMoreThanItsCap_andCancelStopsNewTasks() {
+        ThreadPool.GetMinThreads(out int workers, out int io);
+        ThreadPool.SetMinThreads(Math.Max(workers, 4), io); // so that two pool threads are free at once on small machines
         var q = new TaskQueueV3<int>(TaskQueueV3<int>.newDefaultScheduler(2));
         int running = 0, maxRunning = 0;
         var tasks = Enumerable.Range(0, 8).Select(i => q.addTask(() => {
