@@ -39,7 +39,6 @@ namespace BitMiracle.LibJpeg
         jpeg_compress_struct compressor = new jpeg_compress_struct();
         jpeg_decompress_struct decompressor = new jpeg_decompress_struct();
 
-        public jpeg_compress_struct ClassicCompressor { get { return compressor; } }
         public jpeg_decompress_struct ClassicDecompressor { get { return decompressor; } }
 
         public void Compress(IRawImage source, Stream output) {

@@ -37,7 +37,6 @@ namespace UnityEngine
         public static RuntimePlatform platform { get { return RuntimePlatform.LinuxPlayer; } }
         public static bool isEditor { get { return false; } }
         public static bool isPlaying { get { return true; } }
-        public static bool isMobilePlatform { get { return false; } }
         public static string version { get; set; } = "1.0.0";
         public static string identifier { get; set; } = "com.local.player";
         public static string productName { get; set; } = "Player";
@@ -61,9 +60,6 @@ namespace UnityEngine
         internal static void raiseLog(string condition, string stackTrace, LogType type) {
             logMessageReceived?.Invoke(condition, stackTrace, type);
         }
-
-        // For the player and tests: raises the lowMemory event.
-        public static void simulateLowMemory() { lowMemory?.Invoke(); }
     }
 
     public enum SystemLanguage { English = 10, German = 15, Unknown = 42 }

@@ -71,10 +71,8 @@ namespace UnityEngine
         public void StopCoroutine(IEnumerator routine) { coroutines.ForEach(c => { if (c.root == routine) c.stop(); }); }
         public void StopCoroutine(Coroutine routine) { if (routine != null && routine.owner == this) routine.stop(); }
         public void StopCoroutine(string methodName) { coroutines.ForEach(c => { if (c.methodName == methodName) c.stop(); }); }
-        public void StopAllCoroutines() { coroutines.ForEach(c => c.stop()); }
 
         public void Invoke(string methodName, float time) { Engine.invoke(this, methodName, time, -1f); }
-        public void InvokeRepeating(string methodName, float time, float repeatRate) { Engine.invoke(this, methodName, time, repeatRate); }
         public void CancelInvoke() { invokes.Clear(); }
         public void CancelInvoke(string methodName) { invokes.RemoveAll(i => i.method == methodName); }
         public bool IsInvoking() { return invokes.Count > 0; }

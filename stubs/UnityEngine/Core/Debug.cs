@@ -17,7 +17,6 @@ namespace UnityEngine
         }
 
         public static void Log(object message) { write(LogType.Log, message, null); }
-        public static void LogFormat(string format, params object[] args) { write(LogType.Log, string.Format(format, args), null); }
         public static void LogWarning(object message) { write(LogType.Warning, message, null); }
         public static void LogWarning(object message, Object context) { write(LogType.Warning, message, null); }
         public static void LogError(object message) { write(LogType.Error, message, null); }

@@ -33,11 +33,6 @@ namespace UnityEngine
 
         public static void RunFrames(int n) { for (int i = 0; i < n; i++) Frame(); }
 
-        public static void RunFor(float seconds) {
-            float end = Time.time + seconds;
-            while (Time.time < end) Frame();
-        }
-
         // Runs frames until cond() holds (checked before each frame) or timeoutSeconds of Time pass; returns cond().
         public static bool RunUntil(Func<bool> cond, float timeoutSeconds) {
             float end = Time.time + timeoutSeconds;

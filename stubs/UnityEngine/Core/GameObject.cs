@@ -138,10 +138,6 @@ namespace UnityEngine
             return sceneObjects().FirstOrDefault(g => g.name == name && g.activeInHierarchy);
         }
 
-        public static GameObject[] FindGameObjectsWithTag(string tag) {
-            return sceneObjects().Where(g => g.tag == tag && g.activeInHierarchy).ToArray();
-        }
-
         public static GameObject CreatePrimitive(PrimitiveType type) {
             var go = new GameObject(type.ToString());
             go.AddComponent<MeshFilter>();

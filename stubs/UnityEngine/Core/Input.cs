@@ -16,7 +16,6 @@ namespace UnityEngine
 
     public struct Touch
     {
-        public int fingerId { get; set; }
         public Vector2 position { get; set; }
         public Vector2 deltaPosition { get; set; }
         public int tapCount { get; set; }
@@ -57,16 +56,6 @@ namespace UnityEngine
         public static float GetAxis(string axisName) {
             return axes.TryGetValue(axisName, out var v) && v.Value == Time.frameCount ? v.Key : 0f;
         }
-
-        static void press(int code, bool down) {
-            if (down) { held.Add(code); downFrame[code] = Time.frameCount + 1; }
-            else { held.Remove(code); upFrame[code] = Time.frameCount + 1; }
-        }
-
-        public static void simulateKey(KeyCode key, bool down) { press((int)key, down); }
-        public static void simulateMouseButton(int button, bool down) { press(Mouse + button, down); }
-        public static void simulateAxis(string axisName, float value) { axes[axisName] = new KeyValuePair<float, int>(value, Time.frameCount + 1); }
-        public static void simulateTouches(params Touch[] list) { touchList = list ?? new Touch[0]; }
 
         internal static void reset() {
             downFrame.Clear(); upFrame.Clear(); held.Clear(); axes.Clear();

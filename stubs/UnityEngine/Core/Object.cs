@@ -22,8 +22,6 @@ namespace UnityEngine
             return o;
         }
 
-        public int GetInstanceID() { return instanceId; }
-
         public override int GetHashCode() { return instanceId; }
 
         public override bool Equals(object other) {

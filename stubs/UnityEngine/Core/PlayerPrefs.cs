@@ -45,6 +45,5 @@ namespace UnityEngine
         public static float GetFloat(string key, float defaultValue = 0f) { return prefs.floats.TryGetValue(key, out var v) ? v : defaultValue; }
         public static bool HasKey(string key) { var p = prefs; return p.strings.ContainsKey(key) || p.ints.ContainsKey(key) || p.floats.ContainsKey(key); }
         public static void DeleteKey(string key) { remove(key); Save(); }
-        public static void DeleteAll() { store = new Store(); loadedFrom = file; Save(); }
     }
 }

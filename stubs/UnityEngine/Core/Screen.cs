@@ -24,10 +24,6 @@ namespace UnityEngine
         public static ScreenOrientation orientation { get; set; } = ScreenOrientation.Portrait;
         public static int sleepTimeout { get; set; } = -2;
         public static Resolution currentResolution { get { return new Resolution { width = width, height = height, refreshRate = 60 }; } }
-
-        public static void SetResolution(int width, int height, bool fullscreen) {
-            Screen.width = width; Screen.height = height; fullScreen = fullscreen;
-        }
     }
 
     public static class SystemInfo
@@ -37,6 +33,5 @@ namespace UnityEngine
         public static int maxTextureSize { get { return 16384; } }
         public static string deviceModel { get { return "Desktop"; } }
         public static string operatingSystem { get { return Environment.OSVersion.ToString(); } }
-        public static string deviceUniqueIdentifier { get { return "00000000000000000000000000000001"; } }
     }
 }

@@ -24,8 +24,6 @@ namespace UnityEngine.Events
         protected Delegate[] currentListeners() { return listeners.ToArray(); }
 
         public void RemoveAllListeners() { listeners.Clear(); }
-
-        public int GetPersistentEventCount() { return 0; }
     }
 
     [Serializable]

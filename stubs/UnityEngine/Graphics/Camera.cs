@@ -29,7 +29,6 @@ namespace UnityEngine
                 return l.Find(c => c.gameObject.tag == "MainCamera") ?? (l.Count > 0 ? l[0] : null);
             }
         }
-        public static Camera[] allCameras { get { return live().ToArray(); } }
 
         public float fieldOfView { get; set; } = 60f;
         public bool orthographic { get; set; }
@@ -55,13 +54,10 @@ namespace UnityEngine
                 rect = new Rect(value.x / w, value.y / h, value.width / w, value.height / h);
             }
         }
-        public int pixelWidth { get { return (int)pixelRect.width; } }
-        public int pixelHeight { get { return (int)pixelRect.height; } }
         public float aspect {
             get { if (m_Aspect.HasValue) return m_Aspect.Value; Rect p = pixelRect; return p.height > 0f ? p.width / p.height : 1f; }
             set { m_Aspect = value; }
         }
-        public void ResetAspect() { m_Aspect = null; }
 
         public void Render() { }
 

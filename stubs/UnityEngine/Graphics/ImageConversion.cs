@@ -42,11 +42,6 @@ namespace UnityEngine
             return encode(tex, false, (data, w, h, comps, s) => new ImageWriter().WriteJpg(data, w, h, comps, s, Math.Max(1, Math.Min(100, quality))));
         }
 
-        public static byte[] EncodeToPNG(this Texture2D tex) {
-            bool alpha = tex.format != TextureFormat.RGB24 && tex.format != TextureFormat.RGB565;
-            return encode(tex, alpha, (data, w, h, comps, s) => new ImageWriter().WritePng(data, w, h, comps, s));
-        }
-
         static byte[] encode(Texture2D tex, bool alpha, Action<byte[], int, int, StbImageWriteSharp.ColorComponents, Stream> write) {
             int w = tex.width, h = tex.height, bpp = alpha ? 4 : 3;
             if (w == 0 || h == 0) return new byte[0];

@@ -6,7 +6,6 @@ namespace UnityEngine
     public sealed class Shader : Object
     {
         static readonly Dictionary<string, Shader> shaders = new Dictionary<string, Shader>();
-        static readonly Dictionary<string, int> ids = new Dictionary<string, int>();
 
         Shader(string name) { this.name = name; }
 
@@ -16,14 +15,6 @@ namespace UnityEngine
                 Shader s;
                 if (!shaders.TryGetValue(name, out s) || s == null) shaders[name] = s = new Shader(name);
                 return s;
-            }
-        }
-
-        public static int PropertyToID(string name) {
-            lock (ids) {
-                int id;
-                if (!ids.TryGetValue(name, out id)) ids[name] = id = ids.Count + 1;
-                return id;
             }
         }
     }

@@ -15,19 +15,6 @@ namespace UnityEngine
         public static float Range(float min, float max) { return min + (max - min) * value; }
         public static int Range(int min, int max) { return max <= min ? min : s_Rnd.Next(min, max); }
 
-        public static Vector3 onUnitSphere {
-            get {
-                float z = Range(-1f, 1f), t = Range(0f, 2f * Mathf.PI), r = (float)Math.Sqrt(1f - z * z);
-                return new Vector3(r * (float)Math.Cos(t), r * (float)Math.Sin(t), z);
-            }
-        }
-        public static Vector3 insideUnitSphere { get { return onUnitSphere * (float)Math.Pow(value, 1.0 / 3.0); } }
-        public static Vector2 insideUnitCircle {
-            get {
-                float t = Range(0f, 2f * Mathf.PI), r = (float)Math.Sqrt(value);
-                return new Vector2(r * (float)Math.Cos(t), r * (float)Math.Sin(t));
-            }
-        }
         public static Quaternion rotation {
             get {
                 Quaternion q = new Quaternion(Range(-1f, 1f), Range(-1f, 1f), Range(-1f, 1f), Range(-1f, 1f));

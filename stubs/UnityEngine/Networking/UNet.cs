@@ -73,8 +73,6 @@ namespace UnityEngine.Networking
             return client;
         }
 
-        public NetworkClient StartHost() { StartServer(); return StartClient(); }
-
         public void StopServer() { serverActive = false; isNetworkActive = client != null; }
 
         public void StopClient() {

@@ -11,7 +11,6 @@ namespace UnityEngine
         public Camera worldCamera { get; set; }
         public bool pixelPerfect { get; set; }
         public float scaleFactor { get; set; } = 1;
-        public float planeDistance { get; set; } = 100;
         public string sortingLayerName { get; set; } = "Default";
 
         public bool isRootCanvas {
@@ -28,8 +27,6 @@ namespace UnityEngine
                 return root;
             }
         }
-
-        public static void ForceUpdateCanvases() { }
     }
 
     public sealed class CanvasGroup : Behaviour

@@ -33,7 +33,6 @@ namespace UnityEngine.UI
         public Text captionText { get; set; }
         public Image captionImage { get; set; }
         public Text itemText { get; set; }
-        public Image itemImage { get; set; }
         public DropdownEvent onValueChanged { get; set; } = new DropdownEvent();
 
         public List<OptionData> options {
@@ -71,7 +70,6 @@ namespace UnityEngine.UI
         public void AddOptions(List<OptionData> options) { this.options.AddRange(options); RefreshShownValue(); }
         public void AddOptions(List<string> options) { foreach (var s in options) this.options.Add(new OptionData(s)); RefreshShownValue(); }
         public void AddOptions(List<Sprite> options) { foreach (var s in options) this.options.Add(new OptionData(s)); RefreshShownValue(); }
-        public void ClearOptions() { options.Clear(); m_Value = 0; RefreshShownValue(); }
 
         public void Show() {
             if (!IsActive() || !IsInteractable() || m_Shown) return;

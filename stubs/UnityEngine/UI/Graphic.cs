@@ -41,7 +41,6 @@ namespace UnityEngine.UI
 
     public abstract class MaskableGraphic : Graphic
     {
-        public bool maskable { get; set; } = true;
     }
 
     public class Image : MaskableGraphic
@@ -95,8 +94,6 @@ namespace UnityEngine.UI
     {
         readonly List<Vector3> positions = new List<Vector3>();
         readonly List<int> indices = new List<int>();
-        public int currentVertCount { get { return positions.Count; } }
-        public int currentIndexCount { get { return indices.Count; } }
         public void Clear() { positions.Clear(); indices.Clear(); }
     }
 
@@ -118,7 +115,6 @@ namespace UnityEngine.UI
     {
         public Color effectColor { get; set; } = new Color(0f, 0f, 0f, 0.5f);
         public Vector2 effectDistance { get; set; } = new Vector2(1f, -1f);
-        public bool useGraphicAlpha { get; set; } = true;
         public override void ModifyMesh(VertexHelper vh) { }
     }
 }

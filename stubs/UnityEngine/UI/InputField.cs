@@ -38,7 +38,6 @@ namespace UnityEngine.UI
         public InputType inputType { get; set; }
         public LineType lineType { get; set; }
         public TouchScreenKeyboardType keyboardType { get; set; }
-        public bool readOnly { get; set; }
         public int caretPosition { get; set; }
         public bool isFocused { get { return m_AllowInput; } }
 

@@ -1,5 +1,5 @@
 // Stand-in for Unity's uGUI layout components, CanvasScaler and GraphicRaycaster: they keep their settings;
-// no layout is computed. LayoutUtility reads LayoutElement values back.
+// no layout is computed.
 using System;
 using System.Collections.Generic;
 using UnityEngine.EventSystems;
@@ -57,16 +57,8 @@ namespace UnityEngine.UI
 
     public class GridLayoutGroup : LayoutGroup
     {
-        public enum Corner { UpperLeft = 0, UpperRight = 1, LowerLeft = 2, LowerRight = 3 }
-        public enum Axis { Horizontal = 0, Vertical = 1 }
-        public enum Constraint { Flexible = 0, FixedColumnCount = 1, FixedRowCount = 2 }
-
-        public Corner startCorner { get; set; }
-        public Axis startAxis { get; set; }
         public Vector2 cellSize { get; set; } = new Vector2(100, 100);
         public Vector2 spacing { get; set; }
-        public Constraint constraint { get; set; }
-        public int constraintCount { get; set; } = 2;
     }
 
     [RequireComponent(typeof(RectTransform))]
@@ -88,18 +80,6 @@ namespace UnityEngine.UI
     public class LayoutRebuilder
     {
         public static void ForceRebuildLayoutImmediate(RectTransform layoutRoot) { }
-        public static void MarkLayoutForRebuild(RectTransform rect) { }
-    }
-
-    public static class LayoutUtility
-    {
-        static float get(RectTransform rect, Func<LayoutElement, float> value) {
-            var e = rect.GetComponent<LayoutElement>();
-            return e != null && e.isActiveAndEnabled ? Math.Max(0, value(e)) : 0;
-        }
-
-        public static float GetPreferredWidth(RectTransform rect) { return get(rect, e => e.preferredWidth); }
-        public static float GetPreferredHeight(RectTransform rect) { return get(rect, e => e.preferredHeight); }
     }
 
     [RequireComponent(typeof(Canvas))]
@@ -107,18 +87,12 @@ namespace UnityEngine.UI
     {
         public enum ScaleMode { ConstantPixelSize, ScaleWithScreenSize, ConstantPhysicalSize }
         public enum ScreenMatchMode { MatchWidthOrHeight = 0, Expand = 1, Shrink = 2 }
-        public enum Unit { Centimeters, Millimeters, Inches, Points, Picas }
 
         public ScaleMode uiScaleMode { get; set; }
-        public float referencePixelsPerUnit { get; set; } = 100;
         public float scaleFactor { get; set; } = 1;
         public Vector2 referenceResolution { get; set; } = new Vector2(800, 600);
         public ScreenMatchMode screenMatchMode { get; set; }
         public float matchWidthOrHeight { get; set; }
-        public Unit physicalUnit { get; set; } = Unit.Points;
-        public float fallbackScreenDPI { get; set; } = 96;
-        public float defaultSpriteDPI { get; set; } = 96;
-        public float dynamicPixelsPerUnit { get; set; } = 1;
     }
 
     [RequireComponent(typeof(Canvas))]

@@ -31,11 +31,6 @@ namespace UnityEngine.UI
             set { Set(value); }
         }
 
-        public float normalizedValue {
-            get { return m_MinValue == m_MaxValue ? 0 : Math.Clamp((value - m_MinValue) / (m_MaxValue - m_MinValue), 0f, 1f); }
-            set { this.value = m_MinValue + (m_MaxValue - m_MinValue) * Math.Clamp(value, 0f, 1f); }
-        }
-
         float ClampValue(float input) {
             float v = Math.Clamp(input, Math.Min(m_MinValue, m_MaxValue), Math.Max(m_MinValue, m_MaxValue));
             return wholeNumbers ? (float)Math.Round(v) : v;
@@ -91,13 +86,8 @@ namespace UnityEngine.UI
         public bool horizontal { get; set; } = true;
         public bool vertical { get; set; } = true;
         public MovementType movementType { get; set; } = MovementType.Elastic;
-        public float elasticity { get; set; } = 0.1f;
-        public bool inertia { get; set; } = true;
-        public float decelerationRate { get; set; } = 0.135f;
         public float scrollSensitivity { get; set; } = 1f;
-        public Scrollbar horizontalScrollbar { get; set; }
         public Scrollbar verticalScrollbar { get; set; }
-        public ScrollbarVisibility horizontalScrollbarVisibility { get; set; }
         public ScrollbarVisibility verticalScrollbarVisibility { get; set; }
         public Vector2 velocity { get; set; }
         public ScrollRectEvent onValueChanged { get; set; } = new ScrollRectEvent();
@@ -111,17 +101,10 @@ namespace UnityEngine.UI
             }
         }
 
-        public float horizontalNormalizedPosition {
-            get { return m_NormalizedPosition.x; }
-            set { normalizedPosition = new Vector2(value, m_NormalizedPosition.y); }
-        }
-
         public float verticalNormalizedPosition {
             get { return m_NormalizedPosition.y; }
             set { normalizedPosition = new Vector2(m_NormalizedPosition.x, value); }
         }
-
-        public virtual void StopMovement() { velocity = Vector2.zero; }
 
         protected override void OnEnable() { base.OnEnable(); }
         protected override void OnDisable() { velocity = Vector2.zero; base.OnDisable(); }
