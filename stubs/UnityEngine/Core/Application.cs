@@ -15,6 +15,8 @@ namespace UnityEngine
 
         public static event LogCallback logMessageReceived;
         public static event LowMemoryCallback lowMemory;
+        public static event Action<string> deepLinkActivated;
+        public static string absoluteURL { get; private set; } = "";
 
         public static string rootFolder {
             get {
@@ -41,11 +43,23 @@ namespace UnityEngine
         public static string identifier { get; set; } = "com.local.player";
         public static string productName { get; set; } = "Player";
         public static string companyName { get; set; } = "Local";
-        public static SystemLanguage systemLanguage { get { return SystemLanguage.English; } }
+        // The language of the user's system: the current UI culture (LANG / LC_ALL in a player run).
+        public static SystemLanguage systemLanguage {
+            get {
+                switch (System.Globalization.CultureInfo.CurrentUICulture.TwoLetterISOLanguageName) {
+                    case "de": return SystemLanguage.German;
+                    case "en": case "iv": return SystemLanguage.English;
+                    default: return SystemLanguage.Unknown;
+                }
+            }
+        }
         public static NetworkReachability internetReachability { get; set; } = NetworkReachability.ReachableViaLocalAreaNetwork;
         public static int targetFrameRate { get; set; } = -1;
 
-        public static void OpenURL(string url) { Debug.Log("Application.OpenURL: " + url); }
+        public static void OpenURL(string url) { Debug.Log("Application.OpenURL: " + url); Networking.Browser.Open(url); }
+
+        // The OS opens the app with a link (the stand-in browser, on a redirect to the app's scheme).
+        internal static void openDeepLink(string url) { absoluteURL = url; deepLinkActivated?.Invoke(url); }
 
         public static void Quit() { Engine.quitRequested = true; }
 

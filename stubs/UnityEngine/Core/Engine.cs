@@ -33,11 +33,13 @@ namespace UnityEngine
 
         public static void RunFrames(int n) { for (int i = 0; i < n; i++) Frame(); }
 
-        // Runs frames until cond() holds (checked before each frame) or timeoutSeconds of Time pass; returns cond().
+        // Runs frames until cond() holds (checked before each frame) or timeoutSeconds pass, of Time and of real time
+        // both (what runs in the background takes real time, however fast the frames are); returns cond().
         public static bool RunUntil(Func<bool> cond, float timeoutSeconds) {
             float end = Time.time + timeoutSeconds;
+            double realEnd = clock.Elapsed.TotalSeconds + timeoutSeconds;
             while (!cond()) {
-                if (Time.time >= end) return false;
+                if (Time.time >= end && clock.Elapsed.TotalSeconds >= realEnd) return false;
                 Frame();
             }
             return true;

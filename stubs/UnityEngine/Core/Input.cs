@@ -28,6 +28,7 @@ namespace UnityEngine
         static readonly HashSet<int> held = new HashSet<int>();
         static readonly Dictionary<string, KeyValuePair<float, int>> axes = new Dictionary<string, KeyValuePair<float, int>>();
         static Touch[] touchList = new Touch[0];
+        static int touchFrame;
         static Gyroscope gyroscope;
         static Compass compassInst;
         static LocationService locationInst;
@@ -35,9 +36,9 @@ namespace UnityEngine
 
         public static Vector3 mousePosition { get; set; }
         public static Vector3 acceleration { get; set; }
-        public static int touchCount { get { return touchList.Length; } }
-        public static Touch[] touches { get { return touchList.ToArray(); } }
-        public static Touch GetTouch(int index) { return touchList[index]; }
+        public static int touchCount { get { return current().Length; } }
+        public static Touch[] touches { get { return current().ToArray(); } }
+        public static Touch GetTouch(int index) { return current()[index]; }
         public static Gyroscope gyro { get { return gyroscope ?? (gyroscope = (Gyroscope)Activator.CreateInstance(typeof(Gyroscope), true)); } }
         public static Compass compass { get { return compassInst ?? (compassInst = (Compass)Activator.CreateInstance(typeof(Compass), true)); } }
         public static LocationService location { get { return locationInst ?? (locationInst = (LocationService)Activator.CreateInstance(typeof(LocationService), true)); } }
@@ -57,10 +58,30 @@ namespace UnityEngine
             return axes.TryGetValue(axisName, out var v) && v.Value == Time.frameCount ? v.Key : 0f;
         }
 
+        // Touches set between frames show their phases in the next frame; later frames see them held still
+        // (Stationary, no delta) and the ended ones gone, until the next simulateTouches.
+        static Touch[] current() {
+            if (Time.frameCount <= touchFrame) return touchList;
+            return touchList.Where(t => t.phase != TouchPhase.Ended && t.phase != TouchPhase.Canceled)
+                .Select(t => { t.phase = TouchPhase.Stationary; t.deltaPosition = Vector2.zero; return t; }).ToArray();
+        }
+
+        public static void simulateTouches(params Touch[] list) { touchList = list; touchFrame = Time.frameCount + 1; }
+        public static void simulateAxis(string axisName, float value) { axes[axisName] = new KeyValuePair<float, int>(value, Time.frameCount + 1); }
+        public static void simulateMouseButton(int button, bool down) { simulate(Mouse + button, down); }
+        public static void simulateKey(KeyCode key, bool down) { simulate((int)key, down); }
+
+        static void simulate(int code, bool down) {
+            (down ? downFrame : upFrame)[code] = Time.frameCount + 1;
+            if (down) held.Add(code); else held.Remove(code);
+        }
+
         internal static void reset() {
             downFrame.Clear(); upFrame.Clear(); held.Clear(); axes.Clear();
             touchList = new Touch[0];
+            gyroscope = null; compassInst = null;
             mousePosition = acceleration = Vector3.zero;
+            locationInst = null;
         }
     }
 }

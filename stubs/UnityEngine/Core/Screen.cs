@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Screen, Resolution and SystemInfo: a fixed desktop "phone-sized" screen; no gyroscope.
+// Stand-in for UnityEngine.Screen, Resolution and SystemInfo: a fixed desktop "phone-sized" screen (UNITY_SCREEN sets another); no gyroscope.
 using System;
 
 namespace UnityEngine
@@ -17,8 +17,14 @@ namespace UnityEngine
 
     public static class Screen
     {
-        public static int width { get; private set; } = 1080;
-        public static int height { get; private set; } = 1920;
+        // UNITY_SCREEN=<width>x<height> in pixels (e.g. 1600x2560, a tablet) changes the size
+        public static int width { get; private set; } = size(0, 1080);
+        public static int height { get; private set; } = size(1, 1920);
+
+        static int size(int i, int fallback) {
+            var parts = (Environment.GetEnvironmentVariable("UNITY_SCREEN") ?? "").Split('x');
+            return parts.Length == 2 && int.TryParse(parts[i], out var v) && v > 0 ? v : fallback;
+        }
         public static float dpi { get { return 420f; } }
         public static bool fullScreen { get; set; } = true;
         public static ScreenOrientation orientation { get; set; } = ScreenOrientation.Portrait;

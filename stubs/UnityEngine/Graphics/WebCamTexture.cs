@@ -1,5 +1,6 @@
 // Stand-in for UnityEngine.WebCamTexture, WebCamDevice and MovieTexture: no camera or video decoder exists here, so a
-// playing webcam delivers blank frames of the requested size and a movie never becomes ready.
+// playing webcam delivers blank frames of the requested size (or the image set as sceneInView, what the camera looks at)
+// and a movie never becomes ready.
 using System;
 
 namespace UnityEngine
@@ -13,6 +14,7 @@ namespace UnityEngine
     public sealed class WebCamTexture : Texture
     {
         public static WebCamDevice[] devices { get { return new WebCamDevice[0]; } }
+        public static Texture2D sceneInView;
 
         public string deviceName { get; set; }
         public int requestedWidth { get; set; }
@@ -32,12 +34,17 @@ namespace UnityEngine
             m_Width = m_Height = 16;
         }
 
-        public void Play() { isPlaying = true; m_Width = Math.Max(16, requestedWidth); m_Height = Math.Max(16, requestedHeight); }
+        public void Play() {
+            isPlaying = true;
+            m_Width = sceneInView != null ? sceneInView.width : Math.Max(16, requestedWidth);
+            m_Height = sceneInView != null ? sceneInView.height : Math.Max(16, requestedHeight);
+        }
         public void Stop() { isPlaying = false; }
 
         public Color[] GetPixels() { var res = new Color[m_Width * m_Height]; for (int i = 0; i < res.Length; i++) res[i] = Color.black; return res; }
         public Color32[] GetPixels32() { return GetPixels32(null); }
         public Color32[] GetPixels32(Color32[] colors) {
+            if (sceneInView != null && sceneInView.width == m_Width && sceneInView.height == m_Height) return sceneInView.GetPixels32();
             if (colors == null || colors.Length != m_Width * m_Height) colors = new Color32[m_Width * m_Height];
             for (int i = 0; i < colors.Length; i++) colors[i] = new Color32(0, 0, 0, 255);
             return colors;

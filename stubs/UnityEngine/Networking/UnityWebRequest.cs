@@ -1,4 +1,6 @@
-// Stand-in for Unity's UnityEngine.Networking.UnityWebRequest over real HTTP (System.Net.Http); file:// URLs read the local file.
+// Stand-in for Unity's UnityEngine.Networking.UnityWebRequest over real HTTP (System.Net.Http), sent through the host map
+// (HostMap: only to this machine); file:// URLs read the local file.
+// Cookies that servers set are kept for later requests to the same server and sent back, as Unity's own cookie cache does.
 // The request runs on a background task; its results become visible when isDone turns true (polled by coroutines and loops).
 using System;
 using System.Collections.Generic;
@@ -16,10 +18,19 @@ namespace UnityEngine.Networking
     {
         public const string kHttpVerbGET = "GET", kHttpVerbHEAD = "HEAD", kHttpVerbPOST = "POST", kHttpVerbPUT = "PUT", kHttpVerbDELETE = "DELETE";
 
+        static CookieContainer cookies = new CookieContainer();
         static readonly HttpClient http = new HttpClient(new SocketsHttpHandler {
             AllowAutoRedirect = false, UseCookies = false, AutomaticDecompression = DecompressionMethods.All,
-            PooledConnectionLifetime = TimeSpan.FromMinutes(2)
+            PooledConnectionLifetime = TimeSpan.FromMinutes(2), Proxy = new CurrentProxy()
         }) { Timeout = Timeout.InfiniteTimeSpan };
+
+        // The proxy the process has now (HttpClient.DefaultProxy), asked at each request, as Unity uses the proxy set at run time.
+        sealed class CurrentProxy : IWebProxy
+        {
+            public ICredentials Credentials { get { return HttpClient.DefaultProxy.Credentials; } set { } }
+            public Uri GetProxy(Uri destination) { return HttpClient.DefaultProxy.GetProxy(destination); }
+            public bool IsBypassed(Uri host) { return HttpClient.DefaultProxy.IsBypassed(host); }
+        }
 
         readonly Dictionary<string, string> requestHeaders = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
         Dictionary<string, string> responseHeaders;
@@ -101,6 +112,8 @@ namespace UnityEngine.Networking
         public static string EscapeURL(string s) { return s == null ? null : System.Web.HttpUtility.UrlEncode(s, Encoding.UTF8); }
         public static string UnEscapeURL(string s) { return s == null ? null : System.Web.HttpUtility.UrlDecode(s, Encoding.UTF8); }
 
+        public static void ClearCookieCache() { cookies = new CookieContainer(); }
+
         public void SetRequestHeader(string name, string value) { requestHeaders[name] = value; }
 
         public string GetRequestHeader(string name) {
@@ -151,7 +164,8 @@ namespace UnityEngine.Networking
             try {
                 if (u.StartsWith("file://", StringComparison.OrdinalIgnoreCase)) { runFile(new Uri(u).LocalPath); return; }
                 if (timeout > 0) cancel.CancelAfter(TimeSpan.FromSeconds(timeout));
-                var target = new Uri(u);
+                var target = HostMap.Route(new Uri(u));
+                if (target == null) { finish(0, "Cannot resolve destination host", true); return; }
                 string verb = method ?? kHttpVerbGET;
                 byte[] body = uploadHandler?.data;
                 HttpResponseMessage resp = null;
@@ -159,9 +173,11 @@ namespace UnityEngine.Networking
                     resp?.Dispose();
                     resp = await http.SendAsync(buildMessage(target, verb, body), HttpCompletionOption.ResponseHeadersRead, cancel.Token);
                     int status = (int)resp.StatusCode;
+                    if (resp.Headers.TryGetValues("Set-Cookie", out var setCookies)) foreach (var sc in setCookies) try { cookies.SetCookies(target, sc); } catch (CookieException) { }
                     var location = resp.Headers.Location;
                     if (status < 300 || status > 308 || status == 304 || location == null || redirects >= redirectLimit) break;
-                    target = location.IsAbsoluteUri ? location : new Uri(target, location);
+                    target = HostMap.Route(location.IsAbsoluteUri ? location : new Uri(target, location));
+                    if (target == null) { finish(0, "Cannot resolve destination host", true); return; }
                     if (status == 303 || (status <= 302 && verb == kHttpVerbPOST)) { verb = verb == kHttpVerbHEAD ? verb : kHttpVerbGET; body = null; }
                 }
                 using (resp) {
@@ -209,7 +225,10 @@ namespace UnityEngine.Networking
                 msg.Headers.ExpectContinue = useHttpContinue;
                 if (chunkedTransfer) msg.Headers.TransferEncodingChunked = true;
             }
+            var kept = cookies.GetCookieHeader(target);
+            if (kept.Length > 0) msg.Headers.TryAddWithoutValidation("Cookie", requestHeaders.TryGetValue("Cookie", out var own) ? kept + "; " + own : kept);
             foreach (var h in requestHeaders) {
+                if (h.Key.Equals("Cookie", StringComparison.OrdinalIgnoreCase) && kept.Length > 0) continue;
                 if (msg.Content != null && h.Key.StartsWith("Content-", StringComparison.OrdinalIgnoreCase)) {
                     msg.Content.Headers.Remove(h.Key);
                     msg.Content.Headers.TryAddWithoutValidation(h.Key, h.Value);

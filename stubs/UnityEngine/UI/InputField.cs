@@ -41,7 +41,8 @@ namespace UnityEngine.UI
         public int caretPosition { get; set; }
         public bool isFocused { get { return m_AllowInput; } }
 
-        public Text textComponent { get { return m_TextComponent; } set { m_TextComponent = value; UpdateLabel(); } }
+        // as in Unity, assigning the text component leaves the text it shows until the field's text changes
+        public Text textComponent { get { return m_TextComponent; } set { m_TextComponent = value; } }
         public Graphic placeholder { get { return m_Placeholder; } set { m_Placeholder = value; UpdateLabel(); } }
 
         public ContentType contentType {
