@@ -30,10 +30,15 @@ public class OnlineMaps : MonoBehaviour
 
     // Corner (fx, fy) * tilesetSize pixels away from the centre, at 256-pixel tiles.
     void corner(double fx, double fy, out double cornerLng, out double cornerLat) {
+        coordsAt(fx * tilesetSize.x, fy * tilesetSize.y, out cornerLng, out cornerLat);
+    }
+
+    // The coordinates dx, dy map pixels (y down) away from the centre.
+    internal void coordsAt(double dx, double dy, out double cornerLng, out double cornerLat) {
         double world = 256 * Math.Pow(2, zoom);
         double latRad = lat * Math.PI / 180;
-        double x = (lng + 180) / 360 * world + fx * tilesetSize.x;
-        double y = (1 - Math.Log(Math.Tan(latRad) + 1 / Math.Cos(latRad)) / Math.PI) / 2 * world + fy * tilesetSize.y;
+        double x = (lng + 180) / 360 * world + dx;
+        double y = (1 - Math.Log(Math.Tan(latRad) + 1 / Math.Cos(latRad)) / Math.PI) / 2 * world + dy;
         cornerLng = x / world * 360 - 180;
         cornerLat = Math.Atan(Math.Sinh(Math.PI * (1 - 2 * y / world))) * 180 / Math.PI;
     }
@@ -71,7 +76,8 @@ public class OnlineMapsLocationService : MonoBehaviour
 
 public class OnlineMapsControlBase : MonoBehaviour { }
 
-// Screen positions map linearly onto the map's corners, and coordinates onto the tileset plane (local x right, z down).
+// The tileset fills the screen's height on a portrait screen, else its width (as MapController places it before the
+// camera), its centre at the screen's centre; coordinates map onto the tileset plane (local x right, z down).
 public class OnlineMapsTileSetControl : OnlineMapsControlBase
 {
     public static OnlineMapsTileSetControl instance { get; private set; }
@@ -81,9 +87,11 @@ public class OnlineMapsTileSetControl : OnlineMapsControlBase
     OnlineMaps map { get { var m = GetComponent<OnlineMaps>(); return m != null ? m : FindObjectOfType<OnlineMaps>(); } }
 
     public Vector2 GetCoords(Vector2 position) {
-        Vector2 tl = map.topLeftPosition, br = map.bottomRightPosition;
-        float fx = position.x / Math.Max(1, Screen.width), fy = 1 - position.y / Math.Max(1, Screen.height);
-        return new Vector2(tl.x + (br.x - tl.x) * fx, tl.y + (br.y - tl.y) * fy);
+        var m = map;
+        double perScreenPx = Screen.width < Screen.height ? m.tilesetSize.y / Math.Max(1, Screen.height) : m.tilesetSize.x / Math.Max(1, Screen.width);
+        double lng, lat;
+        m.coordsAt((position.x - Screen.width / 2.0) * perScreenPx, (Screen.height / 2.0 - position.y) * perScreenPx, out lng, out lat);
+        return new Vector2((float)lng, (float)lat);
     }
 
     public Vector3 GetWorldPosition(Vector2 coords) {
