@@ -93,7 +93,8 @@ public static class CollectionExtensions {
 
     /// <returns>true if a and b have at least one item in common</returns>
     public static bool containsAtLeastOneEqualItem<T>(this IEnumerable<T> a, IEnumerable<T> b) {
-        return a != null && b != null && a.Intersect(b).Any();
+        // by Equals alone: items such as labels are equal by name without a matching hash code
+        return a != null && b != null && a.Any(x => b.Contains(x));
     }
 
     /// <returns>a followed by b</returns>

@@ -42,6 +42,7 @@ public static class CoreUnityExtensions {
 
     /// <returns>the first direct child with that name or null</returns>
     public static GameObject aEx_GetChild(this GameObject go, string name) {
+        if (go == null) return null;
         foreach (Transform child in go.transform) {
             if (child.name == name) return child.gameObject;
         }
@@ -57,7 +58,7 @@ public static class CoreUnityExtensions {
     }
 
     public static int aEx_GetChildCount(this GameObject go) {
-        return go.transform.childCount;
+        return go == null ? 0 : go.transform.childCount;
     }
 
     public static void ForEachChild(this Transform t, Action<GameObject> action) {
@@ -139,8 +140,11 @@ public static class CoreUnityExtensions {
 
     // ---------------- destroying ----------------
 
+    /// <summary> The object leaves its parent at once (Destroy only ends it with the frame), so the parent's child count is
+    /// right at once, as callers that destroy a list's items and then count the rest expect. </summary>
     /// <returns>false if there was nothing to destroy</returns>
     public static bool aEx_destroy(this GameObject go, bool immediately = false) {
+        if (go != null && !immediately) go.transform.SetParent(null, false);
         return destroy(go, immediately);
     }
 

@@ -5,7 +5,7 @@ using UnityEngine;
 
 /// <summary>
 /// Passes the intents (custom URLs) the app was opened with on to the listeners of "OnIntentFilter".
-/// On desktop the intents are the URLs on the command line.
+/// On desktop the intents are the URLs on the command line, and links that open the app while it runs.
 /// </summary>
 public class IntentFilter : MonoBehaviour {
 
@@ -15,6 +15,19 @@ public class IntentFilter : MonoBehaviour {
 
     public List<string> getCurrentIntents() {
         return Environment.GetCommandLineArgs().Skip(1).Where(a => a.Contains("://")).ToList();
+    }
+
+    void Awake() {
+        Application.deepLinkActivated += onDeepLink;
+    }
+
+    void OnDestroy() {
+        Application.deepLinkActivated -= onDeepLink;
+    }
+
+    // A link that opens the app while it runs (e.g. the redirect back from a sign-in page).
+    void onDeepLink(string url) {
+        EventBus.Broadcast("OnIntentFilter", url);
     }
 
     void Start() {

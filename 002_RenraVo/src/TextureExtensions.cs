@@ -14,7 +14,7 @@ public static class TextureExtensions {
     }
 
     public static void saveToJpg(this Texture2D t, FileX target) {
-        FileX.WriteAllBytes(target.getFullPath(), t.EncodeToJPG());
+        IO.saveToFile(target, t.EncodeToJPG()); // the folder is made if missing
     }
 
     /// <returns>the same texture, scaled to width x height</returns>

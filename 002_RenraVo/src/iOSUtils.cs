@@ -13,9 +13,10 @@ public static class iOSUtils
         HTTP.CookieJar.Instance.ClearCookies(true);
     }
 
-    /// <summary> "http://" plus the IPv4 default gateway of an active network interface (the caller uses it as base URL), or null. </summary>
+    /// <summary> On iOS, "http://" plus the IPv4 default gateway of an active network interface (the caller uses it as base URL); else null. </summary>
     public static string getRouterIP()
     {
+        if (!RenraVo.SimpleUi.Util.SystemHelper.is_iOS()) return null;
         try {
             var gateway = NetworkInterface.GetAllNetworkInterfaces()
                 .Where(n => n.OperationalStatus == OperationalStatus.Up)

@@ -1,10 +1,9 @@
 /*
- * Reachability check: pings the host (of the URL, if a URL is given) on a background task and
+ * Reachability check: pings the host (of the URL, if a URL is given) through the engine's host map on a background task and
  * reports success and duration in seconds on the main thread. No reply within the timeout counts as failed.
  */
 using System;
 using System.Diagnostics;
-using System.Net.NetworkInformation;
 using System.Threading.Tasks;
 
 namespace JalmeRia.Util
@@ -22,9 +21,7 @@ namespace JalmeRia.Util
                 var watch = Stopwatch.StartNew();
                 bool success = false;
                 try {
-                    using (var pinger = new Ping()) {
-                        success = pinger.Send(host, (int)(timeoutInSec * 1000)).Status == IPStatus.Success;
-                    }
+                    success = UnityEngine.Networking.HostMap.Ping(host, (int)(timeoutInSec * 1000));
                 } catch (Exception) {
                     success = false;
                 }

@@ -25,11 +25,12 @@ namespace RenraVo.SimpleUi.Controls {
             return rt;
         }
 
-        /// <summary> Places the handles around offset (center) with the given size. </summary>
+        /// <summary> Places the handles with the given size around the box's centre (the screen's centre) moved by offset. </summary>
         public void setSizeOffset(Vector2 size, Vector3 offset) {
             if (handle1 == null) Awake();
-            handle1.position = offset - new Vector3(size.x / 2, size.y / 2, 0);
-            handle2.position = offset + new Vector3(size.x / 2, size.y / 2, 0);
+            var center = new Vector3(Screen.width / 2f, Screen.height / 2f, 0) + offset;
+            handle1.position = center - new Vector3(size.x / 2, size.y / 2, 0);
+            handle2.position = center + new Vector3(size.x / 2, size.y / 2, 0);
         }
 
         public Vector3 getHandle1Position() { return handle1.position; }

@@ -1,6 +1,6 @@
 /*
  * Two dictionaries kept in step, so a value can be found by its key (Forward) and a key by its
- * value (Reverse). getForwardElementAt walks the entries in insertion order.
+ * value (Reverse), default (null) when missing. getForwardElementAt walks the entries in insertion order.
  */
 using System.Collections;
 using System.Collections.Generic;
@@ -16,12 +16,22 @@ namespace RenraVo.SimpleUi.Util
 
         public BidirectionalDictionary() { }
 
-        public Dictionary<TKey, TValue> Forward {
-            get { return forward; }
+        /// <summary> Looks up by key; a key not in it gives the default value (null), as callers test for. </summary>
+        public Indexer<TKey, TValue> Forward {
+            get { return new Indexer<TKey, TValue>(forward); }
         }
 
-        public Dictionary<TValue, TKey> Reverse {
-            get { return reverse; }
+        public Indexer<TValue, TKey> Reverse {
+            get { return new Indexer<TValue, TKey>(reverse); }
+        }
+
+        public class Indexer<T1, T2>
+        {
+            private readonly Dictionary<T1, T2> dictionary;
+            public Indexer(Dictionary<T1, T2> dictionary) { this.dictionary = dictionary; }
+            public T2 this[T1 index] {
+                get { T2 v; return index != null && dictionary.TryGetValue(index, out v) ? v : default(T2); }
+            }
         }
 
         public void AddOrReplaceForward(TKey key, TValue value)

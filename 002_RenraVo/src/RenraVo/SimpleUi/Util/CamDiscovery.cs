@@ -1,5 +1,6 @@
 /*
- * Finds 360 cameras in the local network by mDNS/DNS-SD: asks 224.0.0.251:5353 for instances of a
+ * Finds 360 cameras in the local network by mDNS/DNS-SD: asks 224.0.0.251:5353 (through the host map,
+ * which names the address that stands in for it; nothing is sent when it names none) for instances of a
  * service type, listens for answers for a few seconds and reports the instances whose name
  * contains serviceName as intents "ip:port:instanceName" (on the main thread, while owner lives).
  */
@@ -54,7 +55,9 @@ namespace RenraVo.SimpleUi.Util
             var addresses = new Dictionary<string, string>();                   // host -> ipv4
             using (var udp = new UdpClient(new IPEndPoint(IPAddress.Any, 0))) {
                 var query = newQuery(serviceType);
-                udp.Send(query, query.Length, new IPEndPoint(IPAddress.Parse("224.0.0.251"), 5353));
+                var mdns = UnityEngine.Networking.HostMap.Route("224.0.0.251", 5353);
+                if (mdns == null) return instances;
+                udp.Send(query, query.Length, mdns);
                 var end = DateTime.UtcNow.AddMilliseconds(DISCOVERY_TIME_MS);
                 while (DateTime.UtcNow < end && !token.IsCancellationRequested) {
                     var receive = udp.ReceiveAsync();

@@ -1,6 +1,7 @@
 /*
  * Coalesces tasks per key: a task added under a key waits delayInMs and then runs on a background
- * thread; tasks added under the same key while it is still waiting are dropped, since it does their work.
+ * thread; a task added under the same key while one is still waiting takes its place (the wait goes on),
+ * so the latest task of a burst runs once, with the latest data (e.g. the slide container saved last).
  */
 using System;
 using System.Collections.Generic;
@@ -12,7 +13,7 @@ namespace RenraVo.SimpleUi.Util
     {
         private static DelayedTaskExecutor _instance;
         private static readonly object instanceLock = new object();
-        private readonly HashSet<string> pendingKeys = new HashSet<string>();
+        private readonly Dictionary<string, Action> pendingTasks = new Dictionary<string, Action>();
 
         public static DelayedTaskExecutor instance(bool createIfNull = true)
         {
@@ -26,17 +27,21 @@ namespace RenraVo.SimpleUi.Util
 
         public void addDelayedTask(string key, int delayInMs, Action task)
         {
-            lock (pendingKeys) {
-                if (!pendingKeys.Add(key)) {
-                    return; // the waiting task for this key does the work
+            lock (pendingTasks) {
+                bool waiting = pendingTasks.ContainsKey(key);
+                pendingTasks[key] = task;
+                if (waiting) {
+                    return; // the waiting one runs this task instead of its own
                 }
             }
             Task.Delay(Math.Max(0, delayInMs)).ContinueWith(_ => {
-                lock (pendingKeys) {
-                    pendingKeys.Remove(key);
+                Action latest;
+                lock (pendingTasks) {
+                    latest = pendingTasks[key];
+                    pendingTasks.Remove(key);
                 }
                 try {
-                    task();
+                    latest();
                 } catch (Exception e) {
                     Log.e("Delayed task for key " + key + " failed", e);
                 }

@@ -414,9 +414,15 @@ namespace RenraVo.SimpleUi.Util {
 
 		public bool copyTo(FileX newDestination, bool overrideExistingFile=false) {
 			// Returns false without copying when the destination exists and override is off.
-			// Otherwise the result requires both files to exist afterwards.
+			// Otherwise the result requires both files (or every file of a folder) to exist afterwards.
 			if (!overrideExistingFile && newDestination.exists) {
 				return false;
+			}
+			if (IsDirectory(path)) { // a folder is copied with its content (as moveTo moves one); an archive stays one file
+				newDestination.createDirIfNeeded();
+				bool copiedAll = true;
+				foreach (var child in getChildren()) copiedAll &= child.copyTo(new FileX(newDestination, child.getFileName(), false), overrideExistingFile);
+				return copiedAll;
 			}
 
 			fileInfos.CopyTo(newDestination.path, overrideExistingFile);

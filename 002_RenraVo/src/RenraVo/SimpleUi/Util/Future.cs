@@ -5,6 +5,7 @@
  */
 using System;
 using System.Collections.Generic;
+using System.Threading;
 using System.Threading.Tasks;
 
 namespace RenraVo.SimpleUi.Util
@@ -90,7 +91,8 @@ namespace RenraVo.SimpleUi.Util
                 this.callbacksOnMainThread = callbacksOnMainThread;
                 state = FutureState.Processing;
             }
-            Task.Factory.StartNew(() => run(timeoutInMs), TaskCreationOptions.LongRunning);
+            // on its own thread, not on the caller's scheduler (a one-thread queue waiting for this future would never run it)
+            Task.Factory.StartNew(() => run(timeoutInMs), CancellationToken.None, TaskCreationOptions.LongRunning, TaskScheduler.Default);
         }
 
         private void run(int timeoutInMs)
@@ -101,7 +103,7 @@ namespace RenraVo.SimpleUi.Util
                 if (timeoutInMs < 0) {
                     res = task();
                 } else {
-                    var worker = Task.Factory.StartNew(task, TaskCreationOptions.LongRunning);
+                    var worker = Task.Factory.StartNew(task, CancellationToken.None, TaskCreationOptions.LongRunning, TaskScheduler.Default);
                     if (!worker.Wait(timeoutInMs)) {
                         throw new TimeoutException("Future task took longer than " + timeoutInMs + " ms");
                     }

@@ -1,6 +1,7 @@
 /*
  * Platform queries based on Application.platform / isEditor / isPlaying.
  */
+using System;
 using System.Net;
 using System.Net.Http;
 using UnityEngine;
@@ -62,9 +63,15 @@ namespace RenraVo.SimpleUi.Util {
             Log.d("Window title: " + title);
         }
 
-        /// <summary> Routes the app's HTTP requests through the proxy (empty = no proxy). </summary>
+        /// <summary> Routes the app's HTTP requests through the proxy "user:password@host:port" (empty = no proxy). </summary>
         public static void setupProxyServer(string proxyUrl) {
-            HttpClient.DefaultProxy = proxyUrl.isNullOrEmpty() ? new WebProxy() : new WebProxy(proxyUrl);
+            var proxy = proxyUrl.isNullOrEmpty() ? new WebProxy() : new WebProxy(proxyUrl);
+            var userInfo = proxy.Address?.UserInfo;
+            if (!userInfo.isNullOrEmpty()) { // the user and password answer the proxy's authentication
+                var userAndPassword = Uri.UnescapeDataString(userInfo).Split(new[] { ':' }, 2);
+                proxy.Credentials = new NetworkCredential(userAndPassword[0], userAndPassword.Length > 1 ? userAndPassword[1] : "");
+            }
+            HttpClient.DefaultProxy = proxy;
         }
     }
 }

@@ -1,7 +1,7 @@
 /*
  * The items of a list UI plus the filter that decides which of them are visible. Enumeration,
  * Count and get(i) see only the visible items; Add, Insert, Remove, Replace, Sort and Clear change
- * the full list and filter again. refreshList tells the list UIs (refresh listeners) to rebuild;
+ * the full list and filter again (Remove also refreshes). refreshList tells the list UIs (refresh listeners) to rebuild;
  * the list UI raises onNowScrollingUp/Down while the user scrolls.
  */
 using System;
@@ -60,6 +60,9 @@ namespace RenraVo.SimpleUi.UI.ListUi
         {
             bool removed = allItems.Remove(item);
             applyFilter();
+            if (removed) {
+                refreshList(); // the list UIs drop the removed item
+            }
             return removed;
         }
 

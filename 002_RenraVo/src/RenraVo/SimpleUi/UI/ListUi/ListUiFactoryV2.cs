@@ -40,7 +40,8 @@ namespace RenraVo.SimpleUi.UI.ListUi {
                 }
             };
             items.addRefreshRequestListener((list, indexToScrollTo, filterChanged) => {
-                if (scrollRect != null) rebuild(indexToScrollTo);
+                // a hidden list (its screen is not the current one) is rebuilt when its screen refreshes it on showing
+                if (scrollRect != null && scrollRect.gameObject.activeInHierarchy) rebuild(indexToScrollTo);
             });
             //first build after the caller finished its setup (unless a refresh of the list came first)
             scrollRect.gameObject.execOnNextFrame(() => { if (!built) rebuild(-1); });
