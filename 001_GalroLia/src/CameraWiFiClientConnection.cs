@@ -35,7 +35,7 @@
         const int FIRMWARE_MIN = 2200;
         public Action onCancel;
 
-        public static CameraWiFiClientConnection instance(bool createIfNull = true)
+        public static CameraWiFiClientConnection instance(bool createIfNull = false)
         {
             return Singleton.instance<CameraWiFiClientConnection>(createIfNull);
         }

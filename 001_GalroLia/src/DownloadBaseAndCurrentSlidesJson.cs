@@ -50,7 +50,7 @@ public class DownloadBaseAndCurrentSlidesJson : MonoBehaviour {
 									Log.e(onWrongVersion);
 								});
 
-							FileX baseFile = new FileX(targetProjectFolder, projId + ".holo", false);
+							FileX baseFile = new FileX(targetProjectFolder, "base_" + projId + ".holo", false); // <id>.holo is the current version's download
 							LoadProjectExtension.downloadFileAsync(baseFile, responseData.data.baseHistoryEntry.slideJsonUrl, false, downloadedBase => { }, 60);
 						}
 					});

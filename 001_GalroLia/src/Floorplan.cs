@@ -25,7 +25,8 @@ using UnityEngine;
 	const string FP_PREFIX = "fp_";
 
 	internal static string generateNewUniqueName() {
-		return FP_PREFIX + DateTimeExtention.toUnixTimestamp(ServerDate.getLocalDateTime());
+		// the seconds alone repeat when several sheets are added at once
+		return FP_PREFIX + DateTimeExtention.toUnixTimestamp(ServerDate.getLocalDateTime()) + "_" + Guid.NewGuid().ToString("N").Substring(0, 8);
 	}
 
 	public static bool fpHasCorrectPrefix(string fpLocalName) {

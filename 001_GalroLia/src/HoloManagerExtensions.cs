@@ -32,6 +32,10 @@ public static class HoloManagerExtensions
 			{
 				each.moveTo(correctTargetDir.getChild(each.getFileName(), false), false);
 			}
+			// the floor plans moved along: point their local images at the new folder
+			if (_tour != null) UcHoloplayer.Controller.VisitorSlideContainerWalker.visit(_tour, elem => { var fp = elem as Floorplan;
+				var moved = fp?.localPathToFloorplanImg == null ? null : fp.getFloorplanFolder(correctTargetDir).getChild(fp.localPathToFloorplanImg.getFileName());
+				if (moved.isNotNullAndExists()) { fp.localPathToFloorplanImg = moved; } return true; });
 			if (proj != null && proj.hasValidId())
 			{
 				proj.projectFileName = null;
@@ -244,7 +248,8 @@ public static class HoloManagerExtensions
 		MemoryWarningUI.showMemoryWarningIfNeeded();
 
 		// just save to a temp name now, so the original isn't changed if an Exception gets thrown
-		FileX tempSlidesJsonFile = new FileX(slidesJson.parentDir, addTimestampToFile(slidesJson));
+		// (not the backup's name, which the previous slides.json is renamed to below)
+		FileX tempSlidesJsonFile = new FileX(slidesJson.parentDir, "temp_" + addTimestampToFile(slidesJson));
 		try
 		{
 	        self.saveRawSlideContainerIntoJsonFile(tempSlidesJsonFile);

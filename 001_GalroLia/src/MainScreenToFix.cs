@@ -334,11 +334,11 @@ public class MainScreenToFix : MonoBehaviour {
 					        p._jwSlideContainer = c;
 					        HoloUploadLogicV2.prepareHoloForUpload(p, TourManager.getSlideContainer(p),
 							        delegate {
-								        p._projectPathV2.parentDir.openInExternalApp();
+								        p.getProjectFolder().parentDir.openInExternalApp(); // the new project has no loaded path
 							        },
 							        delegate(string error)
 							        {
-								        p._projectPathV2.parentDir.openInExternalApp();
+								        p.getProjectFolder().parentDir.openInExternalApp(); // the new project has no loaded path
 
 							        });
 							    

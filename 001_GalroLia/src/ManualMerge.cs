@@ -21,6 +21,7 @@ public class ManualMerge : UiScreen {
 
     public ManualMerge(FileX rootFolder) {
         this.targetProjectFolder = rootFolder;
+        localProject = new Project();
     }
 
     public void createUi(SimpleUiScreen ui, SimpleUiFactory f, GameObject target) {

@@ -40,8 +40,8 @@ public class NativeLogin : ILoginDelegate
         HoloRestHelper.loginWithEmailPw(email, password, (success, user) => {
             ProgressScreen.showProgress("signIn", 100, true, "Please wait...", 30000);
             if (success && user != null) {
+                this.ui.saveAndCloseScreen(); // the login screen closes before a screen shown on login opens
                 onLoggedInDone(success, user);
-                this.ui.saveAndCloseScreen();
             } else {
                 RenraVo.SimpleUi.UI.Helper.DialogBoxOverlayV2.showError("Login failed", "Please, check your email and password.", "Ok", () => { });
             }

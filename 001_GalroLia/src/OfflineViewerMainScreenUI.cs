@@ -36,16 +36,15 @@ internal class OfflineViewerMainScreenUI : UiScreen, RenraVo.SimpleUi.UI.ListUi.
         var projectList = ProjectStatusManager.getTours();
 
         var listQuery = f.newDefaultVerticalContainer(target);
-        // No loading on scroll, filtering turned on, and items stay enabled after selection.
-        // Filtering lets every item through anyway, because onSearchFilterRequest always returns
-        // true.
-        var retrieveMoreOnScroll = false;
-        var filteringEnabled = true;
-        var disableOnSelection = false;
+        // The config takes (allowMultiSelect, allowCreate, allowDelete): one item at a time (onItemsSelected is
+        // not supported), add by project ID, and a delete icon on each item. The search filter matches names.
+        var allowMultiSelect = false;
+        var allowCreate = true;
+        var allowDelete = true;
         const string HEADLINE = "Offline Projects";
 
-        var listConfig = new RenraVo.SimpleUi.UI.ListUi.CrudListFactory.CrudListConfig(retrieveMoreOnScroll, filteringEnabled,
-            disableOnSelection);
+        var listConfig = new RenraVo.SimpleUi.UI.ListUi.CrudListFactory.CrudListConfig(allowMultiSelect, allowCreate,
+            allowDelete);
 
         var newCrudList =
             RenraVo.SimpleUi.UI.ListUi.CrudListFactory.newCrudList(f, ui, this, projectList, HEADLINE, listConfig);
@@ -86,10 +85,10 @@ internal class OfflineViewerMainScreenUI : UiScreen, RenraVo.SimpleUi.UI.ListUi.
     }
 
     /// <summary>
-    /// Accepts every element whatever the search string, so typing a filter never hides items.
+    /// Keeps the projects whose name contains the (lower-case) search string; no search string keeps all.
     /// </summary>
     public bool onSearchFilterRequest(Pair<Project, bool> elem, string searchString) {
-        return true;
+        return searchString.isNullOrEmpty() || elem.first.name.ToLower().Contains(searchString);
     }
 
     /// <summary>

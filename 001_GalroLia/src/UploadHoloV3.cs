@@ -62,7 +62,7 @@ public static class UploadHoloV3
                     resp.data.currentUserRights = projToUpload.currentUserRights;
                 }
 
-                ProgressScreen.showProgress(projToUpload.getProjectTaskName());
+                ProgressScreen.showProgress(projToUpload.getProjectTaskName(), 100);
                 handleUploadResponse(projToUpload, onHoloUploadedSucc, resp);
             });
         };

@@ -269,22 +269,32 @@ namespace GalroLia
                     }
                     else
                     {
-                        selectedItems.ForEach(fp =>
+                        // one sheet per file, in the order picked; a pdf is converted first (on a worker thread)
+                        var files = selectedItems.Select(fp => (FileX)fp.first).ToList();
+                        Action<int> importFrom = null;
+                        importFrom = i =>
+                        {
+                            if (i == files.Count)
                             {
-                                FileX file = (FileX)fp.first;
+                                SheetPreviewUIV2.showNextScreenAction(ui, project, slideContainer);
+                                return;
+                            }
+                            FileX file = files[i];
+                            convertSelectedFile(file, jpgFile =>
+                            {
                                 if (slideContainer == null)
                                 {
-                                    TourManager.newProject(file, out project, out slideContainer, file.getFileName());
+                                    TourManager.newProject(jpgFile, out project, out slideContainer, file.getFileName());
                                 }
                                 else
                                 {
-                                    TourManager.addAdditionalSheet(file, project, slideContainer, file.GetFileNameWithoutExtension());
+                                    TourManager.addAdditionalSheet(jpgFile, project, slideContainer, file.GetFileNameWithoutExtension());
                                 }
-                            }
-                        );
+                                importFrom(i + 1);
+                            });
+                        };
+                        importFrom(0);
                     }
-
-                    SheetPreviewUIV2.showNextScreenAction(ui, project, slideContainer);
 
                     return true;
                 }, (config2, selected) =>

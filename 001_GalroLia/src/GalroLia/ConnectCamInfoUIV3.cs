@@ -142,6 +142,8 @@ namespace GalroLia
 			if (camera360 != null)
 			{
 				Cam360Manager.destroyInstance(camera360);
+				// gone now, not at the end of the frame: else the restart below finds the old connection still "connected"
+				UnityEngine.Object.DestroyImmediate(camera360.gameObject());
 			}
 			else
 			{

@@ -23,6 +23,8 @@ namespace GalroLia
         void OnEnable() {
             // The first call must come from the main thread, so that MainThread memorizes its ID
             MainThread.getInstance();
+            // the scene's main camera (the map is placed in front of it)
+            if (Camera.main == null) new GameObject("Main Camera") { tag = "MainCamera" }.AddComponent<Camera>();
 
             IoC.registerDefaultSingletonProvider<HoloDetailsScreenController>(Singleton.instance<JWHoloDetailsScreenController>());
             IoC.registerDefaultSingletonProvider<UserManager>(Singleton.instance<UserManager>());

@@ -64,7 +64,7 @@ namespace GalroLia
             this.slideContainer = tour;
             this.currentFloorplanSlide = currentFloroplanSlide;
             this.showTooltipText = showTooltipText;
-            this.camWifiClientConnection = CameraWiFiClientConnection.instance(true);
+            this.camWifiClientConnection = CameraWiFiClientConnection.instance(false);
         }
 
         private void trackEvent(string eventName) {
@@ -266,7 +266,7 @@ namespace GalroLia
 
             if (!this.currentSlide.hasOneOrMorePhotos()) {
                 this.newPictureTakenMode = true; // only needed for a new picture.
-                if(UcHoloplayer.Controller.FilterManager.instance(true) != null && this.slideContainer.labels != null && this.slideContainer.labels.allowedToUse != null) {
+                if(UcHoloplayer.Controller.FilterManager.instance(false) != null && this.slideContainer.labels != null && this.slideContainer.labels.allowedToUse != null) {
                     if (this.currentSlide.labels == null)
                     {
                         this.currentSlide.labels = new Labels();
@@ -334,7 +334,7 @@ namespace GalroLia
             });
 
             // if there is a connection we should upload slice images automatically
-            if (CameraWiFiClientConnection.instance(true) != null ) {
+            if (CameraWiFiClientConnection.instance(false) != null ) {
                 AlgoSiteStream.setupSiteStream(ui, this.project, this.currentSlide);
             }
         }

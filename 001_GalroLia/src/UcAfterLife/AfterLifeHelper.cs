@@ -68,7 +68,7 @@ namespace UcAfterLife {
                     proj.downloadFullAssetsProject(slideContainer, projectFolder, downloadQueue, onError, () => {
                         HoloRestHelper.setProjToDownloadCompleted(proj, null, e => Log.e(e));
                         closeDownloadScreen.InvokeIfNotNull();
-                        openZenteRioViewer(ui, proj, false);
+                        openZenteRioViewer(ui, proj, true);
                     });
                 }, onError);
             }, (e, errorCode) => {
@@ -77,15 +77,14 @@ namespace UcAfterLife {
             });
         }
 
-        public static void openZenteRioViewer(SimpleUiScreen ui, Project project, bool stereoMode) {
-            var zenterio = Singleton.instance<Zenterio>();
-            zenterio.ui = ui;
-            ui.enabled = false;
-            zenterio.slideContainer = TourManager.getSlideContainer(project);
-            zenterio.showHoloProjectV2(project);
-            if (stereoMode) {
-                zenterio.stereoMode = true;
-            }
+        /// <summary>
+        /// Opens the project in the 2D player on the given screen; after a fresh download the player says that the
+        /// project is now available offline
+        /// </summary>
+        public static void openZenteRioViewer(SimpleUiScreen ui, Project project, bool isFreshDownloaded) {
+            var zenterio = ZenterioV2.instance(true);
+            zenterio.initHoloplayer(ui, project, isFreshDownloaded);
+            zenterio.showFirstSlide(ui);
         }
 
         /// <summary>

@@ -87,6 +87,7 @@ namespace UcWebView
         {
             // The Uri constructor throws on a relative or malformed string.
             this.url = new Uri(url);
+            NativeWebView.load(this.url, addCookies);
         }
 
         public void LoadURL(string url, string cookie)

@@ -117,7 +117,7 @@ namespace BrisaLio.MarkerListeners {
         /// modified.
         /// </summary>
         public static float calcMedian(List<float> markerScaleList, int maxListSize) {
-            cleanupListIfNeeded(markerScaleList, maxListSize - 1);
+            cleanupListIfNeeded(markerScaleList, maxListSize); // the caller has added the newest value already
             return MathExtensions.getMedian(markerScaleList);
         }
 

@@ -130,7 +130,7 @@ namespace BrisaLio.MarkerListeners {
         /// give 3.5.
         /// </summary>
         public static float calcMedian(List<float> markerScaleList, int maxListSize) {
-	        cleanupListIfNeeded(markerScaleList, maxListSize - 1);
+	        cleanupListIfNeeded(markerScaleList, maxListSize); // the caller has added the newest value already
 	        float val1, val2;
 	        MathExtensions.getMedian(markerScaleList, out val1, out val2);
 	        if (val1 == val2) {

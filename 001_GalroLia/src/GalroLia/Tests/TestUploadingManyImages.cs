@@ -44,6 +44,7 @@ namespace GalroLia.Tests {
 
                                         p.status = HoloStatus.TOUR_STATUS_INIT;
                                         p._jwSlideContainer = null;
+                                        p.saveToJson();
                                         project = p;
                                     }); 
                             }, "DefaultSlideJson/p4-large.zip");

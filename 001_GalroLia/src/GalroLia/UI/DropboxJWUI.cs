@@ -230,12 +230,13 @@ namespace GalroLia.UI
                         {
                             bool downloaded = false;
 
-                            downloadFileFromDropBoxV2(ui, item.first.metaData, targetFile, project, slideContainer, (downloadedFile) =>
+                            // the download is a coroutine, which only the main thread may start
+                            MainThread.InvokeAsync(() => downloadFileFromDropBoxV2(ui, item.first.metaData, targetFile, project, slideContainer, (downloadedFile) =>
                             {
                                 downloaded = true;
                                 FileX df = new FileX(downloadedFile);
                                 convertFileIfNeeded(ui, conversionQueue, df);
-                            });
+                            }));
 
                             // busy waiting means blocking the download task
                             while (!downloaded)

@@ -423,9 +423,10 @@ namespace GalroLia.UI
         private void registerRefreshListenerWhenListContentChanges()
         {
             int oldCount = localProjects.Count;
+            GameObject localProjectsUi = uiLinks.getGameObject("LocalProjects"); // the shared list outlives this screen
             localProjects.addRefreshRequestListener((a, b, c) =>
             {
-                if (oldCount != localProjects.Count)
+                if (localProjectsUi != null && oldCount != localProjects.Count)
                 {
                     //e.g. new projects added/deleted..
                     oldCount = localProjects.Count;

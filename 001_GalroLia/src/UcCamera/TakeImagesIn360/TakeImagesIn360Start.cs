@@ -42,6 +42,7 @@ namespace UcCamera.TakeImagesIn360
 
             screen.currentSlide = new Slide(screen.project._jwSlideContainer);
             screen.currentSlide.slideName = "FakeSlide1";
+            screen.currentSlide.createdSlideObject = new GameObject("FakeSlide1"); // as a shown slide has; the placed frames go under it
         }
 
         void Update()

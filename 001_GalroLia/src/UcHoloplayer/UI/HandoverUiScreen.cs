@@ -55,9 +55,6 @@ namespace UcHoloplayer.UI {
                         textComp.text = "Downloading installer " + progress + " % completed";
                     }
                 });
-            // Errors from the installer download tasks are only logged.
-            SyncExtensions.createDownloadTaskForInstallers(downloadQueue, zenterio.project, e => { Log.e(e); }, targetFolder);
-
             // Copies into a subfolder of targetFolder named like the project's own folder.
             // copyTo's result decides the messages, and an exception is logged and left as a
             // failed copy.
@@ -103,6 +100,9 @@ namespace UcHoloplayer.UI {
                     targetFolder.openInExternalApp();
                 });
             };
+            // Errors from the installer download tasks are only logged. Queued after the last-task callback is set, so
+            // that a quick download cannot finish before it.
+            SyncExtensions.createDownloadTaskForInstallers(downloadQueue, zenterio.project, e => { Log.e(e); }, targetFolder);
         }
     }
 }

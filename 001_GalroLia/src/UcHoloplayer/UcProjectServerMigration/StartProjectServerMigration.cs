@@ -53,7 +53,9 @@ namespace UcHoloplayer.UcProjectServerMigration {
                 }, loginUrl);
             }), false);
             startExportingButton.aEx_SetActive(false);
-            input.aEx_addChild(f.newCancelOkButtonsV2(ui, "IMPORT PROJECT", onPrimaryActionCallback: () => {
+            // saves the id field but keeps this screen (closing it destroyed the export button shown after the import)
+            input.aEx_addChild(f.newButton("IMPORT PROJECT", command: _ => {
+                ui.saveScreen();
                 targetFolder = LoadProjectExtension.getHoloProjectsFolder().getChild(projectId.ToString(), true);
                 targetFolder.createDir();
                 ZenteRioAdminRestApi.getProjectIncludingVersionHistory(projectId, resp => {

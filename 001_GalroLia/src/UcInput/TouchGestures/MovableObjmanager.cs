@@ -28,7 +28,7 @@ namespace UcInput.TouchGestures {
 
         internal void setupForGestureMode(int currentGesture) {
             if(currentGesture != 5) {
-                gameObject.aEx_GetOrAddComponent<DragableObjectNewEventSystem>();
+                gameObject.aEx_GetOrAddComponent<DragableObjectNewEventSystem>().camera = Camera.main;
             }
             switch (currentGesture) {
                 case 1:

@@ -40,7 +40,7 @@ namespace UcModelLoader.LasLoader
                 LASHeader header = new LASHeader();
                 header.pointsOffset = Convert.ToUInt32(readAsElement(arrayBuffer, typeof(uint), 96));
                 header.pointsFormatId = Convert.ToByte(readAsElement(arrayBuffer, typeof(byte), 104));
-                header.pointsStructSize = Convert.ToUInt16(readAsElement(arrayBuffer, typeof(ushort), 97));
+                header.pointsStructSize = Convert.ToUInt16(readAsElement(arrayBuffer, typeof(ushort), 105));
                 header.pointsCount = Convert.ToUInt32(readAsElement(arrayBuffer, typeof(uint), 107));
                 // Cursor for the run of doubles that follows; each block of three doubles advances
                 // it by 24 bytes, so scale starts at 131, offset at 155 and the bounds at 179.
@@ -249,6 +249,8 @@ namespace UcModelLoader.LasLoader
             public void readData(int count, int start, int skip)
             {
                 loader.readData(count, start, skip);
+                // the decoder reads the records of this batch
+                this.decoder = new LASDecoder(loader.buffer, loader.count, loader.header);
             }
             public void close()
             {
@@ -366,17 +368,18 @@ namespace UcModelLoader.LasLoader
         }
 
         /// <summary>
-        /// Copies as many bytes as the marshalled size of the type, each into its own uint slot,
-        /// then converts the first slot to the requested type.
+        /// Reads as many little-endian bytes as the marshalled size of the type and converts them to
+        /// the requested type.
         /// </summary>
         public static object readAsElement(byte[] buf, Type type, int offset)
         {
 
-            uint[] temp = new uint[System.Runtime.InteropServices.Marshal.SizeOf(type)];
+            // the little-endian bytes of one value, widened to 64 bits
+            byte[] temp = new byte[8];
 
             Array.Copy(buf, offset, temp, 0, System.Runtime.InteropServices.Marshal.SizeOf(type));
 
-            var objResult = Convert.ChangeType(temp[0], type);
+            var objResult = type == typeof(double) ? BitConverter.ToDouble(temp, 0) : Convert.ChangeType(BitConverter.ToUInt64(temp, 0), type);
 
             return objResult;
         }

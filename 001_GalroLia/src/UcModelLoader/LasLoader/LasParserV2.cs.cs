@@ -7,10 +7,13 @@ namespace UcModelLoader.LasLoader
 {
     public class LasParserV2 : MonoBehaviour
     {
+        // The LAS file: absolute, or relative to the app's data folder
+        public string lasFilePath = "Resources/LASFiles/st-helens.las";
+
         void Start()
         {
             // Access the vectors from LAS file
-            object[] objReturn = parseLAS("C:\\Users\\Cylatra\\Documents\\mathieuxtasks\\Assets\\Resources\\LASFiles\\st-helens.las");
+            object[] objReturn = parseLAS(Path.Combine(Application.dataPath, lasFilePath));
 
             Vector3[] loc = (Vector3[])objReturn[0];
             // Get the color attribute from the las file
@@ -197,9 +200,9 @@ namespace UcModelLoader.LasLoader
 
                 // Get The Vector Locations
                 loc = new Vector3(
-                    (((float)BitConverter.ToUInt32(bytes, pos)) * (float)header.scale[0] + (float)header.offset[0]),
-                    (((float)BitConverter.ToUInt32(bytes, pos + 4)) * (float)header.scale[1] + (float)header.offset[1]),
-                    (((float)BitConverter.ToUInt32(bytes, pos + 8)) * (float)header.scale[2] + (float)header.offset[2]));
+                    (((float)BitConverter.ToInt32(bytes, pos)) * (float)header.scale[0] + (float)header.offset[0]),
+                    (((float)BitConverter.ToInt32(bytes, pos + 4)) * (float)header.scale[1] + (float)header.offset[1]),
+                    (((float)BitConverter.ToInt32(bytes, pos + 8)) * (float)header.scale[2] + (float)header.offset[2]));
                 pos += 3 * 4;
 
                 // Intensity
@@ -219,9 +222,9 @@ namespace UcModelLoader.LasLoader
             {
                 pos += existingPoints * 28;
                 loc = new Vector3(
-                    (((float)BitConverter.ToUInt32(bytes, pos)) * (float)header.scale[0] + (float)header.offset[0]),
-                    (((float)BitConverter.ToUInt32(bytes, pos + 4)) * (float)header.scale[1] + (float)header.offset[1]),
-                    (((float)BitConverter.ToUInt32(bytes, pos + 8)) * (float)header.scale[2] + (float)header.offset[2]));
+                    (((float)BitConverter.ToInt32(bytes, pos)) * (float)header.scale[0] + (float)header.offset[0]),
+                    (((float)BitConverter.ToInt32(bytes, pos + 4)) * (float)header.scale[1] + (float)header.offset[1]),
+                    (((float)BitConverter.ToInt32(bytes, pos + 8)) * (float)header.scale[2] + (float)header.offset[2]));
                 pos += 3 * 4;
 
                 // Intensity
@@ -242,9 +245,9 @@ namespace UcModelLoader.LasLoader
             {
                 pos += existingPoints * 26;
                 loc = new Vector3(
-                    (((float)BitConverter.ToUInt32(bytes, pos)) * (float)header.scale[0] + (float)header.offset[0]),
-                    (((float)BitConverter.ToUInt32(bytes, pos + 4)) * (float)header.scale[1] + (float)header.offset[1]),
-                    (((float)BitConverter.ToUInt32(bytes, pos + 8)) * (float)header.scale[2] + (float)header.offset[2]));
+                    (((float)BitConverter.ToInt32(bytes, pos)) * (float)header.scale[0] + (float)header.offset[0]),
+                    (((float)BitConverter.ToInt32(bytes, pos + 4)) * (float)header.scale[1] + (float)header.offset[1]),
+                    (((float)BitConverter.ToInt32(bytes, pos + 8)) * (float)header.scale[2] + (float)header.offset[2]));
                 pos += 3 * 4;
 
                 // Intensity
@@ -268,9 +271,9 @@ namespace UcModelLoader.LasLoader
             {
                 pos += existingPoints * 34;
                 loc = new Vector3(
-                    (((float)BitConverter.ToUInt32(bytes, pos)) * (float)header.scale[0] + (float)header.offset[0]),
-                    (((float)BitConverter.ToUInt32(bytes, pos + 4)) * (float)header.scale[1] + (float)header.offset[1]),
-                    (((float)BitConverter.ToUInt32(bytes, pos + 8)) * (float)header.scale[2] + (float)header.offset[2]));
+                    (((float)BitConverter.ToInt32(bytes, pos)) * (float)header.scale[0] + (float)header.offset[0]),
+                    (((float)BitConverter.ToInt32(bytes, pos + 4)) * (float)header.scale[1] + (float)header.offset[1]),
+                    (((float)BitConverter.ToInt32(bytes, pos + 8)) * (float)header.scale[2] + (float)header.offset[2]));
                 pos += 3 * 4;
 
                 // Intensity

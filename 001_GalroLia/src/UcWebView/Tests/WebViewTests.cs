@@ -32,7 +32,7 @@ namespace UcWebView.Tests
             panel.aEx_addChild(f.newButton("Show login", a => {
                 // No cookie name is passed to the constructor, so the listener added next is the
                 // only one set on the view.
-                WebViewUI test = new WebViewUI(onWebViewClosed, "portal.example/login", "Login");
+                WebViewUI test = new WebViewUI(onWebViewClosed, "https://portal.example/login", "Login");
                 // The listener is registered before the screen is shown. It runs for every stored
                 // cookie with this name, so it can fire more than once.
                 test.addCookieListener("JSESSIONID", () => {

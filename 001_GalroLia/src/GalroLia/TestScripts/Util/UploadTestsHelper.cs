@@ -72,9 +72,9 @@ namespace GalroLia.TestScripts.Util
 
         [Obsolete("Use TourManager.newTestProject directly")]
         public static Project newTestProject(SlideContainer slideJsonOriginal) {
-            return new Project {
-                accessLevel = "public",
-            };
+            var proj = TourManager.newTestProject("TestTour-" + ServerDate.getLocalDateTime().ToString("yyyy-MM-dd-HH-mm-ss"), slideJsonOriginal);
+            proj.accessLevel = "public";
+            return proj;
         }
 
         public static bool isCorrectlyUploaded(this SlicePack slice) {

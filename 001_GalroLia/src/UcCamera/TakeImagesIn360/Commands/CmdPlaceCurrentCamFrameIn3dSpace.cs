@@ -66,7 +66,7 @@ namespace UcCamera.TakeImagesIn360.Commands
             node3d.modelGUID = Node.generateNewNodeId();
 
             //move jpg to upper folder
-            jpgFile_in_model_root_folder.moveTo(parentFolderWith_jpg_obj_mtl.parentDir);
+            jpgFile_in_model_root_folder.moveTo(parentFolderWith_jpg_obj_mtl.parentDir.getChild(jpgFile_in_model_root_folder.getFileName(), false));
             string targePhotoName = parentFolderWith_jpg_obj_mtl.GetFileNameWithoutExtension() + ".jpg";
             jpgFile_in_model_root_folder.renameFile(targePhotoName);
 

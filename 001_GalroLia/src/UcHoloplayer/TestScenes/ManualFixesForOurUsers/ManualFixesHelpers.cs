@@ -104,6 +104,7 @@ namespace UcHoloplayer.TestScenes.ManualFixesForOurUsers {
             var mergeLocalSCM = new SlideContainerMergeable(localContainer);
             var mergeBaseSCM = new SlideContainerMergeable(baseSlideContainer);
             var mergeOnlineSCM = new SlideContainerMergeable(onlineContainer);
+            mergeBaseSCM.merge(mergeLocalSCM, mergeOnlineSCM, mergeManager);
 
             baseSlideContainer = mergeBaseSCM.finalizeSCMerge();
 
@@ -112,7 +113,7 @@ namespace UcHoloplayer.TestScenes.ManualFixesForOurUsers {
                 lastEditor.name = "LastEditor";
                 var project = new Project();
                 RenraVo.SimpleUi.SimpleUiScreen.getOrAddScreen("MergeConflictTestUi").show(new MergeConflictUIV2(project, mergeManager, lastEditor, () => {
-                    slideJsonsFolder.getChild("afterConflictsResolved_LocalSlide.json", true).saveToJsonFile(baseSlideContainer);
+                    slideJsonsFolder.getChild("afterConflictsResolved_LocalSlide.json", true).saveToJsonFile(mergeBaseSCM.finalizeSCMerge()); // with the choices made
                     slideJsonsFolder.openInExternalApp();
                 }));
             } else {

@@ -83,8 +83,9 @@ namespace UcInput.TouchGestures.TestUi {
         }
 
         private void startGesture() {
+            currentTask = 0;
             ui.show(new TouchGestureTestsHud());
-            Camera cam = Camera.main;
+            Camera cam = UcCamera.UserHead.mainCamera.GetComponent<Camera>();
             startPos = cam != null ? cam.transform.position + cam.transform.forward * distanceToCam : new Vector3(0, 0, distanceToCam);
 
             model = GameObject.CreatePrimitive(PrimitiveType.Cube);
@@ -98,7 +99,6 @@ namespace UcInput.TouchGestures.TestUi {
             Destroy(target.GetComponent<Collider>()); // must not catch the drags
             target.GetComponent<Renderer>().material.color = new Color(0, 1, 0, 0.5f);
 
-            currentTask = 0;
             startTask();
         }
 
