@@ -2,6 +2,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
@@ -16,8 +17,16 @@ public abstract class EngineTest
     static EngineTest() { Environment.SetEnvironmentVariable("UNITY_DATA_DIR", dataDir); }
 
     protected EngineTest() {
+        bool pinged = UnityEngine.Object.FindObjectsOfType<JalmeRia.InternetConnectionHelper>().Length > 0;
         Engine.Reset();
+        // The earlier test's internet check may still have pings under way (1.5 s at most): their answers about that
+        // test's servers must not reach this test's app, so they are let finish. What worker threads of the earlier
+        // test queued for the main thread is dropped, as a new app start has none of it.
+        if (pinged) Thread.Sleep(1600);
+        ((System.Collections.Concurrent.ConcurrentQueue<Action>)typeof(MainThread).GetField("queue", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null)).Clear();
         MainThread.getInstance();
+        // A fresh app start: the analytics dimensions of a user logged in by an earlier test (kept in a static) go.
+        typeof(UcGoogleAnalytics.AnalyticsHelper).GetField("customGoogleAnalyticsDimensions", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
     }
 
     protected static GameObject find(string name) {
@@ -30,6 +39,42 @@ public abstract class EngineTest
         while (t != null && t.GetComponent<IPointerClickHandler>() == null) t = t.parent;
         Assert.True(t != null, "nothing clickable at " + textOrName);
         ExecuteEvents.Execute<IPointerClickHandler>(t.gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
+    }
+
+    // The stand-in server program (stubs/Servers) started in this process on a free port, the host map pointed at it.
+    protected static Microsoft.AspNetCore.Builder.WebApplication startServers(params string[] args) {
+        serverData = Path.Combine(dataDir, "server-" + Guid.NewGuid().ToString("N"));
+        var app = Servers.ServerProgram.Start(serverData, out var baseUrl, args);
+        UnityEngine.Networking.HostMap.Set(UnityEngine.Networking.HostMap.DefaultSpec.Replace("http://localhost:5080", baseUrl));
+        HTTP.CookieJar.Instance.ClearCookies();
+        UnityEngine.Networking.UnityWebRequest.ClearCookieCache();
+        return app;
+    }
+
+    // The data folder of the server program started last.
+    protected static string serverData;
+
+    // Types into an input field as the player's `type` does.
+    protected static void type(string name, string text) {
+        var field = find(name).GetComponent<InputField>();
+        field.text = text;
+        field.onEndEdit.Invoke(text);
+    }
+
+    // Logs in on the login screen that is shown (LoginScreenUI): email, password, SIGN IN; true once the app has the user.
+    protected static bool logIn(string email, string password) {
+        Assert.True(Engine.RunUntil(() => find("email-inputField") != null, 10), "no login screen");
+        type("email-inputField", email);
+        type("password-inputField", password);
+        click("signin-button");
+        return Engine.RunUntil(() => UcHoloplayer.UI.UserManager.Instance.loggedInUser != null && find("email-inputField") == null, 10);
+    }
+
+    // Forgets the logged-in user of the device (the file UserManager keeps) and the session cookies.
+    protected static void forgetUser() {
+        var folder = Path.Combine(Application.persistentDataPath, "user");
+        if (Directory.Exists(folder)) Directory.Delete(folder, true);
+        HTTP.CookieJar.Instance.ClearCookies();
     }
 
     protected static string textOf(string name) { return find(name).GetComponent<Text>().text; }

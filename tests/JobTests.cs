@@ -246,13 +246,19 @@ public class JobTests : EngineTest
         InternetConnectionHelper.hasInternet(b => online = b);
         Assert.False(online);
 
-        // the helper pings the host of domainUsedForInetTests
+        // the helper pings the host of domainUsedForInetTests: its mapped server answers, an unmapped host is not tried
         Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
-        InternetConnectionHelper.instance(true).domainUsedForInetTests = "http://127.0.0.1/";
+        using (var servers = startServers()) {
+            online = null;
+            InternetConnectionHelper.hasInternet(b => online = b, 2f);
+            Assert.True(Engine.RunUntil(() => online != null, 30));
+            Assert.True(online);
+        }
+        InternetConnectionHelper.instance(true).domainUsedForInetTests = "https://unmapped.example/";
         online = null;
         InternetConnectionHelper.hasInternet(b => online = b, 2f);
         Assert.True(Engine.RunUntil(() => online != null, 30));
-        Assert.True(online);
+        Assert.False(online);
 
         string url;
         Doc viaRest = null;

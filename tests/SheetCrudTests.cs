@@ -1,0 +1,39 @@
+// A project's sheets as a CRUD list (JWSheetCRUDUI, as TestFloorplanCRUDList starts it): one removed, then the HUD on the sheets.
+using System.Linq;
+using GalroLia;
+using GalroLia.UI;
+using RenraVo.SimpleUi;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+public class SheetCrudTests : EngineTest
+{
+    static int shown(string text) { return Object.FindObjectsOfType<Text>().Count(t => t.text == text); }
+
+    [Fact]
+    public void sheetList_removesASheet_andOpensTheHud() {
+        new GameObject("TestFloorplanCRUDList").AddComponent<TestFloorplanCRUDList>();
+        Engine.RunFrames(5);
+        var main = SimpleUiScreen.getOrAddScreen("MainScreen");
+        Assert.IsType<JWSheetCRUDUI>(main.getCurrentScreenAndUi().first);
+        Assert.Equal(1, shown("Available Sheets"));
+        Assert.Equal(1, shown("49"));
+
+        var row = Object.FindObjectsOfType<Text>().Single(t => t.text == "7").transform.parent.parent; // its checkbox
+        UnityEngine.EventSystems.ExecuteEvents.Execute<UnityEngine.EventSystems.IPointerClickHandler>(row.GetComponentInChildren<Toggle>().gameObject,
+            new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current), UnityEngine.EventSystems.ExecuteEvents.pointerClickHandler);
+        Engine.RunFrames(2);
+        click("Delete");
+        Engine.RunFrames(2);
+        click("Select");
+        Assert.True(Engine.RunUntil(() => main.getCurrentScreenAs<VelvatroFloorplanHudV3>() != null, 10));
+        Assert.Equal("0", textOf("SheetNameCaption"));
+
+        click("SheetsButton");
+        Engine.RunFrames(3);
+        var sheets = Object.FindObjectsOfType<Transform>().Where(t => t.name == "SheetName").Select(t => t.GetComponent<Text>().text).ToList();
+        Assert.Equal(49, sheets.Count);
+        Assert.DoesNotContain("7", sheets);
+    }
+}
