@@ -27,7 +27,6 @@ public abstract class CameraTest : EngineTest
 
     protected CameraTest() {
         Application.logMessageReceived += (c, s, t) => { if (c.StartsWith("Toast: ")) lock (toasts) toasts.Add(c.Substring(7)); };
-        forgetUser(); // the site stream's test logs a user in
         JobWalkSettings.setHDRInfoscreenShown(true);
         JobWalkSettings.setProcessingOnBgEnabled(false);
     }

@@ -17,12 +17,13 @@ public abstract class EngineTest
     static EngineTest() { Environment.SetEnvironmentVariable("UNITY_DATA_DIR", dataDir); }
 
     protected EngineTest() {
-        bool pinged = UnityEngine.Object.FindObjectsOfType<JalmeRia.InternetConnectionHelper>().Length > 0;
-        Engine.Reset();
         // The earlier test's internet check may still have pings under way (1.5 s at most): their answers about that
-        // test's servers must not reach this test's app, so they are let finish. What worker threads of the earlier
-        // test queued for the main thread is dropped, as a new app start has none of it.
-        if (pinged) Thread.Sleep(1600);
+        // test's servers must not reach this test's app, so they are let finish before the reset (so that none of them
+        // makes a MainThread on its own thread). What worker threads of the earlier test queued for the main thread
+        // is dropped, as a new app start has none of it.
+        if (UnityEngine.Object.FindObjectsOfType<JalmeRia.InternetConnectionHelper>().Length > 0) Thread.Sleep(1600);
+        Engine.Reset();
+        forgetUser(); // a new device: no user, an empty user folder
         ((System.Collections.Concurrent.ConcurrentQueue<Action>)typeof(MainThread).GetField("queue", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null)).Clear();
         MainThread.getInstance();
         // A fresh app start: the analytics dimensions of a user logged in by an earlier test (kept in a static) go.

@@ -60,7 +60,6 @@ public class NewProjectTests : EngineTest
 
     [Fact]
     public void newProject_fromAJpeg_andOneFromAPdfWithAJpeg() {
-        forgetUser(); // a user folder holding only the files below (earlier tests leave theirs)
         var user = Directory.CreateDirectory(Path.Combine(Application.persistentDataPath, "user"));
         File.WriteAllBytes(Path.Combine(user.FullName, "ground.jpg"), new Texture2D(80, 60).EncodeToJPG());
         File.WriteAllBytes(Path.Combine(user.FullName, "site.pdf"), pdf());

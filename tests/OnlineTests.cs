@@ -27,7 +27,6 @@ public abstract class OnlineTestBase : EngineTest, IDisposable
     // Frames in real time, as in the player: the server answers in real time.
     // A device without projects (the project list is the app's static one) and without a user.
     protected OnlineTestBase() {
-        forgetUser();
         foreach (var p in ProjectStatusManager.getTours().AnyIncludingFilterObject(x => true) ? allTours() : new Project[0])
             try { ProjectStatusManager.deleteHoloFromDevice(p); } catch (NullReferenceException) { } // an earlier test's project whose folder is already gone
         Engine.realTime = true;
@@ -39,7 +38,7 @@ public abstract class OnlineTestBase : EngineTest, IDisposable
         return all.ToArray();
     }
 
-    public void Dispose() { Engine.realTime = false; forgetUser(); }
+    public void Dispose() { Engine.realTime = false; }
 
     // A project made on the device from a sheet image (one per second: folders are named by time).
     protected static Project newProject(string sheetName) {

@@ -32,7 +32,6 @@ public class ProjectSheetsTests : EngineTest
     [Fact]
     public void details_addsASheet_renamesIt_freesUploadedPhotos_andRemovesTheProject() {
         var p = PhotoSphereTests.projectWithPhotos("Mill");
-        forgetUser(); // a user folder holding only the files below (earlier tests leave theirs)
         var user = Directory.CreateDirectory(Path.Combine(Application.persistentDataPath, "user"));
         File.WriteAllBytes(Path.Combine(user.FullName, "upper.jpg"), new Texture2D(60, 80).EncodeToJPG());
         new GameObject("App").AddComponent<JobWalkStart>();

@@ -325,7 +325,7 @@ public class ViewerTests : EngineTest
                 Assert.False(find("button-proxy-settings")?.activeInHierarchy ?? false); // the server answers: no proxy needed
                 click("SWITCH ACCOUNT");
                 Assert.True(Engine.RunUntil(() => UcHoloplayer.UI.UserManager.Instance.loggedInUser == null && find("email-inputField") != null, 10));
-            } finally { Engine.realTime = false; forgetUser(); }
+            } finally { Engine.realTime = false; }
         }
     }
 
@@ -354,7 +354,7 @@ public class ViewerTests : EngineTest
                 Assert.True(Engine.RunUntil(() => ProjectStatusManager.getTours().FirstOrDefault(x => x.first.id == id)?.first.isStatusSynced() == true, 60));
                 var local = ProjectStatusManager.getTours().First(x => x.first.id == id).first;
                 Assert.Equal(new[] { "Ground floor", "First floor" }, TourManager.getSlideContainer(local).getFloorplanSlides().Select(s => s.slideName));
-            } finally { Engine.realTime = false; forgetUser(); }
+            } finally { Engine.realTime = false; }
         }
     }
 
