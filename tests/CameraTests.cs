@@ -71,14 +71,7 @@ public abstract class CameraTest : EngineTest
     // The app from its start: the project's details, then its sheet in the floor-plan HUD.
     protected static Project openSheet(out SlideContainer sc) {
         var p = newProject(out _);
-        new GameObject("App").AddComponent<JobWalkStart>();
-        Engine.RunFrames(5);
-        click(p.name);
-        Assert.True(Engine.RunUntil(() => find("SheetsWrapper2") != null, 10));
-        Engine.RunFrames(3);
-        click("button-main");
-        Assert.True(Engine.RunUntil(() => find("WaypointContainer") != null, 10));
-        Engine.RunFrames(3);
+        FloorplanHudTests.openSheet(p);
         var shown = ProjectStatusManager.getTours().First(x => x.first.name == p.name).first;
         sc = TourManager.getSlideContainer(shown);
         return shown;

@@ -24,12 +24,9 @@ public class FloorplanHudTests : EngineTest
         return project;
     }
 
-    static void openSheet(Project p) {
-        new GameObject("App").AddComponent<JobWalkStart>();
-        Engine.RunFrames(5);
-        click(p.name);
-        Assert.True(Engine.RunUntil(() => find("SheetsWrapper2") != null, 10));
-        Engine.RunFrames(3);
+    // The app from its start: the project's details, then its first sheet in the floor-plan HUD.
+    internal static void openSheet(Project p) {
+        openDetails(p.name);
         click("button-main");
         Assert.True(Engine.RunUntil(() => find("WaypointContainer") != null, 10));
         Engine.RunFrames(3);

@@ -25,13 +25,7 @@ public class FloorplanRuleTests : EngineTest
 
         // on the HUD a marker sits at its relative position times the sheet's size, whatever the zoom
         var p = PhotoSphereTests.projectWithPhotos("Scale house");
-        new GameObject("App").AddComponent<JobWalkStart>();
-        Engine.RunFrames(5);
-        click(p.name);
-        Assert.True(Engine.RunUntil(() => find("SheetsWrapper2") != null, 10));
-        Engine.RunFrames(3);
-        click("button-main");
-        Engine.RunFrames(5);
+        FloorplanHudTests.openSheet(p);
         var sc = TourManager.getSlideContainer(ProjectStatusManager.getTours().First(x => x.first.name == p.name).first);
         var h = sc.getFloorplanSlides().First().floorplanDetails.hotspotsV2[0];
         find("FloorplanImage").transform.localScale = new Vector3(3, 3, 1); // zoomed in
@@ -45,12 +39,8 @@ public class FloorplanRuleTests : EngineTest
     [Fact]
     public void waypoints_filteredByCategory_andDoneInTimeTravel() {
         var p = PhotoSphereTests.projectWithPhotos("Filter house");
-        new GameObject("App").AddComponent<JobWalkStart>();
-        Engine.RunFrames(5);
+        openDetails(p.name);
         var shown = ProjectStatusManager.getTours().First(x => x.first.name == p.name).first;
-        click(p.name);
-        Assert.True(Engine.RunUntil(() => find("SheetsWrapper2") != null, 10));
-        Engine.RunFrames(3);
         var sc = TourManager.getSlideContainer(shown);
         var wps = sc.getFloorplanSlides().First().floorplanDetails.hotspotsV2.Select(x => sc.getSlideForId(x.sId)).ToList();
         wps[0].labels = new Labels { used = new List<Label> { sc.labels.allowedToUse[1] } }; // Plumbing

@@ -43,11 +43,7 @@ public class PhotoSphereTests : EngineTest
     [Fact]
     public void photoScreen_opensFromTheHud_renamesLinksAndTags() {
         var p = projectWithPhotos("Photo house");
-        new GameObject("App").AddComponent<JobWalkStart>();
-        Engine.RunFrames(5);
-        click(p.name);
-        Assert.True(Engine.RunUntil(() => find("SheetsWrapper2") != null, 10));
-        Engine.RunFrames(3);
+        openDetails(p.name);
         Assert.Equal("3 Photos", textOf("SubText"));
         click("button-main");
         Engine.RunFrames(5);

@@ -34,11 +34,7 @@ public class ProjectSheetsTests : EngineTest
         var p = PhotoSphereTests.projectWithPhotos("Mill");
         var user = Directory.CreateDirectory(Path.Combine(Application.persistentDataPath, "user"));
         File.WriteAllBytes(Path.Combine(user.FullName, "upper.jpg"), new Texture2D(60, 80).EncodeToJPG());
-        new GameObject("App").AddComponent<JobWalkStart>();
-        Engine.RunFrames(5);
-        click(p.name);
-        Assert.True(Engine.RunUntil(() => find("SheetsWrapper2") != null, 10));
-        Engine.RunFrames(3);
+        openDetails(p.name);
         var shown = ProjectStatusManager.getTours().First(x => x.first.name == p.name).first;
         var sc = TourManager.getSlideContainer(shown);
 

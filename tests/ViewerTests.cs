@@ -122,6 +122,15 @@ public class ViewerTests : EngineTest
         if (shows("Offline Viewer")) back();
     }
 
+    // The viewer from its start: the project opened from the list in the project player.
+    static void openInThePlayer(Project p) {
+        startViewer();
+        leaveLoginForTheList();
+        Assert.True(Engine.RunUntil(() => shows(p.name), 10));
+        click(p.name);
+        Engine.RunFrames(5);
+    }
+
     static void back() {
         Input.simulateKey(KeyCode.Escape, true);
         Input.simulateKey(KeyCode.Escape, false);
@@ -151,11 +160,7 @@ public class ViewerTests : EngineTest
     [Fact]
     public void theProjectPlayer_showsScenesBySceneListMiniMapAndTimeTravel_splitsTheScreen_andGoesBack() {
         var p = newProject(out var sc);
-        startViewer();
-        leaveLoginForTheList();
-        Assert.True(Engine.RunUntil(() => shows(p.name), 10));
-        click(p.name);
-        Engine.RunFrames(5);
+        openInThePlayer(p);
         Assert.Equal("Scene 1", activeScene());
 
         click("button-menu"); // the scene list
@@ -264,11 +269,7 @@ public class ViewerTests : EngineTest
     [Fact]
     public void handOver_copiesTheProjectAndTheInstallersIntoThePickedFolder() {
         var p = newProject(out _);
-        startViewer();
-        leaveLoginForTheList();
-        Assert.True(Engine.RunUntil(() => shows(p.name), 10));
-        click(p.name);
-        Engine.RunFrames(5);
+        openInThePlayer(p);
         using (startServers()) {
             foreach (var installer in new[] { "win/HoloViewerEU_InstallerWin64.exe", "win/HoloViewerEU_InstallerWin32.exe", "mac/HoloViewerEU_InstallerMac.dmg" }) {
                 var f = Path.Combine(serverData, "downloads.sitetours.example", "downloads", installer);
@@ -361,11 +362,7 @@ public class ViewerTests : EngineTest
     [Fact]
     public void timeTravel_keepsTheTimeWhenMovingToAnotherScene_andTheFirstSceneIsTheFirstSheetsFirst() {
         var p = newProject(out var sc);
-        startViewer();
-        leaveLoginForTheList();
-        Assert.True(Engine.RunUntil(() => shows(p.name), 10));
-        click(p.name);
-        Engine.RunFrames(5);
+        openInThePlayer(p);
         Assert.Equal("Scene 1", activeScene()); // the first scene of the first sheet
         click("button-menu");
         click("Scene 2");

@@ -26,23 +26,12 @@ namespace Servers
             bool consent = !string.Equals(cfg["dropbox-consent"], "deny", StringComparison.OrdinalIgnoreCase);
             Directory.CreateDirectory(state);
             Directory.CreateDirectory(root);
-            string tokens = Path.Combine(state, "tokens.txt");
+            var tokens = new IssuedTokens(Path.Combine(state, "tokens.txt"));
             string accountId = "dbid:" + Convert.ToHexString(SHA256.HashData(System.Text.Encoding.UTF8.GetBytes(email))).Substring(0, 24);
-            object gate = new object();
-
-            Func<string, string> issue = kind => {
-                string t = Convert.ToBase64String(RandomNumberGenerator.GetBytes(24)).Replace('+', '-').Replace('/', '_').TrimEnd('=');
-                lock (gate) File.AppendAllLines(tokens, new[] { kind + " " + t });
-                return t;
-            };
-            Func<string, string, bool> known = (kind, t) => {
-                if (string.IsNullOrEmpty(t)) return false;
-                lock (gate) return File.Exists(tokens) && File.ReadLines(tokens).Contains(kind + " " + t);
-            };
             Func<HttpRequest, bool> authorized = r => {
                 string h = r.Headers.Authorization.ToString();
                 if (string.IsNullOrEmpty(h)) h = r.Query["authorization"].ToString();
-                return h.StartsWith("Bearer ") && known("token", h.Substring(7).Trim());
+                return h.StartsWith("Bearer ") && tokens.Known("token", h.Substring(7).Trim());
             };
             Func<string, string, int, IResult> error = (summary, tag, status) => Results.Text(
                 new JsonObject { ["error_summary"] = summary + "/", ["error"] = new JsonObject { [".tag"] = tag } }.ToJsonString(),
@@ -98,17 +87,17 @@ namespace Servers
                 if (!consent)
                     return Results.Redirect(redirect + (type == "code" ? "?" : "#") + "error=access_denied&error_description=The+user+chose+not+to+give+your+app+access+to+their+Dropbox+account.");
                 if (type == "code")
-                    return Results.Redirect(redirect + "?code=" + issue("code"));
+                    return Results.Redirect(redirect + "?code=" + tokens.Issue("code"));
                 if (type != "token")
                     return Results.Text("invalid response_type", "text/plain", null, 400);
-                return Results.Redirect(redirect + "#access_token=" + issue("token") + "&token_type=bearer&account_id=" + Uri.EscapeDataString(accountId) + "&uid=1");
+                return Results.Redirect(redirect + "#access_token=" + tokens.Issue("token") + "&token_type=bearer&account_id=" + Uri.EscapeDataString(accountId) + "&uid=1");
             });
 
             app.MapPost("/api.dropboxapi.com/oauth2/token", async (HttpRequest r) => {
                 var form = await r.ReadFormAsync();
-                if (form["grant_type"] != "authorization_code" || !known("code", form["code"]))
+                if (form["grant_type"] != "authorization_code" || !tokens.Known("code", form["code"]))
                     return Results.Json(new { error = "invalid_grant", error_description = "code doesn't exist or has expired" }, statusCode: 400);
-                return Results.Json(new { access_token = issue("token"), token_type = "bearer", account_id = accountId, uid = "1" });
+                return Results.Json(new { access_token = tokens.Issue("token"), token_type = "bearer", account_id = accountId, uid = "1" });
             });
 
             app.MapPost("/api.dropboxapi.com/2/users/get_current_account", (HttpRequest r) => {

@@ -29,22 +29,11 @@ namespace Servers
             bool consent = !string.Equals(cfg["google-consent"], "deny", StringComparison.OrdinalIgnoreCase);
             Directory.CreateDirectory(state);
             Directory.CreateDirectory(root);
-            string tokens = Path.Combine(state, "tokens.txt");
+            var tokens = new IssuedTokens(Path.Combine(state, "tokens.txt"));
             string userId = Convert.ToHexString(SHA256.HashData(Encoding.UTF8.GetBytes(email))).Substring(0, 21);
-            object gate = new object();
-
-            Func<string, string> issue = kind => {
-                string t = Convert.ToBase64String(RandomNumberGenerator.GetBytes(24)).Replace('+', '-').Replace('/', '_').TrimEnd('=');
-                lock (gate) File.AppendAllLines(tokens, new[] { kind + " " + t });
-                return t;
-            };
-            Func<string, string, bool> known = (kind, t) => {
-                if (string.IsNullOrEmpty(t)) return false;
-                lock (gate) return File.Exists(tokens) && File.ReadLines(tokens).Contains(kind + " " + t);
-            };
             Func<HttpRequest, bool> authorized = r => {
                 string h = r.Headers.Authorization.ToString();
-                return h.StartsWith("Bearer ") && known("token", h.Substring(7).Trim());
+                return h.StartsWith("Bearer ") && tokens.Known("token", h.Substring(7).Trim());
             };
             IResult unauthorized = Results.Json(new { error = new { code = 401, message = "Invalid Credentials" } }, statusCode: 401);
             IResult notFound = Results.Json(new { error = new { code = 404, message = "File not found" } }, statusCode: 404);
@@ -78,19 +67,19 @@ namespace Servers
                 if (string.IsNullOrEmpty(redirect) || string.IsNullOrEmpty(r.Query["client_id"]) || r.Query["response_type"] != "code")
                     return Results.Text("Error 400: invalid_request", "text/plain", null, 400);
                 string sep = redirect.Contains('?') ? "&" : "?";
-                return Results.Redirect(redirect + sep + (consent ? "code=" + issue("code") : "error=access_denied"));
+                return Results.Redirect(redirect + sep + (consent ? "code=" + tokens.Issue("code") : "error=access_denied"));
             });
 
             app.MapPost("/oauth2.googleapis.com/token", async (HttpRequest r) => {
                 var form = await r.ReadFormAsync();
-                if (form["grant_type"] != "authorization_code" || !known("code", form["code"]))
+                if (form["grant_type"] != "authorization_code" || !tokens.Known("code", form["code"]))
                     return Results.Json(new { error = "invalid_grant", error_description = "Malformed auth code." }, statusCode: 400);
-                return Results.Json(new { access_token = issue("token"), expires_in = 3599, token_type = "Bearer",
-                    scope = "https://www.googleapis.com/auth/drive.readonly email", refresh_token = issue("refresh") });
+                return Results.Json(new { access_token = tokens.Issue("token"), expires_in = 3599, token_type = "Bearer",
+                    scope = "https://www.googleapis.com/auth/drive.readonly email", refresh_token = tokens.Issue("refresh") });
             });
 
             app.MapGet("/www.googleapis.com/oauth2/v1/tokeninfo", (HttpRequest r) => {
-                if (!known("token", r.Query["access_token"])) return Results.Json(new { error = "invalid_token", error_description = "Invalid Value" }, statusCode: 400);
+                if (!tokens.Known("token", r.Query["access_token"])) return Results.Json(new { error = "invalid_token", error_description = "Invalid Value" }, statusCode: 400);
                 return Results.Json(new { audience = "YOUR_GOOGLE_CLIENT_ID", user_id = userId, scope = "https://www.googleapis.com/auth/drive.readonly email", expires_in = 3599, email, verified_email = true });
             });
 

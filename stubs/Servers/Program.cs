@@ -7,6 +7,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Security.Cryptography;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.Extensions.Logging;
 
@@ -47,6 +48,26 @@ namespace Servers
             var app = Build(new[] { "--urls", baseUrl, "--data", data }.Concat(args).ToArray());
             app.StartAsync().Wait();
             return app;
+        }
+    }
+
+    // The codes and tokens that a sign-in server (Dropbox, Google) issued, one "kind token" a line in a file of its state.
+    sealed class IssuedTokens
+    {
+        readonly string file;
+        readonly object gate = new object();
+
+        public IssuedTokens(string file) { this.file = file; }
+
+        public string Issue(string kind) {
+            string t = Convert.ToBase64String(RandomNumberGenerator.GetBytes(24)).Replace('+', '-').Replace('/', '_').TrimEnd('=');
+            lock (gate) File.AppendAllLines(file, new[] { kind + " " + t });
+            return t;
+        }
+
+        public bool Known(string kind, string t) {
+            if (string.IsNullOrEmpty(t)) return false;
+            lock (gate) return File.Exists(file) && File.ReadLines(file).Contains(kind + " " + t);
         }
     }
 }
