@@ -66,7 +66,8 @@ namespace UcHoloplayer.DataModel {
         }
 
         public static FileX getPhotoSphere(FileX projectFolder, FileX placeholderPhoto) {
-            string fileName = "img" + ServerDate.getLocalDateTime().toUnixTimestamp() + ".jpg";
+            // the seconds alone repeat when several photos are added at once
+            string fileName = "img" + ServerDate.getLocalDateTime().toUnixTimestamp() + "_" + System.Guid.NewGuid().ToString("N").Substring(0, 8) + ".jpg";
 
             var sphereFolder = projectFolder.getChild("SphereV3_" + fileName).createDirIfNeeded();
 
