@@ -61,11 +61,13 @@ namespace GalroLia.TestScripts
                 TourManager.getSlideContainer(proj).updateStatus(proj);
                 UnitTestsHelper.manipulateSlideContainer(sc);
                 return true;
-            }, (a) => {
+            });
+            parentProcessingQueue.OnFinishedLastTask = () => {
                 UploadHoloV3.startUploadingJWProject(proj, (b) =>
                 {
                 });
-            });
+            };
+            parentProcessingQueue.addTask(() => true);
         }
     }
 }
