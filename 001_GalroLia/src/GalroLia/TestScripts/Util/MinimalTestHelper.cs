@@ -12,7 +12,7 @@ namespace GalroLia.TestScripts.Util
       {
          FileX projectJson = parentDir.getChild("projectDescr.json");
          Project project = projectJson.loadJsonFile<Project>();
-         project.modifiedAt = 1485997260000;
+         project.modifiedAt = 1485997260;
          project.status = HoloStatus.Synced; //because I've changed its modifiedDate only artifically
          IO.saveToJsonFile(project, projectJson);
       }

@@ -133,6 +133,7 @@ namespace GalroLia.TestScripts.Util
             var holoProjectsFolder = getProjectsFolder();
             if (holoProjectsFolder.isNotNullAndExists())
             {
+                holoProjectsFolder.renameFile(holoProjectsFolder.name + "-" + System.DateTime.Now.Ticks);
             }
         }
 
