@@ -39,6 +39,7 @@ namespace UcHoloplayer.DataModel {
             var sc = loadSlideContainer(projectTemplateFolder);
             var proj = TourManager.newTestProject(targetFolderName, sc);
             TourManager.getSlideContainer(proj).replaceLocalFilePathesV2(proj.getProjectFolder());
+            TourManager.getSlideContainer(proj).saveSlideJsonFileWithBackups(proj.getSlideContainerFileUnzipped());
 
             return proj;
         }
