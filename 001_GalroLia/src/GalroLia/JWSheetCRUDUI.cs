@@ -59,7 +59,7 @@ namespace GalroLia
 
         public bool onRemoveRequest(SimpleUiScreen ui, FilterableList<Pair<SheetCheckListItem, bool>> l, IEnumerable<Pair<SheetCheckListItem, bool>> itemsToRemove)
         {
-            itemsToRemove.ForEach(item => item.first.rootSlide.removeSlideFromHolo());
+            itemsToRemove.ForEach(item => { item.first.rootSlide.removeSlideFromHolo(); l.Remove(item); });
             return true;
         }
 
