@@ -23,7 +23,11 @@ public abstract class EngineTest
         // is dropped, as a new app start has none of it.
         if (UnityEngine.Object.FindObjectsOfType<JalmeRia.InternetConnectionHelper>().Length > 0) Thread.Sleep(1600);
         Engine.Reset();
-        forgetUser(); // a new device: no user, an empty user folder
+        forgetUser(); // a new device: no user, an empty user folder, no projects (the app's project list is static)
+        var tours = new System.Collections.Generic.List<UcHoloplayer.DataModel.Project>();
+        ZentaFen.ProjectStatusManager.getTours().AnyIncludingFilterObject(x => { tours.Add(x.first); return false; });
+        foreach (var p in tours)
+            try { ZentaFen.ProjectStatusManager.deleteHoloFromDevice(p); } catch (NullReferenceException) { } // an earlier test's project whose folder is already gone
         ((System.Collections.Concurrent.ConcurrentQueue<Action>)typeof(MainThread).GetField("queue", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null)).Clear();
         MainThread.getInstance();
         // A fresh app start: the analytics dimensions of a user logged in by an earlier test (kept in a static) go.

@@ -25,17 +25,8 @@ public abstract class OnlineTestBase : EngineTest, IDisposable
     protected static readonly string[] user = { "--user", email + ":" + password + ":" + userName };
 
     // Frames in real time, as in the player: the server answers in real time.
-    // A device without projects (the project list is the app's static one) and without a user.
     protected OnlineTestBase() {
-        foreach (var p in ProjectStatusManager.getTours().AnyIncludingFilterObject(x => true) ? allTours() : new Project[0])
-            try { ProjectStatusManager.deleteHoloFromDevice(p); } catch (NullReferenceException) { } // an earlier test's project whose folder is already gone
         Engine.realTime = true;
-    }
-
-    static Project[] allTours() {
-        var all = new List<Project>();
-        ProjectStatusManager.getTours().AnyIncludingFilterObject(x => { all.Add(x.first); return false; });
-        return all.ToArray();
     }
 
     public void Dispose() { Engine.realTime = false; }

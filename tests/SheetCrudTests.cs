@@ -11,6 +11,13 @@ public class SheetCrudTests : EngineTest
 {
     static int shown(string text) { return Object.FindObjectsOfType<Text>().Count(t => t.text == text); }
 
+    static void tick(string sheet) {
+        var row = Object.FindObjectsOfType<Text>().Single(t => t.text == sheet).transform.parent.parent; // its checkbox
+        UnityEngine.EventSystems.ExecuteEvents.Execute<UnityEngine.EventSystems.IPointerClickHandler>(row.GetComponentInChildren<Toggle>().gameObject,
+            new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current), UnityEngine.EventSystems.ExecuteEvents.pointerClickHandler);
+        Engine.RunFrames(2);
+    }
+
     [Fact]
     public void sheetList_removesASheet_andOpensTheHud() {
         new GameObject("TestFloorplanCRUDList").AddComponent<TestFloorplanCRUDList>();
@@ -20,12 +27,12 @@ public class SheetCrudTests : EngineTest
         Assert.Equal(1, shown("Available Sheets"));
         Assert.Equal(1, shown("49"));
 
-        var row = Object.FindObjectsOfType<Text>().Single(t => t.text == "7").transform.parent.parent; // its checkbox
-        UnityEngine.EventSystems.ExecuteEvents.Execute<UnityEngine.EventSystems.IPointerClickHandler>(row.GetComponentInChildren<Toggle>().gameObject,
-            new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current), UnityEngine.EventSystems.ExecuteEvents.pointerClickHandler);
-        Engine.RunFrames(2);
+        tick("7");
         click("Delete");
         Engine.RunFrames(2);
+        Assert.Equal(0, shown("7")); // gone from the list too
+        Assert.Equal(1, shown("49"));
+        tick("0");
         click("Select");
         Assert.True(Engine.RunUntil(() => main.getCurrentScreenAs<VelvatroFloorplanHudV3>() != null, 10));
         Assert.Equal("0", textOf("SheetNameCaption"));

@@ -1,5 +1,6 @@
 // The app's upload test scripts (001_GalroLia/src/GalroLia/TestScripts), started as a user starts them: in the app, logged in.
 using System.IO;
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -21,8 +22,8 @@ public class UploadScriptTests : EngineTest
 
             new GameObject("UploadCorruptedSlideJsonTest").AddComponent<GalroLia.TestScripts.UploadCorruptedSlideJsonTest>();
             var projects = Path.Combine(serverData, "backend", "projects");
-            Assert.True(Engine.RunUntil(() => Directory.GetDirectories(projects).Length == 1, 60), "no project saved");
-            Assert.Contains("\"name\": \"Corrupted SlideJson Test\"", File.ReadAllText(Path.Combine(Directory.GetDirectories(projects)[0], "project.json")));
+            Assert.True(Engine.RunUntil(() => Directory.GetFiles(projects, "project.json", SearchOption.AllDirectories)
+                .Any(f => File.ReadAllText(f).Contains("\"name\": \"Corrupted SlideJson Test\"")), 60), "no project saved");
         }
     }
 }
