@@ -119,7 +119,8 @@ public class ViewerTests : EngineTest
         Assert.True(Engine.RunUntil(() => shows("Please connect to the internet!"), 10));
         Assert.True(Engine.RunUntil(() => !shows("Please connect to the internet!"), 10));
         back();
-        if (shows("Offline Viewer")) back();
+        // the login process ("Offline Viewer") may come a few frames later: back from it too, until the list shows
+        Assert.True(Engine.RunUntil(() => { if (shows("Offline Viewer")) back(); return shows("Offline Projects"); }, 10));
     }
 
     // The viewer from its start: the project opened from the list in the project player.
