@@ -15,14 +15,14 @@ public static class NativeWebView
 
     public static void load(Uri url, Action<string> onCookies) {
         if (url.Scheme != "http" && url.Scheme != "https") return;
-        Task.Run(() => {
+        Task.Run(async () => {
             var cookies = new List<string>();
             var uri = url;
             try {
                 for (int hops = 0; hops < 10 && uri != null; hops++) {
                     var target = HostMap.Route(uri);
                     if (target == null) { Console.WriteLine("[web view] not reachable: " + uri); return; }
-                    using (var resp = client.GetAsync(target).Result) {
+                    using (var resp = await client.GetAsync(target)) {
                         IEnumerable<string> set;
                         if (resp.Headers.TryGetValues("Set-Cookie", out set)) cookies.AddRange(set.Select(c => c.Split(';')[0].Trim()));
                         Console.WriteLine("[web view] " + (int)resp.StatusCode + " " + uri);

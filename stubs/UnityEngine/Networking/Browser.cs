@@ -20,12 +20,12 @@ namespace UnityEngine.Networking
             Task.Run(() => load(uri));
         }
 
-        static void load(Uri uri) {
+        static async Task load(Uri uri) {
             try {
                 for (int hops = 0; hops < 10; hops++) {
                     var target = HostMap.Route(uri);
                     if (target == null) { Console.WriteLine("[browser] not reachable: " + uri); return; }
-                    using (var resp = client.GetAsync(target).Result) {
+                    using (var resp = await client.GetAsync(target)) {
                         var location = resp.Headers.Location;
                         int status = (int)resp.StatusCode;
                         if (status < 300 || status >= 400 || location == null) {

@@ -58,12 +58,18 @@ namespace RenraVo.SimpleUi.Util
                 var mdns = UnityEngine.Networking.HostMap.Route("224.0.0.251", 5353);
                 if (mdns == null) return instances;
                 udp.Send(query, query.Length, mdns);
+                udp.Client.ReceiveTimeout = 200; // a blocking receive: an abandoned asynchronous one would take the next answer
                 var end = DateTime.UtcNow.AddMilliseconds(DISCOVERY_TIME_MS);
                 while (DateTime.UtcNow < end && !token.IsCancellationRequested) {
-                    var receive = udp.ReceiveAsync();
-                    if (!receive.Wait(TimeSpan.FromMilliseconds(200))) continue;
+                    byte[] answer;
                     try {
-                        readRecords(receive.Result.Buffer, serviceType, instances, services, addresses);
+                        IPEndPoint from = null;
+                        answer = udp.Receive(ref from);
+                    } catch (SocketException) {
+                        continue; // nothing within the timeout
+                    }
+                    try {
+                        readRecords(answer, serviceType, instances, services, addresses);
                     } catch (Exception) {
                         // not a readable DNS answer
                     }
