@@ -28,8 +28,6 @@ public class AppTests : EngineTest
         Engine.RunFrames(5);
     }
 
-    static bool shows(string text) { return UnityEngine.Object.FindObjectsOfType<Text>().Any(t => t.text == text); }
-
     [Fact]
     public void projectList_showsBothProjectsOnTheDevice() {
         var a = newProject("Ground floor");

@@ -85,11 +85,13 @@ public abstract class EngineTest
     // Starts the app (JobWalkStart) and opens the project's details from its list.
     protected static void openDetails(string projectName) {
         new GameObject("App").AddComponent<GalroLia.JobWalkStart>();
-        Assert.True(Engine.RunUntil(() => UnityEngine.Object.FindObjectsOfType<Text>().Any(t => t.text == projectName), 10));
+        Assert.True(Engine.RunUntil(() => shows(projectName), 10));
         click(projectName);
         Assert.True(Engine.RunUntil(() => find("SheetsWrapper2") != null, 10));
         Engine.RunFrames(3);
     }
+
+    protected static bool shows(string text) { return UnityEngine.Object.FindObjectsOfType<Text>().Any(t => t.text == text); }
 
     protected static string textOf(string name) { return find(name).GetComponent<Text>().text; }
 }

@@ -13,7 +13,6 @@ using Xunit;
 
 public class InputTests : EngineTest
 {
-    static bool shows(string text) { return UnityEngine.Object.FindObjectsOfType<Text>().Any(t => t.text == text); }
 
     static Touch finger(TouchPhase phase, float x, float y, float dx = 0, float dy = 0, int taps = 1) {
         return new Touch { phase = phase, position = new Vector2(x, y), deltaPosition = new Vector2(dx, dy), tapCount = taps };

@@ -203,8 +203,6 @@ public class MergeTests : EngineTest
         Assert.Contains("Garage", UnityEngine.Object.FindObjectsOfType<Text>().Last().text);
     }
 
-    static bool shows(string text) { return UnityEngine.Object.FindObjectsOfType<Text>().Any(t => t.text == text); }
-
     [Fact]
     public void ixmeFenTimeTravel_stacksTheWaypointsOfLaterToursOnTheNearestOnes() {
         var level8 = new FileX(Application.dataPath + "/tt/level_8", true);
@@ -355,12 +353,6 @@ public class MergeTests : EngineTest
             Thread.Sleep(5);
         }
         return true;
-    }
-
-    static void type(string field, string text) {
-        var input = find(field).GetComponent<InputField>();
-        input.text = text;
-        input.onEndEdit.Invoke(text);
     }
 
     [Fact]

@@ -31,12 +31,6 @@ public class NewProjectTests : EngineTest
         return Encoding.ASCII.GetBytes(sb.ToString());
     }
 
-    static void type(string name, string text) {
-        var field = find(name).GetComponent<InputField>();
-        field.text = text;
-        field.onEndEdit.Invoke(text);
-    }
-
     static SimpleUiScreen main { get { return SimpleUiScreen.getOrAddScreen("MainScreen"); } }
 
     static Project fillInDetailsAndPick(string projectName, params string[] files) {

@@ -86,8 +86,6 @@ public abstract class OnlineTestBase : EngineTest, IDisposable
         Engine.RunFrames(5);
     }
 
-    protected static bool shows(string text) { return UnityEngine.Object.FindObjectsOfType<Text>().Any(t => t.text == text); }
-
     protected static bool showsOnline(string name) {
         var list = find("OnlineProjects");
         return list != null && list.GetComponentsInChildren<Text>().Any(t => t.text == name);

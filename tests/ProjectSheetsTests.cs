@@ -16,12 +16,6 @@ public class ProjectSheetsTests : EngineTest
 {
     static SimpleUiScreen main { get { return SimpleUiScreen.getOrAddScreen("MainScreen"); } }
 
-    static void type(string name, string text) {
-        var field = find(name).GetComponent<InputField>();
-        field.text = text;
-        field.onEndEdit.Invoke(text);
-    }
-
     static void clickProjectMenu() {
         var menu = UnityEngine.Object.FindObjectsOfType<Transform>().Single(t => t.name == "button-menu" && t.parent.name == "Prefab_VelvatroProjDetailScreenV3");
         UnityEngine.EventSystems.ExecuteEvents.Execute<UnityEngine.EventSystems.IPointerClickHandler>(menu.gameObject,

@@ -24,8 +24,6 @@ public class StartScreensTests : EngineTest
         return project.getProjectFolder().getChild("slides.json", false).path;
     }
 
-    static bool shows(string text) { return UnityEngine.Object.FindObjectsOfType<Text>().Any(t => t.text == text); }
-
     [Fact]
     public void fixingBrokenSlide_writesTheUpdatedModelBesideIt_asFixedJson() {
         var broken = Path.Combine(Directory.CreateDirectory(Path.Combine(dataDir, "broken-" + Guid.NewGuid().ToString("N"))).FullName, "slides.json");

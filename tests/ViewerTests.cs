@@ -112,8 +112,6 @@ public class ViewerTests : EngineTest
         Engine.RunFrames(5);
     }
 
-    static bool shows(string text) { return UnityEngine.Object.FindObjectsOfType<Text>().Any(t => t.text == text); }
-
     // The login process without a connection: its toast, then the back key (the first one leaves full screen).
     static void leaveLoginForTheList() {
         Assert.True(Engine.RunUntil(() => shows("Please connect to the internet!"), 10));

@@ -30,12 +30,6 @@ public class WebSourceTests : EngineTest
 
     static bool shows(string text) { return UnityEngine.Object.FindObjectsOfType<Text>().Any(t => t.text == text && t.gameObject.activeInHierarchy); }
 
-    static void type(string name, string text) {
-        var field = find(name).GetComponent<InputField>();
-        field.text = text;
-        field.onEndEdit.Invoke(text);
-    }
-
     // The check box in the list row that shows `text`.
     static void toggleRow(string text) {
         var row = UnityEngine.Object.FindObjectsOfType<Text>().Last(t => t.text == text).transform;
