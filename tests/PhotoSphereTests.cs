@@ -71,6 +71,7 @@ public class PhotoSphereTests : EngineTest
         Assert.IsType<PhotoSphereUIV2>(main.getCurrentScreenAndUi().first);
         Assert.True(PhotoSphereUIV2.getSphereObjSingleton().transform.childCount > 0); // the sphere made from the photo
         Assert.False(find("noSphereText")?.activeInHierarchy ?? false);
+        Assert.False(shows("Loading the 360 photo..."));
 
         Assert.True(Engine.RunUntil(() => find("SlideNameText").GetComponent<InputField>() != null, 5)); // the name becomes editable
         var name = find("SlideNameText").GetComponent<InputField>();
@@ -91,5 +92,28 @@ public class PhotoSphereTests : EngineTest
         Engine.RunFrames(3);
         Assert.Equal(new[] { "Plumbing" }, first.labels.used.Select(l => l.name));
         Assert.Equal("1", textOf("categoriesText"));
+    }
+
+    [Fact]
+    public void photoScreen_withTheGyroSetOn_turnsWithTheDevice() {
+        SystemInfo.simulateGyroscope(true); // a phone
+        JobWalkSettings.setGyroModeEnabled(true); // "checkbox-gyro" of the settings
+        var p = projectWithPhotos("Gyro house");
+        openDetails(p.name);
+        click("button-main");
+        Engine.RunFrames(5);
+        var sc = TourManager.getSlideContainer(ProjectStatusManager.getTours().First(x => x.first.name == p.name).first);
+        click("WP_" + sc.getFloorplanSlides().First().floorplanDetails.hotspotsV2[0].sId);
+        Engine.RunFrames(2);
+        click("HistoryButton");
+        Engine.RunFrames(5);
+        Assert.IsType<PhotoSphereUIV2>(main.getCurrentScreenAndUi().first);
+        Engine.RunFrames(80); // the view's camera is set up a second after the sphere
+        Input.gyro.attitude = Quaternion.Euler(90, 0, 0); // held upright: the view looks ahead
+        Engine.RunFrames(2);
+        Assert.True(Quaternion.Angle(Quaternion.identity, UcCamera.UserHead.transform.localRotation) < 0.5f);
+        Input.gyro.attitude = Quaternion.identity; // laid flat, screen up: the view looks down
+        Engine.RunFrames(2);
+        Assert.True(Quaternion.Angle(Quaternion.Euler(90, 0, 0), UcCamera.UserHead.transform.localRotation) < 0.5f);
     }
 }

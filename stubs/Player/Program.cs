@@ -273,6 +273,7 @@ static class Program
         if (toggle != null) info.Add("isOn=" + toggle.isOn);
         var dropdown = t.GetComponent<Dropdown>();
         if (dropdown != null && dropdown.value < dropdown.options.Count) info.Add("selected=\"" + dropdown.options[dropdown.value].text + "\"");
+        if (t.GetComponent<Camera>() != null) info.Add("rotation=" + t.rotation.eulerAngles); // where the view looks
         Console.WriteLine(new string(' ', depth * 2) + t.name + (info.Count > 0 ? " " + string.Join(" ", info) : ""));
         foreach (Transform child in t) print(child, depth + 1);
     }

@@ -811,11 +811,12 @@ namespace GalroLia
             ZoomableV2.instance(true).resetZoom();
             mainCam.GetComponent<Camera>().fieldOfView = ZoomableV2.instance(true).maxFov;
 
-            GyroControllerV3.instance(true).aEx_setEnabled(JobWalkSettings.getGyroModeEnabled());
-
             RotationByTouchV2.instance(true).aEx_setEnabled(true);
             RotationFuser.instance(true).aEx_setEnabled(true);
             RotationFuser.instance(true).resetTouchRotation();
+
+            // after the fuser, which the gyro controller hands its rotation to when it is enabled
+            GyroControllerV3.instance(true).aEx_setEnabled(JobWalkSettings.getGyroModeEnabled());
         }
             
         private void addGoToSceneLink(SimpleUiScreen ui, SimpleUiFactory f)

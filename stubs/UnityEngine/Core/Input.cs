@@ -80,6 +80,7 @@ namespace UnityEngine
             downFrame.Clear(); upFrame.Clear(); held.Clear(); axes.Clear();
             touchList = new Touch[0];
             gyroscope = null; compassInst = null;
+            SystemInfo.simulateGyroscope(SystemInfo.gyroscopeInEnvironment());
             mousePosition = acceleration = Vector3.zero;
             locationInst = null;
         }

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Screen, Resolution and SystemInfo: a fixed desktop "phone-sized" screen (UNITY_SCREEN sets another); no gyroscope.
+// Stand-in for UnityEngine.Screen, Resolution and SystemInfo: a fixed desktop "phone-sized" screen (UNITY_SCREEN sets another); no gyroscope unless UNITY_GYRO=1.
 using System;
 
 namespace UnityEngine
@@ -34,7 +34,11 @@ namespace UnityEngine
 
     public static class SystemInfo
     {
-        public static bool supportsGyroscope { get { return false; } }
+        // A desktop has no gyroscope; a run sets UNITY_GYRO=1 or a test calls simulateGyroscope(true) for a device with one
+        // (Input.gyro then reports the attitude that is set).
+        public static bool supportsGyroscope { get; private set; } = gyroscopeInEnvironment();
+        public static void simulateGyroscope(bool present) { supportsGyroscope = present; }
+        internal static bool gyroscopeInEnvironment() { return Environment.GetEnvironmentVariable("UNITY_GYRO") == "1"; }
         public static string graphicsDeviceVersion { get { return "Null Device"; } }
         public static int maxTextureSize { get { return 16384; } }
         public static string deviceModel { get { return "Desktop"; } }
