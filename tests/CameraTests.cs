@@ -178,6 +178,7 @@ public class CameraTests : CameraTest
             Assert.True(until(() => latestPhoto(wp).isNotNullAndExists() && !File.ReadAllBytes(latestPhoto(wp).getFullPath()).SequenceEqual(firstBytes)));
             Assert.Single(wp.markerV3.getLocal360Photos());
 
+            Assert.True(until(() => find("button-back")?.activeInHierarchy == true, 5)); // back once the new sphere shows
             click("button-back");
             Assert.True(until(() => find("Prefab_PhotoSphereUIV2") == null, 5));
             Assert.True(latestPhoto(wp).isNotNullAndExists());

@@ -14,7 +14,8 @@ namespace RenraVo.SimpleUi.Controls {
             taskOnEnable = onEnable;
             taskOnDisable = onDisable;
             taskOnDestroy = onDestroy;
-            if (isActiveAndEnabled) onEnable.InvokeIfNotNull(); // OnEnable already ran when the component was added
+            // OnEnable already ran when the component was added: called on the next frame, once the screen that sets it up is built
+            if (isActiveAndEnabled) this.execOnNextFrame(() => { if (isActiveAndEnabled) taskOnEnable.InvokeIfNotNull(); });
         }
 
         void OnEnable() { taskOnEnable.InvokeIfNotNull(); }
