@@ -304,7 +304,7 @@ public class MergeTests : EngineTest
         clickAndWait("Download holos from History");
         Assert.True(shows("Project History"));
         Assert.Equal(2, UnityEngine.Object.FindObjectsOfType<Text>().Count(t => t.text.StartsWith("modified by") && t.text.Contains("spheres: ")));
-        Assert.Contains(UnityEngine.Object.FindObjectsOfType<Text>(), t => t.text.Contains("historyEntryType: SAVED") && t.text.Contains("spheres: 4"));
+        Assert.Contains(UnityEngine.Object.FindObjectsOfType<Text>(), t => t.text.StartsWith("modified by Mozilla") && t.text.Contains("historyEntryType: SAVED") && t.text.Contains("spheres: 4"));
 
         start<AdminToolStart>(x => { });
         clickAndWait("Merge Slide Containers");

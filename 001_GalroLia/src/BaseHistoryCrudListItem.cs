@@ -22,7 +22,7 @@ class BaseHistoryCrudListItem : CrudListItem
         string baseUpdatedTime = DateTimeExtention.NewDateTimeFromUnixTimestamp(history.baseVersionTimestamp).ToLocalTime().ToString("yyyy/MM/dd HH:mm");
         string userMail = history.userAgent;
         var stats = !(history.stats == null) ? "\nspheres: " + history.stats.spheres + ",sheets: " + history.stats.sheets : "";
-        return modified
+        return modified + userMail
             + " \nhistoryEntryType: " + history.historyEntryType
             + "\nfrom version: " + baseUpdatedTime + stats;
     }
