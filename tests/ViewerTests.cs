@@ -114,11 +114,20 @@ public class ViewerTests : EngineTest
 
     // The login process without a connection: its toast, then the back key (the first one leaves full screen).
     static void leaveLoginForTheList() {
-        Assert.True(Engine.RunUntil(() => shows("Please connect to the internet!"), 10));
-        Assert.True(Engine.RunUntil(() => !shows("Please connect to the internet!"), 10));
+        Assert.True(Engine.RunUntil(() => shows("Please connect to the internet!"), 10), seen());
+        Assert.True(Engine.RunUntil(() => !shows("Please connect to the internet!"), 10), seen());
         back();
-        // the login process ("Offline Viewer") may come a few frames later: back from it too, until the list shows
-        Assert.True(Engine.RunUntil(() => { if (shows("Offline Viewer")) back(); return shows("Offline Projects"); }, 10));
+        // the login process ("Offline Viewer") may come a few frames later: back from it too (once it has gone or stayed for
+        // a second: a back too many would close the list), until the list shows
+        Assert.True(Engine.RunUntil(() => {
+            if (shows("Offline Viewer")) { back(); Engine.RunUntil(() => !shows("Offline Viewer"), 1); }
+            return shows("Offline Projects");
+        }, 10), seen());
+    }
+
+    // what the screen shows, for a failed wait
+    static string seen() {
+        return "quit: " + Engine.quitRequested + ", texts: " + string.Join(" | ", UnityEngine.Object.FindObjectsOfType<Text>().Select(t => t.text));
     }
 
     // The viewer from its start: the project opened from the list in the project player.
