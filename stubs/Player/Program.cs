@@ -27,7 +27,7 @@ static class Program
 
     static int Main(string[] args) {
         args = args.Where(a => !a.Contains("://")).ToArray();
-        // Class.field=value: an inspector value of the scene (or a static setting), set before the object wakes
+        // Class.field=value: an inspector value of the scene (or a static setting), set before the object wakes (a folder's FileX from its path)
         var values = args.Where(a => a.Contains("=")).ToList();
         args = args.Where(a => !a.Contains("=")).ToArray();
         if (args.Length < 1) { Console.Error.WriteLine("usage: Player <entry class name> [more classes of the scene]"); return 2; }
@@ -237,9 +237,16 @@ static class Program
             int eq = v.IndexOf('=');
             var f = type.GetField(v.Substring(type.Name.Length + 1, eq - type.Name.Length - 1), BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic);
             if (f == null) Console.Error.WriteLine("no field: " + v.Substring(0, eq));
-            else f.SetValue(c, Convert.ChangeType(v.Substring(eq + 1), f.FieldType, System.Globalization.CultureInfo.InvariantCulture));
+            else f.SetValue(c, fieldValue(v.Substring(eq + 1), f.FieldType));
         }
         go.SetActive(true);
+    }
+
+    // A value as the inspector holds it: converted, or made by the type's constructor from a string (e.g. a folder's FileX)
+    static object fieldValue(string text, Type type) {
+        if (typeof(IConvertible).IsAssignableFrom(type)) return Convert.ChangeType(text, type, System.Globalization.CultureInfo.InvariantCulture);
+        var k = type.GetConstructors().First(x => x.GetParameters().Length > 0 && x.GetParameters()[0].ParameterType == typeof(string) && x.GetParameters().Skip(1).All(p => p.IsOptional));
+        return k.Invoke(new object[] { text }.Concat(k.GetParameters().Skip(1).Select(p => p.DefaultValue)).ToArray());
     }
 
     static IEnumerable<Transform> roots() {
