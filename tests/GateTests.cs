@@ -31,6 +31,7 @@ public class GateTests : OnlineTestBase
         pullToRefresh();
         click(p.name);
         Assert.True(Engine.RunUntil(() => find("button-upload") != null, 5));
+        Engine.RunFrames(2); // the details screen set up, as a user sees it
         click("button-upload");
         return p;
     }
@@ -105,9 +106,12 @@ public class GateTests : OnlineTestBase
             pullToRefresh();
             click(p.name);
             Assert.True(Engine.RunUntil(() => find("button-upload") != null, 5));
+            Engine.RunFrames(2); // the details screen set up
             click("button-upload");
             Assert.True(Engine.RunUntil(() => find("input-projArea") != null, 10));
-            Engine.RunFrames(30); // the area left arrives
+            var form = RenraVo.SimpleUi.SimpleUiScreen.getOrAddScreen("MainScreen").getCurrentUiModifier();
+            var areaLeft = form.GetType().GetField("sqftLeftOnline", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+            Assert.True(Engine.RunUntil(() => (long)areaLeft.GetValue(form) != -1, 10)); // the area left arrives
             type("input-projArea", "700");
             type("input-projAddress", "1 Harbour Road");
             click("button-upload");

@@ -342,6 +342,7 @@ public class OnlineTests : OnlineTestBase
             pullToRefresh();
             click(p.name);
             Assert.True(Engine.RunUntil(() => find("button-upload") != null, 5));
+            Engine.RunFrames(2); // the details screen set up
             click("button-upload");
             Assert.True(Engine.RunUntil(() => p.hasValidId() && p.isStatusSynced(), 30));
             var record = serverProject(p.id);
@@ -367,6 +368,7 @@ public class OnlineTests : OnlineTestBase
             pullToRefresh();
             click(p.name);
             Assert.True(Engine.RunUntil(() => find("button-upload") != null, 5));
+            Engine.RunFrames(2); // the details screen set up
             click("button-upload");
             Assert.True(Engine.RunUntil(() => p.hasValidId() && p.isStatusSynced(), 30));
             var holo = new HttpClient().GetByteArrayAsync(UnityEngine.Networking.HostMap.Route(new Uri((string)serverProject(p.id)["fileUrl"]))).Result;

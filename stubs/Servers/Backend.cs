@@ -79,7 +79,9 @@ namespace Servers
         static JsonArray readArr(string path) => File.Exists(path) ? JsonNode.Parse(File.ReadAllText(path)).AsArray() : new JsonArray();
         static void write(string path, JsonNode n) {
             Directory.CreateDirectory(Path.GetDirectoryName(path));
-            File.WriteAllText(path, n.ToJsonString(new JsonSerializerOptions { WriteIndented = true }));
+            var tmp = path + "." + Guid.NewGuid().ToString("N") + ".tmp"; // replaced whole, so that no reader sees it half written
+            File.WriteAllText(tmp, n.ToJsonString(new JsonSerializerOptions { WriteIndented = true }));
+            File.Move(tmp, path, true);
         }
         static long now() => DateTimeOffset.UtcNow.ToUnixTimeSeconds(); // the app reads its times as unix seconds
         static string hash(string password, string salt) => Convert.ToHexString(SHA256.HashData(Encoding.UTF8.GetBytes(salt + ":" + password)));
