@@ -30,8 +30,8 @@ public abstract class EngineTest
             try { ZentaFen.ProjectStatusManager.deleteHoloFromDevice(p); } catch (NullReferenceException) { } // an earlier test's project whose folder is already gone
         ((System.Collections.Concurrent.ConcurrentQueue<Action>)typeof(MainThread).GetField("queue", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null)).Clear();
         MainThread.getInstance();
-        // A fresh app start: no event listeners of an earlier test's screens (whose owners are no Unity objects, so they
-        // outlive the reset), and none of the analytics dimensions of a user logged in by an earlier test (kept in a static) go.
+        // A fresh app start: the analytics dimensions of a user logged in by an earlier test (kept in a static) go, and so do
+        // the event listeners of an earlier test's screens (their owners are no Unity objects, so they outlive the reset).
         typeof(UcGoogleAnalytics.AnalyticsHelper).GetField("customGoogleAnalyticsDimensions", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
         var listeners = (System.Collections.IList)typeof(EventBus).GetField("listeners", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
         lock (listeners) listeners.Clear();

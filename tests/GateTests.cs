@@ -28,11 +28,7 @@ public class GateTests : OnlineTestBase
         var p = newProject(sheet);
         p.accessLevel = Project.ACCESS_LEVEL_UNLISTED;
         p.updateJson();
-        pullToRefresh();
-        click(p.name);
-        Assert.True(Engine.RunUntil(() => find("button-upload") != null, 5));
-        Engine.RunFrames(2); // the details screen set up, as a user sees it
-        click("button-upload");
+        clickUploadInDetails(p);
         return p;
     }
 
@@ -103,11 +99,7 @@ public class GateTests : OnlineTestBase
             var web = webSession(email, password);
             post(web, "v3/dashboard/company/c7/project", new JsonObject { ["name"] = "Old site", ["groupId"] = "g1", ["sqft"] = 400 });
             var p = newProject("Level 5");
-            pullToRefresh();
-            click(p.name);
-            Assert.True(Engine.RunUntil(() => find("button-upload") != null, 5));
-            Engine.RunFrames(2); // the details screen set up
-            click("button-upload");
+            clickUploadInDetails(p);
             Assert.True(Engine.RunUntil(() => find("input-projArea") != null, 10));
             var form = RenraVo.SimpleUi.SimpleUiScreen.getOrAddScreen("MainScreen").getCurrentUiModifier();
             var areaLeft = form.GetType().GetField("sqftLeftOnline", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);

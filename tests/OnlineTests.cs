@@ -62,6 +62,15 @@ public abstract class OnlineTestBase : EngineTest, IDisposable
         return new Project { id = (string)online["id"], name = name };
     }
 
+    // The project opened from the refreshed list, its details' upload clicked once the screen is set up, as a user sees it.
+    protected static void clickUploadInDetails(Project p) {
+        pullToRefresh();
+        click(p.name);
+        Assert.True(Engine.RunUntil(() => find("button-upload") != null, 5));
+        Engine.RunFrames(2);
+        click("button-upload");
+    }
+
     // The user pulls the project list down (RefreshProjectListListener) and lets go.
     protected static void pullToRefresh() {
         var rt = find("RefreshListListener").GetComponent<RectTransform>();
@@ -339,11 +348,7 @@ public class OnlineTests : OnlineTestBase
         using (startServers(user)) {
             startAppAndLogIn();
             var p = newProject("Basement");
-            pullToRefresh();
-            click(p.name);
-            Assert.True(Engine.RunUntil(() => find("button-upload") != null, 5));
-            Engine.RunFrames(2); // the details screen set up
-            click("button-upload");
+            clickUploadInDetails(p);
             Assert.True(Engine.RunUntil(() => p.hasValidId() && p.isStatusSynced(), 30));
             var record = serverProject(p.id);
             Assert.Equal("public", (string)record["accessLevel"]);
@@ -365,11 +370,7 @@ public class OnlineTests : OnlineTestBase
         using (startServers(user)) {
             startAppAndLogIn();
             var p = PhotoSphereTests.projectWithPhotos("Photo shed");
-            pullToRefresh();
-            click(p.name);
-            Assert.True(Engine.RunUntil(() => find("button-upload") != null, 5));
-            Engine.RunFrames(2); // the details screen set up
-            click("button-upload");
+            clickUploadInDetails(p);
             Assert.True(Engine.RunUntil(() => p.hasValidId() && p.isStatusSynced(), 30));
             var holo = new HttpClient().GetByteArrayAsync(UnityEngine.Networking.HostMap.Route(new Uri((string)serverProject(p.id)["fileUrl"]))).Result;
             using (var zip = new System.IO.Compression.ZipArchive(new MemoryStream(holo))) {
