@@ -1,10 +1,10 @@
 /*
- * Reachability check: pings the host (of the URL, if a URL is given) through the engine's host map on a background task and
- * reports success and duration in seconds on the main thread. No reply within the timeout counts as failed.
+ * Reachability check: pings the host (of the URL, if a URL is given) through the engine's host map on a thread of its own
+ * (pool threads busy with other work don't hold it back) and reports success and duration in seconds on the main thread.
+ * No reply within the timeout counts as failed.
  */
 using System;
 using System.Diagnostics;
-using System.Threading.Tasks;
 
 namespace JalmeRia.Util
 {
@@ -17,7 +17,7 @@ namespace JalmeRia.Util
             if (hostOrUrl.Contains("://") && Uri.TryCreate(hostOrUrl, UriKind.Absolute, out uri)) {
                 host = uri.Host;
             }
-            Task.Run(() => {
+            new System.Threading.Thread(() => {
                 var watch = Stopwatch.StartNew();
                 bool success = false;
                 try {
@@ -27,7 +27,7 @@ namespace JalmeRia.Util
                 }
                 float durationInSec = (float)watch.Elapsed.TotalSeconds;
                 MainThread.InvokeAsync(() => onResult(success, durationInSec));
-            });
+            }) { IsBackground = true }.Start();
         }
     }
 }
