@@ -146,7 +146,8 @@ public class CameraTests : CameraTest
             click("button-connect");
             Assert.True(until(() => toasts.Contains("360 camera connected")));
             Assert.True(until(() => find("Prefab_HDRInfoScreenUIV2") != null, 5));
-            Assert.True(Cam360Manager.getConnection().isConnectedToCamera());
+            // the discovery of the first try may still find the camera and connect once more
+            Assert.True(until(() => Cam360Manager.getConnection().isConnectedToCamera(), 5));
             click("checkbox-hdrOn");
             click("button-ok");
             Assert.True(until(() => cameraGet("/camera-control/settings").Contains("\"hdr\":true"), 5));

@@ -35,6 +35,8 @@ public abstract class EngineTest
         typeof(UcGoogleAnalytics.AnalyticsHelper).GetField("customGoogleAnalyticsDimensions", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
         var listeners = (System.Collections.IList)typeof(EventBus).GetField("listeners", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
         lock (listeners) listeners.Clear();
+        // and so do the progress bars of its tasks (a bar left on top would take the back key)
+        ((System.Collections.IDictionary)typeof(RenraVo.SimpleUi.Util.ProgressScreen).GetField("tasks", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null)).Clear();
     }
 
     protected static GameObject find(string name) {

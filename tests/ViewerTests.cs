@@ -112,13 +112,17 @@ public class ViewerTests : EngineTest
         Engine.RunFrames(5);
     }
 
-    // The login process without a connection: its toast, then the back key (the first one leaves full screen).
+    // The login process without a connection: its toast, then the back key (the first one leaves full screen) to the list.
     static void leaveLoginForTheList() {
         Assert.True(Engine.RunUntil(() => shows("Please connect to the internet!"), 10), seen());
         Assert.True(Engine.RunUntil(() => !shows("Please connect to the internet!"), 10), seen());
+        backToTheList();
+    }
+
+    // The back key until the list shows: the login process ("Offline Viewer") may come a few frames later, so back from it
+    // too (once it has gone or stayed for a second: a back too many would close the list).
+    static void backToTheList() {
         back();
-        // the login process ("Offline Viewer") may come a few frames later: back from it too (once it has gone or stayed for
-        // a second: a back too many would close the list), until the list shows
         Assert.True(Engine.RunUntil(() => {
             if (shows("Offline Viewer")) { back(); Engine.RunUntil(() => !shows("Offline Viewer"), 1); }
             return shows("Offline Projects");
@@ -345,8 +349,7 @@ public class ViewerTests : EngineTest
                 startViewerAndLogIn();
                 var id = uploadedByTheApp();
                 Assert.True(Engine.RunUntil(() => find("panel-switch-acc")?.activeInHierarchy == true, 10));
-                back();
-                if (shows("Offline Viewer")) back();
+                backToTheList();
                 click("Add"); // a project that is not there: its error
                 Engine.RunFrames(3);
                 type("InputField", "4711");

@@ -70,6 +70,7 @@ namespace UnityEngine
             Resources.clearCache();
             PlayerPrefs.reload();
             quitRequested = false;
+            Screen.fullScreen = true;
             Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
             lastFrameReal = clock.Elapsed.TotalSeconds;
         }
