@@ -1,4 +1,4 @@
-// One test per job of the app's start (JobWalkStart): project list, project details, settings.
+// One test per job of the app's start (JobWalkStart): project list, project details, settings, the app opened with a sheet image.
 using System;
 using System.IO;
 using System.Linq;
@@ -35,6 +35,28 @@ public class AppTests : EngineTest
         startApp();
         Assert.NotEqual(a.name, b.name);
         Assert.True(shows(a.name) && shows(b.name));
+        Assert.True(Engine.RunUntil(() => !shows("Refreshing.."), 5)); // a toast on top takes the back key
+        Input.simulateKey(KeyCode.Escape, true);
+        Input.simulateKey(KeyCode.Escape, false);
+        Engine.RunFrames(3);
+        Assert.True(Engine.quitRequested); // back on the project list quits the app
+    }
+
+    // The app opened with a sheet image (a file:// URL on the player's command line): a project with that image as its sheet.
+    [Fact]
+    public void openedWithAnImage_makesAProjectOfIt() {
+        var jpg = Path.Combine(Directory.CreateDirectory(dataDir).FullName, "opened.jpg");
+        File.WriteAllBytes(jpg, new Texture2D(64, 48).EncodeToJPG());
+        var before = TourManager.loadAllToursV2().Select(p => p.name).ToList(); // earlier tests' folders may still be there
+        var player = Path.Combine(AppContext.BaseDirectory.Replace(Path.Combine("tests", "bin"), Path.Combine("stubs", "Player", "bin")), "Player.dll");
+        var run = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("dotnet", $"\"{player}\" JobWalkStart OpenFloorplanIntentHandler IntentFilter file://{jpg}") { RedirectStandardInput = true });
+        run.StandardInput.WriteLine("wait 3s");
+        run.StandardInput.Close();
+        Assert.True(run.WaitForExit(60000));
+        Assert.False(File.Exists(jpg));
+        var sheet = TourManager.getSlideContainer(TourManager.loadAllToursV2().Single(p => !before.Contains(p.name))).getFloorplanSlides().Single(); // as the next start loads it
+        Assert.Equal("Master Sheet", sheet.slideName);
+        Assert.Equal(64, IO.loadTextureFromFile(sheet.floorplanDetails.localPathToFloorplanImg).width);
     }
 
     [Fact]

@@ -120,7 +120,7 @@ public class ViewerTests : EngineTest
     }
 
     // The back key until the list shows: the login process ("Offline Viewer") may come a few frames later, so back from it
-    // too (once it has gone or stayed for a second: a back too many would close the list).
+    // too (once it has gone or stayed for a second: a back too many would quit the viewer).
     static void backToTheList() {
         back();
         Assert.True(Engine.RunUntil(() => {
@@ -229,6 +229,9 @@ public class ViewerTests : EngineTest
         Assert.True(Engine.RunUntil(() => !shows(a.name), 5));
         Assert.False(a.getProjectFolder(false).exists);
         Assert.True(b.getProjectFolder(false).exists);
+        Assert.False(Engine.quitRequested);
+        back();
+        Assert.True(Engine.quitRequested); // back on the list quits the viewer
     }
 
     static GameObject hotspot(string label) { return at("Node " + label + "/ToolDefault(Clone)Wrapper/ToolDefault(Clone)/Hotspot"); }

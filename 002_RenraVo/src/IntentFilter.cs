@@ -30,7 +30,8 @@ public class IntentFilter : MonoBehaviour {
         EventBus.Broadcast("OnIntentFilter", url);
     }
 
+    // On the next frame, once the listeners that the other objects' enable actions add are there.
     void Start() {
-        foreach (var intent in getCurrentIntents()) EventBus.Broadcast("OnIntentFilter", intent);
+        this.execOnNextFrame(() => { foreach (var intent in getCurrentIntents()) EventBus.Broadcast("OnIntentFilter", intent); });
     }
 }

@@ -32,7 +32,9 @@ namespace GalroLia
             if (JobWalkSettings.getAnalyticsEnabled()) {
                 setupGoogleAnalytics();
             }
-            getMainScreen().show(new VelvatroProjectListV3());
+            var mainScreen = getMainScreen();
+            mainScreen.killAppOnLastScreenClosed = true; // back on the project list quits the app
+            mainScreen.show(new VelvatroProjectListV3());
         }
     }
 }

@@ -17,6 +17,7 @@ namespace UcAfterLife
             IoC.registerDefaultSingletonProvider<HoloDetailsScreenController>(new RALLARENHoloDetailsScreenController());
             IoC.registerDefaultSingletonProvider<UserManager>(Singleton.instance<UserManager>());
             var mainScreen = SimpleUiScreen.getOrAddScreen("MainScreen");
+            mainScreen.killAppOnLastScreenClosed = true; // back on the project list quits the app
             mainScreen.show(new OfflineViewerMainScreenUI());
             mainScreen.show(new AfterLifeLoginProcessUi(true));
         }
