@@ -36,9 +36,7 @@ public class AppTests : EngineTest
         Assert.NotEqual(a.name, b.name);
         Assert.True(shows(a.name) && shows(b.name));
         Assert.True(Engine.RunUntil(() => !shows("Refreshing.."), 5)); // a toast on top takes the back key
-        Input.simulateKey(KeyCode.Escape, true);
-        Input.simulateKey(KeyCode.Escape, false);
-        Engine.RunFrames(3);
+        back();
         Assert.True(Engine.quitRequested); // back on the project list quits the app
     }
 

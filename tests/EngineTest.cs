@@ -80,6 +80,13 @@ public abstract class EngineTest
         return Engine.RunUntil(() => UcHoloplayer.UI.UserManager.Instance.loggedInUser != null && find("email-inputField") == null, 10);
     }
 
+    // The back key (Escape, Android's back button) pressed and released.
+    protected static void back() {
+        Input.simulateKey(KeyCode.Escape, true);
+        Input.simulateKey(KeyCode.Escape, false);
+        Engine.RunFrames(3);
+    }
+
     // Forgets the logged-in user of the device (the file UserManager keeps) and the session cookies.
     protected static void forgetUser() {
         var folder = Path.Combine(Application.persistentDataPath, "user");

@@ -143,12 +143,6 @@ public class ViewerTests : EngineTest
         Engine.RunFrames(5);
     }
 
-    static void back() {
-        Input.simulateKey(KeyCode.Escape, true);
-        Input.simulateKey(KeyCode.Escape, false);
-        Engine.RunFrames(3);
-    }
-
     static string activeScene() { return ZenterioV2.instance(false).mainZenterio.activeSlide.slideName; }
 
     static Dropdown dropdownIn(GameObject parent) { return parent.GetComponentInChildren<Dropdown>(); }
