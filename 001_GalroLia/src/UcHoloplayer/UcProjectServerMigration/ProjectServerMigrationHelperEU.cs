@@ -114,6 +114,7 @@ namespace UcHoloplayer.UcProjectServerMigration {
                     Log.e("##DONE##");
                     onDone.InvokeIfNotNull();
                 };
+                queue.addTask(() => true); // the uploads may have ended already, and the queue only calls back when a task ends
             };
         }
         private static Func<bool> addDownloadAndUploadSliceTask(SlicePack slicePack, int i, FileX targetFolder) {
