@@ -43,6 +43,9 @@ public class ARMOB_1898 : MonoBehaviour
 			return false;
 		}
 		suc &= slide.markerV3.slices.Count == 3;
+		if (!suc) {
+			return false;
+		}
 		SlicePack wrongSlice = slide.markerV3.slices[0];
 		if(wrongSlice.dimX == 4 &&
 				wrongSlice.dimY == 2) {
