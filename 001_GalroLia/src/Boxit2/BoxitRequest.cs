@@ -129,7 +129,7 @@ namespace Boxit2
             
             // Headers from the collection are copied onto a UnityWebRequest, and the using block
             // disposes it once the outcome has been handled.
-            using(var www = UnityWebRequest.Post(url, "null"))
+            using(var www = new UnityWebRequest(url, "POST", new DownloadHandlerBuffer(), new UploadHandlerRaw(System.Text.Encoding.UTF8.GetBytes(jsonData ?? "null"))))
             {
                 if (parameters.headers != null && parameters.headers.Count > 0)
                 {
@@ -142,9 +142,10 @@ namespace Boxit2
                 // The coroutine yields on the send operation until the response is complete.
                 yield return www.Send();
 
-                if (www.isNetworkError)
+                if (www.isNetworkError || www.isHttpError)
                 {
                     Debug.LogError(www.error);
+                    failure(_requestId, www.error + " -- " + www.downloadHandler.text);
                 }
                 else
                 {
@@ -156,6 +157,7 @@ namespace Boxit2
                         }
                         catch(Exception){
                             Debug.LogException(new Exception("failed parsing to json! "+www.downloadHandler.text));
+                            failure(_requestId, "failed parsing to json! " + www.downloadHandler.text);
                         }
                     }
                     else
@@ -317,13 +319,22 @@ namespace Boxit2
             var file = new FileInfo(localPath);
             // The whole file is read into memory and closed before the upload starts; its bytes
             // become the body, sent with the client's headers.
-            var fs = new FileStream(file.FullName, FileMode.Open, FileAccess.Read);
-            var br = new BinaryReader(fs);
-            long numBytes = file.Length;
-            byte[] data = br.ReadBytes((int)numBytes);
-            br.Close();
-            fs.Close();
-            fs.Dispose();
+            byte[] data;
+            try
+            {
+                var fs = new FileStream(file.FullName, FileMode.Open, FileAccess.Read);
+                var br = new BinaryReader(fs);
+                long numBytes = file.Length;
+                data = br.ReadBytes((int)numBytes);
+                br.Close();
+                fs.Close();
+                fs.Dispose();
+            }
+            catch (Exception e)
+            {
+                _ErrorAndStop("Failed to read local file [" + localPath + "]. Error: " + e.Message, failure);
+                yield break;
+            }
             _www = new WWW(url, data, parameters.headers);
             progress(_requestId, 0f);
             while (!_www.isDone)
