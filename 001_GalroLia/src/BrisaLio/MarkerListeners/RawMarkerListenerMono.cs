@@ -1,6 +1,6 @@
 /*
  * Writes each detected pose straight onto this object's transform with no smoothing. Position is
- * set in world space, the rotation is assigned as localRotation, and the scale is applied
+ * set in world space, the rotation is also set in world space, and the scale is applied
  * uniformly on all three axes.
  */
 using UnityEngine;
@@ -12,7 +12,7 @@ namespace BrisaLio.MarkerListeners {
     public class RawMarkerListenerMono : MonoBehaviour, MarkerListener {
         public void onMarkerFound(Vector3 markerWorldPos, Quaternion markerWorldRot, float markerWorldScale) {
             transform.position = markerWorldPos;
-            transform.localRotation = markerWorldRot;
+            transform.rotation = markerWorldRot;
             var newScale = transform.localScale;
             newScale.x = markerWorldScale;
             newScale.y = markerWorldScale;

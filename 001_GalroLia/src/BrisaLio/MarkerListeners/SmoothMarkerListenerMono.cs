@@ -2,7 +2,7 @@ using UnityEngine;
 
 namespace BrisaLio.MarkerListeners {
     /// <summary>
-    /// Like RawMarkerListenerMono (world position, localRotation, uniform scale), but the transform moves towards the
+    /// Like RawMarkerListenerMono (world position, world rotation, uniform scale), but the transform moves towards the
     /// last detected pose over the next frames instead of jumping; the first detection is applied directly.
     /// </summary>
     public class SmoothMarkerListenerMono : MonoBehaviour, MarkerListener {
@@ -32,7 +32,7 @@ namespace BrisaLio.MarkerListeners {
 
         private void apply(float t) {
             transform.position = Vector3.Lerp(transform.position, targetPos, t);
-            transform.localRotation = Quaternion.Slerp(transform.localRotation, targetRot, t);
+            transform.rotation = Quaternion.Slerp(transform.rotation, targetRot, t);
             transform.localScale = Vector3.Lerp(transform.localScale, Vector3.one * targetScale, t);
         }
     }
