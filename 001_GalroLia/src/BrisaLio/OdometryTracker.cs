@@ -87,6 +87,7 @@ namespace BrisaLio
         public bool useFallbackLogic = true;
 
         private ModelLoader loader = new ModelLoader();
+        private NativeTracker.MyDelegate callback_delegate;
         public OdometryTracker()
         {
 
@@ -149,7 +150,7 @@ namespace BrisaLio
             NativeTracker.native_setMarkerPoseType(odometry3dtracking.MarkerPoseType.DONT_CALC_MARKER_POSE);
 
 
-            NativeTracker.MyDelegate callback_delegate = new NativeTracker.MyDelegate(NativeTracker.CallBackFunction);
+            callback_delegate = new NativeTracker.MyDelegate(NativeTracker.CallBackFunction);
 
             //Convert callback_delegate into a function pointer that can be used in unmanaged code.
             System.IntPtr intptr_delegate = System.Runtime.InteropServices.Marshal.GetFunctionPointerForDelegate(callback_delegate);
@@ -777,7 +778,7 @@ namespace BrisaLio
             var cSizesInt = (int)cSizes[0] * 3;
             var fSizesInt = (int)fSizes[0];
 
-            Debug.Assert(colorPointsNumbs == vSizesInt, "colorPoints != nativeMeshVertices");
+            Debug.Assert(colorPointsNumbs == vSizes[0], "colorPoints != nativeMeshVertices");
 
             if (vSizesInt > 0)
             {
@@ -931,7 +932,7 @@ namespace BrisaLio
             List<Vector3> vertices = new List<Vector3>();
             List<Vector3> rayColorVectorVector3 = new List<Vector3>();
             int endIndex = rayVectorSize - 2;
-            int startIndex = rayVectorSize - 2;
+            int startIndex = (rayVectorSize - 2) * 3;
             while (endIndex < rayVectorSize)
             {
                 vertices.Add(new Vector3(scaleFactor * (float)rayVector[startIndex],
