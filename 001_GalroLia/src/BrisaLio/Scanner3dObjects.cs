@@ -234,9 +234,12 @@ namespace BrisaLio
 
         private void resetTracker()
         {
-            // Only the point total is cleared here; keyFramePercent is recomputed from the next
-            // keyframe event's value rather than summed.
+            // The point total and both percentages are cleared here, and saving stays locked
+            // until the new scan reaches 100 percent again.
             totalPointsInCloud = 0;
+            totalPointsInCloudPercent = 0;
+            keyFramePercent = 0;
+            enableSaveScanButton(false);
             tracker.reset();
             initOdometryTracker();
             // Passes the folder chosen in createUi again, so a reset scan keeps writing into the
@@ -320,9 +323,10 @@ namespace BrisaLio
             FileX targetZip = new FileX(folderWithScanResult.parentDir, folderWithScanResult.name + ".cloud", false);
             
             // The model is loaded or the folder passed to deleteTempFolder only if zipping
-            // succeeds; the completion dialog below is shown either way.
-            if (ZipHelper.zipFolder(folderWithScanResult, targetZip,
-                Ionic.Zip.CompressionMethod.Deflate))
+            // succeeds; otherwise an error is shown instead of the completion dialog.
+            bool zipped = ZipHelper.zipFolder(folderWithScanResult, targetZip,
+                Ionic.Zip.CompressionMethod.Deflate);
+            if (zipped)
             {
 
                 if (show3dMeshAfterReconstruction)
@@ -346,6 +350,12 @@ namespace BrisaLio
 
             // The flag chooses between an info dialog and a warning dialog with extra advice; both
             // report the zip path.
+            if (!zipped)
+            {
+                DialogHelper.showError("Saving failed", "The cloud file could not be written, please try saving again.", "Continue Scanning");
+                setIdleListenerForScanning();
+                return;
+            }
             if (reconstructionSuccess)
             {
                 showScanDoneDialog(ui, f, targetZip, "Scan complete", "Cloud file saved to: " + targetZip,
