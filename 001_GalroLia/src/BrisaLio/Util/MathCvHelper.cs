@@ -393,8 +393,8 @@ public class PerformanceEvaluator
         long lastTime = 0;
         bool first = true;
         // The current fps divides by at least 1 ms, so a 0 ms round reports 1000. The average fps
-        // is 1000 / avg cut to a whole number.
-        string str = "Round Time: " + t + " ms (avg: " + (long)avg + "), fps: " + 1000 / System.Math.Max(1, t) + " (avg: " + (long)(1000 / avg) + ") ";
+        // divides by at least 1 ms in the same way, cut to a whole number.
+        string str = "Round Time: " + t + " ms (avg: " + (long)avg + "), fps: " + 1000 / System.Math.Max(1, t) + " (avg: " + (long)(1000 / System.Math.Max(1.0, avg)) + ") ";
         foreach (RenraVo.SimpleUi.Util.Pair<long, string> evPair in eventList)
         {
             // The first event prints only its name, since there is no earlier timestamp to measure
