@@ -560,8 +560,11 @@ public static class LoadProjectExtension
                 {
                     //create sphere marker containing all photos
                     GameObject sphere = PhotosphereFactory.newPhotosphere(slide, config, targetExtractFolder, onError);
-                    sphere.transform.localRotation = slide.markerV3.getUnityRotation();
-                    slideContent.aEx_addChild(sphere);
+                    if (sphere != null)
+                    {
+                        sphere.transform.localRotation = slide.markerV3.getUnityRotation();
+                        slideContent.aEx_addChild(sphere);
+                    }
 
                     slideObj.aEx_GetOrAddComponent<StayAtCamera>();
                     AnalyticsHelper.TrackEvent("setupMarker", "Showing Sphere Marker");

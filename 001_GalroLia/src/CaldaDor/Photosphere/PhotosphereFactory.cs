@@ -34,7 +34,7 @@ namespace CaldaDor.Photosphere
                 }
                 else
                 {
-                    go = loadSphereV3AsyncV2(slide.markerV3, config, extractTo, null);
+                    go = loadSphereV3AsyncV2(slide.markerV3, config, extractTo, onError);
                 }
             }
             else
@@ -280,6 +280,11 @@ namespace CaldaDor.Photosphere
                         return go;
                     }
 
+                    return null;
+                }
+
+                if (markerV3.slices.isNullOrEmpty())
+                {
                     return null;
                 }
             }
