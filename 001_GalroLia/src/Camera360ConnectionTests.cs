@@ -8,6 +8,7 @@ public class Camera360ConnectionTests : MonoBehaviour {
 	public Text info;
 	public Image img;
 	Cam360Connection camera360;
+	Sprite lastPhotoSprite;
 
 	public enum TestableCameras {
 		fly360,
@@ -59,6 +60,11 @@ public class Camera360ConnectionTests : MonoBehaviour {
 			var newRect = new Rect(0, 0, tex.width, tex.height);
 			var newSprite = Sprite.Create(tex, newRect, new Vector2(0.5f, 0.5f), 100);
 			img.sprite = newSprite;
+			if (lastPhotoSprite != null) {
+				Destroy(lastPhotoSprite.texture);
+				Destroy(lastPhotoSprite);
+			}
+			lastPhotoSprite = newSprite;
 		}, (progress) => {
 			// no progress no calcs
 		}, (error) => {
