@@ -263,6 +263,7 @@
             var client = UnityWebRequest.Get(uri);
             client.setJsonBody("{}");
             var worker = client.SendV2(61000);
+            worker.onError = onErr;
             worker.onResult = req =>
             {
                 if (req.responseCode != 200)
@@ -276,6 +277,10 @@
                     var respJsonStr = req.downloadHandler.text;
                     var resp = IO.newDefaultJsonReader().Read<OscIsConfiguredResponse>(respJsonStr);
                     isConfiguredResp?.Invoke(resp);
+                }
+                else
+                {
+                    onErr?.Invoke(new Exception("isConfigured: empty response"));
                 }
             };
         }
@@ -395,6 +400,7 @@
             else
             {
                 onErr?.Invoke(new Exception("WWW-Authenticate response header was missing", e));
+                return;
             }
 
             sendRequestWithAuthHeader(uri, jsonBody, onSucc, onErr, httpMethod);
