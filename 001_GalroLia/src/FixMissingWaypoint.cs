@@ -174,6 +174,16 @@ public class FixMissingWaypoint : UiScreen {
         Log.e("will copy: " + wp.Key);
         List<FloorplanItem> missingWaypoints = wp.Value;
         SlideContainer foundSlideContainer = sIdToFileMap[wp.Key].loadJsonFile<SlideContainer>();
+        if (foundSlideContainer == null) {
+            FileX selectedZip = ZipFileX.getAsZipFileIfPossible(sIdToFileMap[wp.Key]);
+            // load json file from zip
+            foundSlideContainer = selectedZip.getChild("slides.json").loadJsonFile<SlideContainer>();
+            if (foundSlideContainer == null) {
+                Log.e("sc is null!");
+                onCopied.InvokeIfNotNull();
+                return;
+            }
+        }
 
         long floorplanSlideId = wp.Key;
 
@@ -196,6 +206,9 @@ public class FixMissingWaypoint : UiScreen {
             if (!baseslide.floorplanDetails.hotspotsV2.Contains(hBox)) {
                 baseslide.floorplanDetails.hotspotsV2.Add(hBox);
                 Slide nodeSlide = foundSlideContainer.getSlideForId(hBox.sId);
+                if (baseslide.slideNodesV2 == null) {
+                    baseslide.slideNodesV2 = new List<Slide>();
+                }
                 baseslide.slideNodesV2.Add(nodeSlide);
             }
         }
