@@ -55,6 +55,11 @@ public class FixWaypointPosition : MonoBehaviour, UiScreen
         Log.e("firstTimeStamp: " + firstTimeStamp );
 
         var liveSlideContainer = scontainerList.Find(x => x.containerFileName == firstTimeStamp);
+        if (liveSlideContainer == null)
+        {
+            Log.e("No slide container found for timestamp: " + firstTimeStamp);
+            return;
+        }
 
         Log.e("liveSlideContainer container filename: "+ liveSlideContainer.containerFileName);
 
