@@ -65,10 +65,10 @@ namespace Fly360Cam {
 		void Cam360Connection.getAllCamErrors(Action<List<string>> onResult) {
 			getStatus((state) => {
 				var errors = new List<string>();
-				if (state.isBatteryLow()) {
+				if (state != null && state.isBatteryLow()) {
 					errors.Add(Cam360Manager.ERROR_BATTERY_LOW);
 				}
-				if (state.isStorageLow()) {
+				if (state != null && state.isStorageLow()) {
 					errors.Add(Cam360Manager.ERROR_STORAGE_ON_CAM_LOW);
 				}
 				onResult(errors);
@@ -93,7 +93,7 @@ namespace Fly360Cam {
 					onCameraConnected.InvokeIfNotNull();
 				} else {
 					retryCounter--;
-					if (retryCounter == 0) {
+					if (retryCounter <= 0) {
 						onCamNotFound.InvokeIfNotNull();
 					} else {
 						connect(onCameraConnected, retryCounter, onCamNotFound, ipAddress);
