@@ -110,7 +110,7 @@ public static class GAnalyticsExtensions
 
     public static void SetDataSource(this Client self, string ds)
     {
-        self.AppendData("ds", ds, "Data Source", 500, new HitType[] { HitType.Event });
+        self.AppendData("ds", ds, "Data Source", 500, new HitType[] { HitType.Event, HitType.Exception });
     }
 
     #endregion
