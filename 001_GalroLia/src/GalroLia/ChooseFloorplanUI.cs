@@ -114,6 +114,7 @@ public class ChooseFloorplanUI : UiScreen
 		if (!takenPhoto.isNotNullAndExists())
 		{
 			Toast.show("image does not exist: " + takenPhoto);
+			return;
 		}
 
 		floorplanImageToProject(takenPhoto);
