@@ -132,7 +132,10 @@ namespace GalroLia
         void proceedWithCamConnectAndSheetPreviewUi(SimpleUiScreen ui, FileX takenPhoto)
         {
             if (!takenPhoto.isNotNullAndExists())
+            {
                 Toast.show("image does not exist: " + takenPhoto);
+                return;
+            }
 
             floorplanImageToProject(takenPhoto);
             SheetPreviewUIV2.showNextScreenAction(ui, project, slideContainer);
@@ -386,7 +389,8 @@ namespace GalroLia
 
         FileX getResizedSheetFolder()
         {
-            FileX sheetsFolder = project.getProjectFolder(true).getChild("resizedFloorplan", true);
+            FileX baseFolder = project != null ? project.getProjectFolder(true) : LoadProjectExtension.getTempFileCacheFolder();
+            FileX sheetsFolder = baseFolder.getChild("resizedFloorplan", true);
             if (!sheetsFolder.isNotNullAndExists())
             {
                 sheetsFolder.createDir();
