@@ -326,7 +326,7 @@ namespace GalroLia
             var ms = ServerDate.getLocalDateTime().Subtract(currentTimeStamp).TotalMilliseconds;
             if (ms < MIN_ELAPSED_TIME_SINCE_LAST_CLICK)
             {
-                int rest = (int)(MIN_ELAPSED_TIME_SINCE_LAST_CLICK - ms) / 1000;
+                int rest = (int)Math.Ceiling((MIN_ELAPSED_TIME_SINCE_LAST_CLICK - ms) / 1000);
 
                 Toast.show("Please wait for " + rest + " s");
                 return false;
@@ -389,7 +389,7 @@ namespace GalroLia
 
                 foreach (var item in dragableObjAllWaypoints)
                 {
-                    hasSomethingChanged = changePosOnFloorplan(item);
+                    hasSomethingChanged |= changePosOnFloorplan(item);
                 }
             }
 
@@ -454,9 +454,10 @@ namespace GalroLia
             floorplanImgSpriteGO = gameObject.aEx_addChild(new GameObject("FloorplanImage"));
 
 
+            var imgSpriteGO = floorplanImgSpriteGO;
             floorplanImgSpriteGO.AddComponent<OnDestroyListener>().onDestroy = () =>
             {
-                var sprite = floorplanImgSpriteGO.GetComponent<SpriteRenderer>();
+                var sprite = imgSpriteGO.GetComponent<SpriteRenderer>();
                 if (sprite != null && sprite.sprite != null && sprite.sprite.texture != null)
                 {
                     sprite.sprite.texture.destroy();
@@ -680,7 +681,7 @@ namespace GalroLia
             #region gps handling
 
 
-            if (currentFloorplanSlide.floorplanDetails.gpsCoords != null && floorplanImgSpriteGO != null)
+            if (currentFloorplanSlide != null && currentFloorplanSlide.floorplanDetails.gpsCoords != null && floorplanImgSpriteGO != null)
             {
 
 
@@ -759,7 +760,7 @@ namespace GalroLia
                         Vector3.Lerp(locationMarker.transform.position, positionMarker, Time.deltaTime);
                     locationMarker.transform.rotation = floorplanImgSpriteGO.transform.rotation;
                     locationMarker.transform.Rotate(floorplanImgSpriteGO.transform.up,
-                        (locationMarker.transform.rotation.y - (Input.compass.trueHeading + 360f)));
+                        (locationMarker.transform.eulerAngles.y - (Input.compass.trueHeading + 360f)));
                     locationMarker.transform.localScale = Vector3.one * Camera.main.fieldOfView / 240 * spriteFactor;
                 }
             }
