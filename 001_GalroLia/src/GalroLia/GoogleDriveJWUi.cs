@@ -89,6 +89,8 @@ namespace GalroLia {
 			MainThread.getInstance().execAfterXSec(0.5f,
 			delegate {
 				InternetConnectionHelper.hasInternet(inetViaWifi => {
+					if(target == null)
+						return;
 					if(inetViaWifi) {
 						linkGoogleDrive(ui, f, target);
 					} else {
@@ -165,6 +167,8 @@ namespace GalroLia {
 				if(JWConstants.jobWalkFloorplanValidType.ContainsUsingToLower(selectedFile.FileExtension)) {
 					conversionQueue.addTask(() => {
 						bool doneDownload = false;
+						if(targetFile.exists)
+							System.IO.File.Delete(targetFile.path);
 						if(!targetFile.exists) {
 							ProgressScreen.showProgress(downloadingTaskName, 0, true, downloadingText);
 
@@ -193,6 +197,8 @@ namespace GalroLia {
 			});
 			conversionQueue.OnFinishedLastTask = () => {
 				ProgressScreen.showProgress(converterTaskName, 100, true, "Please wait...");
+				if(slideContainer == null || !slideContainer.getFloorplanSlides().Any())
+					return;
 				FloorplanManagerV2 fpMan = FloorplanManagerV2.instance(true);
 				fpMan.setMode(FloorplanManagerV2.Mode.edit);
 				ui.show(new VelvatroFloorplanHudV3(project, slideContainer, slideContainer.getFloorplanSlides().Last()));
