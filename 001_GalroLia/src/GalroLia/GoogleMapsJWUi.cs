@@ -91,7 +91,9 @@ namespace GalroLia {
 		void waitForInetToOpenMaps(SimpleUiScreen ui, SimpleUiFactory f, GameObject target) {
 			MainThread.getInstance().execAfterXSec(0.5f,
 			delegate {
+				if(target == null) return;
 				InternetConnectionHelper.hasInternet(hasInternet => {
+					if(target == null) return;
 					if(hasInternet) {
 						googleMapsUI(ui, f, target);
 					} else {
@@ -130,6 +132,7 @@ namespace GalroLia {
 			mapScroll = f.newIcon("UcHoloplayer/Icons/white/ic_crop", _ => {
 				mapScroll.SetActive(false);
 				mapSelect.SetActive(true);
+				cancelConfirmBottomBar.SetActive(true);
 				map.selectMode();
 				cropboxGO.SetActive(true);
 			}, true);
