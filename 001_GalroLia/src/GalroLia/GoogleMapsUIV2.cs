@@ -165,6 +165,8 @@ namespace GalroLia
 				{
 					InternetConnectionHelper.hasInternet((bool hasInternet) =>
 						{
+							if (target == null)
+								return;
 							if (hasInternet)
 							{
 								textNoAcces.aEx_SetActive(false);
