@@ -68,7 +68,7 @@ namespace GalroLia
             string name = elem.first.rootSlide.slideName;
             if (!name.isNullOrEmpty() && !searchString.isNullOrEmpty())
             {
-                return name.ToLower().Equals(searchString.ToLower());
+                return name.ToLower().Contains(searchString.ToLower());
             }
             return true; 
         }
