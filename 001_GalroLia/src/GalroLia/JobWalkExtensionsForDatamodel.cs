@@ -504,6 +504,9 @@ namespace GalroLia
 
             myList.AddRange(slides.Where(s => s.hasOneOrMoreLocalPhotos()).ToList());
             foreach (Slide slide in slides) {
+                if (slide.slideNodesV2.isNullOrEmpty()) {
+                    continue;
+                }
                 myList.AddRange(slide.slideNodesV2.Where(s => s.hasOneOrMoreLocalPhotos()).ToList());
             }
             return myList;
