@@ -181,12 +181,17 @@ namespace GalroLia
             if (waypointsWithoutPhotos.isNullOrEmpty()) return;
 
             waypointsWithoutPhotos.Sort(compareByDateTime);
+            var photosBefore = new List<FileX>(photos);
 
             assignPhotos(photos, waypointsWithoutPhotos, onProgress, syncTimestamps, maxTimeDeltaBetweenClickAndPhotoInMs);
 
             bool correct = isValidMatch(waypointsWithoutPhotos);
             while (!correct)
             {
+                foreach (Slide slide in waypointsWithoutPhotos)
+                {
+                    slide.setLocalPhotosForMarkerV3(new List<LocalMarkerV3Photo>());
+                }
                 //remove oldest photo and try again
                 if (photos.Count > 1)
                 {
@@ -208,7 +213,8 @@ namespace GalroLia
             }
             if (!correct) //couldn't find suitable match
             {
-                photos = photoFolder.getChildren().Where(f => f.isFile() && f.extension.Equals("jpg")).ToList();
+                photos.Clear();
+                photos.AddRange(photosBefore);
             }
             else
             {
@@ -403,7 +409,7 @@ namespace GalroLia
 
         private static int compareByLastWaypointTime(SlideContainer a, SlideContainer b)
         {
-            if (a.getSlides().Count == 0) return -1;
+            if (a.getSlides().Count == 0) return b.getSlides().Count == 0 ? 0 : -1;
             if (b.getSlides().Count == 0) return 1;
 
             Slide lastA = a.getSlides()[a.getSlides().Count - 1];
