@@ -94,6 +94,11 @@ namespace GalroLia
         private static void copyRelevantPhotos(int idx, List<SlideContainer> tours, FileX holoFolder,
             Action onFinished = null)
         {
+            if (idx >= tours.Count)
+            {
+                onFinished?.Invoke();
+                return;
+            }
             copyRelevantImagesTo(tours[idx], holoFolder, progress => MainThread.InvokeAsync(() => { }), () =>
             {
                 idx++;
