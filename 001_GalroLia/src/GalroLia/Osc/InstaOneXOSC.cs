@@ -101,8 +101,8 @@ namespace GalroLia.Osc {
 
         public void getAllCamErrors(Action<List<string>> onResult) {
             getCameraInfo((OscInfo info) => {
-                                                onResult.InvokeIfNotNull(camState.getErrorList(camInfo));
-                                            }, null);
+                                                onResult.InvokeIfNotNull(camState != null ? camState.getErrorList(camInfo) : new List<string>());
+                                            }, (error) => { onResult.InvokeIfNotNull(new List<string>()); });
         }
 
         public void checkCameraConnection(Action<bool> onComplete) {
@@ -461,7 +461,7 @@ namespace GalroLia.Osc {
         private void stopSession(Action onComplete, Action<OscV2.Error> onError) {
             if (this.sessionID != null) {
                 Dictionary<string, object> stopParameters = new Dictionary<string, object> {{"sessionId", this.sessionID}};
-                postCommand("camera.startSession", stopParameters,
+                postCommand("camera.closeSession", stopParameters,
                             (result) => { onComplete.InvokeIfNotNull(); },
                             (error) => { onError.InvokeIfNotNull(error); });
             }
@@ -476,7 +476,7 @@ namespace GalroLia.Osc {
             };
             string jsonRequest = this.dictToJson(request);
             var imageHeaders = new Dictionary<string, string> {
-                                                                  {"Content-type", "image/jpeg"}
+                                                                  {"Content-type", "application/json"}
                                                               };
             UnityWebRequest downloadRequest = UnityWebRequest.Post(executeCommandURL, String.Empty);
             currentRequest = downloadRequest;
@@ -554,6 +554,9 @@ namespace GalroLia.Osc {
                         onError.InvokeIfNotNull(new OscV2.Error("-1", "Unknown error"));
                     }
                 }
+                else {
+                    onError.InvokeIfNotNull(new OscV2.Error("-1", " response object returned null"));
+                }
             })).onError = (Action<Exception>)((e) => {
                 Log.e("postCommand error!", e);
                 onError.InvokeIfNotNull(new OscV2.Error("-1", $"Network error {e}"));
@@ -585,6 +588,9 @@ namespace GalroLia.Osc {
                     else {
                         onError.InvokeIfNotNull(new OscV2.Error("-1", "Unknown error"));
                     }
+                }
+                else {
+                    onError.InvokeIfNotNull(new OscV2.Error("-1", " response object returned null"));
                 }
             })).onError = (Action<Exception>)((e) => {
                 onError.InvokeIfNotNull(new OscV2.Error("-1", $"Network error {e}"));
