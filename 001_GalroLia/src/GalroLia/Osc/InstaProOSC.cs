@@ -185,7 +185,11 @@ namespace GalroLia.Osc
                 {
                     StartCoroutine(keepConnectionEnum(onSuccess, onError));
                 }
-            }, onError);
+            }, error =>
+            {
+                setStatus(CameraStatus.notConnected);
+                onError?.Invoke(error);
+            });
         }
 
         private void connectToCamera(Action onCameraConnected, Action onError, string ip, int timeout)
@@ -408,13 +412,18 @@ namespace GalroLia.Osc
                             {
                                 var res_array = getResult.results["res_array"];
                                 var array = JsonHelper.convertToGenericDictionaryOrArray(res_array) as Dictionary<string, object>[];
-                                if (array.Length > 0)
+                                if (array != null && array.Length > 0)
                                 {
                                     var finalArray = JsonHelper.convertToGenericDictionaryOrArray(array[0]) as Dictionary<string, object>;
-                                    var result2 = JsonHelper.convertToGenericDictionaryOrArray(finalArray["results"]) as Dictionary<string, object>;
+                                    var result2 = finalArray != null && finalArray.ContainsKey("results") ? JsonHelper.convertToGenericDictionaryOrArray(finalArray["results"]) as Dictionary<string, object> : null;
                                     if (result2 != null)
                                     {
-                                        var result3 = JsonHelper.convertToGenericDictionaryOrArray(result2["results"]) as Dictionary<string, object>;
+                                        var result3 = result2.ContainsKey("results") ? JsonHelper.convertToGenericDictionaryOrArray(result2["results"]) as Dictionary<string, object> : null;
+                                        if (result3 == null)
+                                        {
+                                            onError?.Invoke(new Error("-1", "Picture result missing"));
+                                            return;
+                                        }
                                         var picUR = result3["_picUrl"];
                                         var uri = http + domainGetImage + picUR + "/pano.jpg";
                                         
@@ -429,7 +438,7 @@ namespace GalroLia.Osc
                                         var webOperation = webRequest.SendV2(DEFAULT_TIMEOUT * 10);
                                         webOperation.onSuccess<UnityWebRequest>(r =>
                                         {
-                                            onPictureTaken.Invoke(r.downloadHandler.data);
+                                            onPictureTaken?.Invoke(r.downloadHandler.data);
                                             currentRequest = null;
                                         });
                                         webOperation.onProgress = progress =>
@@ -450,7 +459,19 @@ namespace GalroLia.Osc
                                             }
                                         };
                                     }
+                                    else
+                                    {
+                                        onError?.Invoke(new Error("-1", "Picture result missing"));
+                                    }
                                 }
+                                else
+                                {
+                                    onError?.Invoke(new Error("-1", "Picture result missing"));
+                                }
+                            }
+                            else
+                            {
+                                onError?.Invoke(new Error("-1", "Picture result missing"));
                             }
                         }, error =>
                         {
@@ -503,7 +524,7 @@ namespace GalroLia.Osc
                 {
                     { "sessionId", sessionID }
                 };
-                postCommand("camera.startSession", parameters, result =>
+                postCommand("camera.closeSession", parameters, result =>
                 {
                     onComplete?.Invoke();
                 }, (error) => { onError?.Invoke(error); });
@@ -527,7 +548,7 @@ namespace GalroLia.Osc
 
             var getImageHeaders = new Dictionary<string, string>
             {
-                { "Content-type", "image/jpeg" }
+                { "Content-type", "application/json" }
             };
 
             var webRequest = UnityWebRequest.Post(executeCommandURL, string.Empty);
