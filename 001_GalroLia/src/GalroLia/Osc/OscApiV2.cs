@@ -96,8 +96,10 @@ namespace GalroLia.Osc
         
         public void getAllCamErrors(Action<List<string>> onResult) {
             getCameraInfo((info) => {
-                onResult.InvokeIfNotNull(camState.getErrorList(camInfo));
-            }, null);
+                onResult.InvokeIfNotNull(camState != null ? camState.getErrorList(camInfo) : new List<string>());
+            }, (error) => {
+                onResult.InvokeIfNotNull(new List<string>());
+            });
         }
 
         //-----------------------
@@ -401,7 +403,7 @@ namespace GalroLia.Osc
             
             var jsonString = dictToJson(dict);
             Dictionary<string, string> head = new Dictionary<string, string> {
-                {"Content-type", "image/jpeg"}
+                {"Content-type", "application/json"}
             };
             
             var request = UnityWebRequest.Post(executeCommandURL, string.Empty);
@@ -476,6 +478,8 @@ namespace GalroLia.Osc
                     } else {
                         onError.InvokeIfNotNull(new Error("-1", "Unknown error"));
                     }
+                } else {
+                    onError.InvokeIfNotNull(new Error("-1", "Unknown error"));
                 }
             });
             response.onError = (e) => {
@@ -509,6 +513,8 @@ namespace GalroLia.Osc
                     } else {
                         onError.InvokeIfNotNull(new Error("-1", "Unknown error"));
                     }
+                } else {
+                    onError.InvokeIfNotNull(new Error("-1", "Unknown error"));
                 }
             });
             response.onError = (e) => {
