@@ -85,6 +85,7 @@ namespace GalroLia.Osc.Test {
       yield return r.SendWebRequest();
 
       Toast.show("text=" + r.downloadHandler.text);
+      r.Dispose();
       yield return null;
     }
 
@@ -130,6 +131,7 @@ namespace GalroLia.Osc.Test {
       var r = UnityWebRequest.Post(cameraIp + "/osc/commands/execute", body);
       r.setJsonBody(body);
       yield return r.Send();
+      onDone(r);
 
       yield return null;
     }
@@ -137,6 +139,7 @@ namespace GalroLia.Osc.Test {
       var r = UnityWebRequest.Post(cameraIp + "/osc/commands/execute", body);
       r.setJsonBody(body);
       yield return r.SendWebRequest();
+      onDone(r);
 
       yield return null;
     }
