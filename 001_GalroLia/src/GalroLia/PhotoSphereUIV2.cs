@@ -82,6 +82,7 @@ namespace GalroLia
             holoConfig.show = true;
     
             // Additions: taken photos and goto slide buttons
+            var clickCommands = new Dictionary<Node, UnityAction<GameObject>>();
             for (int i = 0; i < currentSlide.nodes.Count; i++) {
                 Node node = currentSlide.nodes[i];
 
@@ -90,14 +91,20 @@ namespace GalroLia
                 if (node.type.Equals("ModelGroup")) {
                     // ModelGroup has child nodes
                     foreach(Node child in node.nodes) {
-                        holoConfig.onCreateCommandForNode = enableDraggingOfGeneratedNodeObject(child, this.addOnClickCommandToNode(child, f));
+                        clickCommands[child] = this.addOnClickCommandToNode(child, f);
                     }
                 }
                 // Otherwise, just normal addOnClickCommands
                 else {
-                    holoConfig.onCreateCommandForNode = enableDraggingOfGeneratedNodeObject(node, this.addOnClickCommandToNode(node, f));
+                    clickCommands[node] = this.addOnClickCommandToNode(node, f);
                 }
             }
+
+            holoConfig.onCreateCommandForNode = (n, file, go) => {
+                UnityAction<GameObject> cmd;
+                clickCommands.TryGetValue(n, out cmd);
+                return enableDraggingOfGeneratedNodeObject(n, cmd)(n, file, go);
+            };
 
             LoadProjectExtension.loadSlideV2(this.currentSlide, holoConfig, this.project.getProjectFolder(true), 
                 (ex) => { MonoCommandFactory.execOnNextUpdate(target, () => {
