@@ -238,7 +238,6 @@ namespace GalroLia {
 							List<Project> projects = selectedItems.Map(i => i.first.project).ToList();
 						
 							JobWalkSettings.enableDownloadLayoutOnly(downloadSelectedLayoutOnlyDB);
-							JobWalkSettings.setIsDownloadLayoutOnlyEnabledAlreadyShown(true);
 
 							onSelected(projects, JobWalkSettings.isDownloadLayoutOnlyEnabled());
 						}
@@ -315,6 +314,7 @@ namespace GalroLia {
 			InternetConnectionHelper.waitForInternet(() => {
 				ZentaFen.Controller.SyncProjectListLogic.syncToursWithWebV2();
 				TourSyncHelper.startUploadWhenInternetAvailableV2();
+				OnSyncToursWithWebDone?.Invoke();
 			}, JobWalkSettings.getUploadSettingsWiFiOnlyEnabled());
 			return true;
 		}
