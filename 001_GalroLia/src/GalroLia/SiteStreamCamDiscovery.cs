@@ -84,7 +84,7 @@ namespace GalroLia
 
         private void onPasswordInvalid()
         {
-            CameraWiFiClientConnection.instance(false).aEx_destroyGameObject();
+            CameraWiFiClientConnection.instance(false).aEx_destroyGameObject(true);
             onPasswordValid.InvokeIfNotNull();
         }
     }
