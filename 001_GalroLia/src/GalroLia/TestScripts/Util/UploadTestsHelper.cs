@@ -83,7 +83,7 @@ namespace GalroLia.TestScripts.Util
 
             if(slice.dimX == 4 && slice.dimY == 2) {
                 green &= slice.sources.Count == 8;
-                for(var i = 0; i < 8; i++) {
+                for(var i = 0; i < 8 && green; i++) {
                     var src = slice.sources[i];
                     var destF = new FileX(IO.getFolderForCaching(), $"{i}.jpg");
 
@@ -101,16 +101,22 @@ namespace GalroLia.TestScripts.Util
             var queue = new TaskQueueV3<bool>(maxParallelTasks: 1);
             var dl = new Downloader();
             var downloadedFileSize = new List<long>();
+            var allSizesMatch = true;
 
                for(int i = 0; i < listUrl.Count; i++) {
                 string url = listUrl[i];
                 if(url == null) continue;
+                long expectedSize = fileSizes[i];
                 queue.addTask(
                     () => {
                         var downlFile = new FileX(getFolderContainingAllTestAssets(), "tempDown");
                         bool downDone = false;
                         dl.downloadAndStoreFileAsync(url, downlFile, downloadedFile => {
                             downloadedFileSize.Add(downloadedFile.sizeInBytes);
+                            if(downloadedFile.sizeInBytes != expectedSize) {
+                                allSizesMatch = false;
+                                Debug.LogError($"url: {url} expected size: {expectedSize} downloaded size: {downloadedFile.sizeInBytes}");
+                            }
                             downloadedFile.aEx_delete();
                             downDone = true;
                         });
@@ -124,7 +130,7 @@ namespace GalroLia.TestScripts.Util
             }
 
             queue.addTask(() => {
-                if(OnValidationDone != null && executedRun < maxExecution) {
+                if(OnValidationDone != null && executedRun < maxExecution && allSizesMatch) {
                     MainThread.InvokeAsync(() => { OnValidationDone.Invoke(); });
                 }
 
