@@ -54,12 +54,16 @@ namespace GalroLia.Tests {
             loadTestProject();
 
             view.aEx_addChild(f.newButton("Refresh sphere count", (go) => {
+                        loadTestProject();
+                        if (project == null) { return; }
                         ZentaFen.TourManager.getSlideContainerAsync(project, (SlideContainer sc) => {
                                 markerV3Text.GetComponent<Text>().text = "#Spheres = " + MockDataV2.countAllMarkerV3(sc);
                             });
                     }));
 
             view.aEx_addChild(f.newButton("Add 100 images to the project!", (go) => {
+                        loadTestProject();
+                        if (project == null) { return; }
                         ZentaFen.TourManager.getSlideContainerAsync(project, (SlideContainer sc) => {
                                 MockDataV2.addDummySlidesToUpload(sc, LoadProjectExtension.getHoloProjectsFolder().getChild(projectName), 100);
                                 sc.saveSlideJsonFileWithBackups(project.getSlideContainerFileUnzipped());
