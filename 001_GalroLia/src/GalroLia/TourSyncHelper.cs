@@ -97,6 +97,7 @@ namespace GalroLia
 				prepareProjectToUpload(holoUser, toUpload, onProjectPreparedUploaded: delegate(bool onPreparedUpload)
 				{
 					if( ! onPreparedUpload ) {
+						toUpload.setStatus(HoloStatus.PENDING_UPLOAD);
 						uploadFirstProjectFound( holoUser, pendingUploadProjects );
 					}
 				});
