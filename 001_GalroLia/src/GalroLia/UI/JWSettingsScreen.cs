@@ -165,6 +165,10 @@ namespace GalroLia.UI
 					if (inetViaWifi) {
 						UserManager.Instance.logoutV2(delegate(bool logoutWorked) {
 							ProgressScreen.showProgress(keyLogoutInProgress, 100);
+							if (!logoutWorked) {
+								Toast.show("Can't logout. Please try again!");
+								return;
+							}
 
 							JobWalkSettings.setLogoutEnabled(false);
 
