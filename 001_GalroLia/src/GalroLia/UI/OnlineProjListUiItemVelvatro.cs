@@ -94,7 +94,7 @@ namespace GalroLia.UI
 				mutliSelectMode_icon = map.setupButton ("icon-check-selected", onSelectedIconClicked);
 				mutliSelectMode_iconWrapper = map.setupButton ("icon-square-left", onLongTimeProjectButtonClicked);
 				multiSelectedActivate(proj.second);
-				activateLeftSquareIconIfNeeded(proj.second);
+				activateLeftSquareIconIfNeeded(true);
 			} else {
 				projectName.text = proj.first.name;
 				detailsText.text = getProjStatusText (proj);
@@ -104,14 +104,14 @@ namespace GalroLia.UI
 				normalMode_icon.setOnClickAction (onLongTimeProjectButtonClicked);
 				mutliSelectMode_iconWrapper.setOnClickAction (onLongTimeProjectButtonClicked);
 				multiSelectedActivate(proj.second);
-				activateLeftSquareIconIfNeeded(proj.second);
+				activateLeftSquareIconIfNeeded(true);
 			}
 			EventBus.RemoveEventListener (reusableObj, "Update project status");
 
 			EventBus.AddEventListener<Project, string> (reusableObj, "Update project status", (eventProj, statusMsg) => {
 				if (eventProj.Equals (proj.first)) {
 					updateProjStatusIfNeeded(proj.first, eventProj);
-					detailsText.text = (statusMsg.isNullOrEmpty ()) ? proj.first.getSubtext () : statusMsg;
+					detailsText.text = (statusMsg.isNullOrEmpty ()) ? getProjStatusText (proj) : statusMsg;
 					projectName.text = eventProj.name;
 				}
 			});
