@@ -318,6 +318,7 @@ namespace GalroLia.UI
         private void onRefreshRequest()
         {
             Toast.show("Refreshing..", 16, 1.5f);
+            recentProjectsRequest = null;
             asyncLoadOnlineProjectsForUser(currentUser);
             updateListUiFilters();
             startProjectSync();
