@@ -88,6 +88,7 @@ namespace GalroLia
 			GameObject sqftSelectorPanel = panel.aEx_addChild(f.newHorizontalPanel(0, 0, TextAnchor.MiddleCenter));
 			sqftSelectorPanel.GetComponent<HorizontalLayoutGroup>().childAlignment = TextAnchor.LowerCenter;
 			string sqftstr = holo.sqrftUse == 0 ? null : holo.sqrftUse.ToString();
+			long enteredArea = holo.sqrftUse;
 			
 
             Func<string, bool> newInputfield = (string newValueFromUi) =>
@@ -100,6 +101,7 @@ namespace GalroLia
                 try
                 {
                     long temp = long.Parse(newValueFromUi);
+                    enteredArea = temp;
 
                     bool dropdownOptionStateSq = (dropdownContr.getSelectedEntry() == 0);
                     if (!dropdownOptionStateSq)
@@ -138,11 +140,13 @@ namespace GalroLia
 			Action dropdownOption_SQFT = () =>
 			{
 				AnalyticsHelper.TrackScreenEvent(this.getScreenName(), "sqftSelected");
+				if (enteredArea > 0) holo.sqrftUse = enteredArea;
 			};
 			
 			Action dropdownOption_SQM = () =>
 			{
 				AnalyticsHelper.TrackScreenEvent(this.getScreenName(), "meterSelected");
+				if (enteredArea > 0) holo.sqrftUse = (long)(enteredArea * SQ_METER_TO_SQ_FOOT_FACTOR);
 			};
 			
 			var dropDownOptions = new List<Pair<Dropdown.OptionData, Action>>();
