@@ -72,7 +72,12 @@ public class HoloFileUploadQueue : MonoBehaviour
 					isUploading = false;
 
 					nextUpload.respServer(response, nextUpload.index);
-				}, nextUpload.callbackErr);
+				}, err =>
+				{
+					isUploading = false;
+
+					nextUpload.callbackErr?.Invoke(err);
+				});
 			}
 
 			yield return new WaitForSeconds(0.01f);
@@ -85,8 +90,18 @@ public class HoloFileUploadQueue : MonoBehaviour
 	//stop uploading on disable
 	private void OnDisable()
 	{
-		StopCoroutine(startUploading());
+		StopAllCoroutines();
+		coroutineRunning = false;
 		isUploading = false;
+	}
+
+	//resume uploading the remaining queue on enable
+	private void OnEnable()
+	{
+		if (queue.Count > 0 && !coroutineRunning)
+		{
+			StartCoroutine(startUploading());
+		}
 	}
 
 	internal static void clearQueue()

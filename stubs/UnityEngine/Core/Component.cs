@@ -71,6 +71,7 @@ namespace UnityEngine
         public void StopCoroutine(IEnumerator routine) { coroutines.ForEach(c => { if (c.root == routine) c.stop(); }); }
         public void StopCoroutine(Coroutine routine) { if (routine != null && routine.owner == this) routine.stop(); }
         public void StopCoroutine(string methodName) { coroutines.ForEach(c => { if (c.methodName == methodName) c.stop(); }); }
+        public void StopAllCoroutines() { coroutines.ForEach(c => c.stop()); }
 
         public void Invoke(string methodName, float time) { Engine.invoke(this, methodName, time, -1f); }
         public void CancelInvoke() { invokes.Clear(); }
