@@ -474,7 +474,10 @@ public static class HoloModelExtensions
         foreach (var hotspot in plan.floorplanDetails.hotspotsV2)
         {
             var res = plan.getWaypointsAt(hotspot.GetPosition(), 1);
-            distances.AddRange(res.Map(e => e.second));
+            if (res != null)
+            {
+                distances.AddRange(res.Map(e => e.second));
+            }
         }
 
         distances.Sort();
@@ -841,7 +844,7 @@ public static class HoloModelExtensions
 
     private static int findLatestModified(Slide currentBest, Slide other)
     {
-        return (int) (currentBest.timeStamp - other.timeStamp);
+        return currentBest.timeStamp.CompareTo(other.timeStamp);
     }
 
     private static Slide compareRecursively(this Slide slide, Comparison<Slide> smallerIsBetter)
@@ -876,7 +879,7 @@ public static class HoloModelExtensions
         SlideSummary theOne = latestSlideSummary.First();
         foreach (var candidate in latestSlideSummary)
         {
-            if ((int) (theOne.timeStamp - candidate.timeStamp) < 0)
+            if (theOne.timeStamp < candidate.timeStamp)
             {
                 theOne = candidate;
             }
@@ -3039,6 +3042,10 @@ public static class HoloModelExtensions
         var allFilesNeeded = new HashSet<FileX>();
 
         var slidesNeededToWorkOffline = slideContainer.getSlidesNeededToWorkOffline(project);
+        if (slidesNeededToWorkOffline == null)
+        {
+            return allFilesNeeded;
+        }
 
         slidesNeededToWorkOffline.ForEach(slide =>
         {
