@@ -176,6 +176,10 @@ public class HoloUploadHelper : MonoBehaviour
         {
             e.Value.AbortAndCancelAllTasks();
         }
+        foreach (var e in parentProcessingQueuePool)
+        {
+            e.Value.AbortAndCancelAllTasks();
+        }
     }
 
     internal ICollection<ServerAsset> getServerAssets()
