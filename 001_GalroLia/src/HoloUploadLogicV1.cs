@@ -117,7 +117,11 @@ public static class HoloUploadLogicV1
 	{
 		var taskName = "queueUploadOfSlicedImges";
 		RenraVo.SimpleUi.Util.ProgressScreen.showProgress(taskName, 0);
-		uploadSlicedImgesV2(slide.markerV3, onAllSlicePacksUploaded(slide, onCompleteProcessingDone, taskName), (err) => { });
+		uploadSlicedImgesV2(slide.markerV3, onAllSlicePacksUploaded(slide, onCompleteProcessingDone, taskName), (err) =>
+		{
+			Log.e(err);
+			ProgressScreen.showProgress(taskName, 100);
+		});
 	}
 
 	[Obsolete("use upload logic v3", true)]
@@ -157,8 +161,8 @@ public static class HoloUploadLogicV1
 					else
 					{
 						Log.e("thumbnail empty!");
-						slide.setMarkerName(onCompleteProcessingDone);
 						slide.thumbnailUrl = slide.markerV3.slices.Last().sources.First();
+						slide.setMarkerName(onCompleteProcessingDone);
 					}
 				});
 			}
