@@ -37,11 +37,11 @@ public class IxmeFenTimeTravel : MonoBehaviour
             List<SlideContainer> allScs = new List<SlideContainer>();
             MergeTestsHelper.getAllSlidesJsonInChildren(this.ixmeFenFolder, allScs,slidesJsonFileName);
             var listSortByDate = allScs.OrderBy(sc => sc.containerCreationDate).ToList();
-            allScs.Reverse();
+            listSortByDate.Reverse();
 
 
             SlideContainer container= new SlideContainer();
-            container.startMergingProject( allScs,distMethod);
+            container.startMergingProject( listSortByDate,distMethod);
             
                 FileX parent = new FileX(assetDir + this.projectFolder, false);
                 

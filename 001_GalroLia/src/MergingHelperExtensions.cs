@@ -339,13 +339,6 @@ public static class MergingHelperExtensions
 
     private static int compareSlide(SlideContainer x, SlideContainer y)
     {
-        if (x.containerCreationDate < y.containerCreationDate)
-        {
-            return 0;
-        }
-        else
-        {
-            return 1;
-        }
+        return x.containerCreationDate.CompareTo(y.containerCreationDate);
     }
 }
