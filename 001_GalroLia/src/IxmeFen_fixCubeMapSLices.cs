@@ -85,6 +85,7 @@ public class FixCubMapSlicesUtil : UiScreen
 
         List<Slide> brokenMarker = new List<Slide>();
         vp.aEx_addChild(f.newButton("(2) Collect broken cube maps", _ => {
+            brokenMarker.Clear();
             VisitorSlideContainerWalker.visit(slideContainer, el =>
             {
                
@@ -299,12 +300,18 @@ public class FixCubMapSlicesUtil : UiScreen
         return () =>
         {
             bool downloadDone = false;
+            bool downloadOk = false;
             DateTime t = DateTime.UtcNow;
             sliceFile.downloadFileAsync(sliceUrl, true, downloadedFile =>
             {
                 if (!downloadedFile.isNotNullAndExists())
                 {
+                    Log.e("failed downloading slice " + sliceUrl);
                     onError?.Invoke(new Exception("failed downloading file"));
+                }
+                else
+                {
+                    downloadOk = true;
                 }
 
                 downloadDone = true;
@@ -316,7 +323,7 @@ public class FixCubMapSlicesUtil : UiScreen
             }
 
 
-            return true;
+            return downloadOk;
         };
     }
 
