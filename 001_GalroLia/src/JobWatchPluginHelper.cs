@@ -55,6 +55,7 @@ public static class JobWatchPluginHelper
                                                                                                        },
                                                                                                        e =>
                                                                                                        {
+                                                                                                           ProgressScreen.showProgress("startOrStopPlugin_task", 100, false);
                                                                                                            failToConnect(onConnected);
                                                                                                            SimpleUi.UI.Toast.show("Failed to start JobWatch Theta plugin!");
                                                                                                            Log.e(e);
@@ -70,6 +71,7 @@ public static class JobWatchPluginHelper
                                                      {
                                                          ProgressScreen.showProgress("isPluginInstalled_task", 100, true, null);
                                                          Log.e(e);
+                                                         failToConnect(onConnected);
                                                      }
                                                     );
         }
@@ -121,6 +123,7 @@ public static class JobWatchPluginHelper
                 () =>
                 {
                     SimpleUi.UI.Toast.show("Setup password canceled!");
+                    onCameraConfigured.InvokeIfNotNull(false);
                 }
                ));
     }
@@ -162,6 +165,7 @@ public static class JobWatchPluginHelper
                                                          () =>
                                                          {
                                                              SimpleUi.UI.Toast.show("Setup password canceled!");
+                                                             failToConnect(onConnected);
                                                          }
                                                         ));
                                              },
