@@ -79,6 +79,11 @@ public static class LoadProjectExtension
                 {
                     MainThread.InvokeAsync(() =>
                     {
+                        if (filename == null)
+                        {
+                            downloadDone = true;
+                            return;
+                        }
                         FileX imageFile = extractTo.getChild(filename, true);
                         if (imageFile != null && !isInsideFolder(imageFile, extractTo))
                         {
@@ -160,7 +165,7 @@ public static class LoadProjectExtension
                 }
                 else
                 {
-                    holoSlides.updateSCToLatestDatamodel();
+                    holoSlides?.updateSCToLatestDatamodel();
                     onSlideContainerLoaded(holoSlides);
                 }
             });
@@ -1277,7 +1282,7 @@ public static class LoadProjectExtension
             //we already have the thumb, dont need to load it
             onLoaded(thumbAlt);
         }
-        else
+        else if (thumbAlt != null)
         {
             //start loading image
             Downloader.downloadFileAsync(LoadProjectExtension.getCompleteUrl(s.thumbnailUrl), thumbAlt, true, onLoaded);
@@ -1313,7 +1318,7 @@ public static class LoadProjectExtension
         {
             if (holoUrlResponse == null || !holoUrlResponse.error_v2.isNullOrEmpty() || holoUrlResponse.data == null)
             {
-                onError.InvokeIfNotNull(new Exception("holoUrl response is null! Error= " + holoUrlResponse.error), holoUrlResponse.error_v2);
+                onError.InvokeIfNotNull(new Exception("holoUrl response is null! Error= " + holoUrlResponse?.error), holoUrlResponse?.error_v2);
                 return;
             }
 
@@ -1473,6 +1478,7 @@ public static class LoadProjectExtension
         HoloCommandValue cmdValue = self.value;
         if (cmdValue == null)
         {
+            onResult(null);
             return;
         }
 
@@ -1708,6 +1714,7 @@ public static class LoadProjectExtension
             if (url.isNullOrEmpty())
             {
                 callback.InvokeIfNotNull(null);
+                return;
             }
             //                  5 tries within 3 is not stable enough on iPads
             downloader.downloadToFileIfNeededAsync(url, targetFile, callback, 5, timeout);
