@@ -81,6 +81,7 @@ class ARMOB4927 : UiScreen {
 		SlideContainer result = new SlideContainer();
 		result.slides = new List<Slide>();
 		for(int i = 0; i < parentGelbFolder.getChildren().Count; i++) {
+			if(parentGelbFolder.getChildren()[i].ToString().EndsWith(containerName)) { continue; }
 			FileX child = parentGelbFolder.getChildren()[i].getAsZipFileIfPossible();
 			Log.e("child=" + child);
 			SlideContainer sc = child.getChild("slides.json").loadJsonFile<SlideContainer>();
