@@ -68,7 +68,8 @@ public static class MapExtensions
         for (int i = 0; i < horizontalExp; i++)
         {
             lastRowExtension = sharonjl.utils.Geohash.CalculateAdjacent(lastRowExtension, sharonjl.utils.Geohash.Direction.Right);
-            list.Add(lastRowExtension);
+            if (!list.Contains(lastRowExtension))
+                list.Add(lastRowExtension);
         }
 
         return list;
