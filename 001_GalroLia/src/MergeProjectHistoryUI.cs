@@ -53,6 +53,7 @@ public class MergeProjectHistoryUI : UiScreen {
 
         var buttonMerge = main.aEx_addChild(f.newButton("Merge", a => {
             StandaloneFileBrowser.OpenFolderPanelAsync("Save Merged Slide Container", "", false, (string[] paths) => {
+                if(paths == null || paths.Length == 0) { return; }
                 var saveFile = new FileX(paths.First(), true);
                 ManualFixesHelpers.doAMergeAndShowConflictsUiIfNeeded(saveFile, baseSlideContainer, localContainer, onlineContainer);
             });
