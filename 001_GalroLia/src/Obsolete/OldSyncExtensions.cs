@@ -1,5 +1,7 @@
 using UcHoloplayer.DataModel;
 using System;
+using System.Linq;
+using System.Threading;
 using Newtonsoft.Json;
 using RenraVo.SimpleUi;
 using RenraVo.SimpleUi.Util;
@@ -79,6 +81,7 @@ namespace Obsolete
 
 			var floorplanSlides = holoSlides.getFloorplanSlides();
 			if (!floorplanSlides.isNullOrEmpty()) {
+				var remainingFloorplans = floorplanSlides.Count();
 				foreach (var floorplanSlide in floorplanSlides)
 				{
 					LoadProjectExtension.downloadFloorplan
@@ -87,6 +90,7 @@ namespace Obsolete
 						targetProjectFolder,
 						downloadedFloorplan =>
 						{
+							if (Interlocked.Decrement(ref remainingFloorplans) != 0) return;
 							holo.saveProjectToJson(targetProjectFolder);
 							onProjectLoaded?.Invoke(true);
 						},
