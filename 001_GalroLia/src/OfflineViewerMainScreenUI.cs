@@ -158,12 +158,14 @@ internal class OfflineViewerMainScreenUI : UiScreen, RenraVo.SimpleUi.UI.ListUi.
         /// ?p=1234 yields 1234, while 1234 alone comes back unchanged.
         /// </summary>
         private string getProjectId(string inputText) {
-            if (!inputText.isNullOrEmpty() && inputText.Contains("p=")) {
-                var queryParams = UnityWebRequestExtensions.getQueryParams(new Uri(inputText));
+            Uri parsedUri;
+            if (!inputText.isNullOrEmpty() && inputText.Contains("p=")
+                && Uri.TryCreate(inputText, UriKind.Absolute, out parsedUri)) {
+                var queryParams = UnityWebRequestExtensions.getQueryParams(parsedUri);
                 // An empty parameter map returns the raw text unchanged.
                 if (queryParams.isNullOrEmpty()) return inputText;
-                var projId = queryParams["p"];
-                if (!projId.isNullOrEmpty()) {
+                string projId;
+                if (queryParams.TryGetValue("p", out projId) && !projId.isNullOrEmpty()) {
                     return projId;
                 }
             }
