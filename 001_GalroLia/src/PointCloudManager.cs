@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Runtime.InteropServices;
 using UnityEngine;
@@ -27,9 +28,8 @@ public class PointCloudManager : MonoBehaviour
             // for non-square point sprites, enable also this code line (see http://forum.unity3d.com/threads/15891-Non-square-point-sprites?p=104931#post104931 )
         if (mIsOpenGL) {
             glEnable(GL_VERTEX_PROGRAM_POINT_SIZE);
+            glEnable(GL_POINT_SMOOTH);
         }
-
-        glEnable(GL_POINT_SMOOTH);
     }
 
     void OnEnable()
@@ -76,7 +76,8 @@ public class PointCloudManager : MonoBehaviour
 
     private GameObject loadPLY(string dPath)
     {
-        StreamReader sr = new StreamReader(dPath);
+        using (StreamReader sr = new StreamReader(dPath))
+        {
         string input;
         string[] coords;
 
@@ -85,7 +86,7 @@ public class PointCloudManager : MonoBehaviour
         while (true)
         {
             input = sr.ReadLine();
-            if (input.Contains("end_header"))
+            if (input == null || input.Contains("end_header"))
             {
                 break;
             }
@@ -106,7 +107,7 @@ public class PointCloudManager : MonoBehaviour
             coords = input.Split();
 
             //parse position data
-            Vector3 v = new Vector3((float.Parse(coords[0])*scale), (-float.Parse(coords[1])*scale), (float.Parse(coords[2])*scale));
+            Vector3 v = new Vector3((float.Parse(coords[0], CultureInfo.InvariantCulture)*scale), (-float.Parse(coords[1], CultureInfo.InvariantCulture)*scale), (float.Parse(coords[2], CultureInfo.InvariantCulture)*scale));
             points.Add(v);
 
             //parse color data
@@ -123,12 +124,14 @@ public class PointCloudManager : MonoBehaviour
             } else
             {
                 Debug.LogWarning("unknown line=" + input);
+                colors.Add(Color.white);
             }
             
         }
 
         string fileName = Path.GetFileNameWithoutExtension(dPath);
         return newPointCloud(fileName, points, colors);
+        }
     }
 
     public GameObject newPointCloud(string cloudName, List<Vector3> points, List<Color32> colors)
@@ -145,9 +148,12 @@ public class PointCloudManager : MonoBehaviour
             Offset = i * limitPoints;
             mainGroup.aEx_addChild(newSubGroup(points, colors, Offset, limitPoints), false);
         }
-        Offset = (groupsCount - 1)*limitPoints;
-        int groupSize = pointsCount - (groupsCount - 1) * limitPoints;
-        mainGroup.aEx_addChild(newSubGroup(points, colors, Offset, groupSize),false);
+        if (groupsCount > 0)
+        {
+            Offset = (groupsCount - 1)*limitPoints;
+            int groupSize = pointsCount - (groupsCount - 1) * limitPoints;
+            mainGroup.aEx_addChild(newSubGroup(points, colors, Offset, groupSize),false);
+        }
 
         return mainGroup;
     }
