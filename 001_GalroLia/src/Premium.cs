@@ -10,7 +10,7 @@ using System;
         if (other == null) {
             return false;
         }
-        return branding.Equals(other.branding) && removeEditButton == other.removeEditButton;
+        return (branding == null ? other.branding == null : branding.Equals(other.branding)) && removeEditButton == other.removeEditButton;
     }
 }
 
