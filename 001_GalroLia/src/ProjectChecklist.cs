@@ -39,7 +39,8 @@ public class ProjectChecklist : UiScreen {
                     }
                 }
 
-                showDownloadButton(f, allProjectsSelected ? projectList.Count : 0, null);
+                countOfSelectedProjects = allProjectsSelected ? projectList.Count : 0;
+                showDownloadButton(f, countOfSelectedProjects, null);
                 this.projectList.refreshList(-1);
 
                 return true;
@@ -86,6 +87,7 @@ public class ProjectChecklist : UiScreen {
 
             Sprite imgSprite = cloudImg;
             statusSubText = "Last modified at: " + getProjTimeStamp(proj);
+            changeable = true;
 
             if (proj.isStatusNeedToDownload()) {
                 imgSprite = cloudDownload;
