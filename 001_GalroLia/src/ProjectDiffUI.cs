@@ -22,6 +22,7 @@ public class ProjectDiffUI : UiScreen {
     int i;
     Dictionary<string, SlideContainer> slideDic = new Dictionary<string, SlideContainer>();
     GameObject tableGO;
+    GameObject resetButton;
 
     public void createUi(SimpleUiScreen ui, SimpleUiFactory f, GameObject target) {
         var main = f.newDefaultVerticalContainer(target);
@@ -39,14 +40,15 @@ public class ProjectDiffUI : UiScreen {
         }));
 
         var buttonNext = main.aEx_addChild(f.newButton("Next Diff", a => {
+            if(slides == null) return;
             if(slides.Count() > 1 && i >= 1) {
                 SlideContainer slideB = slides[i];
                 SlideContainer slideA = slides[i - 1];
 
                 VersionDiffCalculator.calcDifferences(slideB, slideA, null, null);
                 i--;
-            } else {
-                main.aEx_addChild(f.newButton("All slides compared, Reset count", d => {
+            } else if(resetButton == null) {
+                resetButton = main.aEx_addChild(f.newButton("All slides compared, Reset count", d => {
                     i = slides.Count() - 1;
                 }));
             }
@@ -74,12 +76,13 @@ public class ProjectDiffUI : UiScreen {
     private void openSlideContainer(SimpleUiFactory f, GameObject target, Action<List<SlideContainer>> onComplete) {
         StandaloneFileBrowser.OpenFolderPanelAsync("Open Slide Container", "", false, paths => {
 
+            if(paths == null || !paths.Any()) return;
             var slideFolder = new FileX(paths.First(), true);
 
             var fullPaths = new List<string>();
             foreach(var path in slideFolder.getChildren()) {
 
-                if(path.getFullPath().Contains("slide")) {
+                if(path.getFileName().Contains("slide") && path.getFileName().EndsWith(".json")) {
 
                     fullPaths.Add(path.getFullPath());
                 }
