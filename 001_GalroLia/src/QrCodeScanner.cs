@@ -58,6 +58,7 @@ public class QrCodeScanner : MonoBehaviour {
 
     void Awake() {
         breader = new BarcodeReader();
+        onTimerRestart = TimerCountdown.newTimeCounter(updateRateInSeconds);
     }
 
     public void OnEnable() {
