@@ -49,6 +49,9 @@ using UnityEngine;
             && opcuaEnabled == other.opcuaEnabled
 		    && opcuaServerUrl == other.opcuaServerUrl
 		    && showStatistics == other.showStatistics
-            && showTimestampWatermark == other.showTimestampWatermark;
+            && showTimestampWatermark == other.showTimestampWatermark
+            && waypointColor == other.waypointColor
+            && bundleAppId == other.bundleAppId
+            && hideTimetravelDropdown == other.hideTimetravelDropdown;
 	}
 }
