@@ -121,7 +121,7 @@ public static class SlicingExtensions
         if (self.slices.isNullOrEmpty()) { return true; }
         if (self.originalImage != null) //cube
         {
-            if (self.originalImage.maxDimX != self.slices[0].dimX || self.originalImage.maxDimY != self.slices[0].dimY)
+            if (self.slices[0] == null || self.originalImage.maxDimX != self.slices[0].dimX || self.originalImage.maxDimY != self.slices[0].dimY)
             {
                 return true;
             }
