@@ -416,8 +416,8 @@ public class SlideIdEqualityComparer : IEqualityComparer<Slide>
 				&& dimY == other.dimY
 				&& thumbnail == other.thumbnail
 				&& onServer == other.onServer
-				&& slices.Count == other.slices.Count
-				&& slices.Except(other.slices).ToList().Count == 0;
+				&& (slices == other.slices || (slices != null && other.slices != null && slices.Count == other.slices.Count
+				&& slices.OrderBy(s => s, StringComparer.Ordinal).SequenceEqual(other.slices.OrderBy(s => s, StringComparer.Ordinal))));
 		}
 	}
 
