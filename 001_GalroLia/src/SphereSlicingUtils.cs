@@ -38,6 +38,10 @@ public class SphereSlicingUtils
                             {
                                 callback?.Invoke(savedFile);
                             }
+                            else
+                            {
+                                callback?.Invoke(null);
+                            }
                         });
                 });
         }
@@ -150,7 +154,7 @@ public class SphereSlicingUtils
                         scaledSliceSize, i, j, fileToWrite.getFullPath(),
                         slicedImg =>
                         {
-                            if (slicesPack.localSources.Count == slicesSum)
+                            if (slicesPack.localSources.Count == slicesSum && !slicesPack.localSources.Contains(null))
                             {
                                 OnSlicesPackDone.Invoke(slicesPack);
                             }
@@ -161,7 +165,7 @@ public class SphereSlicingUtils
                     int sliceIdx = getLocalSliceIdx(j, i, peacesX);
                     insertAtIndex(slicesPack.localSources, slicesSum, sliceIdx, fileToWrite);
 
-                    if (slicesPack.localSources.Count == slicesSum)
+                    if (slicesPack.localSources.Count == slicesSum && !slicesPack.localSources.Contains(null))
                     {
                         OnSlicesPackDone.Invoke(slicesPack);
                     }
@@ -352,7 +356,7 @@ public class SphereSlicingUtils
                     }
                     else
                     {
-                        onSliceImgDone.Invoke(null);
+                        onSliceImgDone?.Invoke(null);
                     }
                 }
                 else
@@ -397,8 +401,8 @@ public class SphereSlicingUtils
                 int maxSlicingLvl;
                 calcRescaledPotImage(originalImage, out resizedPotImage, out maxSlicingLvl);
 
-                originalImgSettings.width = originalImage.Length;
-                originalImgSettings.height = originalImage[0].Length / 3;
+                originalImgSettings.width = originalImage[0].Length / 3;
+                originalImgSettings.height = originalImage.Length;
                 originalImgSettings.maxDimX = maxSlicingLvl;
                 originalImgSettings.maxDimY = maxSlicingLvl == 1 ? 1 : maxSlicingLvl / 2;
 
@@ -448,7 +452,7 @@ public class SphereSlicingUtils
                 {
                     if (!slicePacks.Contains(slice))
                     {
-                        int arrayPos = (totalNrOfSlicePacks - 1) - (slice.dimX / 2);
+                        int arrayPos = (totalNrOfSlicePacks - 1) - (int)Math.Round(Math.Log(slice.dimX, 2));
                         insertAtIndex(slicePacks, totalNrOfSlicePacks, arrayPos, slice);
                     }
 
@@ -523,8 +527,8 @@ public class SphereSlicingUtils
             if (slicePathsForX.isNullOrEmpty())
             {
                 // update width/height to new dimension
-                originalImgSettings.width = allSlicesByte.Length;
-                originalImgSettings.height = allSlicesByte[0].Length / 3;
+                originalImgSettings.width = allSlicesByte[0].Length / 3;
+                originalImgSettings.height = allSlicesByte.Length;
 
                 JpgHelper.saveImageFileAsync(targetFile, allSlicesByte, (img) => { onImagesCombined?.InvokeIfNotNull(img, posY); });
             }
