@@ -149,7 +149,7 @@ public static class SyncExtensions
                         {
                             onWrongProjectVersion(sc.settings.projectFormatVersion);
                         }
-                        else
+                        else if (sc != null)
                         {
                             sc.updateSCToLatestDatamodel();
                             if (!saveSlidesJson)
@@ -167,7 +167,12 @@ public static class SyncExtensions
                         {
                             onSlideContainerLoaded?.Invoke(slideContainer);
                         }
+                        else
+                        {
+                            onSlideContainerLoaded?.Invoke(null);
+                        }
                     });
+                    f.OnError(failedFuture => onSlideContainerLoaded?.Invoke(null));
 
                     f.OnComplete(completedFuture =>
                     {
@@ -366,7 +371,7 @@ public static class SyncExtensions
                         },
                         e =>
                         {
-                            Log.e(e);
+                            onDownloadError(e);
                         });
                 }
                 else
@@ -453,7 +458,7 @@ public static class SyncExtensions
     private static void addFinalDownloadingTask(Project p, TaskQueueV3<bool> downloadQueue, Action OnAssetsDownloaded,
         bool downloadLayoutOnly, Action<Exception> onDownloadError)
     {
-        downloadQueue.OnFinishedLastTask = () =>
+        Action finalTask = () =>
         {
             try
             {
@@ -496,6 +501,15 @@ public static class SyncExtensions
                 onDownloadError?.Invoke(new Exception("Project was not fully downloaded, caused by " + e));
             }
         };
+
+        if (downloadQueue.getTasksCount() == 0)
+        {
+            finalTask();
+        }
+        else
+        {
+            downloadQueue.OnFinishedLastTask = finalTask;
+        }
     }
 
     private static bool addDownloadTaskForAllAssets(this Project proj, SlideContainer self, FileX targetExtractFolder,
@@ -809,7 +823,15 @@ public static class SyncExtensions
             var downloadDone = false;
 
             targetFile.downloadFileAsync(holoViewerWin64InstallerUrl, true,
-                downloadedFile => { downloadDone = true; });
+                downloadedFile =>
+                {
+                    if (!downloadedFile.isNotNullAndExists())
+                    {
+                        onDownloadErr?.Invoke(new Exception("failed downloading installer"));
+                    }
+
+                    downloadDone = true;
+                });
 
             while (!downloadDone)
             {
