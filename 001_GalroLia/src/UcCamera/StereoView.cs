@@ -54,6 +54,9 @@ namespace UcCamera
 
         void OnDisable()
         {
+            if (rightCamera == null) {
+                return;
+            }
             Destroy(rightCamera.gameObject);
             leftCamera.rect = new Rect(0f, 0f, 1f, 1f);
             Screen.sleepTimeout = oldSleedTimeout;
