@@ -11,6 +11,7 @@ namespace UcCamera.TakeImagesIn360.Commands
         private FileX projectFolder = null;
         private Slide currentSlide =null;
         private GameObject createdGo;
+        private Node createdNode;
 
         public CmdPlaceCurrentCamFrameIn3dSpace(Slide currentSlide , FileX projectFolder)
         {
@@ -25,6 +26,7 @@ namespace UcCamera.TakeImagesIn360.Commands
             
 
             new3dImagePlaneFor(createdGo, (Node newNode) => {
+                createdNode = newNode;
                 currentSlide.nodes.Add(newNode);
             });
             return true;
@@ -90,6 +92,11 @@ namespace UcCamera.TakeImagesIn360.Commands
 
         public bool _undo()
         {
+            if (createdNode != null)
+            {
+                currentSlide.nodes.Remove(createdNode);
+                createdNode = null;
+            }
             return createdGo.aEx_destroy();
         }
 
