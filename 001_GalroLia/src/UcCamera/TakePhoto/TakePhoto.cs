@@ -58,7 +58,7 @@ namespace UcCamera.TakePhoto
                     stream.Close();
                 }
 
-                onResult(ui, photoPath);
+                onResult(ui, succeeded ? photoPath : null);
             });
 
         }
