@@ -50,6 +50,11 @@ namespace UcCamera
             cancelConfirmBottomBar.aEx_addChild(f.newIcon("UcSimpleUi/SimpleUi/Icons/white/25364", a =>
             {
                   //enable working cam again
+                if (takenPhoto != null)
+                {
+                    GameObject.Destroy(takenPhoto);
+                    takenPhoto = null;
+                }
                 WebCamSource.instance(true).aEx_setEnabled(true);
                 reenableTakeNewPhotoUi();
             }));
