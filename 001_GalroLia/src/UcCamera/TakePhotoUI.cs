@@ -22,6 +22,7 @@ namespace UcCamera
         private int targetFrameRate;
         private GameObject thisTargetGO;
         private SimpleUiScreen uiScreen;
+        private RawImage camPreviewImage;
 
         public TakePhotoUI(FileX file, Action<FileX> onPhotoTaken)
         {
@@ -85,6 +86,7 @@ namespace UcCamera
                 f.newRawImagePanel(camFrameWidthRelative));
 
             GameObject camPreview = camPanelHorizontal.aEx_addChild(f.newRawImage(camTexture));
+            camPreviewImage = camPreview.GetComponentInChildren<RawImage>(true);
         }
 
         private void OnEnable()
@@ -104,13 +106,8 @@ namespace UcCamera
 
             if (thisTargetGO != null)
             {
-                SimpleUiFactory f = new SimpleUiFactory();
-
-                AddImageArtefact(thisTargetGO);
-
-                AddCamTextureUi(f, thisTargetGO);
-
-                AddHeaderAndCamIcon(uiScreen, f, thisTargetGO);
+                if (camPreviewImage != null)
+                    camPreviewImage.texture = camTexture;
             }
         }
 
