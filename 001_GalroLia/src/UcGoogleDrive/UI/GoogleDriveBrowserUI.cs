@@ -217,9 +217,14 @@ namespace UcGoogleDrive.UI
             {
                 GoogleDriveClient.instance().getFileFromId(showFolderId, (GoogleDrive.File folder) =>
                 {
+                    if (folder == null)
+                    {
+                        SimpleUi.UI.Toast.show("Folder could not be loaded!", 16, 1.5f);
+                        return;
+                    }
                     // The new screen counts as root when the fetched folder has no parents, so it
                     // lists by the root ID and shows no parent link.
-                    ui.show(new GoogleDriveBrowserUI(folder, gdBrowserListUi.onImgSelected, folder.Parents.Count == 0 ? true : false, gdBrowserListUi.fileTypeFilter));
+                    ui.show(new GoogleDriveBrowserUI(folder, gdBrowserListUi.onImgSelected, (folder.Parents == null || folder.Parents.Count == 0) ? true : false, gdBrowserListUi.fileTypeFilter));
                 });   
                 return true;
             }
