@@ -21,6 +21,7 @@ namespace UcHoloplayer.Controller {
             this.proj = proj;
             slideContainer = sc;
             setUncategorizedLabel();
+            listOfDefaultLabels = new List<Label>();
             if (UserManager.Instance.loggedInUser != null) {
                 UserSettings userSettings = UserSettingsManager.instance(true).getUserSettings(UserManager.Instance.loggedInUser.userId);
                 if (userSettings != null) {
@@ -54,7 +55,7 @@ namespace UcHoloplayer.Controller {
         public void updateUserSettingsForProject(Project proj, string userId) {
             UserSettingsManager userSettingsManager = UserSettingsManager.instance(true);
             UserSettings userSettings = userSettingsManager.getUserSettings(userId);
-            if (userSettings.projectSettings == null) {
+            if (userSettings != null && userSettings.projectSettings == null) {
                 userSettings.projectSettings = new Dictionary<string, ProjectSettingsForUser>();
             }
             ProjectSettingsForUser projectSettings = userSettingsManager.getProjectSettingsForUser(userId, proj);
@@ -167,7 +168,7 @@ namespace UcHoloplayer.Controller {
             }
             List<Pair<Label, bool>> categoriesLabels = new List<Pair<Label, bool>>();
             var selectedLabels = getFilterLabels();
-            categoriesLabels.Add(new Pair<Label, bool>(_uncategorizedLabel, selectAll));
+            categoriesLabels.Add(new Pair<Label, bool>(_uncategorizedLabel, selectAll || selectedLabels.Contains(_uncategorizedLabel)));
             slideContainer.labels.allowedToUse.ForEach(label => {
                 Label newLabel = new Label(string.Empty);
                 newLabel.deepCopyFrom(label);
