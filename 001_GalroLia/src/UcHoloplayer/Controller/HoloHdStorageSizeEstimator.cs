@@ -11,6 +11,7 @@ namespace UcHoloplayer.Controller {
             VisitorSlideContainerWalker.visit(self, elem => {
                 if (elem is MarkerV3) {
                     // get size for active
+                    if (((MarkerV3)elem).slices.isNullOrEmpty()) return true;
                     totalSize += calcSizeFor(((MarkerV3)elem).slices.First() );
                     
                     if( ((MarkerV3)elem).slices.Count > 1) {
