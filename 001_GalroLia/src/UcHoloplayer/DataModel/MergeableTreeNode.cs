@@ -256,7 +256,7 @@ namespace UcHoloplayer.DataModel
                 T baseParent = this.baseVersion.getParent();
                 conflict.useLocalVersion += delegate ()
                 {
-                    baseParent.addChild(this.localVersion, this.baseVersion.getChildrenIndexMap());
+                    baseParent.addChild(this.localVersion, baseParent.getChildrenIndexMap());
                 };
             }
             else
@@ -439,8 +439,11 @@ namespace UcHoloplayer.DataModel
             List<X> baseChildOrder = this.baseVersion != null ? baseVersion.getOriginalChildOrder() : new List<X>();
             List<X> onlineChildOrder = this.onlineVersion != null ? onlineVersion.getOriginalChildOrder() : new List<X>();
             Dictionary<X, int> newIndexMap = MergeExtensions.createIndexMap<X, T, R>(localChildOrder, baseChildOrder, onlineChildOrder);
-            baseVersion.setChildrenIndexMap(newIndexMap);
-            baseVersion.setChildren(MergeExtensions.sortByIndexMap<X, T, R>(baseVersion.getChildren(), newIndexMap));
+            if (this.baseVersion != null)
+            {
+                baseVersion.setChildrenIndexMap(newIndexMap);
+                baseVersion.setChildren(MergeExtensions.sortByIndexMap<X, T, R>(baseVersion.getChildren(), newIndexMap));
+            }
             //Confirm if any changes were made by checking test equality
             //Indicate local change and online change
             if (this.baseVersion != null)
