@@ -250,7 +250,7 @@ namespace UcHoloplayer.DataModel {
 
             if (this.color != other.color)
                 return new DifferenceString("Color changed", this.displayName + " color changed");
-            if (this.animationKeyFrames != other.animationKeyFrames || (this.animationKeyFrames != null && !this.animationKeyFrames.Equals(other.animationKeyFrames)))
+            if (!EqualityComparer<AnimationKeyFrames>.Default.Equals(this.animationKeyFrames, other.animationKeyFrames))
                 return new DifferenceString("Animation changed", this.displayName + " animation changed");
             if (this.createdBy != other.createdBy)
                 return new DifferenceString("Creator changed", "New creator: " + other.createdBy);
@@ -259,7 +259,7 @@ namespace UcHoloplayer.DataModel {
             if (this.modifiedAt != other.modifiedAt)
                 return new DifferenceString("Modification timestamp changed", "New timestamp: " + other.modifiedAt);
 
-            if (this.markupData != other.markupData || (this.markupData != null && !this.markupData.Equals(other.markupData))) {
+            if (!EqualityComparer<MarkupData>.Default.Equals(this.markupData, other.markupData)) {
                 if (other.markupData != null)
                     return new DifferenceString("Markup data changed", "New markup data: " + other.markupData.toString());
                 else
