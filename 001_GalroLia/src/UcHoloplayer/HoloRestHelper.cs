@@ -94,13 +94,13 @@ namespace UcHoloplayer
             var request = UnityWebRequest.Get(secureUrl + "/v1/file/generateUploadURL");
             yield return request.Send();
 
-            if (request.isNetworkError)
+            if (request.isNetworkError || request.isHttpError)
             {
                 Log.e("Upload-Retry nr: " + uploadretry + " (file " + fileToUpload.getFileName() + ") will retry in " + maxWaitingTimeForRetry + " s");
                 if (uploadretry < maxUploadRetry)
                 {
                     yield return new WaitForSeconds(maxWaitingTimeForRetry);
-                    startCoroutine(FileUpload(fileToUpload, callback, callbackErr, ++uploadretry, Constants.holoplayerApiBasepath));
+                    startCoroutine(FileUpload(fileToUpload, callback, callbackErr, ++uploadretry, secureUrl));
                 }
                 else
                 {
@@ -142,7 +142,7 @@ namespace UcHoloplayer
                     if (uploadretry < maxUploadRetry)
                     {
                         yield return new WaitForSeconds(maxWaitingTimeForRetry);
-                        startCoroutine(FileUpload(fileToUpload, callback, callbackErr, ++uploadretry, Constants.holoplayerApiBasepath));
+                        startCoroutine(FileUpload(fileToUpload, callback, callbackErr, ++uploadretry, secureUrl));
                     }
                     else
                     {
@@ -174,7 +174,7 @@ namespace UcHoloplayer
                         }
                         else
                         {
-                            callbackErr("Failed to upload file" + fileToUpload);
+                            Log.e("Failed to upload file" + fileToUpload);
                         }
                     }
                     catch (Exception ex)
@@ -201,7 +201,9 @@ namespace UcHoloplayer
                         }
                     }
                 }
+                www.Dispose();
             }
+            request.Dispose();
             yield return null;
         }
 
@@ -235,6 +237,7 @@ namespace UcHoloplayer
         private static IEnumerator uploadHoloProjectCoroutine(string url, string data, Action<string> callback)
         {
             UnityWebRequest www = UnityWebRequest.Post(url, data);
+            www.setJsonBody(data);
             yield return www.Send();
             if (www.isNetworkError)
             {
@@ -278,7 +281,8 @@ namespace UcHoloplayer
                 {
                     idAsString = idAsString.Substring(0, idAsString.IndexOf("&"));
                 }
-                return long.Parse(idAsString);
+                long parsedId;
+                return long.TryParse(idAsString, out parsedId) ? parsedId : -1;
             }
             else if (holoUrl.Contains("#player/"))
             {
@@ -288,7 +292,8 @@ namespace UcHoloplayer
                 {
                     idAsString = idAsString.Substring(0, idAsString.IndexOf("/"));
                 }
-                return long.Parse(idAsString);
+                long parsedId;
+                return long.TryParse(idAsString, out parsedId) ? parsedId : -1;
             }
             else
             {
@@ -597,7 +602,7 @@ namespace UcHoloplayer
             UnityWebRequest www = UnityWebRequest.Post(relative, data);
             www.setJsonBody(data);
 
-            www.SendV2(Constants.REST_TIMEOUT_DEFAULT).onSuccess<HoloResponse>(x => { callback(x); });
+            www.SendV2(Constants.REST_TIMEOUT_DEFAULT).onSuccess<HoloResponse>(x => { callback(x); }).onError = exception => callback(null);
         }
 
         [Obsolete("Public holos not supported anymore", true)]
