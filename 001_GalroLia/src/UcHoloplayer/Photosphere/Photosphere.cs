@@ -93,13 +93,17 @@ namespace UcHoloplayer.Photosphere
             float stackOffset = 3.14159265f / (float)stacks;
 
             int imgCnt = 0;
-            int progressPerCell = 80 / total;
+            int progressPerCell = total > 0 ? 80 / total : 0;
             int currProgress = 20;
             // Generates a sphere containing multiple stacks and slices
             for (int stack = 0; stack < stacks; ++stack)
             {
                 for (int slice = 0; slice < slices; ++slice)
                 {
+                    if (imgCnt >= total)
+                    {
+                        break;
+                    }
                     // Load in the current texture
                     Texture2D temp_tex = IO.loadTextureFromFile(pathsToImages[imgCnt]);
                     if (temp_tex != null)
@@ -130,11 +134,13 @@ namespace UcHoloplayer.Photosphere
 
         private static void destroyTexture(GameObject g)
         {
-            Texture2D mainTextureToDestroy = g.GetComponent<Renderer>().material.mainTexture as Texture2D;
+            Material materialToDestroy = g.GetComponent<Renderer>().material;
+            Texture2D mainTextureToDestroy = materialToDestroy.mainTexture as Texture2D;
             if (mainTextureToDestroy != null)
             {
                 mainTextureToDestroy.destroy();
             }
+            UnityEngine.Object.Destroy(materialToDestroy);
         }
 
 
