@@ -43,7 +43,7 @@ namespace UcHoloplayer
             /// <param name="onConnectionError"></param>
             public void loadNextPage(Action<Project> onNewOnlineProjectArrived, Action<Exception, string> onConnectionError)
             {
-                if (currentlyLoadingNextPage)
+                if (currentlyLoadingNextPage || (currentRecentProjectsPage != null && currentRecentProjectsPage.next.isNullOrEmpty()))
                 {
                     return;
                 }
