@@ -144,7 +144,7 @@ namespace UcHoloplayer
 			switchedFirst = switchToSlideX(s, parentGO);
 			if (switchedFirst)
 			{
-				_activeSlide = s;
+				_activeSlide = s.isFloorplanSlide() && !s.slideNodesV2.isNullOrEmpty() ? s.slideNodesV2[0] : s;
 			}
 
 			if (switchedFirst)
