@@ -87,7 +87,8 @@ namespace UcHoloplayer
                         return false;
                     }
                     var at = audioTypesToTry.Dequeue();
-                    UnityWebRequest www = UnityWebRequestMultimedia.GetAudioClip(path, at);
+                    using (UnityWebRequest www = UnityWebRequestMultimedia.GetAudioClip(path, at))
+                    {
                     DateTime currenttime = DateTime.Now;
                     var loadtimeout = 1000;// 1 second time out
                                            //Send request to get audioclip
@@ -108,6 +109,7 @@ namespace UcHoloplayer
                     else
                     {
                         Log.e("failed, t=" + at);
+                    }
                     }
                 }
             }
