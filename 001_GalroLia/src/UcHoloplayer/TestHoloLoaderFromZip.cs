@@ -23,6 +23,7 @@ namespace UcHoloplayer
       {
         Log.e("testNormal.zip was not found in the folder that will open now");
         ShareHelper.openFile(externalZenterioFolder);
+        return;
       }
 
       zipFileAsProjectFolder = ZipFileX.getAsZipFileIfPossible(projectZip) as ZipFileX;
@@ -37,6 +38,7 @@ namespace UcHoloplayer
       f.newDefaultVerticalScreen(ui, target, "Testing HoloLoader from .holo");
       this.execOnNextFrame(() =>
       {
+        if (p == null) return;
         f.initTransformStretchMiddle(target.aEx_addChild(f.newText("Loading project: " + p.name + " from .holo file")));
         UcAfterLife.AfterLifeHelper.openZenteRioViewer(ui, p, false);
       });
