@@ -60,7 +60,10 @@ namespace UcHoloplayer.TestScenes.ManualFixesForOurUsers {
                     var sp = new SlicePack();
                     sp.dimX = 1;
                     sp.dimY = 1;
-                    sp.sources.Add(originUrl);
+                    sp.sources = new List<string> { originUrl };
+                    if(slide.markerV3.slices == null) {
+                        slide.markerV3.slices = new List<SlicePack>();
+                    }
                     slide.markerV3.slices.Add(sp);
                 }
             }
