@@ -102,9 +102,13 @@ namespace UcHoloplayer.UI
                 }), false)); // setMiddleAnchor
             }
 
-            target.AddComponent<LifecycleListener>().setup(null, delegate
+            target.AddComponent<LifecycleListener>().setup(delegate
+            {
+                setQrScannerEnabled(enableQrScanner: true);
+            }, delegate
             {
                 ARBackground.instance(false).aEx_setEnabled(false);
+                setQrScannerEnabled(enableQrScanner: false);
             });
         }
 
