@@ -241,7 +241,7 @@ namespace UcHoloplayer.UI {
         private void addNewPlaceholderProject(List<Project> projects, int offset) {
             var ph = new Project();
             ph.name = "Loading holo " + offset + " - " + (offset + nrOfProjectsPerExplorePage) + "...";
-            ph.onItemInListReached = createLoadMoreProjectsAction(projects, offset + nrOfProjectsPerExplorePage, ph);
+            ph.onItemInListReached = createLoadMoreProjectsAction(projects, offset, ph);
             projects.Add(ph);
         }
 
@@ -253,7 +253,7 @@ namespace UcHoloplayer.UI {
                         if (parentPlaceholderProject != null)
                             projects.Remove(parentPlaceholderProject);
                         projects.AddRange(r.data.data);
-                        addNewPlaceholderProject(projects, offset);
+                        addNewPlaceholderProject(projects, offset + nrOfProjectsPerExplorePage);
                         EventBus.Broadcast("listUiForceRefresh");
                     }
                );
