@@ -46,6 +46,7 @@ namespace UcHoloplayer.UI {
             GameObject verticalPanelChild, Action<bool> onMapExpanded = null) {
 
             this.onMapExpanded = onMapExpanded;
+            miniMapUIGO = verticalPanelChild;
             var dropdownContrForFloorplan = new RemoteContr();
 
             var floorplanEntriesDd = new List<Pair<Dropdown.OptionData, Action>>();
@@ -56,7 +57,8 @@ namespace UcHoloplayer.UI {
 
 
             if (!floorplanSlides.isNullOrEmpty()) {
-                floorplanSpriteGO = getFloorplanGO(zenterio.getActiveFloorplanSlide(), zenterio.getActiveFloorplanSlide().floorplanDetails);
+                var shownFloorplanSlide = zenterio.getActiveFloorplanSlide() ?? floorplanSlides[0];
+                floorplanSpriteGO = getFloorplanGO(shownFloorplanSlide, shownFloorplanSlide.floorplanDetails);
                 floorplanSpriteGO.AddComponent<DraggableV3>();
                 floorplanSpriteGO.AddComponent<ZoomableViaScale>();
 
@@ -308,7 +310,11 @@ namespace UcHoloplayer.UI {
 
             var posCam = floorplanSpriteGO.transform.position;
 
-            var currentSlideGameObject = floorplanSpriteGO.aEx_GetChild(zenterio.activeSlide.sId.ToString());
+            long activeWaypointId = zenterio.activeSlide.sId;
+            if (zenterio.activeSlide.isTimetravelChild()) {
+                activeWaypointId = zenterio.activeSlide.getParentSlide().sId;
+            }
+            var currentSlideGameObject = floorplanSpriteGO.aEx_GetChild(activeWaypointId.ToString());
 
             var posCurWaypoint = currentSlideGameObject.transform.position;
 
