@@ -97,10 +97,10 @@ namespace UcHoloplayer.UI
 
             GameObject menuButton = getHorizontalPanelWithDefaultBg(f);
             RectTransform rect = menuButton.GetComponent<RectTransform>();
-            rectTransform.init(0, 1, 0, 0, 1, 1);
+            rect.init(0, 1, 0, 0, 1, 1);
 
             ContentSizeFitter contentSizeFitter2 = menuButton.GetComponent<ContentSizeFitter>();
-            contentSizeFitter.horizontalFit = ContentSizeFitter.FitMode.PreferredSize;
+            contentSizeFitter2.horizontalFit = ContentSizeFitter.FitMode.PreferredSize;
             HorizontalLayoutGroup hlayout = menuButton.GetComponent<HorizontalLayoutGroup>();
             if (hlayout != null)
             {
@@ -429,7 +429,7 @@ namespace UcHoloplayer.UI
             if (bHasTheSameParentSlide)
             {
                 //last Item was FloorplanSlide
-                if (newActParentSlide.isFloorplanSlide())
+                if (newActParentSlide != null && newActParentSlide.isFloorplanSlide())
                 {
                     return true;
                 }
