@@ -67,6 +67,7 @@ namespace UcHoloplayer.UI
 		GameObject imgObj;
 		ProjectListUi m;
 		Text textComp;
+		Project currentProject;
 
 		public GameObject setupUi(GameObject reusableObj, SimpleUiScreen ui, SimpleUiFactory f, Project p){
 			if (p.onItemInListReached != null) {
@@ -93,10 +94,11 @@ namespace UcHoloplayer.UI
 				m.onProjectSelected(p);
 			};
 			f.setOnClick (imgObj, action, true);
+			currentProject = p;
 
 			if (!string.IsNullOrEmpty (p.thumbnailUrl)) {
 				HoloRestHelper.downloadThumnailForProject (m.d, p, m.cachedHolosFolder, delegate(FileX thumbFile) {
-					if(reusableObj != null && thumbFile != null){
+					if(reusableObj != null && thumbFile != null && currentProject == p){
 						var img = reusableObj.aEx_GetChild ("Image");
 						f.setupAsImage(img, thumbFile.loadAsset<Sprite>());
 						img.aEx_GetOrAddComponent<FadeInViaAlpha>();
