@@ -40,7 +40,7 @@ public class TextBox : MonoBehaviour, UiScreen {
         GameObject newDialogueBoxGO = box.gameObject;
 
         //ensure each textbox gets its components refreshed
-        newDialogueBoxGO.aEx_RemoveComponent<WorldSpaceUiPlacer>();
+        newDialogueBoxGO.aEx_RemoveComponent<WorldSpaceUiPlacer>(true);
         newDialogueBoxGO.aEx_RemoveComponent<SimpleUiScreen>();
 
         var placer = newDialogueBoxGO.aEx_GetOrAddComponent<WorldSpaceUiPlacer>();
@@ -110,8 +110,10 @@ public class TextBox : MonoBehaviour, UiScreen {
             GameObject dialogueBoxGO = this.gameObject;
 
             //ensure each textbox gets its components refreshed
-            dialogueBoxGO.aEx_RemoveComponent<WorldSpaceUiPlacer>();
-            dialogueBoxGO.aEx_GetOrAddComponent<WorldSpaceUiPlacer>();
+            var oldPlacer = dialogueBoxGO.GetComponent<WorldSpaceUiPlacer>();
+            var followTarget = oldPlacer != null ? oldPlacer.targetToFollow : null;
+            dialogueBoxGO.aEx_RemoveComponent<WorldSpaceUiPlacer>(true);
+            dialogueBoxGO.aEx_GetOrAddComponent<WorldSpaceUiPlacer>().targetToFollow = followTarget;
             return true;
         }
         return false;
