@@ -114,7 +114,11 @@ namespace UcHoloplayer.UI
 
         internal void logoutV2(Action<bool> OnLoggedOut)
         {
-            if (!isUserLoggedIn()) OnLoggedOut?.Invoke(false);
+            if (!isUserLoggedIn())
+            {
+                OnLoggedOut?.Invoke(false);
+                return;
+            }
 
             new Rest(61000).get<HoloUserResponse>("https://app.sitecapture.example/v1/users/logout", resp =>
             {
@@ -267,7 +271,7 @@ namespace UcHoloplayer.UI
                     }
                     else
                     {
-                        if (ui.getCurrentScreenAs<LoginScreenUI>() != null)
+                        if (ui != null && ui.getCurrentScreenAs<LoginScreenUI>() != null)
                             return;
 
                         NativeLogin nativeLogin = new NativeLogin();
@@ -275,7 +279,7 @@ namespace UcHoloplayer.UI
                             ui, getTitleFromAppId(), onLoggedInDoneOnCustomLoginScreen);
 
                         setupClipboardAndIntentListeners(loggedInUser => {
-                            ui.cancelAndCloseScreenV2(loginUI);
+                            ui?.cancelAndCloseScreenV2(loginUI);
                             onLoggedInDoneOnCustomLoginScreen(true, loggedInUser);
                         });
                     }
@@ -474,6 +478,7 @@ namespace UcHoloplayer.UI
                     {
                         setLoggedInUser(loggedInUser);
                         Toast.show("Please connect to the internet!");
+                        onUserLoggedIn?.InvokeIfNotNull(loggedInUser);
                     }
                 }, timeoutSeconds: 1.5f);
             }
@@ -536,13 +541,18 @@ namespace UcHoloplayer.UI
                             if (projectResponse.data != null)
                                 projects.AddRange(projectResponse.data);
 
-                            IO.saveToJsonFile(projectResponseShared.data, getUserFolder().getChild("projectList.txt"));
+                            IO.saveToJsonFile(projects, getUserFolder().getChild("projectList.txt"));
 
                             onListLoaded(projects);
                         }
-                    });
 
-                    ProgressScreen.showProgress(projectLoadProcessId, 100);
+                        ProgressScreen.showProgress(projectLoadProcessId, 100);
+                    }).setOnError(e =>
+                    {
+                        Log.e(e);
+                        ProgressScreen.showProgress(projectLoadProcessId, 100);
+                        onListLoaded(null);
+                    });
                 }).setOnError(e =>
                 {
                     Log.e(e);
