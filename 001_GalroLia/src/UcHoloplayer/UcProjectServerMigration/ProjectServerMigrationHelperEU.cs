@@ -17,15 +17,18 @@ namespace UcHoloplayer.UcProjectServerMigration {
                     downloadQueue.addTask(() => {
                         var downloadDone = false;
                         LoadProjectExtension.downloadFloorplan(floorplan, targetFolder, downloadedFloorplan => {
+                            var originalUrl = floorplan.url;
                             floorplan.url = string.Empty;
 
                             queue.addTask(() => {
                                 var uploadDone = false;
                                 uploadWrapper(downloadedFloorplan, (uploadUrl, md5hash) => {
-                                    floorplan.url = uploadUrl;
+                                    floorplan.url = uploadUrl.isNullOrEmpty() ? originalUrl : uploadUrl;
                                     uploadDone = true;
                                 }, err => {
                                     Log.e(err);
+                                    floorplan.url = originalUrl;
+                                    uploadDone = true;
                                 });
 
                                 while (!uploadDone) {
@@ -123,10 +126,13 @@ namespace UcHoloplayer.UcProjectServerMigration {
                 var tempFile = getTempName(slicePack.sources[i], targetFolder);
                 LoadProjectExtension.downloadFileAsync(tempFile, slicePack.sources[i], false, downloadedFile => {
                     uploadWrapper(downloadedFile, (uploadedUrl, err) => {
-                        slicePack.sources[i] = uploadedUrl;
+                        if (!uploadedUrl.isNullOrEmpty()) {
+                            slicePack.sources[i] = uploadedUrl;
+                        }
                         uploadDone = true;
                     }, err => {
                         Log.e(err);
+                        uploadDone = true;
                     });
                 });
                 while (!uploadDone) {
@@ -211,6 +217,7 @@ namespace UcHoloplayer.UcProjectServerMigration {
                             uploadDone = true;
                         }, err => {
                             Log.e(err);
+                            uploadDone = true;
                         });
 
                         while (!uploadDone) {
