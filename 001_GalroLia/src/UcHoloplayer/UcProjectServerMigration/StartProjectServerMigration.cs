@@ -24,7 +24,10 @@ namespace UcHoloplayer.UcProjectServerMigration {
             var input = container.aEx_addChild(f.newVerticalPanel(3), false);
             input.aEx_addChild(f.newInputFieldV2("Project id: ", 1, "", onSaveCallback: value => {
                 try {
-                    long.TryParse(value, out projectId);
+                    if (!long.TryParse(value, out projectId)) {
+                        Log.e("failed parsing input!");
+                        projectId = -1;
+                    }
                 } catch {
                     Log.e("failed parsing input!");
                     projectId = -1;
@@ -102,6 +105,10 @@ namespace UcHoloplayer.UcProjectServerMigration {
                             slideContainer = slideJson.loadJsonFile<SlideContainer>();
                             if (slideContainer == null) {
                                 var z = ZipFileX.getAsZipFileIfPossible(selectedFile) as ZipFileX;
+                                if (z == null) {
+                                    Log.e("failed loading slide container from json!");
+                                    return true;
+                                }
                                 slideContainer = z.getChild("slides.json", true).loadJsonFile<SlideContainer>();
                             }
                             //if we have an 2.5 slide splitted, we must download everything (not in cache) and override the json first otherwise we cant do anythng with the data
