@@ -36,8 +36,8 @@ namespace UcHoloplayer
             {
                 if (resp != null && resp.error.isNullOrEmpty())
                     MainThread.startCoroutine(uploadToSignedUrl(fileToUpload, resp, callback, retryOrReturnError));
-                else if(resp != null && !resp.error.isNullOrEmpty())
-                    retryOrReturnError(resp.error);
+                else
+                    retryOrReturnError(resp != null ? resp.error : "signedUrl response is null");
             }, retryOrReturnError);
         }
 
@@ -116,6 +116,7 @@ namespace UcHoloplayer
                     callbackErr.InvokeIfNotNull(string.Empty + e);
                 }
             }
+            www.Dispose();
             yield return null;
         }
 
