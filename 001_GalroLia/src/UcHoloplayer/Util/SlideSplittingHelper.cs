@@ -67,15 +67,21 @@ namespace UcHoloplayer.Util
                 FileX f = s.getExtractedSlideNodesFile(IO.getFolderForCaching());
                 f.downloadFileAsync(s.slideNodesUrl, false, (FileX f2) =>
                 {
-                    s.slideNodesV2 = f2.loadJsonFile<global::UcHoloplayer.DataModel.SlideNodesLoader.ExternalSlidesWrapper>().slideNodes;
+                    try
+                    {
+                        s.slideNodesV2 = f2.loadJsonFile<global::UcHoloplayer.DataModel.SlideNodesLoader.ExternalSlidesWrapper>().slideNodes;
 
-                    // The data is loaded now, so reset the variables.
-                    // Using the URL and summary from the existing cached file could cause problems.
-                    s.slideNodesUrl = null;
-                    s.slideNodesSummary = null;
+                        // The data is loaded now, so reset the variables.
+                        // Using the URL and summary from the existing cached file could cause problems.
+                        s.slideNodesUrl = null;
+                        s.slideNodesSummary = null;
 
-                    f2.aEx_delete(true);
-                    downloadDone = true;
+                        f2.aEx_delete(true);
+                    }
+                    finally
+                    {
+                        downloadDone = true;
+                    }
                 }, 60);
                 while (!downloadDone)
                 {
