@@ -677,7 +677,7 @@ namespace UcHoloplayer
             var prevSlide = slideHistory.Pop();
 
             bool success = switchToSlideX(prevSlide);
-            Slide curSlameThatSslide = slideHistory.Pop();
+            Slide curSlameThatSslide = success ? slideHistory.Pop() : null;
             return success;
         }
         #endregion
@@ -867,8 +867,8 @@ namespace UcHoloplayer
             };
 
 
-            float height = sprRenderer.bounds.size.x;
-            float width = sprRenderer.bounds.size.y;
+            float height = sprRenderer.bounds.size.y;
+            float width = sprRenderer.bounds.size.x;
             planGo.transform.localScale = new Vector3(1, 1, 1);
             planGo.aEx_GetOrAddComponent<DragableObjectOldEventSystem>().aEx_setEnabled(true);
             fpWrapper.execOnNextUpdate(() =>
@@ -949,7 +949,7 @@ namespace UcHoloplayer
             normalizeWPSize(wpGo, planGo);
 
             float z = -0.1f;
-            wpGo.transform.localPosition = new Vector3(height * spot.x - height / 2, width * spot.y - width / 2, z);
+            wpGo.transform.localPosition = new Vector3(width * spot.x - width / 2, height * spot.y - height / 2, z);
         }
 
         [Obsolete("3d floorplan logic outdated by VelvatroFloorplanHudV3")]
