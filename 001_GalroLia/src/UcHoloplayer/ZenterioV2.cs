@@ -201,7 +201,7 @@ namespace UcHoloplayer {
 			zoom.aEx_setEnabled(true);
 
 			Vector3 p = cam.WorldToScreenPoint(pos);
-			cam.transform.position = p;
+			cam.transform.position = pos;
 		}
 
 		internal void splitScreenIconClicked() {
