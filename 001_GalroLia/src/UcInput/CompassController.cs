@@ -16,10 +16,16 @@ namespace UcInput
         float                                              ma;
         float                                              mb;
         private PosePredictingGyroController               gyro;
+        private Coroutine                                  samplingRoutine;
+        private bool                                       samplingStarted;
 
         void OnEnable()
         {
             gyro = GetComponent<PosePredictingGyroController>();
+            if (samplingStarted && samplingRoutine == null)
+            {
+                samplingRoutine = StartCoroutine(InitCompassAndSample());
+            }
         }
 
         void Start()
@@ -32,17 +38,31 @@ namespace UcInput
 
         void OnDisable()
         {
-            StopCoroutine(CompassSampling());
+            if (samplingRoutine != null)
+            {
+                StopCoroutine(samplingRoutine);
+                samplingRoutine = null;
+            }
         }
 
         void initCompass()
         {
+            samplingStarted = true;
+            samplingRoutine = StartCoroutine(InitCompassAndSample());
+        }
+
+        private IEnumerator InitCompassAndSample()
+        {
             while (initialCompassHeading==0f)
             {
                 initialCompassHeading= Input.compass.magneticHeading;
+                if (initialCompassHeading==0f)
+                {
+                    yield return null;
+                }
             }
 
-            StartCoroutine(CompassSampling());
+            yield return CompassSampling();
         }
 
         float posAngle(float angle)
