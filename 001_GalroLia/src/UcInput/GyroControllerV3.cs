@@ -78,6 +78,12 @@ namespace UcInput{
             }
         }
 
+	    void OnDisable() {
+	        if (gyro != null) {
+	            gyro.enabled = false;
+	        }
+	    }
+
 	    void Update() {
 	        if(OnRotation == null){
                 return;
