@@ -112,7 +112,7 @@ namespace UcInput
 
         private void OnDisable()
         {
-            if (movementDetector != null && movementDetector.enabled)
+            if (movementDetector != null)
             {
                 movementDetector.OnNoMovementStart.RemoveListener(onNoMoveStartCallback);
                 movementDetector.OnNoMovementEnd.RemoveListener(nomoveEnd);
