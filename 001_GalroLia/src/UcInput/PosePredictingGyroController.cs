@@ -67,6 +67,7 @@ namespace UcInput
                 OnRotation = new UnityEventQuaternion();
             }
             lastOrientation = Screen.orientation;
+            setScreenTransform(lastOrientation);
             compFilter = new ComplementaryFilter(kFilter);
             posePredictor = new PosePredictor(predictionTimeInSec);
 
