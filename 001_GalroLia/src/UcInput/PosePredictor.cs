@@ -66,7 +66,7 @@ namespace UcInput
             deltaQ = Quaternion.AngleAxis(theta * Mathf.Rad2Deg, axis);
 
             // Get the predicted quaternion
-            outQ = previousQ * deltaQ;
+            outQ = currentQ * deltaQ;
 
             // Save for the next frame
             previousQ.Set(currentQ.x, currentQ.y, currentQ.z, currentQ.w);
