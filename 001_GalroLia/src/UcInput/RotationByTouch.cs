@@ -34,7 +34,7 @@ namespace UcInput
             RotationFuser rotFuser = GetComponent<RotationFuser>();
             if (rotFuser == null)
             {
-                OnRotation += (float x, float y) => { transform.rotation = Quaternion.Euler(x, y, 0); };
+                OnRotation += (float x, float y) => { transform.Rotate(x, 0, 0, Space.Self); transform.Rotate(0, y, 0, Space.World); };
                 Debug.LogWarning("Found NO rotation fusion component, will pass rotation values directly to the cameras transform");
             }
             else

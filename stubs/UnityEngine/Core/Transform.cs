@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Transform and RectTransform: parent/children, sibling order, TRS maths, plain rect maths.
+// Stand-in for UnityEngine.Transform, RectTransform and Space: parent/children, sibling order, TRS maths, plain rect maths.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -6,6 +6,8 @@ using System.Linq;
 
 namespace UnityEngine
 {
+    public enum Space { World = 0, Self = 1 }
+
     public class Transform : Component, IEnumerable
     {
         internal Transform parentT;
@@ -113,6 +115,14 @@ namespace UnityEngine
         // Both rotate in local space (Space.Self), as Unity's defaults.
         public void Rotate(float x, float y, float z) { localRot = localRot * Quaternion.Euler(x, y, z); }
         public void Rotate(Vector3 axis, float angle) { localRot = localRot * Quaternion.AngleAxis(angle, axis); }
+        public void Rotate(float x, float y, float z, Space relativeTo) {
+            if (relativeTo == Space.Self) Rotate(x, y, z); else rotation = Quaternion.Euler(x, y, z) * rotation;
+        }
+
+        public bool IsChildOf(Transform parent) {
+            for (var t = this; t != null; t = t.parentT) if (t == parent) return true;
+            return false;
+        }
 
         public void RotateAround(Vector3 point, Vector3 axis, float angle) {
             var q = Quaternion.AngleAxis(angle, axis);
