@@ -51,13 +51,13 @@ namespace UcInput
 
         private void OnDisable()
         {
-            if (touchgestures != null && touchgestures.enabled)
+            if (touchgestures != null)
             {
                 touchgestures.OnDragStart.RemoveListener(touchDragStart);
                 touchgestures.OnDrag.RemoveListener(singleFingerRotate);
                 touchgestures.OnDragEnd.RemoveListener(touchDragEnd);
             }
-            if (twofingerrotate != null && twofingerrotate.enabled)
+            if (twofingerrotate != null)
             {
                 twofingerrotate.OnRotateClockwise.RemoveListener(rotateClockwise);
                 twofingerrotate.OnRotateCounterClockwise.RemoveListener(rotateCounterClockwise);
@@ -135,7 +135,7 @@ namespace UcInput
             RaycastHit rayhit;
             if (Physics.Raycast(r, out rayhit, 100))
             {
-                if (rayhit.transform.name.Equals((transform).name))
+                if (rayhit.transform.IsChildOf(transform))
                 { //click inside the object
                     return true;
                 }
