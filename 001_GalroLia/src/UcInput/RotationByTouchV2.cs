@@ -102,6 +102,12 @@ namespace UcInput
 
 		void Update()
 		{
+			if( !broadcastEvents && Input.GetMouseButtonUp( 0 ) )
+			{
+				rotating = false;
+				resetLastPos();
+			}
+
 			if( broadcastEvents )
 			{
 				int fingers = Input.touchCount;
