@@ -39,8 +39,8 @@ namespace UcInput
 
 		void OnDisable()
 		{
-			// Unsubscribes only while the gesture instance exists and is still enabled.
-			if( pinchSpreadGesture != null && pinchSpreadGesture.enabled )
+			// Unsubscribes while the gesture instance exists, enabled or not.
+			if( pinchSpreadGesture != null )
 				pinchSpreadGesture.OnPinchSpread.RemoveListener( touchScale );
 
 			EventBus.RemoveAllEventListeners( this );
@@ -82,7 +82,10 @@ namespace UcInput
 		{
 			// The amount is added, not multiplied, so a scale of (2,1,1) plus 0.1 becomes
 			// (2.1,1.1,1.1) and the proportions change.
-			transform.localScale = transform.localScale + new Vector3( val, val, val );
+			Vector3 newScale = transform.localScale + new Vector3( val, val, val );
+			if( val < 0f && ( newScale.x <= 0f || newScale.y <= 0f || newScale.z <= 0f ) )
+				return;
+			transform.localScale = newScale;
 		}
 	}
 }
