@@ -4,7 +4,7 @@
  * one finger is down. A began phase stores the start position and time, and moves report drags. An
  * ended or canceled phase reports the drag end and then picks at most one kind: wipe, tap, long
  * press or double tap. A wipe also fires a directional event, chosen from the sign of the change
- * in distance from the screen origin and from the dominant axis. OnEnable creates any event the
+ * along the dominant axis of the swipe. OnEnable creates any event the
  * inspector left unset.
  */
 using UnityEngine;
@@ -40,8 +40,7 @@ namespace UcInput
 		Vector2 touchBeginPos;
 		Vector2 touchEndPos;
 		/// <summary>
-		/// Difference between the distances of the end and start points from the lower-left screen
-		/// corner, not the length of the swipe.
+		/// Length of the swipe from the start point to the end point.
 		/// </summary>
 		float touchDelta;
 		float touchBeginTime;
@@ -147,10 +146,9 @@ namespace UcInput
 			else if( t.phase == TouchPhase.Ended || t.phase == TouchPhase.Canceled )
 			{
 				touchEndPos = t.position;
-				// Example: start (100,100) lies about 141 from the corner and end (300,100) about
-				// 316, so the delta is about 175 and counts as a wipe. A move such as (0,100) to
-				// (100,0) keeps the distance at 100, gives 0 and falls through to the tap checks.
-				touchDelta = (touchEndPos.magnitude - touchBeginPos.magnitude);
+				// Example: start (100,100) and end (300,100) lie 200 apart, which counts as a
+				// wipe. A move such as (0,100) to (100,0) is about 141 long and is a wipe too.
+				touchDelta = (touchEndPos - touchBeginPos).magnitude;
 
 				if( OnDragEnd != null )
 					OnDragEnd.Invoke( t.position );
@@ -162,10 +160,10 @@ namespace UcInput
 					if( OnWipe != null )
 						OnWipe.Invoke( touchBeginPos, touchEndPos );
 
-					// A positive delta means the finger ended farther from the lower-left corner;
-					// the larger axis change then picks left or bottom. In the example above that
-					// is left, since x changed by 200 and y by 0.
-					if( touchDelta > 0 ) //posMagEnded > posMagBegan
+					// A positive change along the dominant axis means the finger moved right or up;
+					// that axis then picks left or bottom. In the example above that is left,
+					// since x changed by 200 and y by 0.
+					if( (Mathf.Abs( touchEndPos.x - touchBeginPos.x ) > Mathf.Abs( touchEndPos.y - touchBeginPos.y ) ? touchEndPos.x - touchBeginPos.x : touchEndPos.y - touchBeginPos.y) > 0 ) //moved right or up
 					{
 						if( Mathf.Abs( touchEndPos.x - touchBeginPos.x ) > Mathf.Abs( touchEndPos.y - touchBeginPos.y ) )
 						{
@@ -178,7 +176,7 @@ namespace UcInput
 								OnWipeFromBottom.Invoke( touchBeginPos, touchEndPos );
 						}
 					}
-					else //posMagEnded < posMagBegan
+					else //moved left or down
 					{
 						if( Mathf.Abs( touchEndPos.x - touchBeginPos.x ) > Mathf.Abs( touchEndPos.y - touchBeginPos.y ) )
 						{
