@@ -15,11 +15,11 @@ namespace UcInput.TouchGestures.TestUi {
             verticalParent.aEx_addChild(f.newTextCaption("Order of the 6 gestures:"));
             verticalParent.aEx_addChild(f.newInputField("Order", 1f, orderText, text => {
                 var count = text.Split(",").Count();
-                if (count == 6) {
+                if (count == 6 && text.Split(",").All(s => int.TryParse(s, out _))) {
                     orderText = text;
                     return true;
                 } else {
-                    SimpleUi.UI.Toast.show("Error: gesture count was not 6");
+                    SimpleUi.UI.Toast.show("Error: gesture count was not 6 or an entry was not a number");
                     return false;
                 }
             }));
