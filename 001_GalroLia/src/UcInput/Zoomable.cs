@@ -49,7 +49,7 @@ namespace UcInput {
         }
 
         private void OnDisable() {
-            if (pinchSpreadGesture != null && pinchSpreadGesture.enabled) {
+            if (pinchSpreadGesture != null) {
                 pinchSpreadGesture.OnPinchSpread.RemoveListener(touchZoom);
             }
             EventBus.RemoveAllEventListeners(this);
