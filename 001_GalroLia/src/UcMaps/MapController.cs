@@ -341,6 +341,14 @@ namespace UcMaps
             // frame after WaitForEndOfFrame.
             srcTexture.ReadPixels(new Rect(0, 0, Screen.width, Screen.height), 0, 0);
             srcTexture.Apply();
+            gameObject.ForEachChild(go =>
+            {
+                GameObject markers = go.aEx_GetChild("Markers");
+                if (markers != null)
+                {
+                    markers.SetActive(true);
+                }
+            });
 
             // compute provided selection coordinates to gps coordinates (ignore altitude)
             Vector2 blC = OnlineMapsTileSetControl.instance.GetCoords(bl);
@@ -402,7 +410,7 @@ namespace UcMaps
                     target_index += col;
                     int wm_index = (row * watermark.width) + col;
                     // make sure we are in bounds
-                    if (target_index >= target_pixels.Length || wm_index >= watermark_pixels.Length)
+                    if (target_index < row * target.width || target_index >= target_pixels.Length || wm_index >= watermark_pixels.Length)
                     {
                         continue;
                     }
@@ -415,6 +423,7 @@ namespace UcMaps
                 }
             }
             target.SetPixels32(target_pixels);
+            target.Apply();
             result = target;
         }
 
@@ -467,9 +476,9 @@ namespace UcMaps
             }
             set
             {
-                // Only a real change of state touches the map; setting the same value again does
-                // nothing.
-                if (_visible != value)
+                // Hiding touches the map only on a real change of state; showing always re-adds
+                // any marker the map does not hold yet.
+                if (_visible != value || value)
                 {
                     _visible = value;
                     if (!_visible)
