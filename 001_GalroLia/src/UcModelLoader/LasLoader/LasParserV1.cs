@@ -1,6 +1,5 @@
 /*
- * Unity component whose Start reads a whole LAS point cloud file into memory, while Update does
- * nothing each frame.
+ * Unity component whose Start and Update do no work yet.
  */
 using System;
 using System.IO;
@@ -17,8 +16,6 @@ namespace UcModelLoader.LasLoader
     {
         private void Start()
         {
-            // ReadAllBytes throws if the absolute path is missing, which ends Start early.
-            var bytes = File.ReadAllBytes("C:\\Users\\devuser\\Documents\\projecttasks\\Assets\\Resources\\ComplexSRSInfo.las");
             for(int i = 0; i < 100; i++)
             {
             }
