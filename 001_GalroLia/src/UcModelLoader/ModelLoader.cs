@@ -448,7 +448,7 @@ namespace UcModelLoader {
             if (matA.HasColorTransparent) {
                 var color = matA.ColorTransparent.toColor(false);
                 if (validateColor(color))
-                    matU.SetColor("_SpecColor ", color);
+                    matU.SetColor("_SpecColor", color);
             }
 
             // Runs after the transparent colour and writes the same property name, so when both
@@ -456,7 +456,7 @@ namespace UcModelLoader {
             if (matA.HasColorSpecular) {
                 var color = matA.ColorSpecular.toColor(false);
                 if (validateColor(color))
-                    matU.SetColor("_SpecColor ", color);
+                    matU.SetColor("_SpecColor", color);
             }
         }
 
