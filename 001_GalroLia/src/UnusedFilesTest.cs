@@ -53,7 +53,7 @@ public class UnusedFilesTest : MonoBehaviour
 
         FileX nextRoomPhoto = MockDataV1.getSlideMarkerPhoto(holoProj, nextFloorplanSlide, getRandomPhoto());
        nextFloorplanSlide.addRelatedPhoto(nextRoomPhoto);
-       nextFloorplanSlide.markerV3.name = firstRoomPhoto.getFileName();
+       nextFloorplanSlide.markerV3.name = nextRoomPhoto.getFileName();
 
        adidtionalfloorplanSlide.slideNodesV2.Add(nextFloorplanSlide);
 
@@ -89,6 +89,7 @@ public class UnusedFilesTest : MonoBehaviour
 			return true;
 
 		},(a)=>{//error handler
+			Debug.LogError(a);
 			
 		});		
 	}
