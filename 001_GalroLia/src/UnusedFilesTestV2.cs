@@ -58,9 +58,8 @@ class UnusedFilesTestV2UI : UiScreen
         var vp = container.aEx_addChild(f.newVerticalPanel());
 
         vp.aEx_addChild(f.newButton("Delete unused images", (v) => {
-            for (int i = 0; i < 2; i++)
+            foreach (Slide slide in slideContainer.slides)
             {
-                Slide slide = slideContainer.slides[i];
                 AlgoCollectAllNotNeededFiles.removeNotNeededFiles(slide, LoadProjectExtension.getHoloProjectsFolder().getChild(projectId, true));
             }
             LoadProjectExtension.getProjectFolder(project, true).openInExternalApp();
