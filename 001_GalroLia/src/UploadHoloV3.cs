@@ -49,6 +49,7 @@ public static class UploadHoloV3
 
                 // skippable; sends debug code to rollbar:
                 sendDebugCodeToRollbar(projToUpload);
+                onHoloUploadedSucc.InvokeIfNotNull(false);
                 return;
             }
 
@@ -321,7 +322,8 @@ public static class UploadHoloV3
         HoloResponse resp)
     {
         // set the modified date to the modified date that the server sent so the local and online projects are in sync again
-        projToUpload.modifiedAt = resp.data.modifiedAt;
+        if (resp.data != null)
+            projToUpload.modifiedAt = resp.data.modifiedAt;
         retryHoloUpload(projToUpload, onHoloUploadedSucc);
     }
 
@@ -330,6 +332,12 @@ public static class UploadHoloV3
     {
         Log.e("OnKeepOnlineVersionClicked, for the sake of backup for proj: " + projToUpload + ", fileUrl: " +
               projToUpload.fileUrl);
+        if (resp.data == null)
+        {
+            projToUpload.setStatusToUploadError("Upload failed. Please try again");
+            onHoloUploadedSucc.InvokeIfNotNull(false);
+            return;
+        }
         projToUpload.setSlideContainer(null);
 
         // Keep the online project but with the current local status
@@ -529,7 +537,11 @@ public static class UploadHoloV3
     {
         localProject.setStatus(HoloStatus.TOUR_STATUS_UPLOADING);
         HoloUploadLogicV2.prepareHoloForUpload(localProject, localProject.getSlideContainer(),
-            holoPreparedForUploadListener(localProject, delegate { downloadNeededAssetsAfterMerge(localProject, onHoloUploadedSucc); }), null);
+            holoPreparedForUploadListener(localProject, delegate (bool succ)
+            {
+                if (succ) downloadNeededAssetsAfterMerge(localProject, onHoloUploadedSucc);
+                else onHoloUploadedSucc.InvokeIfNotNull(false);
+            }), delegate { onHoloUploadedSucc.InvokeIfNotNull(false); });
     }
 
     private static void downloadNeededAssetsAfterMerge(Project localProject, Action<bool> onHoloUploadedSucc)
@@ -543,7 +555,7 @@ public static class UploadHoloV3
         {
             HoloUploadHelper.addEventListenerOnInetChangedOnDataMode(localProject, delegate
             {
-                TaskQueueV3<bool> modalDownloadQueue = new TaskQueueV3<bool>(1);
+                TaskQueueV3<bool> modalDownloadQueue = downloadQueue;
                 modalDownloadQueue.AbortAndCancelAllTasks();
 
                 HoloUploadHelper.instance().removeQueueFromUploadQueuePool(localProject);
