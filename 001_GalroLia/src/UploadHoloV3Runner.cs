@@ -30,6 +30,11 @@ public class UploadHoloV3Runner : MonoBehaviour
                     Log.e(e);
                 }
             }
+            if (holoProj == null)
+            {
+                Debug.LogError("Project description could not be loaded from " + projDescr.getFullPath());
+                return;
+            }
 
             FileX modelJson = holoprojTemp.getChild(this.slidesJsonFileName);
             SlideContainer sc = modelJson.loadJsonFile<SlideContainer>();
