@@ -55,13 +55,13 @@ public class UplodSlicePackHighResTest : MonoBehaviour
         slicePackToUpload.dimX = 4;
         slicePackToUpload.dimY = 2;
         slicePackToUpload.localSources = new List<FileX>();
-        idx.Reverse();
-        for (int i = 0; i < idx.Count; i++)
+        List<string> order = Enumerable.Reverse(idx).ToList();
+        for (int i = 0; i < order.Count; i++)
         {
             slicePackToUpload.localSources.Add(
                 sliceFiles.Where((sf) =>
                 {
-                    return sf.GetFileNameWithoutExtension().Contains(idx[i]);
+                    return sf.GetFileNameWithoutExtension().Contains(order[i]);
                 })
                 .First()
             );
