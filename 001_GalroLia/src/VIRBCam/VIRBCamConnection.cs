@@ -173,7 +173,7 @@ namespace VIRBCam
                 }
                 else {
                     retryCounter--;
-                    if (retryCounter != 0)
+                    if (retryCounter > 0)
                         connectInternal(onCameraConnected, retryCounter, onCamNotFound, ipAddress);
                     else 
                         onCamNotFound.InvokeIfNotNull();
@@ -186,7 +186,7 @@ namespace VIRBCam
             var takePictureRequest = UnityWebRequest.Post(commandURL, string.Empty); 
             takePictureRequest.uploadHandler = new UploadHandlerRaw(Encoding.UTF8.GetBytes(snapPictureCMDJson)); 
             var capturePhotoResult = takePictureRequest.SendV2(61000).onSuccess<VirbCaptureResponce>((obj) => {
-                    var photoURL = obj.media.url;
+                    var photoURL = obj.media?.url;
                     if (!string.IsNullOrEmpty(photoURL)) {
                         var downloadPhotoResult = UnityWebRequest.Get(photoURL).SendV2(61000);
                         downloadPhotoResult.onSuccess<UnityWebRequest>((r) => {
