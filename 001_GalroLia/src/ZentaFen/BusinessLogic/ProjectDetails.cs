@@ -254,6 +254,16 @@ namespace ZentaFen.BusinessLogic
         {
             var errorText = "Project " + proj.id;
             var mailTitle = "Project " + proj.id + " Debug codes";
+            Action<string> offerMail = uploadedDebugZip => DialogBoxOverlayV2.show(
+                "Report a problem",
+                "Do you want to send debug information about this project to our support via email?",
+                "SEND MAIL",
+                () =>
+                {
+                    errorText += "\nDebug Info Zip:" + uploadedDebugZip;
+                    ShareHelper.sendMail(Constants.supportEmail,
+                        mailTitle, errorText);
+                });
             proj.uploadDebugZip(uploadedDebugZip =>
             {
                 if (uploadedDebugZip.isNullOrEmpty())
@@ -269,7 +279,16 @@ namespace ZentaFen.BusinessLogic
                     {
                         if (user != null)
                         {
-                            proj.uploadDebugZip();
+                            proj.uploadDebugZip(retriedZip =>
+                            {
+                                if (retriedZip.isNullOrEmpty() || retriedZip == "authentication_error")
+                                {
+                                    Toast.show("Please try again later!");
+                                    return;
+                                }
+
+                                offerMail(retriedZip);
+                            });
                         }
                         else
                         {
@@ -281,16 +300,7 @@ namespace ZentaFen.BusinessLogic
                 }
 
 
-                DialogBoxOverlayV2.show(
-                    "Report a problem",
-                    "Do you want to send debug information about this project to our support via email?",
-                    "SEND MAIL",
-                    () =>
-                    {
-                        errorText += "\nDebug Info Zip:" + uploadedDebugZip;
-                        ShareHelper.sendMail(Constants.supportEmail,
-                            mailTitle, errorText);
-                    });
+                offerMail(uploadedDebugZip);
             });
         }
     }
