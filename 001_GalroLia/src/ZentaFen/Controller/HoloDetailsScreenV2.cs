@@ -232,6 +232,7 @@ namespace ZentaFen.Controller {
 			});
 		});
 
+		horizontalPanelGridBottom = rootView.getTargetComp<GameObject>("horizontalPanelGridBottom");
 		if(controller.allowEditProject()) {
 		    if(holo.isNotEditableForCurrentUser()) {
 			setWarningText(vWarning, ZentaFen.BusinessLogic.ProjectDetails.NO_ACTIVE_PLAN_TEXT);
@@ -494,7 +495,7 @@ namespace ZentaFen.Controller {
 		private void continueTimeTravel(SimpleUiScreen ui, SimpleUiFactory f)
 		{
 			var slideContainer = TourManager.getSlideContainer(holo);
-		    if(slideContainer.slides.isNullOrEmpty())
+		    if(slideContainer != null && slideContainer.slides.isNullOrEmpty())
 		    {
 				OnEditProjClicked(ui);
 				return;
