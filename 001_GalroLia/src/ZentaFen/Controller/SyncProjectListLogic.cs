@@ -175,6 +175,7 @@ namespace ZentaFen.Controller
 					{
 						var remoteProject = response.data;
 						var onError = new Action(()=>{
+							if (proj.status == HoloStatus.PendingDownload) proj.setStatus(HoloStatus.Downloading); // setStatusToDownloadError only leaves Downloading
 							if (proj.isStatusDownloading())
 							{
 								proj.setStatusToDownloadError("Failed downloading project");
@@ -233,10 +234,11 @@ namespace ZentaFen.Controller
 				else
 				{
 					Log.e("Can't download assets, slideContainer is null, proj:" + proj);
+					onException(new Exception("slideContainer is null, proj:" + proj));
 				}
 			}, (Exception e) =>
 			{
-				Log.e(e);
+				onException(e);
 			});
 		}
 	}
