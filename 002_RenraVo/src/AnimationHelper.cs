@@ -74,7 +74,7 @@ public static class AnimationHelper
                     {
                         c.a = 1;
                     }
-                    result = LeanTween.alpha(gameObject, c.a, durationInSec);
+                    result = LeanTween.alpha(gameObject, endAlphaValue < 0 ? c.a : endAlphaValue, durationInSec);
                     c.a = startAlphaValue;
                     mr.material.color = c;
                 }
