@@ -26,7 +26,9 @@ public class OpenFileTests : MonoBehaviour {
         key.SetValue("", "\"" + executablePath + "\" \"%1\"");
         key.Close();
 
-		Registry.ClassesRoot.CreateSubKey(".holoproj" + @"\OpenWithProgids").SetValue("holoviewer.exe", string.Empty);
+		using (Microsoft.Win32.RegistryKey progidsKey = Registry.ClassesRoot.CreateSubKey(".holoproj" + @"\OpenWithProgids")) {
+			progidsKey.SetValue("holoviewer.exe", string.Empty);
+		}
 
 		string filePath;
         string[] cmdParams;
