@@ -15,7 +15,7 @@ namespace RenraVo.SimpleUi.Commands
 {
     [System.Obsolete("Use PointerEventTrigger instead")]
     public class OnLongPressCommand : MonoBehaviour, 
-	IPointerDownHandler, IPointerUpHandler, IPointerExitHandler
+	IPointerDownHandler, IPointerUpHandler, IPointerExitHandler, IDragHandler
     {
 		public bool forceBiggerHitbox;
 		public UnityActionV2 longPressEvents = new UnityActionV2();
@@ -84,8 +84,9 @@ namespace RenraVo.SimpleUi.Commands
 
         public void OnPointerUp(PointerEventData eventData)
         {
-			// This fires whether or not a long press was reported, and it does not clear the
+			// This fires whether or not a long press was reported, and it clears the
 			// timer.
+			resetLongPressTimer();
 			longPressEndedEvents.InvokeIfNotNull();
 		}
     }
