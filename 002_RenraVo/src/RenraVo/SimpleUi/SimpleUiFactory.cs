@@ -243,7 +243,11 @@ namespace RenraVo.SimpleUi {
         }
 
         private UnityAction<GameObject> newRatingBarOnClickListener(GameObject h, int newSelectedRating, int maxRating, bool editable, string iconNotGivenStar, string iconGivenStar, Color colorNotGivenStar, Color colorGivenStar, Func<int, bool> onSave) {
-            return delegate { generateBarForCurrentRating(h, newSelectedRating, maxRating, editable, iconNotGivenStar, iconGivenStar, colorNotGivenStar, colorGivenStar, onSave); };
+            return delegate {
+                if (editable) {
+                    generateBarForCurrentRating(h, newSelectedRating, maxRating, editable, iconNotGivenStar, iconGivenStar, colorNotGivenStar, colorGivenStar, onSave);
+                }
+            };
         }
 
         public RawImage setupAsRAWImage(GameObject image, Texture texture, float relativeWidth, float maxHeight = -1) {
@@ -273,6 +277,8 @@ namespace RenraVo.SimpleUi {
             }
 
             tm.pivot = new Vector2(0.5f, 0.5f);
+
+            applyLayoutElem(image, relativeWidth, newMaxHeight).flexibleHeight = 0; //not flexible height
 
             return rawImage;
         }
@@ -893,7 +899,10 @@ namespace RenraVo.SimpleUi {
             target.transform.localScale = new Vector3(0, 0, 0);
 
             //set object to World Space Canvas
-            Canvas targetCanvas = target.aEx_GetParent().GetComponent<Canvas>();
+            Canvas targetCanvas = target.GetComponent<Canvas>();
+            if (targetCanvas == null) { //a screen's createUi passes its wrapper, the canvas is its parent
+                targetCanvas = target.aEx_GetParent().GetComponent<Canvas>();
+            }
             targetCanvas.worldCamera = Camera.main;
             targetCanvas.renderMode = RenderMode.WorldSpace;
 
@@ -906,7 +915,7 @@ namespace RenraVo.SimpleUi {
             }
 
             float aspectRatio = newSize.x / newSize.y;
-            if (aspectRatio < 0) {
+            if (aspectRatio < 1) {
                 aspectRatio = 1 / aspectRatio;
             }
 
@@ -1985,7 +1994,7 @@ namespace RenraVo.SimpleUi {
         public Button setOnClick(GameObject target, UnityAction<GameObject> command, bool showMaterialUiRipples = true) {
             Button button = target.aEx_GetOrAddComponent<Button>();
             button.onClick.RemoveAllListeners();
-            button.onClick.AddListener(delegate { command(button.gameObject); });
+            button.onClick.AddListener(delegate { command?.Invoke(button.gameObject); });
             if (showMaterialUiRipples) {
                 if (target.GetComponent<Image>() == null) {
                     target.aEx_GetOrAddComponent<Image>().aEx_setColorAlpha(0); //set it to invisible and add default material ui ripples ...
