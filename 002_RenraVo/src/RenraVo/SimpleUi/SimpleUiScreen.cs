@@ -238,7 +238,8 @@ namespace RenraVo.SimpleUi {
 
             while (hasAtLeastOneScreenLeft()) {
                 if (askCancelLogicBeforeDestroying) {
-                    if (!cancelAndCloseScreen()) {
+                    int countBefore = uiHistory.Count;
+                    if (!cancelAndCloseScreen() || uiHistory.Count == countBefore) {
                         break;
                     }
                 } else {
@@ -411,7 +412,7 @@ namespace RenraVo.SimpleUi {
 
         void generateUi(GameObject targetUiContainer, UiScreen screenToShow) {
             try {
-                float start = Time.time;
+                float start = Time.realtimeSinceStartup;
 
                 GameObject wrapper =
                     targetUiContainer.aEx_addChild(new GameObject("WrapperForPadding")); //cant do before init, because then would be always upmost on screen, even if not overlay
@@ -440,7 +441,7 @@ namespace RenraVo.SimpleUi {
 
                 screenToShow.createUi(this, uiFactory, wrapper);
 
-                float duration = Time.time - start;
+                float duration = Time.realtimeSinceStartup - start;
                 if (duration > MAX_DURATION_IN_S_ALLOWED_FOR_CREATEUI) {
                     Log.e("createUi() of modifier " + screenToShow +
                           " takes too long: durationInS=" + duration);
