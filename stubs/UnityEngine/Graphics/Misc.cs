@@ -41,6 +41,7 @@ namespace UnityEngine
             set { m_Keys = new List<Keyframe>(value ?? new Keyframe[0]); m_Keys.Sort((a, b) => a.time.CompareTo(b.time)); }
         }
         public int length { get { return m_Keys.Count; } }
+        public Keyframe this[int index] { get { return m_Keys[index]; } }
 
         public float Evaluate(float time) {
             int n = m_Keys.Count;

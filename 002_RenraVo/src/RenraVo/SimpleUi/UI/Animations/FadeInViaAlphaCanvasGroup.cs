@@ -19,13 +19,14 @@ namespace RenraVo.SimpleUi.UI.Animations
         {
             var cg = GetComponent<CanvasGroup>();
             var endOfFrame = new WaitForEndOfFrame();
-            while (time < animCurve.length)
+            while (animCurve.length > 0 && time < animCurve[animCurve.length - 1].time)
             {
                 float nextValue = animCurve.Evaluate(time);
                 cg.alpha = nextValue;
                 time += Time.deltaTime;
                 yield return endOfFrame;
             }
+            if (animCurve.length > 0) cg.alpha = animCurve[animCurve.length - 1].value; //end exactly on the curve's last value
             yield return null;
         }
 
