@@ -45,7 +45,7 @@ namespace RenraVo.SimpleUi.UI.Animations
                     onFadedOutListener.InvokeIfNotNull();
                 };
                 descr.setOnComplete(finished);
-
+                return true;
             }
             catch (Exception ex)
             {
