@@ -64,11 +64,14 @@ public class ParallaxEffectV2 : MonoBehaviour {
 		//maximal parent y allows this object to be rendered. for smooth change parent's height is added
 		float parentRenderTop = parentY+(parentHeight/2);
 		
-		//check if rtP is within the visible region, i.e. abs position is between [-rtP.height/2 .. canvasHeight + rtP.height/2]
-		if (0<=parentRenderTop && parentY <= canvasHeight+(parentHeight/2)) {
+		//canvas height in the same units as the parent's position and height
+		float canvasScaledHeight = canvasHeight * canvasRectTransform.lossyScale.y;
+		
+		//check if rtP is within the visible region, i.e. abs position is between [-rtP.height/2 .. canvasScaledHeight + rtP.height/2]
+		if (0<=parentRenderTop && parentY <= canvasScaledHeight+(parentHeight/2)) {
 			
-			//rtP's relative position. [0..canvasHeight+rtPheight] -> [0..1].
-			float relTop = parentRenderTop / (canvasHeight+(parentHeight));
+			//rtP's relative position. [0..canvasScaledHeight+rtPheight] -> [0..1].
+			float relTop = parentRenderTop / (canvasScaledHeight+(parentHeight));
 			
 			//invert it so that "negative" y scrolling is taken into account
 			relTop = 1-relTop;
