@@ -24,8 +24,14 @@ namespace RenraVo.SimpleUi.Util
         {
             // Attaching first lets the JNI call work from threads the JVM does not already know.
             connectToCurrentThread();
-            javaClass.CallStatic("convertPdfToJpg", downloadedFile.path, jpgFile.path, PDF_RESOLUTION);
-            disconnectFromCurrentThread();
+            try
+            {
+                javaClass.CallStatic("convertPdfToJpg", downloadedFile.path, jpgFile.path, PDF_RESOLUTION);
+            }
+            finally
+            {
+                disconnectFromCurrentThread();
+            }
         }
 
         private static void connectToCurrentThread()
