@@ -1,7 +1,7 @@
 /*
  * Reads a 24-bit BMP from a file stream into a Unity texture. The 14-byte file header and 40-byte
- * info header are read field by field, and pixel rows are then read one at a time straight after
- * them. Files with another bit depth, a non-positive size or a side above the device's texture
+ * info header are read field by field, and pixel rows are then read one at a time from the
+ * pixel-data offset in the file header. Files with another bit depth, a non-positive size or a side above the device's texture
  * limit are logged and yield null.
  */
 using System.IO;
@@ -99,6 +99,15 @@ namespace RenraVo.SimpleUi.Util
                     rowSize = (rowSize / 4 + 1) * 4;
 
                 byte[] eightRow = new byte[rowSize];
+                // Skip anything between the 54 header bytes read so far and the pixel data.
+                long skip = (long)structure.bfOffBits - 54;
+                while (skip > 0)
+                {
+                    int n = stream.Read(eightRow, 0, (int)Math.Min(skip, rowSize));
+                    if (n <= 0)
+                        break;
+                    skip -= n;
+                }
                 // BMP stores the bottom row first and texture row 0 is the bottom, so rows map
                 // straight through without flipping.
                 for (int y = 0; y < bmiHeader.biHeight; y++)
