@@ -51,7 +51,9 @@ namespace RenraVo.SimpleUi.Util {
 			}
 
 			if (isGpsActive()) {
-				onSuccess();
+				if (onSuccess != null) {
+					onSuccess();
+				}
 				yield break;
 			}
 
@@ -62,14 +64,15 @@ namespace RenraVo.SimpleUi.Util {
 			Input.location.Start(desiredAccuracyInMeters, updateDistanceInMeters);
 
 			// Wait until service initializes
-			while (Input.location.status == LocationServiceStatus.Initializing && timeoutDurationInSec > 0) {
+			int remainingSec = timeoutDurationInSec;
+			while (Input.location.status == LocationServiceStatus.Initializing && remainingSec > 0) {
 				yield return new WaitForSeconds(1);
-				timeoutDurationInSec--;
+				remainingSec--;
 			}
 
 			// A result of 0 means the wait ran out of time. This also happens if the status
 			// changes on the very last check.
-			if (timeoutDurationInSec < 1) {
+			if (remainingSec < 1) {
 				onError("Location service timed out during GPS start");
 				yield break;
 			}
