@@ -119,6 +119,8 @@ namespace RenraVo.SimpleUi.Util
             var ImageBytes = output.ToArray();
             var tex = new Texture2D(1, 1);
             tex.LoadImage(ImageBytes);
+            output.Close();
+            c.Dispose();
             return tex;
         }
 
@@ -150,9 +152,11 @@ namespace RenraVo.SimpleUi.Util
 
         public static void RotateImage(byte[][] image, FileX targetImg)
         {
-            var rotated = RotateTexture(GetTexture2DFromImg(image));
+            var source = GetTexture2DFromImg(image);
+            var rotated = RotateTexture(source);
             byte[] bytes = rotated.EncodeToJPG();
             File.WriteAllBytes(targetImg.path, bytes);
+            source.destroy();
             rotated.destroy();
         }
 
