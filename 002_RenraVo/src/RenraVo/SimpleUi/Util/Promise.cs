@@ -34,6 +34,10 @@ namespace RenraVo.SimpleUi.Util
                 };
                 Action<Exception> reject = (e) => { error = e; };
                 callback.Invoke(resolve, reject);
+                if (error != null)
+                {
+                    throw error;
+                }
                 return finalResult;
             });
         }
