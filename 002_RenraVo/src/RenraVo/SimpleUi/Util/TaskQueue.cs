@@ -103,7 +103,7 @@ namespace RenraVo.SimpleUi.Util
 
         public double getPercentageOfTaskDone()
         {
-            double finishedTasks = tasks.Filter((t) => t.IsCompleted || t.Status.Equals(TaskState.Running)).Count();
+            double finishedTasks = tasks.Filter((t) => t.IsCompleted || t.Status == TaskStatus.Running).Count();
             return tasks.Count == 0 ? 100 : 100 * finishedTasks / tasks.Count;
         }
 
@@ -122,15 +122,25 @@ namespace RenraVo.SimpleUi.Util
         [CanBeNull]
         public Task addTaskWhenAllTasksDone(List<Task> allTasks, Func<T> task, Action<Exception> OnError = null)
         {
-            Task t = Task.Factory.ContinueWhenAll(allTasks.ToArray(), a => { return runTask(task, OnError); },
-                cancellationTokenSource.Token,
-                TaskContinuationOptions.None, taskScheduler);
-            return addTask(t);
+            lock (lockObj)
+            {
+                Task t = Task.Factory.ContinueWhenAll(allTasks.ToArray(), a => { return runTask(task, OnError); },
+                    cancellationTokenSource.Token,
+                    TaskContinuationOptions.None, taskScheduler);
+                return addTask(t);
+            }
         }
 
         private Task addTask(Task t)
         {
             fallbackRemainingCounter++;
+            t.ContinueWith(c =>
+            {
+                lock (lockObj)
+                {
+                    fallbackRemainingCounter--;
+                }
+            }, CancellationToken.None, TaskContinuationOptions.OnlyOnCanceled, TaskScheduler.Default);
 
             tasks.Add(t);
 
