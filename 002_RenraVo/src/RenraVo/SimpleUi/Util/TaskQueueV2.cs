@@ -155,7 +155,14 @@ namespace RenraVo.SimpleUi.Util
                 Func<T> task;
                 if (!bc.TryTake(out task) && totalTaskCount == 0)
                 {
-                    task = bc.Take(); //waits for a value to appear (to add another Task)
+                    try
+                    {
+                        bc.TryTake(out task, Timeout.Infinite, cancelToken.Token); //waits for a value to appear (to add another Task)
+                    }
+                    catch (OperationCanceledException)
+                    {
+                        break;
+                    }
                 }
 
                 if (task != null)
