@@ -76,7 +76,7 @@ namespace RenraVo.SimpleUi.Util
 
         private static bool IsRunning(Task self)
         {
-            return self.Status.Equals(TaskState.Running);
+            return self.Status == TaskStatus.Running;
         }
 
         [NotNull]
