@@ -27,7 +27,7 @@ internal class SliceImageTest : UiScreen
 
         FileX sampleImg = new FileX(image4x2, true);
         
-        FileX folderPath = sampleImg.parentDir.getChild(System.DateTime.UtcNow.ToString()).createDirIfNeeded();
+        FileX folderPath = sampleImg.parentDir.getChild(System.DateTime.UtcNow.ToString("yyyy-MM-dd_HH-mm-ss", System.Globalization.CultureInfo.InvariantCulture)).createDirIfNeeded();
        
         GameObject text = panel.addChild(f.newText("slicing last: 0s"));
         GameObject openButt = panel.addChild(f.newButton("open folder: " + folderPath, a => {
