@@ -46,7 +46,7 @@ namespace Tests.Threading {
                     // 2499 ms.
                     var ms = new System.Random((int)(DateTime.Now.Ticks)).Next(minMs, maxMs);
                     Thread.Sleep(ms);
-                    finishedTasksCounter++;
+                    Interlocked.Increment(ref finishedTasksCounter);
                     isFinished = true;
                 });
             });
