@@ -89,7 +89,7 @@ namespace Tests.Threading
                 int nr = i;
                 actions.Add(() =>
                 {
-                    var d = r.Next(minMs, maxMs);
+                    int d; lock (r) { d = r.Next(minMs, maxMs); }
                     System.Threading.Thread.Sleep(d);
                 });
             }
@@ -185,7 +185,7 @@ namespace Tests.Threading
                     Thread.Sleep(10);
                 }
             }
-            finishedTasksCounter++;
+            Interlocked.Increment(ref finishedTasksCounter);
             return true;
         }
 
