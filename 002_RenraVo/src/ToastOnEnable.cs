@@ -8,11 +8,13 @@ using RenraVo.SimpleUi.Util;
 public class ToastOnEnable : MonoBehaviour
 {
     public string targetUiName = "AAA";
+    private LifecycleListener singletonsListener;
 
     void OnEnable()
     {
         //aEx_wasDisabled alternative
-        Singleton.getSingletonsMasterGo().AddComponent<LifecycleListener>().setup(null, () =>
+        singletonsListener = Singleton.getSingletonsMasterGo().AddComponent<LifecycleListener>();
+        singletonsListener.setup(null, () =>
           {
               Log.e("singletonsContainer was DISABLED!");
           }, null);
@@ -27,7 +29,12 @@ public class ToastOnEnable : MonoBehaviour
             .aEx_GetOrAddComponent<SimpleUiScreen>()
             .show(new TestToastUI());
     }
-    public void OnDisable() { Log.e("Toast OnDisable"); }
+    public void OnDisable()
+    {
+        Log.e("Toast OnDisable");
+        if (singletonsListener != null) { Destroy(singletonsListener); }
+        singletonsListener = null;
+    }
     private class TestToastUI : UiScreen
     {
         public void createUi(SimpleUiScreen ui, SimpleUiFactory f, GameObject target)
