@@ -340,10 +340,10 @@ namespace RenraVo.SimpleUi.Util
 
             if (MainThread.isMainThread)
             {
-                var emberringImages = Resources.FindObjectsOfTypeAll<T>();
-                foreach (var em in emberringImages)
-                    if (!em.name.Equals(string.Empty) && assetPath.EndsWith(em.name))
-                        return em;
+                var loadedAssets = Resources.FindObjectsOfTypeAll<T>();
+                foreach (var asset in loadedAssets)
+                    if (!asset.name.Equals(string.Empty) && assetPath.EndsWith(asset.name))
+                        return asset;
             }
 
             Log.e("Cannot find " + typeof(T) + " at: " + assetPath);
