@@ -51,8 +51,8 @@ namespace GalroLia.Algorithms
             // True only in timetravel mode and when the hour difference is positive or exceeds the
             // maximum interval. With a maximum of 24, a difference of 5 or 30 qualifies and −3
             // does not.
-            double timeDiffInHToBeamsplitter = slide.calcTimeDiffInHTo(timeTravelStartTime);
-            return floorplanMode == FloorplanManagerV2.Mode.timetravel && (maxTimetravelIntervalInH < timeDiffInHToBeamsplitter || timeDiffInHToBeamsplitter > 0);
+            double timeDiffInHToTimeTravelStart = slide.calcTimeDiffInHTo(timeTravelStartTime);
+            return floorplanMode == FloorplanManagerV2.Mode.timetravel && (maxTimetravelIntervalInH < timeDiffInHToTimeTravelStart || timeDiffInHToTimeTravelStart > 0);
         }
         /// <summary>
         /// "Scene X" with X = number of scenes, or the latest slide's name with its trailing number incremented.
