@@ -153,11 +153,11 @@ public class PickJsonsToMerge : UiScreen {
                   localProject.setSlideContainer(baseSlideContainer);
 
 
-                  int lastSlidePosOridSum = System.DateTime.Now.Millisecond;
+                  int nowMillisecond = System.DateTime.Now.Millisecond;
                   int lastSlidePosAndSphereSum = this.getSphereSum(baseSlideContainer);
 
                   IO.saveToJsonFile(baseSlideContainer, new FileX(targetProjectFolder,
-                     "merged_slides_" + lastSlidePosAndSphereSum + "_" + lastSlidePosOridSum + ".json"));
+                     "merged_slides_" + lastSlidePosAndSphereSum + "_" + nowMillisecond + ".json"));
                }
 
                return;
