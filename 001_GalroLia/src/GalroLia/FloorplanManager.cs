@@ -618,11 +618,11 @@ namespace GalroLia
         private void initLocalPos(Camera cam)
         {
             Vector3 worldPos;
-            Vector2 wORLD_SPACE_COORDS_TO_CENTER_OBJECT;
-            cam.calcWorldSpaceCoordsToCenterObject(out worldPos, out wORLD_SPACE_COORDS_TO_CENTER_OBJECT, 0.5f);
+            Vector2 visibleSize;
+            cam.calcWorldSpaceCoordsToCenterObject(out worldPos, out visibleSize, 0.5f);
 
-            float fovWidth = wORLD_SPACE_COORDS_TO_CENTER_OBJECT.x / fpSize.x;
-            float fovHeight = wORLD_SPACE_COORDS_TO_CENTER_OBJECT.y / fpSize.y;
+            float fovWidth = visibleSize.x / fpSize.x;
+            float fovHeight = visibleSize.y / fpSize.y;
             float ratio = fovWidth < fovHeight ? fovWidth : fovHeight;
 
             Vector3 vector = (Vector3)(worldPos - cam.transform.position);
