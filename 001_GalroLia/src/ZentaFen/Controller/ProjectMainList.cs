@@ -56,8 +56,8 @@ namespace ZentaFen.Controller
 
             cfg.header = f.newVerticalPanel(-1);
 
-            var projebarHorizontalPan = cfg.newDefaultHeader<Project>(ui, f, this, projectList, headerText);
-            GameObject projBar = cfg.header.aEx_addChild(projebarHorizontalPan);
+            var projectBarPanel = cfg.newDefaultHeader<Project>(ui, f, this, projectList, headerText);
+            GameObject projBar = cfg.header.aEx_addChild(projectBarPanel);
 
             eventController.ConfigureHeader(ui, f, projBar, projectList.isNullOrEmpty());
 
