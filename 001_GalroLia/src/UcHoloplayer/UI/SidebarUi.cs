@@ -25,15 +25,15 @@ namespace UcHoloplayer.UI
         private SceneController zenterio;
 
         public GameObject getSideBarOverlay (SimpleUiFactory f, GameObject verticalBar) {
-            var helloWorldContainer = PlayerMode2dHUD.getHorizontalPanelWithDefaultBg( f );
+            var sidebarButtonContainer = PlayerMode2dHUD.getHorizontalPanelWithDefaultBg( f );
 
-            var p1RectTransform = helloWorldContainer.GetComponent<RectTransform>();
+            var p1RectTransform = sidebarButtonContainer.GetComponent<RectTransform>();
             p1RectTransform.aEx_init( 0, 1, 0, 0, 1, 1 );
 
-            var videoPlayerContentSizeFitter = helloWorldContainer.GetComponent<ContentSizeFitter>();
-            videoPlayerContentSizeFitter.horizontalFit = ContentSizeFitter.FitMode.PreferredSize;
+            var contentSizeFitter = sidebarButtonContainer.GetComponent<ContentSizeFitter>();
+            contentSizeFitter.horizontalFit = ContentSizeFitter.FitMode.PreferredSize;
 
-            var layoutGroup = helloWorldContainer.GetComponent<HorizontalLayoutGroup>();
+            var layoutGroup = sidebarButtonContainer.GetComponent<HorizontalLayoutGroup>();
             if( layoutGroup != null ) 
             {
                 layoutGroup.childAlignment = TextAnchor.UpperLeft;
@@ -57,8 +57,8 @@ namespace UcHoloplayer.UI
 		    le.preferredHeight = 32;
 		    le.preferredWidth = 32;
 
-		    helloWorldContainer.aEx_addChild (sidebarBtn);
-            verticalBar.aEx_addChild (helloWorldContainer);
+		    sidebarButtonContainer.aEx_addChild (sidebarBtn);
+            verticalBar.aEx_addChild (sidebarButtonContainer);
 
             EventBus.AddEventListener<Slide, Slide>(this, "leftOldSlide",
                 delegate(Slide oldActiveSlide, Slide newActiveSlide) {
