@@ -322,10 +322,10 @@ namespace UcHoloplayer.UI
                 return false;
             }
 
-            var utmpLoginSuccessCallback = setupClipboardAndIntentListeners(loginSuccessCallback);
+            var wrappedLoginSuccessCallback = setupClipboardAndIntentListeners(loginSuccessCallback);
 
             //this one can also cause already-instant login result -> don't show login page then
-            if (!checkCurrentIntentsForUsersJSession(utmpLoginSuccessCallback))
+            if (!checkCurrentIntentsForUsersJSession(wrappedLoginSuccessCallback))
             {
                 ShareHelper.openUrl(loginPageUrl);
                 return true;
