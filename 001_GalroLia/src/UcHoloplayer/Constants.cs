@@ -258,9 +258,9 @@ namespace UcHoloplayer {
 		/// </summary>
 		public static string pricingPageUrl = protocol + appSubdomain + domainName + appendPremiumPostfix("/pricing");
 
-		private static string appendPremiumPostfix(string urlTobeHanged)
+		private static string appendPremiumPostfix(string urlPath)
 		{
-			return urlTobeHanged;
+			return urlPath;
 		}
 
 		/// <summary>
