@@ -65,14 +65,14 @@ public class IxmeFen0405_Merger : MonoBehaviour
         var fpSlide_SlidesToMerge = slideContainerToMerge.getFloorplanSlides()[0];
         // mergeEachWPFoundV2 receives the first entry of the main floor plan's distance list,
         // which the code treats as the smallest, just as it takes the last entry as the largest.
-        var miniestDistance = fpSlide_MainSlide.getAllDistancesOnFloorplan()[0];
+        var smallestDistance = fpSlide_MainSlide.getAllDistancesOnFloorplan()[0];
         var maxDistance = fpSlide_MainSlide.getAllDistancesOnFloorplan()[fpSlide_MainSlide.getAllDistancesOnFloorplan().Count - 1];
         var medianDistance = fpSlide_MainSlide.getAllDistancesOnFloorplan().getMedian();
         float distance = medianDistance;
         float averageDistance = fpSlide_MainSlide.getAllDistancesOnFloorplan().Average();
        
         MergingHelperExtensions.mergeEachWPFoundV2(mainSlideContainer,
-            slideContainerToMerge, fpSlide_SlidesToMerge, fpSlide_MainSlide, miniestDistance);
+            slideContainerToMerge, fpSlide_SlidesToMerge, fpSlide_MainSlide, smallestDistance);
 
  
         // leftovers in slideNodes that were not found on main FP: merge to first wp
