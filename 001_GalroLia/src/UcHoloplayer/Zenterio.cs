@@ -677,7 +677,7 @@ namespace UcHoloplayer
             var prevSlide = slideHistory.Pop();
 
             bool success = switchToSlideX(prevSlide);
-            Slide curSlameThatSslide = success ? slideHistory.Pop() : null;
+            if (success) slideHistory.Pop(); //the slide that the switch pushed
             return success;
         }
         #endregion
