@@ -980,8 +980,8 @@ namespace BrisaLio
 
         internal void setReconstructionParameter(ReconstructionSettings m_settings)
         {
-            NativeTracker.native_setReconstructionSettings((int)m_settings.nn_points, (int)m_settings.samplePerNode, (int)m_settings.depth, m_settings.scale, m_settings.radius);
-            NativeTracker.native_setReconstructionVoxelSettings((int)m_settings.voxelSetting.maxNrOfVoxel, (int)m_settings.voxelSetting.samplePerVoxel, m_settings.voxelSetting.voxelSize);
+            NativeTracker.native_setReconstructionSettings(m_settings.nn_points, m_settings.samplePerNode, m_settings.depth, m_settings.scale, m_settings.radius);
+            NativeTracker.native_setReconstructionVoxelSettings(m_settings.voxelSetting.maxNrOfVoxel, m_settings.voxelSetting.samplePerVoxel, m_settings.voxelSetting.voxelSize);
         }
 
         public void enableSlam(bool enableSlam)

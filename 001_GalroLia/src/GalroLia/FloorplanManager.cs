@@ -625,7 +625,7 @@ namespace GalroLia
             float fovHeight = visibleSize.y / fpSize.y;
             float ratio = fovWidth < fovHeight ? fovWidth : fovHeight;
 
-            Vector3 vector = (Vector3)(worldPos - cam.transform.position);
+            Vector3 vector = worldPos - cam.transform.position;
             vector *= (1 / ratio);
 
             floorplanImageGOlocalPos = cam.transform.position + vector;

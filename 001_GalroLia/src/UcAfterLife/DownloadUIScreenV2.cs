@@ -51,7 +51,7 @@ namespace UcAfterLife {
             var progressBarSlider = progressBarGo.aEx_GetOrAddComponent<Slider>();
             // Starts at 5 so the bar shows some fill before the first event. Events then set it to
             // the queue's percentage, and to 100 once the project is synced.
-            progressBarSlider.value = (float)5;
+            progressBarSlider.value = 5;
             horizPanel.aEx_addChild(progressBarGo);
             vertPanel.aEx_addChild(horizPanel);
 
@@ -71,7 +71,7 @@ namespace UcAfterLife {
                         // queue's percentage is shown rounded to two decimals, e.g. 37.456 appears
                         // as 37.46 %.
                         if (eventProj.isStatusSynced()) {
-                            progressBarSlider.value = (float)100;
+                            progressBarSlider.value = 100;
                             textComp.text = message;
 
                         } else {

@@ -89,9 +89,9 @@ namespace UcHoloplayer
 
         public static Quaternion fromWebToUnityQuat2(Float4 webRot)
         {
-            float z = (float)webRot.z * -1 * Mathf.Rad2Deg;
-            float y = (float)webRot.y * -1 * Mathf.Rad2Deg;
-            float x = (float)webRot.x * -1 * Mathf.Rad2Deg;
+            float z = webRot.z * -1 * Mathf.Rad2Deg;
+            float y = webRot.y * -1 * Mathf.Rad2Deg;
+            float x = webRot.x * -1 * Mathf.Rad2Deg;
             Quaternion X = Quaternion.Euler(z, 0, 0);
             Quaternion Y = Quaternion.Euler(0, y, 0);
             Quaternion Z = Quaternion.Euler(0, 0, x);

@@ -102,10 +102,10 @@ namespace UcHoloplayer.DataModel
 
             // Initialize nodes recursively
             this.nodes = new List<NodeMergeable>();
-            if (((Slide)slideObject).nodes != null)
+            if (slideObject.nodes != null)
             {
-                ((Slide)slideObject).nodes.removeAllNullEntries();
-                foreach (Node node in ((Slide)slideObject).nodes)
+                slideObject.nodes.removeAllNullEntries();
+                foreach (Node node in slideObject.nodes)
                 {
                     nodes.Add(new NodeMergeable(node, this, null));
                 }

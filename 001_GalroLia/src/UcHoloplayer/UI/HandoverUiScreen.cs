@@ -37,7 +37,7 @@ namespace UcHoloplayer.UI {
             var horizPanel = f.newHorizontalPanel();
             var progressBarGo = f.newProgressBar(0, f.usedColors.colorAccent, 1f, 5f);
             var progressBarSlider = progressBarGo.aEx_GetOrAddComponent<Slider>();
-            progressBarSlider.value = (float)5;
+            progressBarSlider.value = 5;
             horizPanel.aEx_addChild(progressBarGo);
             vertPanel.aEx_addChild(horizPanel);
 
@@ -59,7 +59,7 @@ namespace UcHoloplayer.UI {
             // copyTo's result decides the messages, and an exception is logged and left as a
             // failed copy.
             downloadQueue.OnFinishedLastTask = () => {
-                progressBarSlider.value = (float)80;
+                progressBarSlider.value = 80;
 
                 bool copied=false;
 
@@ -69,7 +69,7 @@ namespace UcHoloplayer.UI {
                     Log.e(e);
                 }
          
-                progressBarSlider.value = (float)100;
+                progressBarSlider.value = 100;
                 if (copied) {
                     textComp.text = "Done copying Project: " + zenterio.project.name + " into " + targetFolder;
                 
