@@ -139,8 +139,8 @@ namespace RenraVo.SimpleUi.Util
             if (Mathf.Max(width, height) > MAX_TEXTURE_GPU_SIZE)
             {
                 var ratio = height > width ? height / (float) width : width / (float) height;
-                var resizedImg = resizeImage(imageRAW, height > width ? MAX_TEXTURE_GPU_SIZE : (int) (4096 / ratio),
-                    width > height ? MAX_TEXTURE_GPU_SIZE : (int) (4096 / ratio));
+                var resizedImg = resizeImage(imageRAW, height > width ? MAX_TEXTURE_GPU_SIZE : (int) (MAX_TEXTURE_GPU_SIZE / ratio),
+                    width > height ? MAX_TEXTURE_GPU_SIZE : (int) (MAX_TEXTURE_GPU_SIZE / ratio));
 
                 saveImageFileAsync(destImg, resizedImg, resizedImg2 => { onResized.InvokeIfNotNull(resizedImg2); });
             }
@@ -243,8 +243,8 @@ namespace RenraVo.SimpleUi.Util
             if (Mathf.Max(width, height) > MAX_TEXTURE_GPU_SIZE)
             {
                 var ratio = height > width ? height / (float) width : width / (float) height;
-                resizedimageRAW = resizeImage(imageRAW, height > width ? MAX_TEXTURE_GPU_SIZE : (int) (4096 / ratio),
-                    width > height ? MAX_TEXTURE_GPU_SIZE : (int) (4096 / ratio));
+                resizedimageRAW = resizeImage(imageRAW, height > width ? MAX_TEXTURE_GPU_SIZE : (int) (MAX_TEXTURE_GPU_SIZE / ratio),
+                    width > height ? MAX_TEXTURE_GPU_SIZE : (int) (MAX_TEXTURE_GPU_SIZE / ratio));
             }
 
             return resizedimageRAW;
