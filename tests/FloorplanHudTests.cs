@@ -56,7 +56,7 @@ public class FloorplanHudTests : EngineTest
         var shown = ProjectStatusManager.getTours().First(x => x.first.name == p.name).first; // the list's copy of the project
         var sc = TourManager.getSlideContainer(shown);
         var sheet = sc.getFloorplanSlides().First();
-        sc.usingCam360 = false; // no 360 camera here (its stand-in is the camera issue's): waypoints are placed without one
+        sc.usingCam360 = false; // no 360 camera here (the camera stand-in is tested in CameraTests): waypoints are placed without one
         foreach (var at in new[] { new Vector2(300, 700), new Vector2(500, 900), new Vector2(700, 1100) }) {
             tap("FloorplanImage", at);
             Assert.NotNull(find("selected"));

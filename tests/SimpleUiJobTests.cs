@@ -1,4 +1,4 @@
-// Issue 13: the SimpleUi library's remaining jobs (login, file browser, dialogs, commands, LAN pairing, GPS,
+// The SimpleUi library's remaining jobs (login, file browser, dialogs, commands, LAN pairing, GPS,
 // translation, error tracking, promises, layouts), each through the library's own classes.
 using System;
 using System.Collections.Generic;

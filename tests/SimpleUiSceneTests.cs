@@ -1,4 +1,4 @@
-// Issue 13, job 8: the library's test scenes that need a server (TimeoutTest, RestTests, InternetConnectionHelperTests)
+// The library's test scenes that need a server (TimeoutTest, RestTests, InternetConnectionHelperTests)
 // run against the stand-in server program through the host map, to their success path.
 using System.Collections.Concurrent;
 using System.Linq;

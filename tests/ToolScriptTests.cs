@@ -1,4 +1,4 @@
-// Issue 12 (part b): the LAN multi-user session of the 360 player, the project server migration and the upload and
+// The LAN multi-user session of the 360 player, the project server migration and the upload and
 // download test scripts, through the app's own classes against the stand-in server program.
 using System;
 using System.IO;
