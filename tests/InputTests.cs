@@ -59,6 +59,8 @@ public class InputTests : EngineTest
         g.OnLongPress.AddListener(p => seen.Add("long"));
         g.OnDoubleTab.AddListener(p => seen.Add("double"));
         g.OnWipe.AddListener((a, b) => seen.Add("wipe"));
+        g.OnWipeFromLeft.AddListener((a, b) => seen.Add("fromLeft"));
+        g.OnWipeFromRight.AddListener((a, b) => seen.Add("fromRight"));
         void press(float seconds, float moveX, int taps) {
             Input.simulateTouches(finger(TouchPhase.Began, 300, 300));
             Engine.RunFrames((int)(seconds * 60));
@@ -69,7 +71,11 @@ public class InputTests : EngineTest
         press(1.2f, 0, 1);   // held for a second or more: a long press
         press(0.1f, 0, 2);   // the second tap: a double tap
         press(0.2f, 20, 1);  // moved 20 px: a wipe, no tap
-        Assert.Equal(new[] { "tap", "long", "double", "wipe" }, seen);
+        Input.simulateTouches(finger(TouchPhase.Began, 100, 1000)); // a swipe right and a little down, ending nearer the screen corner
+        Engine.RunFrames(12);
+        Input.simulateTouches(finger(TouchPhase.Ended, 300, 900));
+        Engine.RunFrames(2);
+        Assert.Equal(new[] { "tap", "long", "double", "wipe", "fromLeft", "wipe", "fromLeft" }, seen);
     }
 
     [Fact]
