@@ -182,6 +182,12 @@ public class JobTests : EngineTest
         Assert.Equal(3, tex.width);
         Color32 px = tex.GetPixel(2, 1);
         Assert.Equal(new[] { 200, 100, 100 }, new[] { (int)px.r, px.g, px.b });
+        // same image with a 124-byte V5 info header: pixels start at bfOffBits 138
+        var v5 = bmp.Take(54).Concat(new byte[84]).Concat(bmp.Skip(54)).ToArray();
+        BitConverter.GetBytes(138 + 24).CopyTo(v5, 2); BitConverter.GetBytes(138).CopyTo(v5, 10); BitConverter.GetBytes(124).CopyTo(v5, 14);
+        File.WriteAllBytes(bmpFile.path, v5);
+        px = BitmapParser.readBmpFile(bmpFile).GetPixel(2, 1);
+        Assert.Equal(new[] { 200, 100, 100 }, new[] { (int)px.r, px.g, px.b });
 
         var jpg = tempFile("exif.jpg");
         File.WriteAllBytes(jpg.path, jpegWithExifDate("2021:05:06 07:08:09"));
