@@ -64,6 +64,7 @@ public class MergeTests : EngineTest
     [Fact]
     public void aChangeOnOneSideOnly_isTakenWithoutAConflict() {
         var baseSc = newTour("Ground floor", "Kitchen", "Hall");
+        GalroLia.JobWalkExtensionsForDatamodel.addMarkupNode(scene(baseSc, "Hall"), Vector3.zero, "Leak", "Check the pipe", null, new FileX(dataDir));
         var local = copy(baseSc);
         scene(local, "Kitchen").slideName = "Kitchen (new)";
         var online = copy(baseSc);
@@ -71,6 +72,11 @@ public class MergeTests : EngineTest
         var merged = merge(baseSc, local, online, out var m);
         Assert.False(m.hasMergeConflicts());
         Assert.Equal(new[] { "Kitchen (new)", "Entrance hall" }, names(merged.finalizeSCMerge().slides[0]));
+        local = copy(baseSc);
+        scene(local, "Hall").removeSlideFromHolo();
+        merged = merge(baseSc, local, copy(baseSc), out m);
+        Assert.False(m.hasMergeConflicts());
+        Assert.Equal(new[] { "Kitchen" }, names(merged.finalizeSCMerge().slides[0]));
     }
 
     [Fact]
