@@ -259,6 +259,8 @@ public class OnlineTests : OnlineTestBase
             Assert.Equal(new[] { "P7", "P6", "P5", "P4", "P3" }, pages.names);
             pages.next();
             Assert.Equal(new[] { "P7", "P6", "P5", "P4", "P3", "P2", "P1" }, pages.names);
+            pages.next(more: false); // past the last page
+            Assert.Equal(new[] { "P7", "P6", "P5", "P4", "P3", "P2", "P1" }, pages.names);
         }
     }
 
@@ -266,11 +268,11 @@ public class OnlineTests : OnlineTestBase
     {
         readonly UcHoloplayer.RestV2ProjectsRoute.RecentProjectsList list = new UcHoloplayer.RestV2ProjectsRoute.RecentProjectsList();
         public readonly List<string> names = new List<string>();
-        public void next() {
+        public void next(bool more = true) {
             int before = names.Count;
             Exception error = null;
             list.loadNextPage(p => names.Add(p.name), (e, code) => error = e);
-            Assert.True(Engine.RunUntil(() => names.Count > before || error != null, 10));
+            Assert.Equal(more, Engine.RunUntil(() => names.Count > before || error != null, more ? 10 : 3));
             Engine.RunFrames(2);
             Assert.Null(error);
         }
