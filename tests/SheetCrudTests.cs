@@ -4,6 +4,7 @@ using GalroLia;
 using GalroLia.UI;
 using RenraVo.SimpleUi;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 
@@ -32,6 +33,15 @@ public class SheetCrudTests : EngineTest
         Engine.RunFrames(2);
         Assert.Equal(0, shown("7")); // gone from the list too
         Assert.Equal(1, shown("49"));
+        var caption = Object.FindObjectsOfType<Text>().Single(t => t.text == "Available Sheets");
+        ExecuteEvents.Execute<IPointerClickHandler>(caption.transform.parent.parent.GetChild(1).gameObject, // its search icon
+            new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
+        caption.GetComponent<InputField>().text = "9"; // part of a name
+        Engine.RunFrames(3);
+        Assert.Equal(1, shown("49"));
+        Assert.Equal(0, shown("0"));
+        caption.GetComponent<InputField>().text = "";
+        Engine.RunFrames(3);
         tick("0");
         click("Select");
         Assert.True(Engine.RunUntil(() => main.getCurrentScreenAs<VelvatroFloorplanHudV3>() != null, 10));
