@@ -371,6 +371,14 @@ public class SimpleUiJobTests : EngineTest
         Assert.True(Engine.RunUntil(() => failed != null, 10));
         Assert.Equal("Location service timed out during GPS start", failed);
         Assert.False(connected);
+
+        GpsLocationListener.stopGpsListener();
+        Input.location.simulateDevice(true, 48.137f, 11.575f); // outdoors again: a fix after 1 s
+        failed = null;
+        gps.startGpsListener(() => connected = true);
+        Assert.True(Engine.RunUntil(() => connected || failed != null, 5));
+        Assert.Null(failed);
+        Assert.True(connected);
     }
 
     [Fact]
