@@ -10,6 +10,7 @@ using RenraVo.SimpleUi;
 using RenraVo.SimpleUi.Util;
 using UcHoloplayer.DataModel;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 using ZentaFen;
@@ -92,6 +93,24 @@ public class PhotoSphereTests : EngineTest
         Engine.RunFrames(3);
         Assert.Equal(new[] { "Plumbing" }, first.labels.used.Select(l => l.name));
         Assert.Equal("1", textOf("categoriesText"));
+
+        click("button-goTo"); // a second link, then the photo opened again: each link deleted goes
+        Engine.RunFrames(3);
+        click(third.slideName);
+        Engine.RunFrames(3);
+        back(); // the categories
+        back(); // the photo, to the sheet with the photo still selected
+        click("HistoryButton");
+        Engine.RunFrames(5);
+        foreach (var link in UnityEngine.Object.FindObjectsOfType<Transform>().Where(t => t.name == "Node Go to Scene").Select(t => t.gameObject).ToList()) {
+            var tap = new PointerEventData(EventSystem.current) { pointerEnter = link };
+            ExecuteEvents.Execute<IPointerDownHandler>(link, tap, ExecuteEvents.pointerDownHandler);
+            ExecuteEvents.Execute<IPointerClickHandler>(link, tap, ExecuteEvents.pointerClickHandler);
+            Assert.True(Engine.RunUntil(() => shows("Do you want to delete this link?"), 5));
+            click("Delete");
+            Engine.RunFrames(3);
+        }
+        Assert.Empty(first.nodes);
     }
 
     [Fact]
