@@ -248,16 +248,22 @@ public static class SyncExtensions
     private static void addFinalTaskForFullAssets(Project p, TaskQueueV3<bool> downloadQueue,
         Action<Exception> onDownloadError, Action OnAssetsDownloaded)
     {
-        if (downloadQueue.getTasksCount() == 0)
+        runWhenQueueDone(downloadQueue, () =>
         {
             validationTask(p, onDownloadError, OnAssetsDownloaded);
+        });
+    }
+
+    // The queue calls back only when a task of it ends, so with no tasks the action runs at once.
+    private static void runWhenQueueDone(TaskQueueV3<bool> queue, Action action)
+    {
+        if (queue.getTasksCount() == 0)
+        {
+            action();
         }
         else
         {
-            downloadQueue.OnFinishedLastTask = () =>
-            {
-                validationTask(p, onDownloadError, OnAssetsDownloaded);
-            };
+            queue.OnFinishedLastTask = action;
         }
     }
 
@@ -502,14 +508,7 @@ public static class SyncExtensions
             }
         };
 
-        if (downloadQueue.getTasksCount() == 0)
-        {
-            finalTask();
-        }
-        else
-        {
-            downloadQueue.OnFinishedLastTask = finalTask;
-        }
+        runWhenQueueDone(downloadQueue, finalTask);
     }
 
     private static bool addDownloadTaskForAllAssets(this Project proj, SlideContainer self, FileX targetExtractFolder,
