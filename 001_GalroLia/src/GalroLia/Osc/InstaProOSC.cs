@@ -416,14 +416,9 @@ namespace GalroLia.Osc
                                 {
                                     var finalArray = JsonHelper.convertToGenericDictionaryOrArray(array[0]) as Dictionary<string, object>;
                                     var result2 = finalArray != null && finalArray.ContainsKey("results") ? JsonHelper.convertToGenericDictionaryOrArray(finalArray["results"]) as Dictionary<string, object> : null;
-                                    if (result2 != null)
+                                    var result3 = result2 != null && result2.ContainsKey("results") ? JsonHelper.convertToGenericDictionaryOrArray(result2["results"]) as Dictionary<string, object> : null;
+                                    if (result3 != null)
                                     {
-                                        var result3 = result2.ContainsKey("results") ? JsonHelper.convertToGenericDictionaryOrArray(result2["results"]) as Dictionary<string, object> : null;
-                                        if (result3 == null)
-                                        {
-                                            onError?.Invoke(new Error("-1", "Picture result missing"));
-                                            return;
-                                        }
                                         var picUR = result3["_picUrl"];
                                         var uri = http + domainGetImage + picUR + "/pano.jpg";
                                         
