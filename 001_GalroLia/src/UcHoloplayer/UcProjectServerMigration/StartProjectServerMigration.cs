@@ -23,12 +23,7 @@ namespace UcHoloplayer.UcProjectServerMigration {
             container.aEx_addChild(f.newActionbar(ui, "Project Importer US => EU"), false);
             var input = container.aEx_addChild(f.newVerticalPanel(3), false);
             input.aEx_addChild(f.newInputFieldV2("Project id: ", 1, "", onSaveCallback: value => {
-                try {
-                    if (!long.TryParse(value, out projectId)) {
-                        Log.e("failed parsing input!");
-                        projectId = -1;
-                    }
-                } catch {
+                if (!long.TryParse(value, out projectId)) {
                     Log.e("failed parsing input!");
                     projectId = -1;
                 }
