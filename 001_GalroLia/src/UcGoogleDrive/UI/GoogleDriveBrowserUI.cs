@@ -224,7 +224,7 @@ namespace UcGoogleDrive.UI
                     }
                     // The new screen counts as root when the fetched folder has no parents, so it
                     // lists by the root ID and shows no parent link.
-                    ui.show(new GoogleDriveBrowserUI(folder, gdBrowserListUi.onImgSelected, (folder.Parents == null || folder.Parents.Count == 0) ? true : false, gdBrowserListUi.fileTypeFilter));
+                    ui.show(new GoogleDriveBrowserUI(folder, gdBrowserListUi.onImgSelected, folder.Parents.Count == 0 ? true : false, gdBrowserListUi.fileTypeFilter));
                 });   
                 return true;
             }

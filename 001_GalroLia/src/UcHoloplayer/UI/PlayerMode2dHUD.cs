@@ -429,7 +429,7 @@ namespace UcHoloplayer.UI
             if (bHasTheSameParentSlide)
             {
                 //last Item was FloorplanSlide
-                if (newActParentSlide != null && newActParentSlide.isFloorplanSlide())
+                if (newActParentSlide.isFloorplanSlide())
                 {
                     return true;
                 }
