@@ -51,6 +51,15 @@ public abstract class EngineTest
         ExecuteEvents.Execute<IPointerClickHandler>(t.gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
     }
 
+    // A press and release on go, as the player clicks.
+    protected static void clickOn(GameObject go) {
+        Assert.NotNull(go);
+        var press = new PointerEventData(EventSystem.current) { pointerEnter = go };
+        ExecuteEvents.ExecuteHierarchy<IPointerDownHandler>(go, press, ExecuteEvents.pointerDownHandler);
+        ExecuteEvents.ExecuteHierarchy<IPointerUpHandler>(go, press, ExecuteEvents.pointerUpHandler);
+        ExecuteEvents.ExecuteHierarchy<IPointerClickHandler>(go, press, ExecuteEvents.pointerClickHandler);
+    }
+
     // The stand-in server program (stubs/Servers) started in this process on a free port, the host map pointed at it.
     protected static Microsoft.AspNetCore.Builder.WebApplication startServers(params string[] args) {
         serverData = Path.Combine(dataDir, "server-" + Guid.NewGuid().ToString("N"));

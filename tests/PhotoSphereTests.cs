@@ -10,7 +10,6 @@ using RenraVo.SimpleUi;
 using RenraVo.SimpleUi.Util;
 using UcHoloplayer.DataModel;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 using ZentaFen;
@@ -103,9 +102,7 @@ public class PhotoSphereTests : EngineTest
         click("HistoryButton");
         Engine.RunFrames(5);
         foreach (var link in UnityEngine.Object.FindObjectsOfType<Transform>().Where(t => t.name == "Node Go to Scene").Select(t => t.gameObject).ToList()) {
-            var tap = new PointerEventData(EventSystem.current) { pointerEnter = link };
-            ExecuteEvents.Execute<IPointerDownHandler>(link, tap, ExecuteEvents.pointerDownHandler);
-            ExecuteEvents.Execute<IPointerClickHandler>(link, tap, ExecuteEvents.pointerClickHandler);
+            clickOn(link);
             Assert.True(Engine.RunUntil(() => shows("Do you want to delete this link?"), 5));
             click("Delete");
             Engine.RunFrames(3);

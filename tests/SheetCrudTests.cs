@@ -4,7 +4,6 @@ using GalroLia;
 using GalroLia.UI;
 using RenraVo.SimpleUi;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 
@@ -34,8 +33,7 @@ public class SheetCrudTests : EngineTest
         Assert.Equal(0, shown("7")); // gone from the list too
         Assert.Equal(1, shown("49"));
         var caption = Object.FindObjectsOfType<Text>().Single(t => t.text == "Available Sheets");
-        ExecuteEvents.Execute<IPointerClickHandler>(caption.transform.parent.parent.GetChild(1).gameObject, // its search icon
-            new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
+        clickOn(caption.transform.parent.parent.GetChild(1).gameObject); // its search icon
         caption.GetComponent<InputField>().text = "9"; // part of a name
         Engine.RunFrames(3);
         Assert.Equal(1, shown("49"));

@@ -154,15 +154,6 @@ public class ViewerTests : EngineTest
 
     static string pathOf(Transform t) { return t.parent == null ? t.name : pathOf(t.parent) + "/" + t.name; }
 
-    // A press and release on go, as the player clicks.
-    static void clickOn(GameObject go) {
-        Assert.NotNull(go);
-        var press = new PointerEventData(EventSystem.current) { pointerEnter = go };
-        ExecuteEvents.ExecuteHierarchy<IPointerDownHandler>(go, press, ExecuteEvents.pointerDownHandler);
-        ExecuteEvents.ExecuteHierarchy<IPointerUpHandler>(go, press, ExecuteEvents.pointerUpHandler);
-        ExecuteEvents.ExecuteHierarchy<IPointerClickHandler>(go, press, ExecuteEvents.pointerClickHandler);
-    }
-
     [Fact]
     public void theProjectPlayer_showsScenesBySceneListMiniMapAndTimeTravel_splitsTheScreen_andGoesBack() {
         var p = newProject(out var sc);
