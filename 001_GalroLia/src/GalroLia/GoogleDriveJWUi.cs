@@ -181,11 +181,6 @@ namespace GalroLia {
 									doneDownload = true;
 								});
 							});
-						} else {
-							convertFileIfNeeded(ui, targetFile, convertedFile => {
-								addNewSheetOrProject(convertedFile);
-								doneDownload = true;
-							});
 						}
 
 						while(!doneDownload) {
