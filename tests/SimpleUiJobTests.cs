@@ -136,6 +136,8 @@ public class SimpleUiJobTests : EngineTest
         Assert.True(find("remember-me-checkbox").GetComponent<Toggle>().isOn);
         click("signin-button");
         Assert.Equal("signIn ann@example.com s3cret", d.calls.Single());
+        click("remember-me-checkbox"); // off: the stored password goes
+        Assert.True(string.IsNullOrEmpty(PlayerPrefs.GetString("LoginScreenUI-stored-pw", null)));
         click("close-button");
         Engine.RunFrames(2);
         Assert.Null(SimpleUiScreen.getOrAddScreen("LoginScreen").getCurrentScreenAs<LoginScreenUI>());

@@ -97,6 +97,8 @@ public class LoginScreenUI : UiScreen
       saveSettingIfPwShouldBeSaved(newVal);
       if (newVal) {
         savePasswordToPlayerPrefs(password);
+      } else {
+        clearPasswordFromPlayerPrefs();
       }
       return true;
     });
