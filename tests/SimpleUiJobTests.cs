@@ -307,6 +307,11 @@ public class SimpleUiJobTests : EngineTest
         ExecuteEvents.Execute<IPointerDownHandler>(go, pointer(go, 10, 10), ExecuteEvents.pointerDownHandler);
         ExecuteEvents.Execute<IPointerClickHandler>(go, pointer(go, 300, 10), ExecuteEvents.pointerClickHandler); // moved away: no tap
         Assert.Equal(1, taps);
+        ExecuteEvents.Execute<IPointerDownHandler>(go, pointer(go, 10, 10), ExecuteEvents.pointerDownHandler); // released off the sheet: no click event
+        Engine.RunFrames(30);
+        ExecuteEvents.Execute<IPointerDownHandler>(go, pointer(go, 10, 10), ExecuteEvents.pointerDownHandler);
+        ExecuteEvents.Execute<IPointerClickHandler>(go, pointer(go, 10, 10), ExecuteEvents.pointerClickHandler);
+        Assert.Equal(2, taps);
 
 #pragma warning disable CS0618
         var press = new GameObject("Waypoint").AddComponent<OnLongPressCommand>();

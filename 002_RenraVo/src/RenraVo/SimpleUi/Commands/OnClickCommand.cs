@@ -26,8 +26,8 @@ namespace RenraVo.SimpleUi.Commands
 		}
 
 		public void OnPointerDown(PointerEventData eventData){
-			// Only the first down after a reset starts the timer.
-			if(clickDownTime < 0)
+			// Only the first down after a reset, or after a press too long to be a tap, starts the timer.
+			if(clickDownTime < 0 || Time.time - clickDownTime > maxClickDurInSec)
 				clickDownTime = Time.time;
 			pointerDownPos = eventData.position;
 		}
