@@ -465,9 +465,13 @@ public class SimpleUiJobTests : EngineTest
 #pragma warning disable CS0618
         int result = 0;
         new Promise<int>((resolve, reject) => resolve(2)).then(x => x * 10).then(x => x + 1).then((Action<int>)(r => result = r));
-#pragma warning restore CS0618
         Assert.True(Engine.RunUntil(() => result != 0, 5));
         Assert.Equal(21, result);
+        result = 0;
+        Promise<int>.resolve(new Promise<int>((resolve, reject) => resolve(7))).then((Action<int>)(r => result = r)); // resolved later, by the wrapped promise
+#pragma warning restore CS0618
+        Assert.True(Engine.RunUntil(() => result != 0, 5));
+        Assert.Equal(7, result);
 
         var menu = new GameObject("RadialMenu");
         menu.AddComponent<RectTransform>().sizeDelta = new Vector2(300, 300);

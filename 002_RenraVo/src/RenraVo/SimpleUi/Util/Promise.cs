@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Threading;
 using JetBrains.Annotations;
 
 namespace RenraVo.SimpleUi.Util
@@ -23,6 +24,7 @@ namespace RenraVo.SimpleUi.Util
             f = new Future<T>();
             f.setTask(() =>
             {
+                bool settled = false;
                 Action<T> resolve = (result) =>
                 {
                     foreach (var t in thenIntermediateCallbacks)
@@ -31,9 +33,14 @@ namespace RenraVo.SimpleUi.Util
                     }
 
                     finalResult = result;
+                    settled = true;
                 };
-                Action<Exception> reject = (e) => { error = e; };
+                Action<Exception> reject = (e) => { error = e; settled = true; };
                 callback.Invoke(resolve, reject);
+                while (!settled)
+                {
+                    Thread.Sleep(10);
+                }
                 if (error != null)
                 {
                     throw error;
