@@ -146,6 +146,10 @@ public class JobTests : EngineTest
         Assert.Equal(sub.getChild("b.txt").getFullPath(), b.getFullPath());
         Assert.True(b.renameFile("c.txt"));
         Assert.Equal("hello", sub.getChild("c.txt").readAllText());
+        var outside = tempFile("c.txt"); // out of the persistent folder
+        Assert.True(b.moveTo(outside));
+        Assert.Equal("hello", b.readAllText());
+        Assert.NotEqual(b.getMd5HashString(), b.getMd5HashString(2)); // from byte 2 on
         Assert.True(dir.delete());
         Assert.False(dir.exists);
     }
@@ -193,6 +197,10 @@ public class JobTests : EngineTest
         File.WriteAllBytes(jpg.path, jpegWithExifDate("2021:05:06 07:08:09"));
         Assert.Equal(new DateTime(2021, 5, 6, 7, 8, 9).ToUniversalTime(), jpg.getPhotoTakenTimeUtc());
         Assert.Equal(saved.createdUtcAt, saved.getPhotoTakenTimeUtc()); // no EXIF: creation time
+        var noDate = jpegWithExifDate("2021:05:06 07:08:09");
+        noDate[Array.IndexOf(noDate, (byte)0x03)] = 0x04; // tag 0x9003 (DateTimeOriginal) becomes 0x9004
+        File.WriteAllBytes(jpg.path, noDate);
+        Assert.Equal(jpg.createdUtcAt, jpg.getPhotoTakenTimeUtc());
     }
 
     // SOI, APP1 "Exif" with a little-endian TIFF: IFD0 -> EXIF IFD -> DateTimeOriginal (0x9003, ASCII), EOI.

@@ -26,10 +26,11 @@ namespace RenraVo.SimpleUi.Util {
 		private FileInfo _fileInfo;
 		/// <summary>
 		/// Together with _md5Hash, this forms a hash cache. The cache holds only while the file's
-		/// last write time equals this value.
+		/// last write time equals this value and the offset asked for equals _md5HashOffset.
 		/// </summary>
 		private DateTime _timeWhenLastMd5Calced = new DateTime();
 		private byte[] _md5Hash;
+		private int _md5HashOffset;
 		/// <summary>
 		/// Holds either the path as given, or only the part after the persistent data folder when
 		/// isInsidePersistentDataPath is true. Only these two fields are serialized.
@@ -92,6 +93,7 @@ namespace RenraVo.SimpleUi.Util {
 					// Save the path without this part
 					this._path = correctPath.Substring(IO.persistentDataPath.Length);
 				} else {
+					this.isInsidePersistentDataPath = false;
 					this._path = correctPath;
 				}
 			}
@@ -468,8 +470,8 @@ namespace RenraVo.SimpleUi.Util {
 
 		/// <summary>
 		/// Reads the EXIF original capture time and converts it to UTC. ToUniversalTime treats an
-		/// unspecified kind as local time. Any exception, such as a file without EXIF data, falls
-		/// back to the creation time.
+		/// unspecified kind as local time. A file without that tag, or any exception, such as a file
+		/// without EXIF data, falls back to the creation time.
 		/// </summary>
 		public DateTime getPhotoTakenTimeUtc() {
 
@@ -477,9 +479,9 @@ namespace RenraVo.SimpleUi.Util {
 				var file = this;
 				var reader = new ExifReader(file.getFullPath());
 				DateTime date;
-				reader.GetTagValue(ExifTags.DateTimeOriginal, out date);
+				bool found = reader.GetTagValue(ExifTags.DateTimeOriginal, out date);
 				reader.Dispose();
-				return date.ToUniversalTime();
+				return found ? date.ToUniversalTime() : this.createdUtcAt;
 			}
 			catch (Exception) {
 				return this.createdUtcAt;
@@ -510,9 +512,9 @@ namespace RenraVo.SimpleUi.Util {
 
 		private byte[] getMd5HashOfFile(int offset) {
 			using (var md5 = MD5.Create()) {
-				// A changed last write time drops the cached hash. An unchanged file reuses it,
-				// although the stream is still opened.
-				if (!_timeWhenLastMd5Calced.Equals(this.getLastEditedTimeUtc())) {
+				// A changed last write time or offset drops the cached hash. An unchanged file reuses
+				// it, although the stream is still opened.
+				if (!_timeWhenLastMd5Calced.Equals(this.getLastEditedTimeUtc()) || _md5HashOffset != offset) {
 					_md5Hash = null;
 				}
 				using (var stream = this.getFileStream()) {
@@ -523,6 +525,7 @@ namespace RenraVo.SimpleUi.Util {
 					}
 					if (_md5Hash == null) {
 						_timeWhenLastMd5Calced = this.getLastEditedTimeUtc();
+						_md5HashOffset = offset;
 						_md5Hash = md5.ComputeHash(stream);
 					}
 					return _md5Hash;
