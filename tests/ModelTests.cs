@@ -34,38 +34,50 @@ public class ModelTests : EngineTest
 
     [Fact]
     public void lasFile_headerScaleAndOffset_placeThePointsItShows() {
-        // LAS 1.2, point format 0 (20 bytes a point), 20000 points: x = i - 10000, y = 2 i, z = -i in 1/100 units, offset (1000, 0, 5)
-        const int n = 20000, offset = 227;
-        var las = new byte[offset + n * 20];
-        void put(int pos, byte[] v) { Array.Copy(v, 0, las, pos, v.Length); }
-        put(0, System.Text.Encoding.ASCII.GetBytes("LASF"));
-        las[24] = 1; las[25] = 2;
-        put(94, BitConverter.GetBytes((ushort)offset));
-        put(96, BitConverter.GetBytes((uint)offset));
-        las[104] = 0;
-        put(105, BitConverter.GetBytes((ushort)20));
-        put(107, BitConverter.GetBytes((uint)n));
-        double[] scaleAndOffset = { 0.01, 0.01, 0.01, 1000, 0, 5 };
-        for (int i = 0; i < 6; i++) put(131 + 8 * i, BitConverter.GetBytes(scaleAndOffset[i]));
-        for (int i = 0; i < n; i++) {
-            put(offset + 20 * i, BitConverter.GetBytes(i - 10000));
-            put(offset + 20 * i + 4, BitConverter.GetBytes(2 * i));
-            put(offset + 20 * i + 8, BitConverter.GetBytes(-i));
+        // LAS 1.2, point format 0 (20 bytes a point) or 2 (26, with 16-bit RGB), n points: x = i - 10000, y = 2 i, z = -i in 1/100 units, offset (1000, 0, 5)
+        byte[] las = null;
+        GameObject cloud(int n, byte format) {
+            const int offset = 227;
+            int size = format == 0 ? 20 : 26;
+            las = new byte[offset + n * size];
+            void put(int pos, byte[] v) { Array.Copy(v, 0, las, pos, v.Length); }
+            put(0, System.Text.Encoding.ASCII.GetBytes("LASF"));
+            las[24] = 1; las[25] = 2;
+            put(94, BitConverter.GetBytes((ushort)offset));
+            put(96, BitConverter.GetBytes((uint)offset));
+            las[104] = format;
+            put(105, BitConverter.GetBytes((ushort)size));
+            put(107, BitConverter.GetBytes((uint)n));
+            double[] scaleAndOffset = { 0.01, 0.01, 0.01, 1000, 0, 5 };
+            for (int i = 0; i < 6; i++) put(131 + 8 * i, BitConverter.GetBytes(scaleAndOffset[i]));
+            for (int i = 0; i < n; i++) {
+                put(offset + size * i, BitConverter.GetBytes(i - 10000));
+                put(offset + size * i + 4, BitConverter.GetBytes(2 * i));
+                put(offset + size * i + 8, BitConverter.GetBytes(-i));
+                if (format == 2) put(offset + size * i + 20, BitConverter.GetBytes(0x0000FFFFu)); // red 65535, green 0, blue 0
+            }
+            var path = Path.Combine(Directory.CreateDirectory(dataDir).FullName, "cloud-" + Guid.NewGuid().ToString("N") + ".las");
+            File.WriteAllBytes(path, las);
+            var go = new GameObject("Cloud");
+            go.SetActive(false);
+            go.AddComponent<LasParserV2>().lasFilePath = path;
+            go.SetActive(true);
+            Engine.RunFrames(1);
+            return go;
         }
-        var path = Path.Combine(Directory.CreateDirectory(dataDir).FullName, "cloud-" + Guid.NewGuid().ToString("N") + ".las");
-        File.WriteAllBytes(path, las);
 
-        var go = new GameObject("Cloud");
-        go.SetActive(false);
-        go.AddComponent<LasParserV2>().lasFilePath = path;
-        go.SetActive(true);
-        Engine.RunFrames(1);
+        var small = cloud(100, 2); // fewer points than the window of 15000 to 19999: all are shown, in their colour
+        Assert.Equal(100, small.transform.childCount);
+        Assert.Equal(Color.red, small.transform.GetChild(99).GetComponent<MeshRenderer>().material.GetColor("_EmissionColor"));
+        var go = cloud(20000, 0);
         Assert.Equal(5000, go.transform.childCount); // points 15000 to 19999
         Assert.Equal(new Vector3(1050, 300, -145), go.transform.GetChild(0).position);
         Assert.Equal(new Vector3(1099.99f, 399.98f, -194.99f).ToString(), go.transform.GetChild(4999).position.ToString());
 
         // the same file through LASContainer's reader: header, then one batch of records
         var file = Activator.CreateInstance(Type.GetType("UcModelLoader.LasLoader.LASContainer+LASFile, GalroLia"), las);
+        var whole = file.GetType().GetMethod("getUnpacker").Invoke(file, null); // before any batch: the file's records
+        Assert.Equal(new[] { -9997, 6, -3 }, (int[])((Dictionary<string, object>)whole.GetType().GetMethod("getPointData").Invoke(whole, new object[] { 3 }))["position"]);
         file.GetType().GetMethod("open").Invoke(file, null);
         file.GetType().GetMethod("readData").Invoke(file, new object[] { 10, 0, 1 });
         var decoder = file.GetType().GetMethod("getUnpacker").Invoke(file, null);

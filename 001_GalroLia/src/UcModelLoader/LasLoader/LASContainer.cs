@@ -202,7 +202,7 @@ namespace UcModelLoader.LasLoader
                 determineFormat();
                 this.loader = new LASLoader(this.arrayBuffer);
                 this.loader.getHeader();
-                this.decoder = new LASDecoder(this.arrayBuffer, this.arrayBuffer.Length, this.loader.header);
+                this.decoder = new LASDecoder(this.arrayBuffer.Skip((int)this.loader.header.pointsOffset).ToArray(), (int)this.loader.header.pointsCount, this.loader.header);
             }
             /// <summary>
             /// Bits 7 and 6 of the format byte are compression flags and the low six bits are the

@@ -40,7 +40,7 @@ namespace UcModelLoader.LasLoader
 
 
             // Loop through it, creates a sphere at the specific point.
-            for(int i = 15000; i < 20000; i++)
+            for(int i = Math.Max(0, Math.Min(15000, loc.Length - 5000)); i < Math.Min(20000, loc.Length); i++)
             {
                 GameObject go = GameObject.CreatePrimitive(PrimitiveType.Sphere);
                 go.transform.position = loc[i];
@@ -48,7 +48,7 @@ namespace UcModelLoader.LasLoader
                 go.name = "" + loc[i];
                 go.GetComponent<MeshRenderer>().material = mat;
 
-                go.GetComponent<MeshRenderer>().material.SetColor("_EmissionColor", new Color(col[i].r/ 255.0f,col[i].g / 255.0f, col[i].b / 255.0f));
+                go.GetComponent<MeshRenderer>().material.SetColor("_EmissionColor", new Color(col[i].r/ 65535.0f,col[i].g / 65535.0f, col[i].b / 65535.0f));
 
             }
 
