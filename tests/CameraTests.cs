@@ -341,6 +341,8 @@ public class CameraTests : CameraTest
             bool connected = false;
             SimpleUiScreen.getOrAddScreen("Connect Cam Info").show(new ConnectCamInfoUIV3(ui => connected = true));
             Engine.RunFrames(3);
+            Assert.True(find("vp-ThetaV").activeInHierarchy); // the first model's description
+            Assert.Equal("Continue with Ricoh Theta V", textOf("ButtonConnectText"));
             var dropdown = find("Prefab_ConnectCamInfoUIV4").GetComponentInChildren<Dropdown>();
             dropdown.value = dropdown.options.FindIndex(o => o.text == "<b>Garmin VIRB</b>");
             Engine.RunFrames(2);

@@ -47,8 +47,6 @@ namespace GalroLia
 				checkIfInetViaCellular(ui);
 			}
 
-			setupDropdown (f);
-
 			uiMap.setupButton ("button-ThetaV", a => ShareHelper.openWifiSettings ());
 			uiMap.setupButton ("button-ThetaS", a => ShareHelper.openWifiSettings ());
 			uiMap.setupButton ("button-ThetaSC", a => ShareHelper.openWifiSettings ());
@@ -77,6 +75,8 @@ namespace GalroLia
 			instaProVertContainer = uiMap.getTargetComp<GameObject>("vp-InstaPro");
 			instaOneVertContainer = uiMap.getTargetComp<GameObject>("vp-InstaOne");
 			virbVertContainer = uiMap.getTargetComp<GameObject>("vp-Virb");
+
+			setupDropdown (f);
 
 			uiMap.getTargetComp<GameObject>("hp-ThetaV").SetActive(ShareHelper.isOpenWifiSettingsSupported());
 			uiMap.getTargetComp<GameObject>("hp-ThetaS").SetActive(ShareHelper.isOpenWifiSettingsSupported());
