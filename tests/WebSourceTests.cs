@@ -187,7 +187,8 @@ public class WebSourceTests : EngineTest
 
     [Fact]
     public void googleDrive_signIn_pickAJpegAndAPdf_becomeTwoSheets() {
-        using (startServers("--drive-folder", plansFolder())) {
+        var drive = plansFolder();
+        using (startServers("--drive-folder", drive)) {
             GoogleDriveClient.instance().logOutFromGoogleDrive();
             showDriveImport();
             Assert.True(Engine.RunUntil(() => shows("Plans"), 60), "the Drive root after sign-in");
@@ -200,7 +201,9 @@ public class WebSourceTests : EngineTest
             click("OK");
             Engine.RunFrames(3);
             toggleRow("ground.jpg");
+            toggleRow("first.jpeg");
             toggleRow("basement.pdf");
+            File.Delete(Path.Combine(drive, "Plans", "first.jpeg")); // its download fails: the others still come
             click("Select");
             Assert.True(Engine.RunUntil(() => find("SheetNameCaption") != null, 120), "the floor-plan HUD");
             var sheetsOfEachProject = ProjectStatusManager.getTours().Select(x => string.Join(",", TourManager.getSlideContainer(x.first)

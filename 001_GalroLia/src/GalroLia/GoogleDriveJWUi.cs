@@ -174,6 +174,10 @@ namespace GalroLia {
 
 							GoogleDriveClient.instance(true).downloadFileFromGD(selectedFile, data => {
 								ProgressScreen.showProgress(downloadingTaskName, 100, true, downloadingText);
+								if(data == null) {
+									doneDownload = true;
+									return;
+								}
 
 								FileX.WriteAllBytes(targetFile.path, data);
 								convertFileIfNeeded(ui, targetFile, convertedFile => {
