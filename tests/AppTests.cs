@@ -31,6 +31,11 @@ public class AppTests : EngineTest
     [Fact]
     public void projectList_showsBothProjectsOnTheDevice() {
         var a = newProject("Ground floor");
+        FileX sheetOf(Project p) { return TourManager.getSlideContainer(p).getFloorplanSlides()[0].floorplanDetails.localPathToFloorplanImg; }
+        string sheet = sheetOf(a).getFullPath();
+        Thread.Sleep(1000); // the clone's folder is named by the time too
+        a.cloneProject(); // the clone gets copies of the sheet, the original keeps its own
+        Assert.Equal(sheet, sheetOf(a).getFullPath());
         var b = newProject("First floor");
         startApp();
         Assert.NotEqual(a.name, b.name);

@@ -675,7 +675,7 @@ namespace ZentaFen
             cloneSlideContainer.slides = new List<Slide>();
 
             // copy stuff to the clone
-            VisitorSlideContainerWalker.visit(getSlideContainer(project), elem => {
+            VisitorSlideContainerWalker.visit(new MergeManager().cloneViaJson(getSlideContainer(project)), elem => {
                 var slide = elem as Slide;
                 if (slide != null) {
                     // this is a separate case, we don't want to revisit it
