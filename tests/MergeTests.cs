@@ -230,6 +230,22 @@ public class MergeTests : EngineTest
             Assert.Equal(2, w.slideNodesV2.Count);
             Assert.All(w.slideNodesV2, c => Assert.StartsWith(w.slideName.Split(' ')[0], c.slideName));
         }
+
+        // the largest distance as the limit: waypoints a step further away than the smallest distance still stack
+        var far = new FileX(Application.dataPath + "/tt-max/level_8", true);
+        for (int i = 0; i < 2; i++) {
+            var sc = newTour("Level 8", "Kitchen wk" + i, "Hall wk" + i, "Garage wk" + i); // 0.2 apart
+            sc.slides[0].floorplanDetails.hotspotsV2.ForEach(h => h.y += 0.3f * i);
+            sc.containerCreationDate = 1790000000 + i * 604800;
+            far.getChild("week" + i).createDir();
+            far.getChild("week" + i).getChild("slides.json").saveToJsonFile(sc);
+        }
+        start<IxmeFenTimeTravel>(x => { x.projectFolder = "/tt-max"; x.distMethod = "max"; });
+        result = new FileX(Application.dataPath + "/tt-max/slides_lvl7.json", true);
+        Assert.True(Engine.RunUntil(() => result.exists, 10));
+        var stacked = result.loadJsonFile<SlideContainer>().slides[0].slideNodesV2;
+        Assert.Equal(3, stacked.Count);
+        Assert.All(stacked, w => Assert.StartsWith(w.slideName.Split(' ')[0], Assert.Single(w.slideNodesV2).slideName));
     }
 
     // Picks file in MainScreenToFix's file browser after clicking button

@@ -41,10 +41,11 @@ public static class MergingHelperExtensions
                         mainSlide.getAllDistancesOnFloorplan()[mainSlide.getAllDistancesOnFloorplan().Count - 1];
                     float medianDistOnTheMainPlan =
                         mainSlide.getAllDistancesOnFloorplan().getMedian();
-                    float activeDistMethod = medianDistOnTheMainPlan;
+                    float activeDistMethod = getActiveDistMethod(distMethod, minDistOnTheMainPlan,
+                        maxDistOnTheMainPlan, medianDistOnTheMainPlan);
                     float avgDistOnTheMainPlan = mainSlide.getAllDistancesOnFloorplan().Average();
                     mergeEachWPFoundV2(mainSlideContainer, slideContainerToMerge, fpSlideToMerge, mainSlide,
-                        minDistOnTheMainPlan);
+                        activeDistMethod);
                     if (fpSlideToMerge.slideNodesV2 != null && fpSlideToMerge.slideNodesV2.Count > 0)
                     {
                         Debug.LogError("<<<<<<<<<<<< slideToMerge left: " + fpSlideToMerge.slideNodesV2.Count);
@@ -105,7 +106,7 @@ public static class MergingHelperExtensions
 
         activeDistMethod = getActiveDistMethod(distMethod, minDistOnTheMainPlan, maxDistOnTheMainPlan,
             medianDistOnTheMainPlan);
-        mergeEachWPFoundV2(mainSlideContainer, slideContainerToMerge, fpSlideToMerge, mainSlide, minDistOnTheMainPlan);
+        mergeEachWPFoundV2(mainSlideContainer, slideContainerToMerge, fpSlideToMerge, mainSlide, activeDistMethod);
     }
 
     public static void addLeftOverWPsV2(this Slide fpSlideToMerge, Slide mainSlide)
