@@ -58,6 +58,8 @@ public class MainScreenToFix : MonoBehaviour {
                 {
                     FileX t = rootFolder.getChildren()[i];
                     ZipFileX zip = ZipFileX.getAsZipFileIfPossible(t) as ZipFileX;
+                    if (zip == null)
+                        continue;
                     SlideContainer sc = zip.getChild("slides.json").loadJsonFile<SlideContainer>();
                     tq.addTask(() =>
                     {
