@@ -51,7 +51,7 @@ namespace GalroLia
                 return false;
             }
             if (floorplanDetails == null) {
-                floorplanDetails = new Floorplan();
+                return false;
             }
             if (floorplanDetails.northDirections == null) {
                 floorplanDetails.northDirections = new List<Vector2>();
