@@ -211,18 +211,23 @@ public class MergeTests : EngineTest
 
     [Fact]
     public void ixmeFenTimeTravel_stacksTheWaypointsOfLaterToursOnTheNearestOnes() {
-        var level8 = new FileX(Application.dataPath + "/tt/level_8", true);
-        for (int i = 1; i <= 3; i++) {
-            var sc = newTour("Level 8", "Kitchen wk" + i, "Hall wk" + i); // about the same places each week
-            sc.slides[0].floorplanDetails.hotspotsV2.ForEach(h => h.y += 0.01f * i);
-            sc.containerCreationDate = 1790000000 + i * 604800;
-            level8.getChild("week" + i).createDir();
-            level8.getChild("week" + i).getChild("slides.json").saveToJsonFile(sc);
+        // weekly tours of the same rooms (waypoints 0.2 apart), each week's moved by `step` on the plan, merged by the script
+        SlideContainer timeTravel(string projectFolder, string distMethod, int weeks, float step, params string[] rooms) {
+            var level8 = new FileX(Application.dataPath + projectFolder + "/level_8", true);
+            for (int i = 1; i <= weeks; i++) {
+                var sc = newTour("Level 8", rooms.Select(r => r + " wk" + i).ToArray());
+                sc.slides[0].floorplanDetails.hotspotsV2.ForEach(h => h.y += step * i);
+                sc.containerCreationDate = 1790000000 + i * 604800;
+                level8.getChild("week" + i).createDir();
+                level8.getChild("week" + i).getChild("slides.json").saveToJsonFile(sc);
+            }
+            start<IxmeFenTimeTravel>(x => { x.projectFolder = projectFolder; x.distMethod = distMethod; });
+            var result = new FileX(Application.dataPath + projectFolder + "/slides_lvl7.json", true);
+            Assert.True(Engine.RunUntil(() => result.exists, 10));
+            return result.loadJsonFile<SlideContainer>();
         }
-        start<IxmeFenTimeTravel>(x => x.projectFolder = "/tt");
-        var result = new FileX(Application.dataPath + "/tt/slides_lvl7.json", true);
-        Assert.True(Engine.RunUntil(() => result.exists, 10));
-        var merged = result.loadJsonFile<SlideContainer>();
+
+        var merged = timeTravel("/tt", "min", 3, 0.01f, "Kitchen", "Hall"); // about the same places each week
         Assert.Single(merged.slides);
         var waypoints = merged.slides[0].slideNodesV2;
         Assert.Equal(2, waypoints.Count);
@@ -232,18 +237,7 @@ public class MergeTests : EngineTest
         }
 
         // the largest distance as the limit: waypoints a step further away than the smallest distance still stack
-        var far = new FileX(Application.dataPath + "/tt-max/level_8", true);
-        for (int i = 0; i < 2; i++) {
-            var sc = newTour("Level 8", "Kitchen wk" + i, "Hall wk" + i, "Garage wk" + i); // 0.2 apart
-            sc.slides[0].floorplanDetails.hotspotsV2.ForEach(h => h.y += 0.3f * i);
-            sc.containerCreationDate = 1790000000 + i * 604800;
-            far.getChild("week" + i).createDir();
-            far.getChild("week" + i).getChild("slides.json").saveToJsonFile(sc);
-        }
-        start<IxmeFenTimeTravel>(x => { x.projectFolder = "/tt-max"; x.distMethod = "max"; });
-        result = new FileX(Application.dataPath + "/tt-max/slides_lvl7.json", true);
-        Assert.True(Engine.RunUntil(() => result.exists, 10));
-        var stacked = result.loadJsonFile<SlideContainer>().slides[0].slideNodesV2;
+        var stacked = timeTravel("/tt-max", "max", 2, 0.3f, "Kitchen", "Hall", "Garage").slides[0].slideNodesV2;
         Assert.Equal(3, stacked.Count);
         Assert.All(stacked, w => Assert.StartsWith(w.slideName.Split(' ')[0], Assert.Single(w.slideNodesV2).slideName));
     }
