@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 
 [Serializable] public class Premium : IEquatable<Premium> {
 
@@ -10,7 +11,7 @@ using System;
         if (other == null) {
             return false;
         }
-        return (branding == null ? other.branding == null : branding.Equals(other.branding)) && removeEditButton == other.removeEditButton;
+        return EqualityComparer<Branding>.Default.Equals(branding, other.branding) && removeEditButton == other.removeEditButton;
     }
 }
 
