@@ -163,9 +163,11 @@ namespace UcInput
 					// A positive change along the dominant axis means the finger moved right or up;
 					// that axis then picks left or bottom. In the example above that is left,
 					// since x changed by 200 and y by 0.
-					if( (Mathf.Abs( touchEndPos.x - touchBeginPos.x ) > Mathf.Abs( touchEndPos.y - touchBeginPos.y ) ? touchEndPos.x - touchBeginPos.x : touchEndPos.y - touchBeginPos.y) > 0 ) //moved right or up
+					Vector2 move = touchEndPos - touchBeginPos;
+					bool horizontal = Mathf.Abs( move.x ) > Mathf.Abs( move.y );
+					if( (horizontal ? move.x : move.y) > 0 ) //moved right or up
 					{
-						if( Mathf.Abs( touchEndPos.x - touchBeginPos.x ) > Mathf.Abs( touchEndPos.y - touchBeginPos.y ) )
+						if( horizontal )
 						{
 							if( OnWipeFromLeft != null )
 								OnWipeFromLeft.Invoke( touchBeginPos, touchEndPos );
@@ -178,7 +180,7 @@ namespace UcInput
 					}
 					else //moved left or down
 					{
-						if( Mathf.Abs( touchEndPos.x - touchBeginPos.x ) > Mathf.Abs( touchEndPos.y - touchBeginPos.y ) )
+						if( horizontal )
 						{
 							if( OnWipeFromRight != null )
 								OnWipeFromRight.Invoke( touchBeginPos, touchEndPos );
