@@ -34,11 +34,11 @@ public class ModelTests : EngineTest
 
     [Fact]
     public void lasFile_headerScaleAndOffset_placeThePointsItShows() {
-        // LAS 1.2, point format 0 (20 bytes a point) or 2 (26, with 16-bit RGB), n points: x = i - 10000, y = 2 i, z = -i in 1/100 units, offset (1000, 0, 5)
+        // LAS 1.2, point format 0 (20 bytes a point) or 2 (26, with 16-bit RGB, and 2 extra bytes), n points: x = i - 10000, y = 2 i, z = -i in 1/100 units, offset (1000, 0, 5)
         byte[] las = null;
         GameObject cloud(int n, byte format) {
             const int offset = 227;
-            int size = format == 0 ? 20 : 26;
+            int size = format == 0 ? 20 : 28;
             las = new byte[offset + n * size];
             void put(int pos, byte[] v) { Array.Copy(v, 0, las, pos, v.Length); }
             put(0, System.Text.Encoding.ASCII.GetBytes("LASF"));
@@ -69,6 +69,7 @@ public class ModelTests : EngineTest
         var small = cloud(100, 2); // fewer points than the window of 15000 to 19999: all are shown, in their colour
         Assert.Equal(100, small.transform.childCount);
         Assert.Equal(Color.red, small.transform.GetChild(99).GetComponent<MeshRenderer>().material.GetColor("_EmissionColor"));
+        var coloured = las;
         var go = cloud(20000, 0);
         Assert.Equal(5000, go.transform.childCount); // points 15000 to 19999
         Assert.Equal(new Vector3(1050, 300, -145), go.transform.GetChild(0).position);
@@ -84,5 +85,10 @@ public class ModelTests : EngineTest
         var point = (Dictionary<string, object>)decoder.GetType().GetMethod("getPointData").Invoke(decoder, new object[] { 3 });
         Assert.Equal(new[] { -9997, 6, -3 }, (int[])point["position"]);
         Assert.Equal(new[] { 0.01, 0.01, 0.01 }, ((double[])decoder.GetType().GetField("scale").GetValue(decoder)).Take(3));
+        // format 2's colour follows the point source id, scaled from 16 bits
+        file = Activator.CreateInstance(file.GetType(), coloured);
+        decoder = file.GetType().GetMethod("getUnpacker").Invoke(file, null);
+        var rgb = (uint[])((Dictionary<string, object>)decoder.GetType().GetMethod("getPointData").Invoke(decoder, new object[] { 99 }))["color"];
+        Assert.Equal(Color.red, decoder.GetType().GetMethod("getPointColor").Invoke(decoder, new object[] { new Dictionary<string, uint[]> { { "color", rgb } } }));
     }
 }

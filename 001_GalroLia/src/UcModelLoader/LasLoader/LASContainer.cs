@@ -316,7 +316,7 @@ namespace UcModelLoader.LasLoader
                 return position;
             }
             /// <summary>
-            /// Passes the three colour values to Color without scaling them, with alpha 1; with no
+            /// Passes the three 16-bit colour values to Color scaled to 0..1, with alpha 1; with no
             /// colour entry it returns the default Color, whose components are all zero.
             /// </summary>
             public Color getPointColor(Dictionary<string, uint[]> dict)
@@ -325,7 +325,7 @@ namespace UcModelLoader.LasLoader
                 var color = new Color();
                 if (dict.TryGetValue("color", out scale))
                 {
-                    color = new Color(scale[0], scale[1], scale[2], 1.0f);                  
+                    color = new Color(scale[0] / 65535.0f, scale[1] / 65535.0f, scale[2] / 65535.0f, 1.0f);                  
                 }
                 return color;
             }
@@ -333,8 +333,9 @@ namespace UcModelLoader.LasLoader
 
         /// <summary>
         /// Formats 0 and 1 read position as three 32-bit integers at bytes 0, 4 and 8, intensity at
-        /// 12 and classification at 15. Formats 2 and 3 also read three 16-bit colour values at 28,
-        /// 30 and 32. Looking up an index other than 0 to 3 throws KeyNotFoundException.
+        /// 12 and classification at 15. Formats 2 and 3 also read three 16-bit colour values, at 20,
+        /// 22 and 24 in format 2 and after the GPS time at 28, 30 and 32 in format 3.
+        /// Looking up an index other than 0 to 3 throws KeyNotFoundException.
         /// </summary>
         public static Func<DataViewer, object> pointFormatReaders(byte index)
         {
@@ -354,7 +355,7 @@ namespace UcModelLoader.LasLoader
                         { "position", new int[]{ dv.GetInt32(0), dv.GetInt32(4), dv.GetInt32(8) } },
                         { "intensity", dv.GetUInt16(12) },
                         { "classification", dv.GetUInt8(15) },
-                        { "color", new uint[]{ dv.GetUInt16(28), dv.GetUInt16(30), dv.GetUInt16(32) } }
+                        { "color", new uint[]{ dv.GetUInt16(20), dv.GetUInt16(22), dv.GetUInt16(24) } }
                     } },
                     { 3, (dv) => new Dictionary<string, object>() {
                         { "position", new int[]{ dv.GetInt32(0), dv.GetInt32(4), dv.GetInt32(8) } },

@@ -196,7 +196,7 @@ namespace UcModelLoader.LasLoader
             // Point Format 0
             if (type == 0)
             {
-                pos += existingPoints * 20;
+                pos += existingPoints * header.pointDataLength;
 
                 // Get The Vector Locations
                 loc = new Vector3(
@@ -220,7 +220,7 @@ namespace UcModelLoader.LasLoader
             // Point Format 1
             else if (type == 1)
             {
-                pos += existingPoints * 28;
+                pos += existingPoints * header.pointDataLength;
                 loc = new Vector3(
                     (((float)BitConverter.ToInt32(bytes, pos)) * (float)header.scale[0] + (float)header.offset[0]),
                     (((float)BitConverter.ToInt32(bytes, pos + 4)) * (float)header.scale[1] + (float)header.offset[1]),
@@ -243,7 +243,7 @@ namespace UcModelLoader.LasLoader
             // Point Format 2
             else if (type == 2)
             {
-                pos += existingPoints * 26;
+                pos += existingPoints * header.pointDataLength;
                 loc = new Vector3(
                     (((float)BitConverter.ToInt32(bytes, pos)) * (float)header.scale[0] + (float)header.offset[0]),
                     (((float)BitConverter.ToInt32(bytes, pos + 4)) * (float)header.scale[1] + (float)header.offset[1]),
@@ -269,7 +269,7 @@ namespace UcModelLoader.LasLoader
             // Point Format 3
             else if (type == 3)
             {
-                pos += existingPoints * 34;
+                pos += existingPoints * header.pointDataLength;
                 loc = new Vector3(
                     (((float)BitConverter.ToInt32(bytes, pos)) * (float)header.scale[0] + (float)header.offset[0]),
                     (((float)BitConverter.ToInt32(bytes, pos + 4)) * (float)header.scale[1] + (float)header.offset[1]),
