@@ -191,13 +191,12 @@ namespace UcModelLoader.LasLoader
         public PointDataRecord(byte[] bytes, PublicHeader header, int existingPoints)
         {
             int type = header.pointDataFormat;
-            int pos = (int)header.pointOffset;
+            // Every format steps by the record length the header declares, extra bytes included.
+            int pos = (int)header.pointOffset + existingPoints * header.pointDataLength;
 
             // Point Format 0
             if (type == 0)
             {
-                pos += existingPoints * header.pointDataLength;
-
                 // Get The Vector Locations
                 loc = new Vector3(
                     (((float)BitConverter.ToInt32(bytes, pos)) * (float)header.scale[0] + (float)header.offset[0]),
@@ -220,7 +219,6 @@ namespace UcModelLoader.LasLoader
             // Point Format 1
             else if (type == 1)
             {
-                pos += existingPoints * header.pointDataLength;
                 loc = new Vector3(
                     (((float)BitConverter.ToInt32(bytes, pos)) * (float)header.scale[0] + (float)header.offset[0]),
                     (((float)BitConverter.ToInt32(bytes, pos + 4)) * (float)header.scale[1] + (float)header.offset[1]),
@@ -243,7 +241,6 @@ namespace UcModelLoader.LasLoader
             // Point Format 2
             else if (type == 2)
             {
-                pos += existingPoints * header.pointDataLength;
                 loc = new Vector3(
                     (((float)BitConverter.ToInt32(bytes, pos)) * (float)header.scale[0] + (float)header.offset[0]),
                     (((float)BitConverter.ToInt32(bytes, pos + 4)) * (float)header.scale[1] + (float)header.offset[1]),
@@ -269,7 +266,6 @@ namespace UcModelLoader.LasLoader
             // Point Format 3
             else if (type == 3)
             {
-                pos += existingPoints * header.pointDataLength;
                 loc = new Vector3(
                     (((float)BitConverter.ToInt32(bytes, pos)) * (float)header.scale[0] + (float)header.offset[0]),
                     (((float)BitConverter.ToInt32(bytes, pos + 4)) * (float)header.scale[1] + (float)header.offset[1]),
